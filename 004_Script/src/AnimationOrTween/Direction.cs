@@ -1,0 +1,1 @@
+namespace AnimationOrTween { [DoNotObfuscateNGUI] public enum Direction { Reverse = -1, Toggle, Forward } }

@@ -1,0 +1,1 @@
+namespace AnimationOrTween { [DoNotObfuscateNGUI] public enum DisableCondition { DisableAfterReverse = -1, DoNotDisable, DisableAfterForward } }

@@ -1,0 +1,1 @@
+namespace AnimationOrTween { [DoNotObfuscateNGUI] public enum EnableCondition { DoNothing = 0, EnableThenPlay, IgnoreDisabledState } }

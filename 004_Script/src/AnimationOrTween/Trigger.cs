@@ -1,0 +1,1 @@
+namespace AnimationOrTween { [DoNotObfuscateNGUI] public enum Trigger { OnClick, OnHover, OnPress, OnHoverTrue, OnHoverFalse, OnPressTrue, OnPressFalse, OnActivate, OnActivateTrue, OnActivateFalse, OnDoubleClick, OnSelect, OnSelectTrue, OnSelectFalse, Manual } }

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Component with no members, kept only as an attachable marker.
+/// </summary>
+public class BrickInfo_BrickImage : MonoBehaviour {
+}

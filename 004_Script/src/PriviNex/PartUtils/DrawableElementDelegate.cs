@@ -1,0 +1,7 @@
+namespace PriviNex.PartUtils
+{
+    /// <summary>
+    /// Callback that receives the DrawableElement the notification concerns.
+    /// </summary>
+    public delegate void DrawableElementDelegate(DrawableElement drawableElement);
+}

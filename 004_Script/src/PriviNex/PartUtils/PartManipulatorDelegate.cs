@@ -1,0 +1,7 @@
+namespace PriviNex.PartUtils
+{
+    /// <summary>
+    /// Callback that receives the PartManipulator the notification concerns.
+    /// </summary>
+    public delegate void PartManipulatorDelegate(PartManipulator partManipulator);
+}

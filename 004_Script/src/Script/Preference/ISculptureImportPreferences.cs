@@ -1,0 +1,32 @@
+using Script.Preference.Framework;
+
+namespace Script.Preference
+{
+    public interface ISculptureImportPreferences : IPreferences<SculptureImportPreferencesData>
+    {
+        IPreference<int> ResultSize { get; }
+        IPreference<int> SkinThickness { get; }
+        IPreference<int> BaseThickness { get; }
+        IPreference<bool> MergeBricks { get; }
+        IPreference<bool> FillColorsForLayers { get; }
+        IPreference<int> UpDirection { get; }
+        /// <summary>
+        /// One toggle per brick footprint, from 1x2 up to 2x8; together they choose which sizes the
+        /// import may use.
+        /// </summary>
+        IPreference<bool> Use1x2 { get; }
+        IPreference<bool> Use1x3 { get; }
+        IPreference<bool> Use1x4 { get; }
+        IPreference<bool> Use1x6 { get; }
+        IPreference<bool> Use1x8 { get; }
+        IPreference<bool> Use2x2 { get; }
+        IPreference<bool> Use2x3 { get; }
+        IPreference<bool> Use2x4 { get; }
+        IPreference<bool> Use2x6 { get; }
+        IPreference<bool> Use2x8 { get; }
+
+        IPreference<bool> GenerateSteps { get; }
+        
+        IPreference<bool> GenerateSubModel { get; }
+    }
+}

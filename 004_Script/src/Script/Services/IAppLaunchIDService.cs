@@ -1,0 +1,7 @@
+namespace Script.Services
+{
+    public interface IAppLaunchIDService
+    {
+        long CurrentAppLaunchID { get; }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace Script.Services
+{
+    /// <summary>
+    /// Exposes the colours of the loaded main model. Code 16 and colours from user-level sub-models
+    /// are left out.
+    /// </summary>
+    public interface ILoadedModelColorService
+    {
+        /// <summary> Returns the colors currently loaded in the main model. </summary>
+        public List<int> CurrentColors { get;  }
+    }
+}

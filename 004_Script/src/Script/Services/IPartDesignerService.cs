@@ -1,0 +1,7 @@
+namespace Script.Services
+{
+    public interface IPartDesignerService
+    {
+        void OpenPartDesigner();
+    }
+}

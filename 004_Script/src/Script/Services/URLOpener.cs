@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace Script.Services
+{
+    public class URLOpener : IURLOpener
+    {
+        /// <summary>
+        /// Thin wrapper over Application.OpenURL so callers can depend on an interface.
+        /// </summary>
+        public void OpenURL(string url)
+        {
+            Application.OpenURL(url);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using Zenject;
+
+namespace Script.UI_Script.PopUpDialog
+{
+    public class YesNoDialogStyle2_Factory : PlaceholderFactory<
+        YesNoDialogInitializationData, YesNoDialog>
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace Script.UndoRedo
+{
+    /// <summary>
+    /// How an undo entry is recorded.
+    /// </summary>
+    public enum UndoType
+    {
+        None,
+        NewAction,
+        SubAction
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class ToolBar_Admin : MonoBehaviour
+{
+    void OnClick()
+    {
+        // Opens the admin window.
+        AdminWindow.Instantiate();
+    }
+}
