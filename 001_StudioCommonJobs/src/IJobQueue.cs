@@ -1,0 +1,6 @@
+namespace Studio.Common.Jobs {
+    public interface IJobQueue<T> {
+        void Enqueue(T job);
+        void Terminate();
+    }
+}
