@@ -1,7 +1,6 @@
 using debug = UnityEngine.Debug;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.IO;

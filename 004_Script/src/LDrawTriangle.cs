@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using Script.LDrawColor;
 using Script.Supports;
-using UnityEngine.Profiling;
 using UnityEngine;
 using static Script.LDrawFiles.LDrawLineParsingTool;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Map;
 using UnityEngine;
-using UnityEngine.Assertions;
 using static Ins_ResourcesManager;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System.IO;
 using Studio.Common;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// A connection point along a straight direction; connecting requires the two directions to line

@@ -1,7 +1,6 @@
 using System.IO;
 using Studio.Common;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// A connection point with a length along its direction; two sliders may overlap anywhere within

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using PriviNex.PartUtils;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace PriviNex.UI
 {

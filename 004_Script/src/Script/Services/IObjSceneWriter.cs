@@ -1,10 +1,8 @@
 using Cysharp.Threading.Tasks;
-using Ookii.Dialogs;
 using System;
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using UnityEngine.Experimental.Rendering;
 using UnityEngine.Rendering;
 using Zenject;
 using Script.Supports;

@@ -11,7 +11,6 @@ using Studio.UI.Utility.Collections;
 using System;
 using System.Net.Http;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UIElements;
 using Script.UI_Script.Preference;
 using Zenject;
