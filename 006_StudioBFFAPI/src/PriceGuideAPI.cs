@@ -1,0 +1,73 @@
+using Cysharp.Threading.Tasks;
+using Studio.BFF.Model;
+using System;
+using System.Net.Http;
+using System.Threading;
+using Studio.Common.Utils;
+using Studio.Common.Client;
+
+namespace Studio.BFF.API
+{
+    /// <summary>
+    /// Represents a collection of functions to interact with the API endpoints
+    /// </summary>
+    public class PriceGuideAPI : IPriceGuideAPI
+    {
+        private readonly IAPIClient _apiClient;
+        private readonly IStudioBFFAPIConfiguration _configuration;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="PriceGuideAPI"/> class using Configuration object
+        /// </summary>
+        /// <exception cref="ArgumentNullException"></exception>
+        public PriceGuideAPI(IAPIClient apiClient, IStudioBFFAPIConfiguration configuration)
+        {
+            _apiClient = apiClient ?? throw new ArgumentNullException("apiClient");
+            _configuration = configuration ?? throw new ArgumentNullException("configuration");
+        }
+
+        public async UniTask<APIResponse<PriceGuideBatchResponseDTO>> PostBatchPriceGuideQueryAsync(PriceGuideBatchQueryDTO priceGuideBatchQueryDTO, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            RequestOptions localVarRequestOptions = new RequestOptions();
+
+            string[] _contentTypes = new string[] {
+                "application/json",
+                "text/json",
+                "application/*+json"
+            };
+            string localVarContentType = ClientUtils.SelectHeaderContentType(_contentTypes);
+            if (localVarContentType != null)
+            {
+                localVarRequestOptions.HeaderParameters.Add("Content-Type", localVarContentType);
+            }
+
+            string[] _accepts = new string[] {
+                "application/json"
+            };
+            string localVarAccept = ClientUtils.SelectHeaderAccept(_accepts);
+            if (localVarAccept != null)
+            {
+                localVarRequestOptions.HeaderParameters.Add("Accept", localVarAccept);
+            }
+
+            await _configuration.WaitUntilReadyAsync();
+
+            localVarRequestOptions.Data = priceGuideBatchQueryDTO;
+
+            // bearer authentication required
+            if (!string.IsNullOrEmpty(_configuration.AccessToken) && !localVarRequestOptions.HeaderParameters.ContainsKey("Authorization"))
+            {
+                localVarRequestOptions.HeaderParameters.Add("Authorization", "Bearer " + _configuration.AccessToken);
+            }
+
+            var localVarResponse = await _apiClient.RequestAsync<PriceGuideBatchResponseDTO>(
+                _configuration.PostBatchPriceGuideQueryUrl,
+                HttpMethod.Post,
+                localVarRequestOptions,
+                _configuration,
+                cancellationToken);
+
+            return localVarResponse;
+        }
+    }
+}
