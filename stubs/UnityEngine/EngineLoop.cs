@@ -64,7 +64,7 @@ namespace UnityEngine
                 action();
             }
             catch (Exception e) {
-                Console.Error.WriteLine(e);
+                Debug.LogException(e);
             }
         }
 
