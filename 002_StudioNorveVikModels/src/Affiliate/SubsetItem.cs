@@ -1,9 +1,7 @@
-using Studio.NorveVik.Models.Catalog;
-
 namespace Studio.NorveVik.Models.Affiliate
 {
     public struct SubsetItem {
-        public CatalogItem Item { get; set; }
+        public ItemBase Item { get; set; }
         public int ColorId { get; set; }
         public int Quantity { get; set; }
         public int ExtraQuantity { get; set; }

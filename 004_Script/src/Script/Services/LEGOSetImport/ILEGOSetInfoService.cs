@@ -18,11 +18,11 @@ namespace Script.Services.LEGOSetImport
         /// <summary>
         /// Synchronous, unlike the lookups above.
         /// </summary>
-        IReadOnlyList<LEGOSetPartInfo> GetPartsForSubset(SubsetInfo subset, LEGOSetPartOutOptions options);
+        IReadOnlyList<LEGOSetPartInfo> GetPartsForSubset(Subset subset, LEGOSetPartOutOptions options);
         /// <summary>
         /// Takes the same inputs as GetPartsForSubset, so the count can be read without getting the
         /// part list.
         /// </summary>
-        int GetPartCountForSubset(SubsetInfo subset, LEGOSetPartOutOptions options);
+        int GetPartCountForSubset(Subset subset, LEGOSetPartOutOptions options);
     }
 }

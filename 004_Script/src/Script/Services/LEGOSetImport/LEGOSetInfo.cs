@@ -32,7 +32,7 @@ namespace Script.Services.LEGOSetImport
         /// meaning you can get all the data related to the subset information of the model
         /// using this as a reference point
         /// </summary>
-        public SubsetInfo SubsetInfo { get; set; }
+        public Subset SubsetInfo { get; set; }
     }
 
     public class LEGOSetInfoService : ILEGOSetInfoService
@@ -171,7 +171,7 @@ namespace Script.Services.LEGOSetImport
         /// Merges entries with the same item and color into one, summing quantities across
         /// minifigures and subsets.
         /// </summary>
-        public IReadOnlyList<LEGOSetPartInfo> GetPartsForSubset(SubsetInfo subset, LEGOSetPartOutOptions options)
+        public IReadOnlyList<LEGOSetPartInfo> GetPartsForSubset(Subset subset, LEGOSetPartOutOptions options)
         {
             var partQuantities = new Dictionary<string, LEGOSetPartInfo>();
             
@@ -216,7 +216,7 @@ namespace Script.Services.LEGOSetImport
                     var isUndetermined = item.Item.Name.Contains(UndeterminedPartSubString);
                     
                     // BL returns the part names as HTML encoded here it's unnecessary, but it is required when applying it to the bucket item
-                    var partDescription = RestSharp.Contrib.HttpEncoder.HtmlDecode(item.Item.Name);
+                    var partDescription = System.Net.WebUtility.HtmlDecode(item.Item.Name);
                     partQuantities.Add(key, new LEGOSetPartInfo
                     {
                         BLItemNumber = item.Item.ItemNumber, LDrawItemNumber = ldrawItemNumber,
@@ -238,7 +238,7 @@ namespace Script.Services.LEGOSetImport
         /// <param name="subset"> The SubsetInfo needing the number of parts after a part out. </param>
         /// <param name="options"> The LEGOSetPartOutOptions that need to be applied. </param>
         /// <returns>Number of Parts after a part out with LEGOSetPartOutOptions applied</returns>
-        public int GetPartCountForSubset(SubsetInfo subset, LEGOSetPartOutOptions options)
+        public int GetPartCountForSubset(Subset subset, LEGOSetPartOutOptions options)
         {
             int count = 0;
 

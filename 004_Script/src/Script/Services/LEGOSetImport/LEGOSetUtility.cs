@@ -43,7 +43,7 @@ namespace Script.Services.LEGOSetImport
             return true;
         }
 
-        public static IEnumerable<LEGOSetEnumerationResult> EnumerateSubsetInfo(in this SubsetInfo subset, LEGOSetPartOutOptions options,
+        public static IEnumerable<LEGOSetEnumerationResult> EnumerateSubsetInfo(in this Subset subset, LEGOSetPartOutOptions options,
                                                                                 Mapping.IPartInfoMapper mapper)
         {
             var subsetParts = subset.Parts;

@@ -1,8 +1,8 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using PriviNex.Studio.NorveVik.Models.Account;
-using PriviNex.Studio.NorveVik.Models.Gallery;
+using Studio.NorveVik.Models.Account;
+using Studio.NorveVik.Models.Gallery;
 using Cysharp.Threading.Tasks;
 using Script.PriviNex.Analytics;
 using Script.Preference;

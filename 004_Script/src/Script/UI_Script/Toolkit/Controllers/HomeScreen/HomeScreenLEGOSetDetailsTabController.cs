@@ -239,7 +239,7 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
 			};
 		}
 
-		void CreateParts(SubsetInfo subset, out int lotCount, out int lotCountMissing, CancellationToken cancellationToken)
+		void CreateParts(Subset subset, out int lotCount, out int lotCountMissing, CancellationToken cancellationToken)
 		{
 			lotCount = 0;
 			lotCountMissing = 0;

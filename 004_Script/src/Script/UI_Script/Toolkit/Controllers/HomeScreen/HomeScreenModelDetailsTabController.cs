@@ -3,7 +3,6 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
-using RestSharp.Contrib;
 using Script.PriviNex.Analytics;
 using Script.DataModels;
 using Script.Services;
@@ -232,7 +231,7 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
                 switch (content.ContentType)
                 {
                     case 1:
-                        var htmlText = HttpEncoder.HtmlDecode(content.Description);
+                        var htmlText = System.Net.WebUtility.HtmlDecode(content.Description);
                         _viewComponent.ModelDescription.AddHTML(htmlText);
                         break;
                     case 2:
@@ -296,7 +295,7 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
             _viewComponent.Data = viewData;
         }
 
-        private static string GetAvatarPath(User user)
+        private static string GetAvatarPath(Studio.NorveVik.Models.Gallery.User user)
         {
             // 0 means the default head image. -1 and -2 mean an uploaded ID card in gif or jpg,
             // with the revision added as a query string. Any other value is a numbered face image.
