@@ -51,15 +51,11 @@ namespace UnityEngine
         public Vector3 GetPosition() => new Vector3(m03, m13, m23);
         public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) => this = TRS(pos, q, s);
 
-        public bool isIdentity => this == identity;
-        public Matrix4x4 transpose { get { var r = new Matrix4x4(); for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[i, j] = this[j, i]; return r; } }
         public Quaternion rotation => Quaternion.LookRotation(GetColumn(2), GetColumn(1));
         public Vector3 lossyScale => new Vector3(((Vector3)GetColumn(0)).magnitude, ((Vector3)GetColumn(1)).magnitude, ((Vector3)GetColumn(2)).magnitude) * (determinant < 0f ? -1f : 1f);
         public Matrix4x4 inverse => Inverse(this);
         public float determinant => Determinant(this);
-        public bool ValidTRS() => Math.Abs(Determinant(this)) > 1E-12f && m30 == 0f && m31 == 0f && m32 == 0f && m33 == 1f;
 
-        public static Matrix4x4 Translate(Vector3 v) { var m = identity; m.m03 = v.x; m.m13 = v.y; m.m23 = v.z; return m; }
         public static Matrix4x4 Scale(Vector3 v) => new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1f };
 
         public static Matrix4x4 Rotate(Quaternion q)

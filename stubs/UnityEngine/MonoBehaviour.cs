@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Threading;
 
 namespace UnityEngine
 {
@@ -10,18 +9,6 @@ namespace UnityEngine
     {
         internal bool m_Awoken, m_Live, m_Started;
         internal List<Coroutine> m_Coroutines;
-        CancellationTokenSource m_DestroyCancellation;
-
-        public bool useGUILayout { get; set; } = true;
-        public bool runInEditMode { get; set; }
-
-        public CancellationToken destroyCancellationToken {
-            get {
-                m_DestroyCancellation ??= new CancellationTokenSource();
-                if (m_Destroyed) m_DestroyCancellation.Cancel();
-                return m_DestroyCancellation.Token;
-            }
-        }
 
         public static void print(object message) => Debug.Log(message);
 
@@ -65,7 +52,6 @@ namespace UnityEngine
             if (m_Awoken) Player.Send(this, "OnDestroy");
             StopAllCoroutines();
             CancelInvoke();
-            m_DestroyCancellation?.Cancel();
         }
 
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -107,11 +93,8 @@ namespace UnityEngine
         }
 
         public void Invoke(string methodName, float time) => Player.Invoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Player.Invoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => Player.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => Player.CancelInvoke(this, methodName);
-        public bool IsInvoking() => Player.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Player.IsInvoking(this, methodName);
     }
 
     public class YieldInstruction { }
@@ -148,8 +131,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -172,22 +153,6 @@ namespace UnityEngine
         public override bool keepWaiting => m_Predicate();
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_WaitUntil = -1f;
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public float waitTime { get; set; }
-
-        public override bool keepWaiting {
-            get {
-                if (m_WaitUntil < 0f) m_WaitUntil = Time.realtimeSinceStartup + waitTime;
-                bool wait = Time.realtimeSinceStartup < m_WaitUntil;
-                if (!wait) m_WaitUntil = -1f;
-                return wait;
-            }
-        }
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         Action<AsyncOperation> m_Completed;
@@ -196,7 +161,6 @@ namespace UnityEngine
         public bool isDone => m_Done;
         public float progress => m_Done ? 1f : 0f;
         public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
 
         public event Action<AsyncOperation> completed {
             add { if (m_Done) value(this); else m_Completed += value; }

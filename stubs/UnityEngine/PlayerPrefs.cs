@@ -1,16 +1,10 @@
 // Stand-in for the Unity engine: PlayerPrefs kept in a JSON file under Application.persistentDataPath; Save writes it.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-    public class PlayerPrefsException : Exception
-    {
-        public PlayerPrefsException(string error) : base(error) { }
-    }
-
     public static class PlayerPrefs
     {
         static Dictionary<string, object> s_Values;
@@ -56,20 +50,6 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue) => Get(key) is double v ? (float)v : defaultValue;
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Get(key) as string ?? defaultValue;
-        public static bool HasKey(string key) => Get(key) != null;
-
-        public static void DeleteKey(string key)
-        {
-            lock (typeof(PlayerPrefs)) s_Dirty |= Values.Remove(key);
-        }
-
-        public static void DeleteAll()
-        {
-            lock (typeof(PlayerPrefs)) {
-                Values.Clear();
-                s_Dirty = true;
-            }
-        }
 
         public static void Save()
         {

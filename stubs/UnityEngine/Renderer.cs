@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: renderers, mesh filters, LOD groups, reflection probes and render settings keep what is set; nothing is drawn.
-using System;
 using System.Linq;
 
 namespace UnityEngine
@@ -11,24 +10,15 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public bool isVisible => enabled && gameObject != null && gameObject.activeInHierarchy;
-        public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int lightmapIndex { get; set; } = -1;
         public Rendering.ReflectionProbeUsage reflectionProbeUsage { get; set; } = Rendering.ReflectionProbeUsage.BlendProbes;
 
         public Material sharedMaterial {
             get => m_Materials.Length > 0 ? m_Materials[0] : null;
             set {
-                if (m_Materials.Length == 0) sharedMaterials = new[] { value };
+                if (m_Materials.Length == 0) materials = new[] { value };
                 else { m_Materials[0] = value; m_Owned[0] = false; }
             }
-        }
-
-        public Material[] sharedMaterials {
-            get => (Material[])m_Materials.Clone();
-            set { m_Materials = (Material[])(value ?? new Material[0]).Clone(); m_Owned = new bool[m_Materials.Length]; }
         }
 
         // As in Unity, reading material gives this renderer its own copy of the shared material.
@@ -38,8 +28,8 @@ namespace UnityEngine
         }
 
         public Material[] materials {
-            get { for (int i = 0; i < m_Materials.Length; i++) Own(i); return sharedMaterials; }
-            set => sharedMaterials = value;
+            get { for (int i = 0; i < m_Materials.Length; i++) Own(i); return (Material[])m_Materials.Clone(); }
+            set { m_Materials = (Material[])(value ?? new Material[0]).Clone(); m_Owned = new bool[m_Materials.Length]; }
         }
 
         void Own(int i)
@@ -51,13 +41,9 @@ namespace UnityEngine
             m_Owned[i] = true;
         }
 
-        public Bounds localBounds {
-            get => GetComponent<MeshFilter>()?.sharedMesh?.bounds ?? default;
-        }
-
         public Bounds bounds {
             get {
-                Bounds local = localBounds;
+                Bounds local = GetComponent<MeshFilter>()?.sharedMesh?.bounds ?? default;
                 Matrix4x4 m = transform.localToWorldMatrix;
                 var b = new Bounds(m.MultiplyPoint3x4(local.center), Vector3.zero);
                 Vector3 e = local.extents;
@@ -109,9 +95,6 @@ namespace UnityEngine
     {
         public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
         public static float ambientIntensity { get; set; } = 1f;
-        public static bool fog { get; set; }
-        public static Color fogColor { get; set; } = Color.gray;
-        public static Material skybox { get; set; }
     }
 
     public static class StaticBatchingUtility

@@ -54,23 +54,6 @@ namespace UnityEngine
                 .Select(n => Load(Path.Combine(path ?? "", n), systemTypeInstance)).Where(o => o != null).ToArray();
         }
 
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var request = new ResourceRequest { asset = Load(path, type) };
-            request.SetDone();
-            return request;
-        }
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
-            lock (s_Cache) {
-                foreach (var key in s_Cache.Where(p => p.Value == assetToUnload).Select(p => p.Key).ToArray()) s_Cache.Remove(key);
-            }
-        }
-
         public static AsyncOperation UnloadUnusedAssets()
         {
             var op = new AsyncOperation();
@@ -115,10 +98,5 @@ namespace UnityEngine
             so.Created();
             return so;
         }
-    }
-
-    public class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
     }
 }

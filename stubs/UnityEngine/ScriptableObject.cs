@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: ScriptableObject, a data object created in code or loaded from JSON by Resources.
 using System;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -45,7 +44,5 @@ namespace UnityEngine
             lock (Player.s_ScriptableObjects) Player.s_ScriptableObjects.Remove(this);
             m_Destroyed = true;
         }
-
-        public void SetDirty() { }
     }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
         internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
 
         public byte[] bytes => m_Bytes;
-        public long dataSize => m_Bytes.Length;
         public string text => new StreamReader(new MemoryStream(m_Bytes), Encoding.UTF8, true).ReadToEnd();
         public override string ToString() => text;
 

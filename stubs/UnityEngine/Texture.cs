@@ -6,9 +6,9 @@ using StbImageWriteSharp;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, RG16 = 62, R8 = 63 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
     public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureWrapMode { Repeat, Clamp, Mirror }
 
     public class Texture : Object
     {
@@ -18,13 +18,7 @@ namespace UnityEngine
         public virtual int height { get => m_Height; set => m_Height = value; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
-        public TextureWrapMode wrapModeU { get => wrapMode; set => wrapMode = value; }
-        public TextureWrapMode wrapModeV { get => wrapMode; set => wrapMode = value; }
         public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public virtual int mipmapCount => 1;
-        public virtual bool isReadable => true;
-        public Vector2 texelSize => new Vector2(1f / m_Width, 1f / m_Height);
     }
 
     public class Texture2D : Texture
@@ -44,12 +38,9 @@ namespace UnityEngine
         }
 
         public TextureFormat format { get; private set; }
-        public override bool isReadable => m_Readable;
-        public override int mipmapCount => m_MipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(m_Width, m_Height)), 2)) : 1;
 
         static Texture2D s_White, s_Black;
         public static Texture2D whiteTexture => s_White ??= Filled(Color.white);
-        public static Texture2D blackTexture => s_Black ??= Filled(Color.black);
 
         static Texture2D Filled(Color c)
         {
@@ -95,8 +86,8 @@ namespace UnityEngine
             float fx = u * m_Width - 0.5f, fy = v * m_Height - 0.5f;
             int x = (int)Math.Floor(fx), y = (int)Math.Floor(fy);
             float tx = fx - x, ty = fy - y;
-            Color bottom = Color.LerpUnclamped(GetPixel(x, y), GetPixel(x + 1, y), tx), top = Color.LerpUnclamped(GetPixel(x, y + 1), GetPixel(x + 1, y + 1), tx);
-            return Color.LerpUnclamped(bottom, top, ty);
+            Color bottom = Color.Lerp(GetPixel(x, y), GetPixel(x + 1, y), tx), top = Color.Lerp(GetPixel(x, y + 1), GetPixel(x + 1, y + 1), tx);
+            return Color.Lerp(bottom, top, ty);
         }
 
         public Color[] GetPixels() => GetPixels(0, 0, m_Width, m_Height);
@@ -110,9 +101,6 @@ namespace UnityEngine
             }
             return result;
         }
-
-        public Color32[] GetPixels32() => (Color32[])m_Pixels.Clone();
-        public Color32[] GetPixels32(int miplevel) => GetPixels32();
 
         public void SetPixel(int x, int y, Color color)
         {
@@ -160,21 +148,6 @@ namespace UnityEngine
             }
         }
 
-        public byte[] GetRawTextureData()
-        {
-            var data = new byte[m_Pixels.Length * 4];
-            for (int i = 0; i < m_Pixels.Length; i++) {
-                Color32 c = m_Pixels[i];
-                data[i * 4] = c.r; data[i * 4 + 1] = c.g; data[i * 4 + 2] = c.b; data[i * 4 + 3] = c.a;
-            }
-            return data;
-        }
-
-        public void LoadRawTextureData(byte[] data)
-        {
-            for (int i = 0; i < m_Pixels.Length && i * 4 + 3 < data.Length; i++) m_Pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]);
-        }
-
         // Images: rows are kept bottom-up, as Unity does; files store them top-down.
 
         public bool LoadImage(byte[] data) => LoadImage(data, false);
@@ -213,7 +186,7 @@ namespace UnityEngine
             return data;
         }
 
-        bool HasAlpha => format != TextureFormat.RGB24 && format != TextureFormat.RGB565 && format != TextureFormat.DXT1 && format != TextureFormat.R8 && format != TextureFormat.R16;
+        bool HasAlpha => format != TextureFormat.RGB24;
 
         public byte[] EncodeToPNG()
         {
