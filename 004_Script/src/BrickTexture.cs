@@ -9,7 +9,6 @@ using PriviNex.Studio.Integrated.API;
 
 using UnityEngine;
 
-using TELVOZO.Win32;
 
 using System.IO;
 using PriviNex.Studio.Integrated.API.Communities.PriviNex;

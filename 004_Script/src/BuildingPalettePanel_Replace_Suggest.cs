@@ -1,5 +1,4 @@
 using LEGOModelImporter;
-using LTCharts;
 using Serilog;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using Zenject;
 using Ionic.Zip;
 using UnityEngine.Events;
 using HtmlAgilityPack;
-using RestSharp.Contrib;
 using Cysharp.Threading.Tasks;
 using Script.Services;
 using Script.PriviNex.Analytics;
@@ -946,7 +945,7 @@ public class HomeScreen_ModelDetail : MonoBehaviour
         if (modelDetail.UserModelContents.Length == 0) return;
         string desc = modelDetail.UserModelContents[0].Description;
         // Entities are decoded before parsing, so an encoded description is read as real tags.
-        desc = HttpEncoder.HtmlDecode(desc);
+        desc = System.Net.WebUtility.HtmlDecode(desc);
         var doc = new HtmlAgilityPack.HtmlDocument();
         doc.LoadHtml(desc);
         int x, y;

@@ -4,7 +4,6 @@ using UnityEngine.Rendering;
 using Zenject;
 using System.Linq;
 using System;
-using Parabox.Stl;
 using Script.Services;
 
 /// <summary>

@@ -1,6 +1,4 @@
 using System;
-using Newtonsoft.Json.Bson;
-using Script.Supports.StudioLDrawParser;
 using Zenject;
 
 namespace Script.Supports
