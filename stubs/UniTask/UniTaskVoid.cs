@@ -96,7 +96,7 @@ namespace Cysharp.Threading.Tasks
         internal static void Log(Exception exception)
         {
             if (exception is OperationCanceledException) return;
-            Console.Error.WriteLine(exception);
+            UnityEngine.Debug.LogException(exception);
         }
     }
 }

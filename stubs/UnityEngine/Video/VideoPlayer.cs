@@ -1,0 +1,31 @@
+// Stand-in for the Unity engine's UnityEngine.Video: VideoClip and VideoPlayer keep what is set; nothing is decoded or played.
+namespace UnityEngine.Video
+{
+    public class VideoClip : Object
+    {
+        public uint width { get; internal set; }
+        public uint height { get; internal set; }
+    }
+
+    public class VideoPlayer : Behaviour
+    {
+        public delegate void EventHandler(VideoPlayer source);
+
+        // Never raised: a player without a source is never prepared.
+        public event EventHandler prepareCompleted { add { } remove { } }
+
+        public VideoClip clip { get; set; }
+        public string url { get; set; }
+        public bool isLooping { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public bool waitForFirstFrame { get; set; } = true;
+        public RenderTexture targetTexture { get; set; }
+
+        // With nothing to decode, a player is prepared as soon as it has a source.
+        public bool isPrepared => clip != null || !string.IsNullOrEmpty(url);
+
+        public void Play() { }
+
+        public void Stop() { }
+    }
+}
