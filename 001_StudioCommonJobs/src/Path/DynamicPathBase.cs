@@ -17,10 +17,10 @@ namespace Studio.Common.Path {
             SpecialFolder,
         }
 
-        [SerializeField] PathRoot _root;
+        [SerializeField] PathRoot _root = default;
         [Tooltip("Used when the root is SpecialFolder.")]
-        [SerializeField] Environment.SpecialFolder _specialFolder;
-        [SerializeField] string _subPath;
+        [SerializeField] Environment.SpecialFolder _specialFolder = default;
+        [SerializeField] string _subPath = default;
 
         public virtual string Path => Combine(RootPath(_root), _subPath);
 
