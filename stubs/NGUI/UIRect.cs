@@ -122,16 +122,13 @@ public abstract class UIRect : MonoBehaviour
                 if (rect.updateAnchors == AnchorUpdate.OnUpdateParentAnchors) rect.UpdateAnchors();
     }
 
-    // After code moved or resized an anchored rectangle, the offsets are set so the anchors keep it so.
-    protected void FitAnchors()
+    // When code moves the sides of an anchored rectangle, the offsets of those sides follow.
+    protected void MoveAnchors(float left, float bottom, float right, float top)
     {
-        if (!isAnchored) return;
-        Vector3[] c = worldCorners;
-        Vector3 min = ToSpace(c[0]), max = ToSpace(c[2]);
-        if (leftAnchor.target != null) leftAnchor.absolute = Mathf.RoundToInt(min.x - Target(leftAnchor, true));
-        if (bottomAnchor.target != null) bottomAnchor.absolute = Mathf.RoundToInt(min.y - Target(bottomAnchor, false));
-        if (rightAnchor.target != null) rightAnchor.absolute = Mathf.RoundToInt(max.x - Target(rightAnchor, true));
-        if (topAnchor.target != null) topAnchor.absolute = Mathf.RoundToInt(max.y - Target(topAnchor, false));
+        if (leftAnchor.target != null) leftAnchor.absolute += Mathf.RoundToInt(left);
+        if (bottomAnchor.target != null) bottomAnchor.absolute += Mathf.RoundToInt(bottom);
+        if (rightAnchor.target != null) rightAnchor.absolute += Mathf.RoundToInt(right);
+        if (topAnchor.target != null) topAnchor.absolute += Mathf.RoundToInt(top);
     }
 
     // The point of the target's rectangle the anchor names, before its offset.

@@ -18,8 +18,9 @@ public class UIWidget : UIRect
         get => mWidth;
         set
         {
+            int d = Mathf.Max(0, value) - mWidth, moved = Mathf.RoundToInt(d * pivotOffset.x);
             Resize(value, mHeight);
-            FitAnchors();
+            MoveAnchors(-moved, 0f, d - moved, 0f);
         }
     }
 
@@ -28,8 +29,9 @@ public class UIWidget : UIRect
         get => mHeight;
         set
         {
+            int d = Mathf.Max(0, value) - mHeight, moved = Mathf.RoundToInt(d * pivotOffset.y);
             Resize(mWidth, value);
-            FitAnchors();
+            MoveAnchors(0f, -moved, 0f, d - moved);
         }
     }
 
@@ -100,8 +102,11 @@ public class UIWidget : UIRect
     // x, y: the bottom-left corner in the parent's space.
     public void SetRect(float x, float y, float width, float height)
     {
+        Vector2 o = pivotOffset;
+        Vector3 p = transform.localPosition;
+        float l = p.x - o.x * mWidth, b = p.y - o.y * mHeight, r = l + mWidth, t = b + mHeight;
         SetSides(x, y, x + width, y + height);
-        FitAnchors();
+        MoveAnchors(x - l, y - b, x + width - r, y + height - t);
     }
 
     public void ResizeCollider()

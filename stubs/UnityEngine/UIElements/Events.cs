@@ -80,7 +80,6 @@ namespace UnityEngine.UIElements
             if (m_Callbacks.Count == 0) {
                 return;
             }
-            e.currentTarget = this;
             foreach (var c in m_Callbacks.ToArray()) {
                 if (e.isImmediatePropagationStopped) {
                     return;
@@ -98,12 +97,11 @@ namespace UnityEngine.UIElements
     public abstract class EventBase : IDisposable
     {
         public IEventHandler target { get; set; }
-        public IEventHandler currentTarget { get; internal set; }
         public bool bubbles { get; protected set; }
         public bool tricklesDown { get; protected set; }
         internal bool skipDisabled;
         public bool isPropagationStopped { get; private set; }
-        public bool isImmediatePropagationStopped { get; private set; }
+        internal bool isImmediatePropagationStopped { get; private set; }
         public bool isDefaultPrevented { get; private set; }
 
         public void StopPropagation() => isPropagationStopped = true;
@@ -224,7 +222,6 @@ namespace UnityEngine.UIElements.Experimental
     public abstract class PointerLinkTagEvent<T> : PointerEventBase<T> where T : PointerLinkTagEvent<T>, new()
     {
         public string linkID { get; internal set; }
-        public string linkText { get; internal set; }
     }
 
     public class PointerOverLinkTagEvent : PointerLinkTagEvent<PointerOverLinkTagEvent> { }

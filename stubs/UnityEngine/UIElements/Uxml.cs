@@ -65,12 +65,13 @@ namespace UnityEngine.UIElements
         public override float GetValueFromBag(IUxmlAttributes bag, CreationContext cc) => Get(bag, s => float.Parse(s, CultureInfo.InvariantCulture));
     }
 
-    public class StyleSheet : ScriptableObject { }
+    // StyleSheet and VisualTreeAsset are plain Objects here (ScriptableObjects in Unity) so that Resources.Load uses their file loaders.
+    public class StyleSheet : Object { }
 
     // A tag names its type by the XML namespace plus the local name (xmlns:ui="UnityEngine.UIElements"); the type's own
     // UxmlFactory builds it, else its nearest UxmlTraits initialises a new instance. <Template name src> (src relative to
     // this file) and <Instance template> clone other files; <Style> is skipped.
-    public class VisualTreeAsset : ScriptableObject
+    public class VisualTreeAsset : Object
     {
         sealed class Attributes : IUxmlAttributes
         {
@@ -88,23 +89,12 @@ namespace UnityEngine.UIElements
         internal static void RegisterLoaders()
         {
             Resources.FileLoaders[typeof(VisualTreeAsset)] = path => File.Exists(path + ".uxml") ? Load(path + ".uxml") : null;
-            Resources.FileLoaders[typeof(StyleSheet)] = path => {
-                if (!File.Exists(path + ".uss")) {
-                    return null;
-                }
-                var sheet = CreateInstance<StyleSheet>();
-                sheet.name = Path.GetFileName(path);
-                return sheet;
-            };
+            Resources.FileLoaders[typeof(StyleSheet)] = path => File.Exists(path + ".uss") ? new StyleSheet { name = Path.GetFileName(path) } : null;
         }
 
         static VisualTreeAsset Load(string file)
         {
-            var asset = CreateInstance<VisualTreeAsset>();
-            asset.name = Path.GetFileNameWithoutExtension(file);
-            asset.m_Path = file;
-            asset.m_Root = XDocument.Load(file).Root;
-            return asset;
+            return new VisualTreeAsset { name = Path.GetFileNameWithoutExtension(file), m_Path = file, m_Root = XDocument.Load(file).Root };
         }
 
         public TemplateContainer Instantiate()

@@ -39,6 +39,8 @@ namespace UnityEngine.UIElements
 
     public class VisualElement : Focusable, ITransform, IResolvedStyle, IVisualElementScheduler
     {
+        public class UxmlFactory : UxmlFactory<VisualElement, UxmlTraits> { }
+
         public class UxmlTraits : UnityEngine.UIElements.UxmlTraits
         {
             public override void Init(VisualElement ve, IUxmlAttributes bag, CreationContext cc)
@@ -82,9 +84,7 @@ namespace UnityEngine.UIElements
 
         public string name { get; set; }
         public string tooltip { get; set; }
-        public object userData { get; set; }
         public PickingMode pickingMode { get; set; }
-        public bool visible { get; set; } = true;
         public VisualElement parent { get; private set; }
         public IPanel panel => m_Panel;
         public override FocusController focusController => m_Panel?.focusController;
@@ -96,12 +96,9 @@ namespace UnityEngine.UIElements
         public virtual VisualElement contentContainer => this;
         public int childCount => contentContainer.m_Children.Count;
         public VisualElement this[int key] => contentContainer.m_Children[key];
-        public bool enabledSelf => m_Enabled;
         public bool enabledInHierarchy => m_Enabled && (parent == null || parent.enabledInHierarchy);
 
         public void SetEnabled(bool value) => m_Enabled = value;
-
-        public IEnumerable<VisualElement> Children() => contentContainer.m_Children;
 
         public void Add(VisualElement child) => contentContainer.hierarchy.Add(child);
 
@@ -112,8 +109,6 @@ namespace UnityEngine.UIElements
         public void RemoveAt(int index) => contentContainer.hierarchy.RemoveAt(index);
 
         public void Clear() => contentContainer.hierarchy.Clear();
-
-        public int IndexOf(VisualElement element) => contentContainer.m_Children.IndexOf(element);
 
         public void RemoveFromHierarchy() => parent?.hierarchy.Remove(this);
 
@@ -150,8 +145,6 @@ namespace UnityEngine.UIElements
         public bool ClassListContains(string cls) => m_Classes.Contains(cls);
 
         public void AddManipulator(IManipulator manipulator) => manipulator.target = this;
-
-        public void RemoveManipulator(IManipulator manipulator) => manipulator.target = null;
 
         public Rect layout
         {
@@ -201,14 +194,6 @@ namespace UnityEngine.UIElements
             readonly VisualElement m_Owner;
 
             internal Hierarchy(VisualElement owner) => m_Owner = owner;
-
-            public VisualElement parent => m_Owner.parent;
-            public int childCount => m_Owner.m_Children.Count;
-            public VisualElement this[int key] => m_Owner.m_Children[key];
-
-            public int IndexOf(VisualElement element) => m_Owner.m_Children.IndexOf(element);
-
-            public IEnumerable<VisualElement> Children() => m_Owner.m_Children;
 
             public void Add(VisualElement child) => Insert(m_Owner.m_Children.Count, child);
 
