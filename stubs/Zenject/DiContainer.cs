@@ -42,13 +42,6 @@ namespace Zenject
         public FromBinderNonGeneric BindInterfacesTo(Type type) => Bind(type.GetInterfaces(), type);
         public FromBinderNonGeneric BindInterfacesAndSelfTo<T>() => Bind(typeof(T).GetInterfaces().Append(typeof(T)), typeof(T));
 
-        // Binds only the contracts nothing (here or in a parent) has bound yet.
-        public FromBinderNonGeneric BindInterfacesAndSelfToIfNotBound<T>()
-        {
-            var binder = BindInterfacesAndSelfTo<T>();
-            binder.IfNotBound();
-            return binder;
-        }
 
         public ScopeConcreteIdArgConditionCopyNonLazyBinder BindInstance<T>(T instance) => Bind<T>().FromInstance(instance);
 

@@ -37,6 +37,16 @@ namespace Script.StudioZenject
             return container.HasBinding<TAbstract>() ? null : container.BindInterfacesAndSelfTo<TConcrete>();
         }
 
+        /// <summary>
+        /// Binds only the contracts that are not bound yet, here or in a parent.
+        /// </summary>
+        public static FromBinderNonGeneric BindInterfacesAndSelfToIfNotBound<T>(this DiContainer container)
+        {
+            var binder = container.BindInterfacesAndSelfTo<T>();
+            binder.IfNotBound();
+            return binder;
+        }
+
         public static void BindViewFactoryIfNotBound<
             TAbstract,
             TConcrete,
