@@ -6,7 +6,7 @@ namespace Studio.Common {
         /// The rotation of a transform matrix that may carry scale or a mirror; a mirror shows as a
         /// flipped x axis.
         /// </summary>
-        public static Quaternion GetQuaternionFromTransformMatrix(Matrix4x4 matrix) {
+        public static Quaternion GetQuaternionFromTransformMatrix(this Matrix4x4 matrix) {
             return Quaternion.LookRotation(matrix.GetColumn(2), matrix.GetColumn(1));
         }
 
@@ -23,7 +23,7 @@ namespace Studio.Common {
             }
         }
 
-        public static Matrix4x4 CombineMatrix(Matrix4x4 parent, Matrix4x4 child) {
+        public static Matrix4x4 CombineMatrix(this Matrix4x4 parent, Matrix4x4 child) {
             return parent * child;
         }
 
