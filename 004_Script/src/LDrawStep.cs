@@ -255,6 +255,109 @@ public partial class LDrawStep : ICollapsable
         return initWithLines(strlines, new Range(0,strlines.Length), true);
     }
 
+    /// <summary>
+    /// Reads the lines of the range up to and including the first STEP or ROTSTEP line. withCache
+    /// false leaves the parts' models to be looked up when first read.
+    /// </summary>
+    public bool initWithLines(string[] strlines, Range range, bool withCache)
+    {
+        using var _ = s_InitWithLinesMarker.Auto();
+        Span<char> buffer = stackalloc char[MaxStackSize];
+        bool invertNext = false;
+        for (int i = range.StartIndex; i <= range.EndIndex && i < strlines.Length; i++)
+        {
+            string str = strlines[i];
+            if (String.IsNullOrEmpty(str))
+                continue;
+            ReadOnlySpan<char> line = str.Length <= MaxStackSize ? buffer.Slice(0, RemoveExtraSpaces(str, buffer)) : str.AsSpan().Trim();
+            if (line.IsEmpty)
+                continue;
+            if (IsEndOfStep(line))
+                break;
+            if (IsEndOfRotStep(line))
+            {
+                using (s_ParseCameraMarker.Auto())
+                    ParseRotStep(line.ToString());
+                break;
+            }
+            int typeLength = line.IndexOf(' ');
+            ReadOnlySpan<char> type = typeLength < 0 ? line : line.Slice(0, typeLength);
+            LDrawPrimitive primitive;
+            using (s_CreatePrimitiveMarker.Auto())
+            {
+                if (type.SequenceEqual("0"))
+                {
+                    ReadOnlySpan<char> meta = typeLength < 0 ? ReadOnlySpan<char>.Empty : line.Slice(typeLength + 1);
+                    if (meta.StartsWith("STUDIOSTEPDESC"))
+                    {
+                        using (s_ParseStepDescMarker.Auto())
+                            m_desc = meta.Slice("STUDIOSTEPDESC".Length).Trim().ToString();
+                        continue;
+                    }
+                    if (meta.SequenceEqual("BFC INVERTNEXT"))
+                    {
+                        invertNext = true;
+                        continue;
+                    }
+                    if (meta.StartsWith("BFC CERTIFY"))
+                    {
+                        IsCertified = true;
+                        continue;
+                    }
+                    if (meta.SequenceEqual("NOFILE") || meta.StartsWith("FILE "))
+                        continue;
+                    primitive = new LDrawComment();
+                }
+                else if (type.SequenceEqual("1") || type.SequenceEqual("10") || type.SequenceEqual("11"))
+                {
+                    var part = new LDrawPart();
+                    if (!part.initWithLine(line, withCache))
+                        continue;
+                    if (invertNext)
+                        part.invert();
+                    invertNext = false;
+                    addSubPrimitive(part, false);
+                    continue;
+                }
+                else if (type.SequenceEqual("2"))
+                    primitive = new LDrawLine();
+                else if (type.SequenceEqual("3"))
+                    primitive = new LDrawTriangle();
+                else if (type.SequenceEqual("4"))
+                    primitive = new LDrawQuad();
+                else if (type.SequenceEqual("5"))
+                    primitive = new LDrawConditionalLine();
+                else
+                    continue;
+            }
+            if (primitive.initWithLine(line))
+                addSubPrimitive(primitive, false);
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// "0 ROTSTEP x y z REL|ABS|ADD" or "0 ROTSTEP END". An absolute rotation also gives the step its
+    /// camera, the reverse of ApplyCurrentCameraRotation.
+    /// </summary>
+    private void ParseRotStep(string line)
+    {
+        string[] tokens = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (tokens.Length >= 3 && tokens[2] == "END")
+        {
+            stepRotationT = StepRotationType.LDrawStepRotationEnd;
+            return;
+        }
+        if (tokens.Length < 5)
+            return;
+        rotAngle = new Vector3(LDrawPrimitive.parseFloat(tokens[2]), LDrawPrimitive.parseFloat(tokens[3]), LDrawPrimitive.parseFloat(tokens[4]));
+        string mode = tokens.Length > 5 ? tokens[5] : "REL";
+        stepRotationT = mode == "ABS" ? StepRotationType.LDrawStepRotationAbsolute
+            : mode == "ADD" ? StepRotationType.LDrawStepRotationAdditive : StepRotationType.LDrawStepRotationRelative;
+        if (stepRotationT == StepRotationType.LDrawStepRotationAbsolute)
+            CameraControlInfo = new CameraControlInfo { fai = -rotAngle.x * Mathf.Deg2Rad, theta = rotAngle.y * Mathf.Deg2Rad };
+    }
+
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private int RemoveExtraSpaces(string inputString, Span<char> outputSpanChar)
     {

@@ -314,7 +314,7 @@ namespace Script.UI_Script.ActionPalette
             var ray = _targetCamera.ScreenPointToRay(Input.mousePosition);
             // Only colliders on the "ActionPalette" layer are hit, so model geometry cannot block
             // the palette's own hit test.
-            if (Physics.Raycast(ray, out var hit, Mathf.Infinity, 1 << LayerMask.NameToLayer("ActionPalette")))
+            if (UnityEngine.Physics.Raycast(ray, out var hit, Mathf.Infinity, 1 << LayerMask.NameToLayer("ActionPalette")))
             {
                 var hitObj = hit.collider.transform;
                 hitPoint = hit.point;

@@ -431,7 +431,7 @@ namespace Script.UI_Script.MoveTool
                 return null;
             }
 
-            var hitResult = Physics.Raycast(_targetCamera.ScreenPointToRay(Input.mousePosition), out var raycastHit, float.PositiveInfinity,
+            var hitResult = UnityEngine.Physics.Raycast(_targetCamera.ScreenPointToRay(Input.mousePosition), out var raycastHit, float.PositiveInfinity,
                 1 << LayerMask.NameToLayer("ActionPalette"));
             if (hitResult)
             {

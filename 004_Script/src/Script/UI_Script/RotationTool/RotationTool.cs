@@ -577,7 +577,7 @@ namespace Script.UI_Script.RotationTool
         private Transform HitTest(out Vector3 hitPoint)
         {
             var ray = _worldCamera.ScreenPointToRay(Input.mousePosition);
-            if (Physics.Raycast(ray, out RaycastHit hitInfo, float.PositiveInfinity, 1 << LayerMask.NameToLayer("ActionPalette")))
+            if (UnityEngine.Physics.Raycast(ray, out RaycastHit hitInfo, float.PositiveInfinity, 1 << LayerMask.NameToLayer("ActionPalette")))
             {
                 var hit = hitInfo.collider.transform;
                 hitPoint = hitInfo.point;

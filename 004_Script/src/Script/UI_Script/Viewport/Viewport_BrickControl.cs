@@ -155,7 +155,7 @@ namespace Script.UI_Script.Viewport
             get
             {
                 var hittedPos = Vector3.zero;
-                if (Physics.Raycast(raycastCamera.ScreenPointToRay(Input.mousePosition), out var hit, float.PositiveInfinity, _pickLayerMask))
+                if (UnityEngine.Physics.Raycast(raycastCamera.ScreenPointToRay(Input.mousePosition), out var hit, float.PositiveInfinity, _pickLayerMask))
                 {
                     hittedPos = hit.point;
                 }
@@ -346,7 +346,7 @@ namespace Script.UI_Script.Viewport
             }
             else
             {
-                if (Physics.Raycast(raycastCamera.ScreenPointToRay(Input.mousePosition), out var hit, float.PositiveInfinity, _defaultAndIgnoreRaycastLayerMask))
+                if (UnityEngine.Physics.Raycast(raycastCamera.ScreenPointToRay(Input.mousePosition), out var hit, float.PositiveInfinity, _defaultAndIgnoreRaycastLayerMask))
                 {
                     var transform = hit.collider.transform;
                     transform = FindPartTransform(transform, out var hitPartListInSubModel);
@@ -490,7 +490,7 @@ namespace Script.UI_Script.Viewport
                 {
                     layerMask |= _lockedLayerMask;
                 }
-                if (Physics.Raycast(ray, out var hit, float.PositiveInfinity, layerMask))
+                if (UnityEngine.Physics.Raycast(ray, out var hit, float.PositiveInfinity, layerMask))
                 {
                     var transform = FindPartTransform(hit.collider.transform, _assemblyManager, out var firstHitPartInSubModel, out var firstHitPartInSubModelWOColor);
                     var drawableElement = transform.GetComponent<DrawableElement>();
@@ -1553,7 +1553,7 @@ namespace Script.UI_Script.Viewport
             Vector3 hittedPos;
 
             bool isOnPlaneInSightFromWorld = false;
-            if (Physics.Raycast(ray, out hitInfo, float.PositiveInfinity, _defaultLayerMask))
+            if (UnityEngine.Physics.Raycast(ray, out hitInfo, float.PositiveInfinity, _defaultLayerMask))
             {
                 hittedPos = hitInfo.point;
             }
@@ -1660,7 +1660,7 @@ namespace Script.UI_Script.Viewport
             {
                 // Selectables never use the brick raycast, so they only move on the ground or the
                 // camera-facing plane.
-                if (!isDraggingSelectable && Physics.Raycast(ray, out hitInfo, float.PositiveInfinity, _dragCollisionLayerMask))
+                if (!isDraggingSelectable && UnityEngine.Physics.Raycast(ray, out hitInfo, float.PositiveInfinity, _dragCollisionLayerMask))
                 {
                     hittedPosForBrick = hitInfo.point;
                     isOnBrick = true;
@@ -1677,7 +1677,7 @@ namespace Script.UI_Script.Viewport
                     hittedPosForGround = getTargetPositionOnGround(camera, out isGroundHitted);
                 }
 
-                if (!isDraggingSelectable && Physics.Raycast(ray, out hitInfo, float.PositiveInfinity, _dragCollisionLayerMask))
+                if (!isDraggingSelectable && UnityEngine.Physics.Raycast(ray, out hitInfo, float.PositiveInfinity, _dragCollisionLayerMask))
                 {
                     hittedPosForBrick = hitInfo.point;
                     isOnBrick = true;
@@ -2113,7 +2113,7 @@ namespace Script.UI_Script.Viewport
                         // passes over.
                         if (PaintBucket.current.IsActive)
                         {
-                            if (Physics.Raycast(raycastCamera.ScreenPointToRay(Input.mousePosition), out var hit, float.PositiveInfinity, _defaultLayerMask))
+                            if (UnityEngine.Physics.Raycast(raycastCamera.ScreenPointToRay(Input.mousePosition), out var hit, float.PositiveInfinity, _defaultLayerMask))
                             {
                                 Transform tempTransform = hit.collider.transform;
                                 tempTransform = FindPartTransform(tempTransform, _assemblyManager, out var firstHitPartInSubModel, out var firstHitPartInSubModelWOColor);
@@ -2310,7 +2310,7 @@ namespace Script.UI_Script.Viewport
                     layerMask |= _lockedLayerMask;
                 }
 
-                if (Physics.Raycast(ray, out var hit, float.PositiveInfinity, layerMask))
+                if (UnityEngine.Physics.Raycast(ray, out var hit, float.PositiveInfinity, layerMask))
                 {
                     _selectionManager.PointingBrickInfo = RaycastHitToPointingBrickInfo(hit, FlexibleBrickManager.Instance.ActiveFlexibleBrick);
                 }
@@ -2322,7 +2322,7 @@ namespace Script.UI_Script.Viewport
             else
             {
                 int layerMask = _pickLayerMask | _lockedLayerMask;
-                if (Physics.Raycast(ray, out var hit, float.PositiveInfinity, layerMask))
+                if (UnityEngine.Physics.Raycast(ray, out var hit, float.PositiveInfinity, layerMask))
                 {
                     _selectionManager.PointingBrickInfo = RaycastHitToPointingBrickInfo(hit, null);
                 }
