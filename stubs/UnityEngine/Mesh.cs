@@ -10,6 +10,8 @@ namespace UnityEngine
         public Matrix4x4 transform { get; set; }
     }
 
+    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+
     public sealed class Mesh : Object
     {
         Vector3[] m_Vertices = new Vector3[0];
@@ -50,6 +52,8 @@ namespace UnityEngine
         }
 
         public void MarkDynamic() { }
+        // One submesh is kept: lines and points keep their indices as they are given.
+        public void SetIndices(int[] indices, MeshTopology topology, int submesh) => triangles = indices;
         public int[] GetIndices(int submesh) => triangles;
         public void GetTriangles(List<int> triangles, int submesh) { triangles.Clear(); triangles.AddRange(m_Triangles); }
         public void GetVertices(List<Vector3> vertices) { vertices.Clear(); vertices.AddRange(m_Vertices); }
