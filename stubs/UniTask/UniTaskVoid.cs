@@ -72,7 +72,7 @@ namespace Cysharp.Threading.Tasks
             while (running.Count > 0) {
                 IEnumerator top = running.Peek();
                 if (!top.MoveNext()) {
-                    running.Pop();
+                    running.TryPop(out _);
                 }
                 else if (top.Current is IEnumerator inner) {
                     running.Push(inner);
