@@ -1,0 +1,7 @@
+namespace Studio.UI.Handler
+{
+    public interface ILinkHandler
+    {
+        void OpenLink(string link);
+    }
+}

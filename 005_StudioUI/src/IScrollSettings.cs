@@ -1,0 +1,7 @@
+namespace Studio.UI
+{
+    public interface IScrollSettings
+    {
+        float ScrollSpeed { get; }
+    }
+}

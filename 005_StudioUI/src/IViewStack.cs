@@ -1,0 +1,7 @@
+namespace Studio.UI
+{
+    public interface IViewStack
+    {
+        void AddView(IView view);
+    }
+}
