@@ -32,6 +32,7 @@ namespace Studio.NorveVik.Models.Account
     public class UserAccount
     {
         public string UserId { get; set; }
+        public string Username { get; set; }
         public int UserNumber { get; set; }
         public string ProfileUrl { get; set; }
     }
