@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Script.Preference;
-using Script.Preference.Preferences;
 using Script.Services;
 using Script.UndoRedo;
 using Studio.Common;
@@ -1220,7 +1219,7 @@ public class ActionPalette : MonoBehaviour
                 bool confirmedTransform = confirmUpdateTargetBricks();
 
                 SelectableTransformService.Instance.EndTransformingSelectables(confirmedTransform
-                    ? UndoType.AppendPreviousAction
+                    ? UndoType.SubAction
                     : UndoType.NewAction);
 
                 if (Preferences.Instance.BelleMexConfig.UseCollisionCheck)

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.IO;
+using Studio.Connectivity;
 
 // Interface for Collider
 public interface ICollider
@@ -36,6 +37,9 @@ public interface IConnectivity
     int SubType { get; set; }                       // Subtype of the connectivity
 
     LDrawPart ParentPart { get; set; }           // Parent part (i.e., the part where the connectivity belong to)
+    ITransformable ParentTransformable { get; set; }
+    ITransformable OriginalParentTransformable { get; set; }
+    ConnectivityType ConnectivityType { get; }      // ConnType as a ConnectivityType
     /// <summary>
     /// OriginalConn and OriginalParentPart refer back to the source connectivity and part when this
     /// one is a copy.
@@ -92,4 +96,5 @@ public interface IConnectivity
 public interface IPhysics
 {
     PhysicalT PhysicsType { get; }
+    Matrix4x4 TransformMatrix { get; }
 }

@@ -45,15 +45,15 @@ public class Axle : Connectivity
         parseBytes(br);
     }
 
-    public AxleT AxleType
+    public Studio.Connectivity.AxleType AxleType
     {
         get
         {
-            return axleType;
+            return (Studio.Connectivity.AxleType)axleType;
         }
         set
         {
-            axleType = value;
+            axleType = (AxleT)value;
             SubType = (int)axleType;
         }
     }
@@ -222,10 +222,10 @@ public class Axle : Connectivity
         if (!isConnectable(toConn))
             return false;
         float dotVal = Vector3.Dot(DirectionVector, (Position - toConn.Position).normalized);
-        if ((Position - toConn.Position).magnitude > 1e-3f && Math.Abs(dotVal) < 0.9f)
+        if ((Position - toConn.Position).magnitude > 1e-3f && System.Math.Abs(dotVal) < 0.9f)
             return false;
         dotVal = Vector3.Dot(DirectionVector, toConn.DirectionVector);
-        if (Math.Abs(dotVal) < 0.9f)
+        if (System.Math.Abs(dotVal) < 0.9f)
             return false;
         float dist = 0;
         bool isRightDirection;
@@ -256,7 +256,7 @@ public class Axle : Connectivity
         if (dotVal < 1e-05f && dotVal > -1e-05f)
             return false;
         float dist = Vector3.Dot(toConn.Position - testTransformOfPart.MultiplyPoint3x4(LocalPosition), toConn.DirectionVector);
-        dist = (float)Math.Round(dist * 100.0f) / 100.0f;
+        dist = (float)System.Math.Round(dist * 100.0f) / 100.0f;
         float thisLength = length;
         float oppositeLength = toAxle.length;
         bool isThisCapped = IsEndCapped;

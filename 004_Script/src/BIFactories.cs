@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Script.Utils;
 using Zenject;
 using Object = System.Object;
 

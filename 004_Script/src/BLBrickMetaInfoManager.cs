@@ -1,3 +1,4 @@
+using Script.BLObjects;
 using Studio.NorveVik;
 using Studio.NorveVik.Enums;
 using Studio.NorveVik.Models;

@@ -1,3 +1,4 @@
+using Script.Patcher;
 using System;
 using System.Collections.Generic;
 using Studio.Common;

@@ -22,8 +22,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using bl = Zenject;
 using Zenject;
-using PriviNex.Studio.Connectivity;
-using PriviNex.Studio.Connectivity.Runtime;
 using Script.FlexibleElement;
 using Script.LDrawFiles;
 using Script.Patcher;
@@ -32,15 +30,11 @@ using Script.Services;
 using Script.Services.ColladaExport;
 using Script.StudioZenject.Signals.Model;
 using Script.Supports;
-using Script.Supports.EventMessage;
-using Script.Supports.Flags;
 using Script.PriviNex.Analytics;
 using Script.UI_Script.Exporter;
-using Script.StudioZenject.Services;
 using Studio.Connectivity;
 using Debug = UnityEngine.Debug;
 using Math = System.Math;
-using cnf = Script.Patcher.PatchConfirmation;
 
 /// <summary>
 /// Central editing service. It holds the single loaded file through the loaded-file service and
@@ -137,6 +131,7 @@ public class BelleMex : bl.IInitializable, bl.ILateDisposable, Script.Services.I
     #region Events
 
     public VoidDelegate onCloseAll;
+    public LDrawPrimitiveDelegate onTransformPrimitive;
     public VoidDelegate onCompleteOpenModel;
     public VoidDelegate onPrepareOpenLDrawFile;
     public StringLongLongDelegate onProgressChanged;
@@ -266,6 +261,12 @@ public class BelleMex : bl.IInitializable, bl.ILateDisposable, Script.Services.I
         _physicsWriterMap = physicsWriterMap;
         _ldrawFileLoaderFactory = ldrawFileLoaderFactory;
         _signalBus = signalBus;
+        // Listeners of single primitives hear of every transform change the signal reports.
+        _signalBus.Subscribe<PrimitivesTransformChangedSignal>(signal =>
+        {
+            foreach (var primitive in signal.Items)
+                onTransformPrimitive?.Invoke(primitive);
+        });
         // The static Instance is published before Init has run. Callers that reach Instance that
         // early will find the Init-supplied services still null.
         BelleMex.Instance = this;

@@ -1,3 +1,4 @@
+using Script.BLObjects;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using System.Collections.Generic;

@@ -1,17 +1,15 @@
+using Script.BLObjects;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 
-using Script.Util;
 
-using PriviNex.Studio.Integrated.API;
 
 using UnityEngine;
 
 
 using System.IO;
-using PriviNex.Studio.Integrated.API.Communities.PriviNex;
 
 public class BrickTexture : MonoBehaviour, IBrickTexture
 {

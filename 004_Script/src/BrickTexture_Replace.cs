@@ -1,8 +1,6 @@
 using UnityEngine;
 using Zenject;
-using Zenject_Usage;
 using Script.Supports;
-using Script.Supports.Enums;
 using Script.Services;
 using Script.PriviNex.Analytics;
 

@@ -1,3 +1,4 @@
+using Script.BLObjects;
 using UnityEngine;
 using System.Collections.Generic;
 using System;

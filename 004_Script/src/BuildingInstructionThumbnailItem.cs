@@ -1,5 +1,4 @@
 using Cysharp.Threading.Tasks;
-using Script.Util;
 using System;
 using System.Net;
 using System.Net.Http;

@@ -1,7 +1,5 @@
 using Script.PriviNex.Analytics;
-using Script.Supports.Enums;
 using Zenject;
-using Zenject_Usage;
 
 /// <summary>
 /// BuildingPalettePanel에 대한 Controller class

@@ -1,8 +1,6 @@
 using Script.PriviNex.Analytics;
-using Script.UI_Script.DialogBox;
 using UnityEngine;
 using Zenject;
-using Zenject_Usage;
 
 
 /// <summary>

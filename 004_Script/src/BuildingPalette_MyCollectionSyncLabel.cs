@@ -1,6 +1,5 @@
 #nullable enable
 using System;
-using beetlejuice;
 using Cysharp.Threading.Tasks;
 using Script.Services;
 using UnityEngine;

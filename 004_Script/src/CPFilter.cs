@@ -1,5 +1,4 @@
 using System;
-using Script.UI_Script.Widgets.Table;
 using Script.UI_Script.RightPanel.ColorPalette;
 using UnityEngine;
 

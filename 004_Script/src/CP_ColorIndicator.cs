@@ -1,8 +1,5 @@
 using System;
-using NorveVik.Managers;
 using Newtonsoft.Json.Linq;
-using Script.Backend.DataTransfer.NorveVik.Implementation;
-using Script.Data.Library;
 using UnityEngine;
 
 using CompanyShared = Script.StudioZenject.Signals.Model.PrimitivesColorChangedSignal;

@@ -1,4 +1,3 @@
-using Script.Data.Library;
 using UnityEngine;
 
 /// <summary>

@@ -65,7 +65,7 @@ public class CollaborationClientHandler
         }
     }
 
-    public async UniTask<bool> SendImmediate(List<Collaboration_MessageA> msgList)
+    public virtual async UniTask<bool> SendImmediate(List<Collaboration_MessageA> msgList)
     {
         foreach (var msg in msgList)
         {

@@ -1,6 +1,4 @@
 using PriviNex;
-using Core.StudioUtils;
-using LDraw;
 using Newtonsoft.Json;
 using Script.Collaboration.RelayServiceResponse;
 using Script.Patcher;

@@ -48,7 +48,7 @@ public class CollisionPreventerTranslation : MonoBehaviour
         this.positionLimitMinus.x = float.NaN;
         DrawableElement.IsCollisionColorChange = false;
 
-        foreach (var t in Studio.Component.SelectionManager.Instance.SelectingList)
+        foreach (var t in SelectionManager.Instance.SelectingList)
         {
             var de = GameWorld.Current.LDrawPartToDrawableElementDic[t];
             de.onTriggerCollision += onTriggerCollision;

@@ -9,6 +9,7 @@ using Random = System.Random;
 using Script;
 using Script.Services;
 using Script.Supports;
+using StudioPath = Script.Supports.StudioPath;
 public class ColorLibrary : IColorLibrary, IInitializable, IDisposable
 {
     public Color ColorForCollision { get; } = new Color(0.5f, 0, 0, 0.1f);

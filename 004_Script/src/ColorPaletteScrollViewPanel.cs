@@ -1,3 +1,4 @@
+using Script.BLObjects;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,9 +7,7 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 using Script.UI_Script.RightPanel.ColorPalette;
 using Script.Services;
-using Script.Models.Settings;
 using Zenject;
-using Script.StudioZenject.Signals.UI.Workspace;
 
 /// <summary>
 /// Lists colors grouped by family, then by category inside the selected family. Containers, tiles

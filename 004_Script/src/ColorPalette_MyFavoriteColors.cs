@@ -1,7 +1,3 @@
-using Script.Data.Configs;
-using Script.Data.Library;
-using Script.Utils;
-using Script.Utils.Extensions;
 using UnityEngine;
 
 /// <summary>

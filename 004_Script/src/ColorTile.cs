@@ -1,5 +1,4 @@
 using System;
-using Script.Data.Library;
 using UnityEngine;
 
 /// <summary>

@@ -60,34 +60,34 @@ public class ConnectToolControlInfo : MonoBehaviour
                 {
                     //Show all the connectivity can be connected from this PointingBrick
                     var csList =
-                        new System.Collections.Generic.List<Studio.Connectivity.IConnectivity>();
+                        new System.Collections.Generic.List<IConnectivity>();
                     // Only points that belong to the pointed sub-part are used, unless the model
                     // is a modified flexible or assembly brick.
-                    foreach (Studio.Connectivity.Connectivity connectivity in pointingBrick
+                    foreach (Connectivity connectivity in pointingBrick
                         .ConnectivityList)
                         if (connectivity.OriginalParentTransformable ==
                             SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel ||
                             pointingBrick.Model.IsModifiedFlexibleOrAssemblyBrick)
                             if (connectivity.Length != 0)
                                 csList.Add(connectivity);
-                    foreach (Studio.Connectivity.MatrixItem studItem in pointingBrick
+                    foreach (MatrixItem studItem in pointingBrick
                         .StudMatrixItemList)
                         if (studItem.OriginalParentTransformable ==
                             SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel ||
                             pointingBrick.Model.IsModifiedFlexibleOrAssemblyBrick)
                             if (studItem.ColumnIndex % 2 == 1 && studItem.RowIndex % 2 == 1)
                                 csList.Add(studItem);
-                    foreach (Studio.Connectivity.MatrixItem holeItem in pointingBrick
+                    foreach (MatrixItem holeItem in pointingBrick
                         .HoleMatrixItemList)
                         if (holeItem.OriginalParentTransformable ==
                             SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel ||
                             pointingBrick.Model.IsModifiedFlexibleOrAssemblyBrick)
                             csList.Add(holeItem);
 
-                    foreach (Studio.Connectivity.IConnectivity cs in csList)
+                    foreach (IConnectivity cs in csList)
                     {
                         // Position and direction must be refreshed before they are projected.
-                        cs.UpdateConnectivityOrientationInfo();
+                        cs.updateConnectivityOrientationInfo();
                         if (cs.Length != 0)
                         {
                             Vector3 point1;
@@ -202,29 +202,29 @@ public class ConnectToolControlInfo : MonoBehaviour
                 {
                     //Show all the connectivity can be connected from this PointingBrick
                     var csList =
-                        new System.Collections.Generic.List<Studio.Connectivity.IConnectivity>();
-                    foreach (Studio.Connectivity.Connectivity connectivity in pointingBrick.ConnectivityList)
+                        new System.Collections.Generic.List<IConnectivity>();
+                    foreach (Connectivity connectivity in pointingBrick.ConnectivityList)
                         if (connectivity.OriginalParentTransformable ==
                             SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel ||
                             pointingBrick.Model.IsModifiedFlexibleOrAssemblyBrick)
-                            if (connectivity.IsConnectable(ToolBar_SnapTool.Current.FromConnectivity))
+                            if (connectivity.isConnectable(ToolBar_SnapTool.Current.FromConnectivity))
                                 csList.Add(connectivity);
-                    foreach (Studio.Connectivity.MatrixItem studItem in pointingBrick.StudMatrixItemList)
+                    foreach (MatrixItem studItem in pointingBrick.StudMatrixItemList)
                         if (studItem.OriginalParentTransformable ==
                             SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel ||
                             pointingBrick.Model.IsModifiedFlexibleOrAssemblyBrick)
-                            if (studItem.IsConnectable(ToolBar_SnapTool.Current.FromConnectivity))
+                            if (studItem.isConnectable(ToolBar_SnapTool.Current.FromConnectivity))
                                 csList.Add(studItem);
-                    foreach (Studio.Connectivity.MatrixItem holeItem in pointingBrick.HoleMatrixItemList)
+                    foreach (MatrixItem holeItem in pointingBrick.HoleMatrixItemList)
                         if (holeItem.OriginalParentTransformable ==
                             SelectionManager.Instance.PointingBrickInfo.PointingBrickInSubModel ||
                             pointingBrick.Model.IsModifiedFlexibleOrAssemblyBrick)
-                            if (holeItem.IsConnectable(ToolBar_SnapTool.Current.FromConnectivity))
+                            if (holeItem.isConnectable(ToolBar_SnapTool.Current.FromConnectivity))
                                 csList.Add(holeItem);
 
                     foreach (var cs in csList)
                     {
-                        cs.UpdateConnectivityOrientationInfo();
+                        cs.updateConnectivityOrientationInfo();
                         if (cs.Length != 0)
                         {
                             Vector3 point1;

@@ -84,7 +84,7 @@ public class ConnectToolInfoWorld : MonoBehaviour
     /// Returns the piece length used when a connection with nonzero Length is split into cylinder
     /// markers.
     /// </summary>
-    private static int GetConnectionCylinderLength(Studio.Connectivity.IConnectivity conn)
+    private static int GetConnectionCylinderLength(IConnectivity conn)
     {
         if (conn is Axle axle)
         {
@@ -132,7 +132,7 @@ public class ConnectToolInfoWorld : MonoBehaviour
                         LDrawPart p = _selectionManager.PointingBrickInfo.PointingBrick;
                         LDrawPart pPartInASubModel = _selectionManager.PointingBrickInfo.PointingBrickInSubModel;
 
-                        List<Studio.Connectivity.IConnectivity> conns = new List<Studio.Connectivity.IConnectivity>();
+                        List<IConnectivity> conns = new List<IConnectivity>();
                         foreach (Connectivity conn in p.ConnectivityList)
                         {
                             // Studs and holes are taken from the matrix item lists below, so they
@@ -169,7 +169,7 @@ public class ConnectToolInfoWorld : MonoBehaviour
 
                         foreach (var conn in conns)
                         {
-                            conn.UpdateConnectivityOrientationInfo();
+                            conn.updateConnectivityOrientationInfo();
 
                             Vector3 connPosition = conn.Position;
                             ControlInfoPoint cip = null;
@@ -302,7 +302,7 @@ public class ConnectToolInfoWorld : MonoBehaviour
                         LDrawPart p = _selectionManager.PointingBrickInfo.PointingBrick;
                         LDrawPart pPartInASubModel = _selectionManager.PointingBrickInfo.PointingBrickInSubModel;
 
-                        List<Studio.Connectivity.IConnectivity> conns = new List<Studio.Connectivity.IConnectivity>();
+                        List<IConnectivity> conns = new List<IConnectivity>();
 
                         foreach (Connectivity conn in p.ConnectivityList)
                         {
@@ -310,9 +310,9 @@ public class ConnectToolInfoWorld : MonoBehaviour
                             {
                                 // In single-point mode a target must fit the first source. In
                                 // multi-point mode it must fit the second source instead.
-                                if (ToolBar_SnapTool.Current.IsMultiPointConnect || conn.IsConnectableWithRotation(ToolBar_SnapTool.Current.FromConnectivity, angleThresholdInDegreeForSnap: AngleThresholdInDegreeForSnap))
+                                if (ToolBar_SnapTool.Current.IsMultiPointConnect || conn.isConnectableWithRotation(ToolBar_SnapTool.Current.FromConnectivity, angleThresholdInDegree: AngleThresholdInDegreeForSnap))
                                 {
-                                    if (!ToolBar_SnapTool.Current.IsMultiPointConnect || conn.IsConnectableWithRotation(ToolBar_SnapTool.Current.FromConnectivity_SecondPoint, angleThresholdInDegreeForSnap: AngleThresholdInDegreeForSnap))
+                                    if (!ToolBar_SnapTool.Current.IsMultiPointConnect || conn.isConnectableWithRotation(ToolBar_SnapTool.Current.FromConnectivity_SecondPoint, angleThresholdInDegree: AngleThresholdInDegreeForSnap))
                                     {
                                         conns.Add(conn);
                                     }
@@ -324,9 +324,9 @@ public class ConnectToolInfoWorld : MonoBehaviour
                         {
                             if (IsPointingBricksConnectivity(pPartInASubModel, item))
                             {
-                                if (ToolBar_SnapTool.Current.IsMultiPointConnect || item.IsConnectableWithRotation(ToolBar_SnapTool.Current.FromConnectivity, angleThresholdInDegreeForSnap: AngleThresholdInDegreeForSnap))
+                                if (ToolBar_SnapTool.Current.IsMultiPointConnect || item.isConnectableWithRotation(ToolBar_SnapTool.Current.FromConnectivity, angleThresholdInDegree: AngleThresholdInDegreeForSnap))
                                 {
-                                    if (!ToolBar_SnapTool.Current.IsMultiPointConnect || item.IsConnectableWithRotation(ToolBar_SnapTool.Current.FromConnectivity_SecondPoint, angleThresholdInDegreeForSnap: AngleThresholdInDegreeForSnap))
+                                    if (!ToolBar_SnapTool.Current.IsMultiPointConnect || item.isConnectableWithRotation(ToolBar_SnapTool.Current.FromConnectivity_SecondPoint, angleThresholdInDegree: AngleThresholdInDegreeForSnap))
                                     {
                                         conns.Add(item);
                                     }
@@ -338,9 +338,9 @@ public class ConnectToolInfoWorld : MonoBehaviour
                         {
                             if (IsPointingBricksConnectivity(pPartInASubModel, item))
                             {
-                                if (ToolBar_SnapTool.Current.IsMultiPointConnect || item.IsConnectableWithRotation(ToolBar_SnapTool.Current.FromConnectivity, angleThresholdInDegreeForSnap: AngleThresholdInDegreeForSnap))
+                                if (ToolBar_SnapTool.Current.IsMultiPointConnect || item.isConnectableWithRotation(ToolBar_SnapTool.Current.FromConnectivity, angleThresholdInDegree: AngleThresholdInDegreeForSnap))
                                 {
-                                    if (!ToolBar_SnapTool.Current.IsMultiPointConnect || item.IsConnectableWithRotation(ToolBar_SnapTool.Current.FromConnectivity_SecondPoint, angleThresholdInDegreeForSnap: AngleThresholdInDegreeForSnap))
+                                    if (!ToolBar_SnapTool.Current.IsMultiPointConnect || item.isConnectableWithRotation(ToolBar_SnapTool.Current.FromConnectivity_SecondPoint, angleThresholdInDegree: AngleThresholdInDegreeForSnap))
                                     {
                                         conns.Add(item);
                                     }
@@ -382,7 +382,7 @@ public class ConnectToolInfoWorld : MonoBehaviour
 
                         foreach (var conn in conns)
                         {
-                            conn.UpdateConnectivityOrientationInfo();
+                            conn.updateConnectivityOrientationInfo();
 
                             Vector3 connPosition = conn.Position;
                             ControlInfoPoint cip = null;

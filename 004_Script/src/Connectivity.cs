@@ -3,13 +3,14 @@ using System.IO;
 using System;
 using UnityEngine;
 using Studio.Common;
+using Studio.Connectivity;
 
 /// <summary>
 /// Base for every attachment point kind. Its orientation is held as a transform matrix in the
 /// parent part's local space, and world values are derived from that matrix through the parent
 /// part's transform.
 /// </summary>
-public abstract class Connectivity : IConnectivity
+public abstract class Connectivity : IConnectivity, IPhysics
 {
 	protected string fileName;
     private Dictionary<IConnectivity, bool> connectedConnectivitiesMap;
@@ -51,6 +52,9 @@ public abstract class Connectivity : IConnectivity
     }
 
     public LDrawPart OriginalParentPart { get; set; } 
+    public ITransformable ParentTransformable { get => ParentPart; set => ParentPart = value as LDrawPart; }
+    public ITransformable OriginalParentTransformable { get => OriginalParentPart; set => OriginalParentPart = value as LDrawPart; }
+    public ConnectivityType ConnectivityType => (ConnectivityType)ConnType;
 
     PhysicalT connType;
     public virtual PhysicalT ConnType

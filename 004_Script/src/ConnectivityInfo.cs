@@ -1,5 +1,4 @@
 using UnityEngine;
-using PriviNex.MathUtils;
 using Studio.Common;
 
 public class ConnectivityInfo

@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Studio.Common.Runtime.Extensions;
 using UnityEngine;
 using Studio.Connectivity;
-using Studio.Connectivity.Shell.Rotation;
 
 /// <summary>
 /// Singleton index of which connection points touch which, across every part in the model. It holds
@@ -202,7 +200,7 @@ public class ConnectivityTool
 
                 // Refreshes Position and DirectionVector to the current transform, and the
                 // bucketing below depends on them.
-                conn.UpdateConnectivityOrientationInfo();
+                conn.updateConnectivityOrientationInfo();
 
                 // A point of zero length takes one cell. An axle or slider spans a line and is
                 // sampled along it.
@@ -250,7 +248,7 @@ public class ConnectivityTool
         {
             foreach (IConnectivity conn in part.StudMatrixItemList)
             {
-                conn.UpdateConnectivityOrientationInfo();
+                conn.updateConnectivityOrientationInfo();
 
                 posTmp = Extenstions.RoundToGridUnit(GridType.Medium, conn.Position);
                 connectivityToPosInMedium[conn] = posTmp;
@@ -267,7 +265,7 @@ public class ConnectivityTool
         {
             foreach (IConnectivity conn in part.HoleMatrixItemList)
             {
-                conn.UpdateConnectivityOrientationInfo();
+                conn.updateConnectivityOrientationInfo();
 
                 posTmp = Extenstions.RoundToGridUnit(GridType.Medium, conn.Position);
                 connectivityToPosInMedium[conn] = posTmp;
@@ -330,7 +328,7 @@ public class ConnectivityTool
             foreach (IConnectivity connItem in connSet)
             {
                 if (connItem.ParentTransformable == conn.ParentTransformable) continue;
-                if (!conn.IsConnectableWithTransform(connItem)) continue;
+                if (!conn.isConnectableWithTransform(connItem)) continue;
 
                 if (connSetTmp == null)
                 {
@@ -364,7 +362,7 @@ public class ConnectivityTool
                 foreach (IConnectivity connItem in connSet)
                 {
                     if (connItem.ParentTransformable == conn.ParentTransformable) continue;
-                    if (!conn.IsConnectableWithTransform(connItem)) continue;
+                    if (!conn.isConnectableWithTransform(connItem)) continue;
 
                     if (connSetTmp == null)
                     {
@@ -777,7 +775,7 @@ public class ConnectivityTool
                 // A zero-length point that shares targetConn's OriginalConnectivity is the pivot
                 // itself, and is skipped so the far side of the pivot does not join. A pivot of
                 // nonzero Length is not skipped this way.
-                if (conn.OriginalConnectivity == targetConn.OriginalConnectivity && targetConn.Length == 0)
+                if (conn.OriginalConn == targetConn.OriginalConn && targetConn.Length == 0)
                 {
                     continue;
                 }

@@ -5,7 +5,6 @@ using NUnit.Framework;
 using Script;
 using Script.Services;
 using UnityEngine;
-using Debug = Script.Debug;
 
 /// <summary>
 /// Process-wide clipboard for bricks (3D world open) or instruction page items (no world); which

@@ -2,6 +2,7 @@ using System.IO;
 using System.Collections.Generic;
 using Script.Supports;
 using Cysharp.Threading.Tasks;
+using StudioPath = Script.Supports.StudioPath;
 
 /// <summary>
 /// Finds user-supplied parts in two roots: a folder under the LDraw home and the studio's own

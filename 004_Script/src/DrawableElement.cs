@@ -1,12 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using PriviNex.Studio.Connectivity;
 using JetBrains.Annotations;
-using LDraw;
 using Script.Physics;
 using Script.Supports.Utils;
-using Studio.Connectivity.Support.Converter;
 using Unity.Collections;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -1639,7 +1636,7 @@ public partial class DrawableElement : MonoBehaviour
             // Divided parts get no box colliders. Their contacts are reported through their
             // parent.
             if (!isDividedPart) {
-                List<Studio.Connectivity.ICollider> colliderList = null;
+                List<ICollider> colliderList = null;
                 // Boxes are built only when physics data for this part name is loaded, and never
                 // for user-level sub-models.
                 if (part.Model.IsUserLevelSubModel == false && ((IPhysicsDatabaseService)ColliderDatabaseService.Instance).IsPhysicsForModelLoaded(part.PartName))
@@ -1657,10 +1654,10 @@ public partial class DrawableElement : MonoBehaviour
                     var boxColliderGo = boxCollider.gameObject;
                     bool hasCollider = false;
                     int orientedColliderCount = 0;
-                    foreach (Studio.Connectivity.ICollider collider in colliderList) {
-                        if (collider.ColliderType == ColliderType.Box) {
+                    foreach (ICollider collider in colliderList) {
+                        if ((ColliderType)collider.ColliderType == ColliderType.Box) {
                             numOfCollider++;
-                            Studio.Connectivity.ColliderBox colliderBox = (Studio.Connectivity.ColliderBox)collider;
+                            ColliderBox colliderBox = (ColliderBox)collider;
                             
                             // NOTE: BoxCollider consumes 152B memory according to 
                             //  https://docs.unity3d.com/2022.3/Documentation/Manual/performance-memory-overview.html#:~:text=Meshes-,use%20152,-B%20of%20memory
@@ -1723,7 +1720,7 @@ public partial class DrawableElement : MonoBehaviour
         }
     }
 
-    private static BoxCollider CreateBoxCollider(Studio.Connectivity.ColliderBox colliderBox, GameObject newGameObjectForCollider, ref int orientedColliderCount)
+    private static BoxCollider CreateBoxCollider(ColliderBox colliderBox, GameObject newGameObjectForCollider, ref int orientedColliderCount)
     {
         var localPosition = colliderBox.TransformMatrix.GetPosition();
         var rotation = colliderBox.TransformMatrix.rotation;

@@ -1,4 +1,3 @@
-using Studio.Backend.DataModel;
 
 /// <summary>
 /// Catalogue details for a brick element; every field is kept as text.

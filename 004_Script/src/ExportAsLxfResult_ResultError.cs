@@ -1,5 +1,4 @@
 using Script.Services;
-using Script.Util;
 using System.Collections.Generic;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

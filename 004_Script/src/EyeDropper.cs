@@ -24,13 +24,13 @@ public class EyeDropper : MonoBehaviour {
             mUpdateState = true;
 
             if (isActive) {
-                Script.Data.Configs.Preferences.Instance.BelleMexConfig.ToolMode = ToolModeT.EyeDropper;
+                Preferences.Instance.BelleMexConfig.ToolMode = ToolModeT.EyeDropper;
             }
             else {
                 // Falls back to Select only if the mode is still the eyedropper, so another tool
                 // chosen meanwhile is kept.
-                if (Script.Data.Configs.Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.EyeDropper) {
-                    Script.Data.Configs.Preferences.Instance.BelleMexConfig.ToolMode = ToolModeT.Select;
+                if (Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.EyeDropper) {
+                    Preferences.Instance.BelleMexConfig.ToolMode = ToolModeT.Select;
                 }
             }
         }
@@ -46,12 +46,12 @@ public class EyeDropper : MonoBehaviour {
 
     private void Start() {
         getComponents();
-        Script.Data.Configs.Preferences.Instance.BelleMexConfig.onChangedToolMode += HandlehangedToolMode;
+        Preferences.Instance.BelleMexConfig.onChangedToolMode += HandlehangedToolMode;
         current = this;
     }
 
     private void OnDestroy() {
-        Script.Data.Configs.Preferences.Instance.BelleMexConfig.onChangedToolMode -= this.HandlehangedToolMode;
+        Preferences.Instance.BelleMexConfig.onChangedToolMode -= this.HandlehangedToolMode;
         if (MouseCursorManager.Current != null) {
             MouseCursorManager.Current.UpdateState(MouseCursorManager.MouseState.Normal);
         }
@@ -59,7 +59,7 @@ public class EyeDropper : MonoBehaviour {
 
     private void HandlehangedToolMode() {
         // Another tool being chosen elsewhere switches this one off.
-        if (Script.Data.Configs.Preferences.Instance.BelleMexConfig.ToolMode != ToolModeT.EyeDropper) {
+        if (Preferences.Instance.BelleMexConfig.ToolMode != ToolModeT.EyeDropper) {
             IsActive = false;
         }
     }

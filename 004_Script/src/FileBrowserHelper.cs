@@ -119,7 +119,7 @@ public class FileBrowserHelper : MonoBehaviour {
 	/// Only a non-empty first path reaches callback. A cancel calls nothing except
 	/// FileBrowserClosed.
 	/// </summary>
-	public void OpenFile(StringDelegator callback, ExtensionFilter[] extensionFilters) {
+	public void OpenFile(StringDelegator callback, params ExtensionFilter[] extensionFilters) {
 		_shadowPanelRoot.Value.Show(10000);
 		FileBrowserOpened?.Invoke();
 		StandaloneFileBrowser.OpenFilePanelAsync("Open File", "", extensionFilters, false, paths => {

@@ -107,7 +107,7 @@ public class Ground : MonoBehaviour
         // stays set so the resize happens once the drag ends.
         if (mNeedUpdate && !_submodelEditingManager.IsEditingPart)
         {
-            if (_actionPaletteService.IsRotationToolActive && RotationTool.IsOnDragging)
+            if (_actionPaletteService.IsRotationToolActive && Script.UI_Script.RotationTool.RotationTool.IsOnDragging)
             {
                 return;
             }

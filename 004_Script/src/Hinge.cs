@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using PriviNex;
-using LicAPI;
 using Studio.Common;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using PriviNex;
-using LicAPI;
 
 
 /// <summary>

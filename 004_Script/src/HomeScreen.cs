@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Studio.NorveVik.Models.Gallery;
 using Script.StudioZenject.Signals;
-using Studio.Common.Scripts.Runtime.Project;
-using Studio.Common.Scripts.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;

@@ -3,6 +3,7 @@ using UnityEngine;
 using System;
 using Script.StudioZenject;
 using Script.StudioZenject.Signals;
+using Zenject;
 
 public class Ins_DrawableElement : MonoBehaviour
 {

@@ -6,7 +6,6 @@ using Script.StudioZenject.Signals.Model;
 using Script.PriviNex.Analytics;
 using Script.Render;
 using Script.Supports;
-using Script.UI_Script.StudioWindows;
 using Script.UI_Script.Viewport;
 using System;
 using System.Collections;

@@ -1,4 +1,3 @@
-using PriviNex.Studio.CoreIntegration;
 using Script.Backend;
 using Script.InstructionMaker;
 using Script.Services;

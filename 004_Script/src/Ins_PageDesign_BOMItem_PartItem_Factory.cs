@@ -1,4 +1,3 @@
-using Studio.Models.Instruction;
 using UnityEngine;
 using Zenject;
 

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Studio.IGA;
 using Studio.UI;
-using Studio.Workspace.PageDesign;
 using System.Linq;
-using PriviNex.Studio.Backend.Contracts.Workspace.PageDesign;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Zenject;
-using Image = Studio.Backend.Contracts.Workspace.PageDesign.Image;
 
 public class Ins_PageDesign_PageItem : MonoBehaviour
 {
@@ -899,7 +895,7 @@ public class Ins_PageDesign_PageItem : MonoBehaviour
       {
         // A guide lights up only where the final, clamped bounds line up with a target within
         // 0.001, so a snap undone by the page clamp shows no guide.
-        if (snappedBounds.min.x.FastApproximately(target.xMin, 0.001f))
+        if (Vertex.FastApproximately(snappedBounds.min.x, target.xMin, 0.001f))
         {
           _snapInGuideLeft.transform.localPosition = new Vector3(target.xMin, _slotContainer.localSize.y / 2f, 0f);
           // Guides span the container height less 16, matching the 8-unit inset used for the snap
@@ -908,35 +904,35 @@ public class Ins_PageDesign_PageItem : MonoBehaviour
           _snapInGuideLeft.gameObject.SetActive(true);
         }
 
-        if (snappedBounds.max.x.FastApproximately(target.xMax, 0.001f))
+        if (Vertex.FastApproximately(snappedBounds.max.x, target.xMax, 0.001f))
         {
           _snapInGuideRight.transform.localPosition = new Vector3(target.xMax, _slotContainer.localSize.y / 2f, 0f);
           _snapInGuideRight.height = _slotContainer.height - 16;
           _snapInGuideRight.gameObject.SetActive(true);
         }
 
-        if (snappedBounds.min.y.FastApproximately(target.yMin, 0.001f))
+        if (Vertex.FastApproximately(snappedBounds.min.y, target.yMin, 0.001f))
         {
           _snapInGuideBottom.transform.localPosition = new Vector3(_slotContainer.localSize.x / 2f, target.yMin, 0f);
           _snapInGuideBottom.width = _slotContainer.width - 16;
           _snapInGuideBottom.gameObject.SetActive(true);
         }
 
-        if (snappedBounds.max.y.FastApproximately(target.yMax, 0.001f))
+        if (Vertex.FastApproximately(snappedBounds.max.y, target.yMax, 0.001f))
         {
           _snapInGuideTop.transform.localPosition = new Vector3(_slotContainer.localSize.x / 2f, target.yMax, 0f);
           _snapInGuideTop.width = _slotContainer.width - 16;
           _snapInGuideTop.gameObject.SetActive(true);
         }
 
-        if (snappedBounds.center.x.FastApproximately(target.center.x, 0.001f))
+        if (Vertex.FastApproximately(snappedBounds.center.x, target.center.x, 0.001f))
         {
           _snapInGuideCenterVertical.transform.localPosition = new Vector3(target.center.x, _slotContainer.localSize.y / 2f, 0f);
           _snapInGuideCenterVertical.height = _slotContainer.height - 16;
           _snapInGuideCenterVertical.gameObject.SetActive(true);
         }
 
-        if (snappedBounds.center.y.FastApproximately(target.center.y, 0.001f))
+        if (Vertex.FastApproximately(snappedBounds.center.y, target.center.y, 0.001f))
         {
           _snapInGuideCenterHorizontal.transform.localPosition = new Vector3(_slotContainer.localSize.x / 2f, target.center.y, 0f);
           _snapInGuideCenterHorizontal.width = _slotContainer.width - 16;

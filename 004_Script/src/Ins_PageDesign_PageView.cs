@@ -890,8 +890,8 @@ public class Ins_PageDesign_PageView : MonoBehaviour
     private void HandlePressOnOverlayPanelsForPanning(bool isOver)
     {
         MouseCursorManager.Current.UpdateState(isOver
-            ? MouseCursorManager.MouseState.PanningBegun
-            : MouseCursorManager.MouseState.PanningEnded);
+            ? MouseCursorManager.MouseState.Hand_Grab
+            : MouseCursorManager.MouseState.Hand_Default);
     }
 
     private void OnClick()

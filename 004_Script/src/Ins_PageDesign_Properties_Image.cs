@@ -1,6 +1,5 @@
 using System.IO;
 
-using PriviNex.Studio;
 using UnityEngine;
 
 /// <summary>

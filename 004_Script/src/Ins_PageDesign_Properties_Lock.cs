@@ -1,4 +1,3 @@
-using PriviNex.Studio;
 public class Ins_PageDesign_Properties_Lock : Base_PageDesign_Property
 {
     public SBButton m_Button_UnLock;

@@ -190,7 +190,7 @@ public class Ins_StepEditor_PartItem : MonoBehaviour, Ins_IStepEditor_PartItem
             }
             list.Add(part);
 
-            var win = PartsThumbnailAngleSettingWindow.Instantiate(list, Script.Services.ModelLibrary.Instance);
+            var win = PartsThumbnailAngleSettingWindow.Instantiate(list, ModelLibrary.Instance);
             win.onClickSave += () =>
             {
                 PartIdInfoManager.Instance.SetCustomPreviewAngle(list);

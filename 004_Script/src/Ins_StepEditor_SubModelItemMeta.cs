@@ -26,6 +26,10 @@ public class Ins_StepEditor_SubModelItemMeta : Ins_StepEditor_PartItemMeta {
         this.IsNeedUpdateState = true;
     }
 
+    private void OnHandleStateChanged() {
+        this.IsNeedUpdateState = true;
+    }
+
     private void OnModelRenamed(LDrawPart part) {
         this.Title = part.PartName;
     }

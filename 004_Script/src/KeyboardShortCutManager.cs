@@ -2,7 +2,6 @@ using Script;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Script.UI.Panels.BuildingPalette.ChildBrickForColorSearch;
 using Script.Preference;
 using Script.Services;
 using Zenject;

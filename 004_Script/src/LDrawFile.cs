@@ -8,19 +8,11 @@ using System.Linq;
 using System.Text;
 using Studio.Connectivity;
 using Studio.Supports; 
-using LDraw.Operation;
-using Script.Models.ExportModel;
-using StLDraw;
 using System.Collections.Concurrent;
 using Studio;
 using Script;
 using Script.LDrawFiles;
-using PriviNex.Backstage.APIs.Other;
-using PriviNex.Backstage.APIs.Partlis;
 using Script.Services;
-using PriviNex.Backstage.Logins;
-using __ENV__;
-using PriviNex.Studio.Common.Runtime.Script.AsyncTasks;
 
 /**
  * This class represents an ldraw file.

@@ -167,7 +167,7 @@ public class LDrawPart : LDrawPrimitive, ICollapsable, ITransformable
                                         // of 20 on x shifts every child connection by 20.
                                         conn.TransformMatrix     = LDrawPart.TransformMatrix * conn.TransformMatrix;
 
-                                        conn.UpdateConnectivityOrientationInfo();
+                                        conn.updateConnectivityOrientationInfo();
 
                                         connectivityList.Add(conn);
                                     }
@@ -208,7 +208,7 @@ public class LDrawPart : LDrawPrimitive, ICollapsable, ITransformable
                                 conn.ParentTransformable         = this;
                                 conn.OriginalParentTransformable = this;
                                 connectivityList.Add(conn);
-                                conn.UpdateConnectivityOrientationInfo();
+                                conn.updateConnectivityOrientationInfo();
                             }
                     }
                 }
@@ -245,7 +245,7 @@ public class LDrawPart : LDrawPrimitive, ICollapsable, ITransformable
                                 if (stud.MatrixItems[j, k].Altitude != -1 &&
                                     stud.MatrixItems[j, k].Altitude != 0)
                                 {
-                                    stud.MatrixItems[j, k].UpdateConnectivityOrientationInfo();
+                                    stud.MatrixItems[j, k].updateConnectivityOrientationInfo();
 
                                     studMatrixItemList.Add(stud.MatrixItems[j, k]);
                                 }
@@ -273,7 +273,7 @@ public class LDrawPart : LDrawPrimitive, ICollapsable, ITransformable
                                 if (hole.MatrixItems[j, k].Altitude != -1 &&
                                     hole.MatrixItems[j, k].Altitude != 0)
                                 {
-                                    hole.MatrixItems[j, k].UpdateConnectivityOrientationInfo();
+                                    hole.MatrixItems[j, k].updateConnectivityOrientationInfo();
 
                                     holeMatrixItemList.Add(hole.MatrixItems[j, k]);
                                 }

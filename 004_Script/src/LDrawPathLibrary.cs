@@ -7,6 +7,7 @@ using Unity.Profiling;
 using Script.Profiling;
 using Script.Supports;
 using Script.Services;
+using StudioPath = Script.Supports.StudioPath;
 
 
 // 这个类在_instance == null的时候，表示该类还没有被初始化，需要的时候就去new一个初始化

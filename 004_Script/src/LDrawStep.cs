@@ -6,9 +6,6 @@ using UnityEngine;
 using Script;
 using Script.LDrawFiles;
 using Script.Services;
-using Script.Utils.Supports;
-using Studio.AssetBundle;
-using Studio.AssetBundle.SaveLoad;
 using Object = System.Object;
 using ProfilerMarker = Unity.Profiling.ProfilerMarker;
 

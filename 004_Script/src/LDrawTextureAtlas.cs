@@ -1,4 +1,3 @@
-using PriviNex.Studio.Graphics.Runtime.Common;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -456,9 +455,9 @@ public class LDrawTextureAtlas
             LDrawModel ins = ReloadAllDescendent(model, nameToModel);
             // The clone is optimized here before it is added to the set.
             ins.optimize(false);
-            MeshFacet meshForFace = ins.MeshForFace;
-            MeshEdge meshForEdge = ins.MeshForEdge;
-            MeshColoredFacet forColoredFace = ins.MeshForColoredFace;
+            Mesh meshForFace = ins.MeshForFace;
+            Mesh meshForEdge = ins.MeshForEdge;
+            Mesh forColoredFace = ins.MeshForColoredFace;
             modelSet.Add(ins);
         }
     }

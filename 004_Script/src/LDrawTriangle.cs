@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Script.LDrawColor;
 using Script.Supports;
 using UnityEngine;
 using static Script.LDrawFiles.LDrawLineParsingTool;

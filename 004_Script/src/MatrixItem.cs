@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using PriviNex;
-using LicAPI;
 using Studio.Common;
 using UnityEngine;
 using Unity.Profiling;
@@ -158,6 +157,12 @@ public class MatrixItem : IConnectivity {
     public LDrawPart ParentPart { get => this.parentConn.ParentPart; set { } }
 
     public LDrawPart OriginalParentPart { get => this.parentConn.OriginalParentPart; set { } }
+
+    public ITransformable ParentTransformable { get => ParentPart; set { } }
+
+    public ITransformable OriginalParentTransformable { get => OriginalParentPart; set { } }
+
+    public Studio.Connectivity.ConnectivityType ConnectivityType => this.parentConn.ConnectivityType;
 
     /// <summary>
     /// Setting the direction or type writes through to the parent, affecting every sibling item.

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using Com.Briberia.WOW.Studio;
-using Script.Controls;
 using Script.Preference;
 using Script.Services;
 using Script.StudioZenject.Signals;
@@ -408,7 +406,7 @@ public class MenubarForMac : MonoBehaviour
 		var removeViewport = ViewportsManager.Instance.IsPossibleToRemoveViewport();
 		SetEnabled("Viewport\nDelete Viewport", removeViewport);
 
-		if (RecentWidget.RecentWidget.Current == null)
+		if (Script.UI_Script.RecentWidget.RecentWidget.Current == null)
 		{
 			setName("Show Recently Used Parts", "Show Recently Used Parts");
 		}

@@ -1,5 +1,6 @@
 #nullable enable
 
+using Script.BLObjects;
 using System.Collections.Generic;
 using UnityEngine;
 

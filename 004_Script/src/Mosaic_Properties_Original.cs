@@ -1,4 +1,3 @@
-using Privinex.Studio.ScriptableObjects;
 using UnityEngine;
 using Script.UI_Script;
 

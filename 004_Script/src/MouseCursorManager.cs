@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Script.StudioZenject;
+using Studio.UI.Handler;
 using UnityEngine;
 using Zenject;
 using StudioMode = Script.StudioZenject.StudioMode;
@@ -9,7 +10,7 @@ using StudioMode = Script.StudioZenject.StudioMode;
 /// applied in Update when the state changes, so changes made during a frame cost one SetCursor
 /// call.
 /// </summary>
-public class MouseCursorManager : MonoBehaviour
+public class MouseCursorManager : MonoBehaviour, ICursorHandler<MouseCursorManager.MouseState>
 {
     public Texture2D cursorByColor;
     public Texture2D cursorByConnected;
@@ -140,6 +141,8 @@ public class MouseCursorManager : MonoBehaviour
         // Re-derives the state so entering or leaving the viewport takes effect at once.
         UpdateState(MouseState.Normal);
     }
+
+    public void ResetState() => UpdateState(MouseState.Normal);
 
     /// <summary>
     /// Normal means "derive from the current drag, tool and selection mode"; any other value is
@@ -482,6 +485,8 @@ public class MouseCursorManager : MonoBehaviour
         initEventHandler();
         UpdateState(MouseState.Normal);
     }
+
+    public void UpdateDesiredCursor(MouseState state) => UpdateState(state);
 
     void Update()
     {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UI;
 
 /// <summary>
 /// Holds references to the import menu entries for assignment elsewhere.

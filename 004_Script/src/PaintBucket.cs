@@ -23,13 +23,13 @@ public class PaintBucket : MonoBehaviour {
             mUpdateState = true;
 
             if (isActive) {
-                Script.Data.Configs.Preferences.Instance.BelleMexConfig.ToolMode = ToolModeT.PaintBucket;
+                Preferences.Instance.BelleMexConfig.ToolMode = ToolModeT.PaintBucket;
             }
             else {
                 // Falls back to Select only if the mode is still the paint bucket, so another
                 // chosen tool is kept.
-                if (Script.Data.Configs.Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.PaintBucket) {
-                    Script.Data.Configs.Preferences.Instance.BelleMexConfig.ToolMode = ToolModeT.Select;
+                if (Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.PaintBucket) {
+                    Preferences.Instance.BelleMexConfig.ToolMode = ToolModeT.Select;
                 }
             }
         }
@@ -45,12 +45,12 @@ public class PaintBucket : MonoBehaviour {
 
     private void Start() {
         getComponents();
-        Script.Data.Configs.Preferences.Instance.BelleMexConfig.onChangedToolMode += HandleChangedToolMode;
+        Preferences.Instance.BelleMexConfig.onChangedToolMode += HandleChangedToolMode;
         current = this;
     }
 
     private void OnDestroy() {
-        Script.Data.Configs.Preferences.Instance.BelleMexConfig.onChangedToolMode -= this.HandleChangedToolMode;
+        Preferences.Instance.BelleMexConfig.onChangedToolMode -= this.HandleChangedToolMode;
         if (MouseCursorManager.Current != null) {
             MouseCursorManager.Current.UpdateState(MouseCursorManager.MouseState.Normal);
         }
@@ -58,7 +58,7 @@ public class PaintBucket : MonoBehaviour {
 
     private void HandleChangedToolMode() {
         // Another tool being chosen elsewhere switches this one off.
-        if (Script.Data.Configs.Preferences.Instance.BelleMexConfig.ToolMode != ToolModeT.PaintBucket) {
+        if (Preferences.Instance.BelleMexConfig.ToolMode != ToolModeT.PaintBucket) {
             IsActive = false;
         }
     }

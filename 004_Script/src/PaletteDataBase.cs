@@ -7,7 +7,6 @@ using Script;
 using Script.PriviNex.Analytics;
 using Script.Bucket;
 using Script.Services;
-using Script.Studio;
 using Script.Supports;
 using UnityEngine;
 using Zenject;

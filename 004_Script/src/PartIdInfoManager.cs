@@ -6,6 +6,7 @@ using Script.Services;
 using Script.Supports;
 using UnityEngine;
 using Script.Services.Mapping;
+using StudioPath = Script.Supports.StudioPath;
 
 public class PartIdInfoManager : IPartInfoMapper, IDisposable
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Map;
 using UnityEngine;
 using static Ins_ResourcesManager;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Script.Services;
 using Script.UndoRedo;
-using UI;
 using UnityEngine;
 using Zenject;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UI;
 
 /// <summary>
 /// Lists user palettes that contain colored bricks, skipping built-in, category, contest, submodel

@@ -1,4 +1,3 @@
-using PriviNex.Studio;
 using Script.Preference;
 using Script.Preference.Framework;
 using Script.Preference.PreferenceTypes;
@@ -97,7 +96,7 @@ public class Preference_General : MonoBehaviour
         var buttons = baseplate_Size_Tr.GetComponents<SBButtonColor>();
         foreach (var button in buttons)
         {
-            button.SetState(isAutoReSizeOn ? SBButtonColor.State.Disable : SBButtonColor.State.UnChecked, false);
+            button.SetState(isAutoReSizeOn ? SBButtonColor.State.Disabled : SBButtonColor.State.Normal, false);
         }
 
         baseplate_SizeXInput.GetComponent<BoxCollider>().enabled = !isAutoReSizeOn;

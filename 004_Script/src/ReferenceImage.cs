@@ -1,9 +1,7 @@
 using System;
-using PriviNex.Studio.Connectivity;
+using Studio.Connectivity;
 using Infohazard.Core;
 using Newtonsoft.Json;
-using Script.Extensions;
-using Script.LDrawColor;
 using Script.LDrawFiles;
 using UnityEngine;
 

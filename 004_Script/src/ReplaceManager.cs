@@ -304,12 +304,12 @@ public class ReplaceManager : ILateDisposable {
 		MatrixItem minStudItem = null;
 		if(bestFromStudItem != null) {
 			foreach(var toStudItem in toPart.StudMatrixItemList) {
-				if(toStudItem.IsConnectable(bestToStudItem)) {
+				if(toStudItem.isConnectable(bestToStudItem)) {
 					// Among the new part's points that fit that neighbour, the one nearest the old
 					// anchor, after the predefined offset, is picked. The translation then moves
 					// it onto the anchor.
-					var currentPosition = (fromBrickMatrixRestore * toStudItem.ParentConnectivity.TransformMatrix).MultiplyPoint3x4(toStudItem.LocalPosition);
-					var originalPosition = bestFromStudItem.ParentConnectivity.TransformMatrix.MultiplyPoint3x4(bestFromStudItem.LocalPosition);
+					var currentPosition = (fromBrickMatrixRestore * toStudItem.ParentConn.TransformMatrix).MultiplyPoint3x4(toStudItem.LocalPosition);
+					var originalPosition = bestFromStudItem.ParentConn.TransformMatrix.MultiplyPoint3x4(bestFromStudItem.LocalPosition);
 					var newdistance = (currentPosition - originalPosition).magnitude;
 					if(newdistance < distance) {
 						minStudItem = toStudItem;
@@ -322,7 +322,7 @@ public class ReplaceManager : ILateDisposable {
 			UnityEngine.Debug.Log(string.Format("found stud, minDistance={0}", distance));
 			_studioAnalyticsService.TrackActivity ("Replace", new Script.ActivityTracking.Replace.ReplaceBrickDetail (fromPart.PartName, toPart.PartName, "Stud connection"));
 			return fromPart.TransformMatrix
-				* Matrix4x4.TRS(bestFromStudItem.ParentConnectivity.TransformMatrix.MultiplyPoint3x4(bestFromStudItem.LocalPosition) - (fromBrickMatrixRestore*minStudItem.ParentConnectivity.TransformMatrix).MultiplyPoint3x4(minStudItem.LocalPosition), Quaternion.identity, Vector3.one)
+				* Matrix4x4.TRS(bestFromStudItem.ParentConn.TransformMatrix.MultiplyPoint3x4(bestFromStudItem.LocalPosition) - (fromBrickMatrixRestore*minStudItem.ParentConn.TransformMatrix).MultiplyPoint3x4(minStudItem.LocalPosition), Quaternion.identity, Vector3.one)
 					* fromBrickMatrixRestore;
 		}
 		foreach(var fromHoleItem in fromPart.HoleMatrixItemList) {
@@ -337,9 +337,9 @@ public class ReplaceManager : ILateDisposable {
 		minStudItem = null;
 		if(bestFromStudItem != null) {
 			foreach(var toHoleItem in toPart.HoleMatrixItemList) {
-				if(toHoleItem.IsConnectable(bestToStudItem)) {
-					var currentPosition = (fromBrickMatrixRestore * toHoleItem.ParentConnectivity.TransformMatrix).MultiplyPoint3x4(toHoleItem.LocalPosition);
-					var originalPosition = bestFromStudItem.ParentConnectivity.TransformMatrix.MultiplyPoint3x4(bestFromStudItem.LocalPosition);
+				if(toHoleItem.isConnectable(bestToStudItem)) {
+					var currentPosition = (fromBrickMatrixRestore * toHoleItem.ParentConn.TransformMatrix).MultiplyPoint3x4(toHoleItem.LocalPosition);
+					var originalPosition = bestFromStudItem.ParentConn.TransformMatrix.MultiplyPoint3x4(bestFromStudItem.LocalPosition);
 					var newdistance = (currentPosition - originalPosition).magnitude;
 					if(newdistance < distance) {
 						minStudItem = toHoleItem;
@@ -352,7 +352,7 @@ public class ReplaceManager : ILateDisposable {
 			UnityEngine.Debug.Log(string.Format("found bottom hole, minDistance={0}", distance));
 			_studioAnalyticsService.TrackActivity ("Replace", new Script.ActivityTracking.Replace.ReplaceBrickDetail (fromPart.PartName, toPart.PartName, "BottomConnection"));
 			return fromPart.TransformMatrix
-				* Matrix4x4.TRS(bestFromStudItem.ParentConnectivity.TransformMatrix.MultiplyPoint3x4(bestFromStudItem.LocalPosition) - (fromBrickMatrixRestore*minStudItem.ParentConnectivity.TransformMatrix).MultiplyPoint3x4(minStudItem.LocalPosition), Quaternion.identity, Vector3.one)
+				* Matrix4x4.TRS(bestFromStudItem.ParentConn.TransformMatrix.MultiplyPoint3x4(bestFromStudItem.LocalPosition) - (fromBrickMatrixRestore*minStudItem.ParentConn.TransformMatrix).MultiplyPoint3x4(minStudItem.LocalPosition), Quaternion.identity, Vector3.one)
 					* fromBrickMatrixRestore;
 		}
 		IConnectivity from_conn = null;
@@ -370,7 +370,7 @@ public class ReplaceManager : ILateDisposable {
 		if (from_conn != null) {
 			foreach(var conn in toPart.ConnectivityList) {
 				// Length 0 limits the fallback to point-like connections.
-				if (conn.Length == 0 && conn.IsConnectable (to_conn)) {
+				if (conn.Length == 0 && conn.isConnectable (to_conn)) {
 					var newdistance = (fromBrickMatrixRestore.MultiplyPoint3x4 (conn.LocalPosition) - from_conn.LocalPosition).magnitude;
 					if(newdistance < distance) {
 						min_conn = conn;

@@ -265,7 +265,7 @@ public class RulerTool : MonoBehaviour
 
 	void OnDestroy()
 	{
-		Script.Controls.MouseCursorManager.Current.UpdateState(Script.Controls.MouseCursorManager.MouseState.Normal);
+		MouseCursorManager.Current.UpdateState(MouseCursorManager.MouseState.Normal);
 
 		if (mControlTr != null){
 			UnityEngine.Object.Destroy (mControlTr.gameObject);

@@ -106,7 +106,7 @@ public class SelectionManager
             NotifyChange();
     }
 
-    public void addToSelection(List<LDrawPart> partList, bool isSubSelection = false)
+    public void addToSelection(IEnumerable<LDrawPart> partList, bool isSubSelection = false)
     {
         bool changed = false;
         foreach (var part in partList.ToList())

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
-using PriviNex.Studio;
 using Cysharp.Threading.Tasks;
 using Script;
-using Script.Runtime.Studio.UI.Data;
 using Script.Supports;
 using Studio.Connectivity;
 using Studio.Common;
@@ -690,7 +688,7 @@ public class StabilitySimulator
                         {
                             testItem = pair.Key as MatrixItem;
                         }
-                        var testHole = testItem.ParentConnectivity as Hole;
+                        var testHole = testItem.ParentConn as Hole;
 
                         // A 2x2 hole scores 3, a hole at altitude 30 scores 0.5, and any other
                         // hole scores 1.

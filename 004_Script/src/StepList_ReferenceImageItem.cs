@@ -185,18 +185,18 @@ public class StepList_ReferenceImageItem : MonoBehaviour
                 break;
             case "Delete":
                 // Bricks and reference images in the selection are handled together; if the brick
-                // call changed anything, the image change goes in as NewActionAndDeleteRedos
-                // rather than NewAction.
+                // call changed anything, the image change joins that undo step as a SubAction
+                // rather than starting a NewAction.
                 isModified = _belleMexWrapper.removeBricks(SelectionManager.Instance.SelectingList);
-                _referenceImageService.RemoveReferenceImages(SelectionManager.Instance.SelectingListSelectables.OfType<ReferenceImage>(), isModified ? UndoType.NewActionAndDeleteRedos : UndoType.NewAction);
+                _referenceImageService.RemoveReferenceImages(SelectionManager.Instance.SelectingListSelectables.OfType<ReferenceImage>(), isModified ? UndoType.SubAction : UndoType.NewAction);
                 break;
             case "Hide":
                 isModified = _belleMexWrapper.hideBricks(SelectionManager.Instance.SelectingList);
-                _selectableHidingService.SetSelectablesHidden(SelectionManager.Instance.SelectingListSelectables, true, isModified ? UndoType.NewActionAndDeleteRedos : UndoType.NewAction);
+                _selectableHidingService.SetSelectablesHidden(SelectionManager.Instance.SelectingListSelectables, true, isModified ? UndoType.SubAction : UndoType.NewAction);
                 break;
             case "Show":
                 isModified = _belleMexWrapper.showBricks(SelectionManager.Instance.SelectingList);
-                _selectableHidingService.SetSelectablesHidden(SelectionManager.Instance.SelectingListSelectables, false, isModified ? UndoType.NewActionAndDeleteRedos : UndoType.NewAction);
+                _selectableHidingService.SetSelectablesHidden(SelectionManager.Instance.SelectingListSelectables, false, isModified ? UndoType.SubAction : UndoType.NewAction);
                 break;
             case "Lock":
                 var selectablesList = SelectionManager.Instance.SelectingListSelectables;

@@ -1,6 +1,4 @@
-using PriviNex.Studio.NorveVik.LEGOAPI;
 using Script;
-using Script.LCDViewer;
 using Script.Bucket;
 using Script.LDrawFiles;
 using Script.Services;

@@ -1,5 +1,4 @@
 using System.Text;
-using Script.Palette;
 using Script.Services;
 using Script.Services.GalleryCategoryService;
 using Script.StudioZenject;

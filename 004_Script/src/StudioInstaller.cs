@@ -1,11 +1,9 @@
-using PriviNex.Studio.NorveVik.LEGOAPI;
 using Script;
 using Script.Bucket;
 using Script.LDrawFiles;
 using Script.Services;
 using Script.Services.ModelContextService;
 using Script.Services.Mapping;
-using Script.Services.Undo;
 using Script.StudioZenject;
 using Script.Supports;
 using Script.UI_Script.Toolkit;

@@ -1,4 +1,3 @@
-using PriviNex.Studio.NorveVik.LEGOAPI;
 using Infohazard.Core;
 using LEGOModelImporter;
 using Script;

@@ -4,6 +4,7 @@ using System.IO;
 using Script.Services;
 using Script.Supports;
 using UnityEngine;
+using StudioPath = Script.Supports.StudioPath;
 
 public class StudioPartRevisionInfoService : IStudioPartRevisionInfoService
 {

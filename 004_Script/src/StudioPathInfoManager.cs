@@ -3,7 +3,6 @@ using System;
 using System.IO;
 
 using UnityEngine;
-using Script.Extensions;
 using Zenject;
 using Script.Supports.StudioPath;
 using Script.Render;

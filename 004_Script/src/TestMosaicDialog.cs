@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PriviNex.Studio.Common;
 using UnityEngine;
 using Script.UI_Script.Viewport;
 using Script.Services;
@@ -407,7 +406,7 @@ public partial class TestMosaicDialog : MonoBehaviour
 
             // Clearing the creator makes the next preview build a new one for the new file.
             m_mosaicCreator = null;
-        }, new SFB.ExtensionFilter("3d Model Files", "png", "bmp", "tga", "jpg", "jpeg"));
+        }, new[] { new SFB.ExtensionFilter("3d Model Files", "png", "bmp", "tga", "jpg", "jpeg") });
 	}
 
 	void OnClickCancel()

@@ -159,7 +159,7 @@ public class ToolBar_Hide : MonoBehaviour
 				// When hiding bricks produced an undo entry, the selectables join it as Combined,
 				// so a single undo reverts both.
 				bool flag2 = _belleMexWrapper.hideBricks(list);
-				_selectableHidingService.SetSelectablesHidden(selectingListSelectables, true, flag2 ? UndoType.Combined : UndoType.TrackAsRedoable);
+				_selectableHidingService.SetSelectablesHidden(selectingListSelectables, true, flag2 ? UndoType.SubAction : UndoType.NewAction);
 				// Selection is cleared only after hiding, because hidden parts should not stay
 				// selected; showing keeps it.
 				SelectionManager.Instance.clearSelection();
@@ -167,7 +167,7 @@ public class ToolBar_Hide : MonoBehaviour
 			else
 			{
 				bool flag3 = _belleMexWrapper.showBricks(list);
-				_selectableHidingService.SetSelectablesHidden(selectingListSelectables, false, flag3 ? UndoType.Combined : UndoType.TrackAsRedoable);
+				_selectableHidingService.SetSelectablesHidden(selectingListSelectables, false, flag3 ? UndoType.SubAction : UndoType.NewAction);
 			}
 		}
 	}

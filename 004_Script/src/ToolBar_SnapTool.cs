@@ -295,12 +295,12 @@ public class ToolBar_SnapTool : MonoBehaviour
 
                     // Rotation moves the source points, so their orientation data and the cached
                     // distance must be refreshed before the final transform.
-                    FromConnectivity.UpdateConnectivityOrientationInfo();
-                    FromConnectivity_SecondPoint.UpdateConnectivityOrientationInfo();
+                    FromConnectivity.updateConnectivityOrientationInfo();
+                    FromConnectivity_SecondPoint.updateConnectivityOrientationInfo();
                     m_FromConnDistance = -1;
                 }
 
-                matrixResult = FromConnectivity.GetTransformMatrixForConnection(ToConnectivity, FromOffset, ToOffset,
+                matrixResult = FromConnectivity.getTransformMatrixForConnection(ToConnectivity, FromOffset, ToOffset,
                     FromConnectivity_SecondPoint, ToConnectivity_SecondPoint, FromOffset_SecondPoint,
                     ToOffset_SecondPoint);
             }
@@ -309,11 +309,11 @@ public class ToolBar_SnapTool : MonoBehaviour
                 // A target of zero length is joined without offsets.
                 if (ToConnectivity.Length != 0)
                 {
-                    matrixResult = FromConnectivity.GetTransformMatrixForConnection(ToConnectivity, FromOffset, ToOffset);
+                    matrixResult = FromConnectivity.getTransformMatrixForConnection(ToConnectivity, FromOffset, ToOffset);
                 }
                 else
                 {
-                    matrixResult = FromConnectivity.GetTransformMatrixForConnection(ToConnectivity);
+                    matrixResult = FromConnectivity.getTransformMatrixForConnection(ToConnectivity);
                 }
             }
 
@@ -416,9 +416,9 @@ public class ToolBar_SnapTool : MonoBehaviour
         {
             foreach (var partConnectivity in selectPart.ConnectivityList)
             {
-                if (partConnectivity.ConnectivityType == ConnectivityType.HINGE ||
-                    partConnectivity.ConnectivityType == ConnectivityType.BALL ||
-                    partConnectivity.ConnectivityType == ConnectivityType.AXLE)
+                if (partConnectivity.ConnectivityType == ConnectivityType.Hinge ||
+                    partConnectivity.ConnectivityType == ConnectivityType.Ball ||
+                    partConnectivity.ConnectivityType == ConnectivityType.Axle)
                 {
                     var conns = GlobalConnectivityManager.Instance
                         .getDirectlyConnectedConnectivitiesOfSelectingBricks(partConnectivity);

@@ -1,8 +1,6 @@
 using Cysharp.Threading.Tasks;
 using Script.PriviNex.Analytics;
-using Script.EditorCommand.Manager;
 using Script.Preference;
-using Script.Saving;
 using Script.Services;
 using Script.Tutorial;
 using Script.UI_Script.RecentWidget;

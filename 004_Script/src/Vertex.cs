@@ -84,7 +84,7 @@ public class Vertex
     /// Returns 0 when the difference is within the threshold. For example, with a threshold of
     /// 0.001, values of 1.0005 and 1.0 return 0, while 1.002 and 1.0 return 1.
     /// </summary>
-    public static int FastCompare(float a, float b, float threshold)
+    public static int FastCompare(float a, float b, float threshold = 0.001f)
     {
         if (Mathf.Abs(a - b) > threshold)
         {

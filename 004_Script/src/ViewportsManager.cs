@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Script.Preference;
-using Script.Model;
-using Script.EditorCommand.Manager;
 using Script.PriviNex.Analytics;
 using Script.UI_Script.Viewport;
 

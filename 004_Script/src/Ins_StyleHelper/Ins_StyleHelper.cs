@@ -1,10 +1,5 @@
 using System;
-using renlabex.studio.Compat;
 using UnityEngine;
-using UnityExtensionMethods;
-using PriviNex.Studio.Analytics;
-using PriviNex.Studio.InstructionsMaker;
-using PriviNex.Studio.PartIdMap;
 
 namespace Ins_StyleHelper
 {
@@ -314,7 +309,7 @@ namespace Ins_StyleHelper
             // and a scale of 0 gives infinity.
             target.orthographicScale = 550f / scale;
             // The returned rect size is multiplied by the document height.
-            return Ins_RenderTextureWorldExtension.Current.GetScreenRectForPart(part, target, grid: 1).size * (float)Ins_InsData.Current.DocumentHeight;
+            return Ins_RenderTextureWorldExtension.Current.GetScreenRectForPart(part, target, 1).size * (float)Ins_InsData.Current.DocumentHeight;
         }
 
         public static Vector2 CalculateTextureSize(Vector3 size, float scale)

@@ -8,7 +8,6 @@ using System.Xml;
 using Infohazard.Core;
 using Studio.Common;
 using UnityEngine;
-using Script.Struct;
 using Script.UI_Script.Exporter;
 
 namespace LEGOModelImporter

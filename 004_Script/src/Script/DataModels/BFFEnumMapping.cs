@@ -1,6 +1,5 @@
 using System;
 using Studio.NorveVik.Enums.Gallery;
-using Studio.NorveVik.Structs;
 
 namespace Script.DataModels
 {
@@ -34,14 +33,14 @@ namespace Script.DataModels
         
         
         /// <summary>
-        /// Values not listed map to All, which means an unmapped filter widens the query rather
-        /// than failing.
+        /// All and unlisted values map to Popular, the unfiltered listing, so an unmapped filter
+        /// widens the query rather than failing; Featured is the staff picks.
         /// </summary>
         public static Studio.BFF.Model.BLGalleryCategoryDTO ToBFFGalleryCategory(this CategoryFilter categoryFilter)
         {
             return categoryFilter switch
             {
-                CategoryFilter.All => Studio.BFF.Model.BLGalleryCategoryDTO.All,
+                CategoryFilter.All => Studio.BFF.Model.BLGalleryCategoryDTO.Popular,
                 CategoryFilter.Vehicle => Studio.BFF.Model.BLGalleryCategoryDTO.Vehicle,
                 CategoryFilter.Mecha => Studio.BFF.Model.BLGalleryCategoryDTO.Mecha,
                 CategoryFilter.Building => Studio.BFF.Model.BLGalleryCategoryDTO.Building,
@@ -51,8 +50,8 @@ namespace Script.DataModels
                 CategoryFilter.Life => Studio.BFF.Model.BLGalleryCategoryDTO.Life,
                 CategoryFilter.Space => Studio.BFF.Model.BLGalleryCategoryDTO.Space,
                 CategoryFilter.Misc => Studio.BFF.Model.BLGalleryCategoryDTO.Misc,
-                CategoryFilter.Featured => Studio.BFF.Model.BLGalleryCategoryDTO.Featured,
-                _ => Studio.BFF.Model.BLGalleryCategoryDTO.All
+                CategoryFilter.Featured => Studio.BFF.Model.BLGalleryCategoryDTO.StaffPicks,
+                _ => Studio.BFF.Model.BLGalleryCategoryDTO.Popular
             };
         }
         
@@ -60,10 +59,10 @@ namespace Script.DataModels
         {
             return visibilityFilter switch
             {
-                VisibilityFilter.All => Studio.BFF.Model.BLGalleryVisibilityFilterDTO.All,
-                VisibilityFilter.PublicOnly => Studio.BFF.Model.BLGalleryVisibilityFilterDTO.PublicOnly,
-                VisibilityFilter.PrivateOnly => Studio.BFF.Model.BLGalleryVisibilityFilterDTO.PrivateOnly,
-                _ => Studio.BFF.Model.BLGalleryVisibilityFilterDTO.All
+                VisibilityFilter.All => Studio.BFF.Model.BLGalleryVisibilityFilterDTO.AllDesigns,
+                VisibilityFilter.PublicOnly => Studio.BFF.Model.BLGalleryVisibilityFilterDTO.Downloadable,
+                VisibilityFilter.PrivateOnly => Studio.BFF.Model.BLGalleryVisibilityFilterDTO.ForDisplayOnly,
+                _ => Studio.BFF.Model.BLGalleryVisibilityFilterDTO.AllDesigns
             };
         }
         
@@ -71,28 +70,28 @@ namespace Script.DataModels
         {
             return publishedFilter switch
             {
-                PublishedFilter.All => Studio.BFF.Model.BLGalleryPublishDateFilterDTO.All,
-                PublishedFilter.Last24h => Studio.BFF.Model.BLGalleryPublishDateFilterDTO.Last24h,
-                PublishedFilter.LastWeek => Studio.BFF.Model.BLGalleryPublishDateFilterDTO.LastWeek,
-                PublishedFilter.LastMonth => Studio.BFF.Model.BLGalleryPublishDateFilterDTO.LastMonth,
-                _ => Studio.BFF.Model.BLGalleryPublishDateFilterDTO.All
+                PublishedFilter.All => Studio.BFF.Model.BLGalleryPublishDateFilterDTO.AnyTime,
+                PublishedFilter.Last24h => Studio.BFF.Model.BLGalleryPublishDateFilterDTO.Past24Hours,
+                PublishedFilter.LastWeek => Studio.BFF.Model.BLGalleryPublishDateFilterDTO.PastWeek,
+                PublishedFilter.LastMonth => Studio.BFF.Model.BLGalleryPublishDateFilterDTO.PastMonth,
+                _ => Studio.BFF.Model.BLGalleryPublishDateFilterDTO.AnyTime
             };
         }
         
         /// <summary>
-        /// Local and backend names differ here: Top maps to TopRated and Date maps to PublishDate.
-        /// Unmapped values sort by Name.
+        /// Local and backend names differ here: Top maps to Likes and Date maps to PublishDate. The
+        /// backend has no name order, so Name and unmapped values sort by Likes.
         /// </summary>
         public static Studio.BFF.Model.BLGalleryModelSortTypeDTO ToBFFSortType(this SortType sortType)
         {
             return sortType switch
             {
-                SortType.Top => Studio.BFF.Model.BLGalleryModelSortTypeDTO.TopRated,
-                SortType.Name => Studio.BFF.Model.BLGalleryModelSortTypeDTO.Name,
+                SortType.Top => Studio.BFF.Model.BLGalleryModelSortTypeDTO.Likes,
+                SortType.Name => Studio.BFF.Model.BLGalleryModelSortTypeDTO.Likes,
                 SortType.Views => Studio.BFF.Model.BLGalleryModelSortTypeDTO.Views,
                 SortType.Downloads => Studio.BFF.Model.BLGalleryModelSortTypeDTO.Downloads,
                 SortType.Date => Studio.BFF.Model.BLGalleryModelSortTypeDTO.PublishDate,
-                _ => Studio.BFF.Model.BLGalleryModelSortTypeDTO.Name
+                _ => Studio.BFF.Model.BLGalleryModelSortTypeDTO.Likes
             };
         }
         
@@ -112,16 +111,16 @@ namespace Script.DataModels
         }
         
         /// <summary>
-        /// CreationDate maps to LastCreation. Unmapped values sort by LastModification.
+        /// Unmapped values sort by ModifiedDate.
         /// </summary>
         public static Studio.BFF.Model.MyGalleryModelSortTypeDTO ToBFFMyGalleryModelSortType(this MyModelsSortType sortType)
         {
             return sortType switch
             {
-                MyModelsSortType.CreationDate => Studio.BFF.Model.MyGalleryModelSortTypeDTO.LastCreation,
-                MyModelsSortType.ModelName => Studio.BFF.Model.MyGalleryModelSortTypeDTO.Name,
-                MyModelsSortType.ModifiedDate => Studio.BFF.Model.MyGalleryModelSortTypeDTO.LastModification,
-                _ => Studio.BFF.Model.MyGalleryModelSortTypeDTO.LastModification
+                MyModelsSortType.CreationDate => Studio.BFF.Model.MyGalleryModelSortTypeDTO.CreationDate,
+                MyModelsSortType.ModelName => Studio.BFF.Model.MyGalleryModelSortTypeDTO.ModelName,
+                MyModelsSortType.ModifiedDate => Studio.BFF.Model.MyGalleryModelSortTypeDTO.ModifiedDate,
+                _ => Studio.BFF.Model.MyGalleryModelSortTypeDTO.ModifiedDate
             };
         }
         
@@ -184,10 +183,10 @@ namespace Script.DataModels
         };
         
         /// <summary>
-        /// The HtmlText DTO value maps to HTMLText. Any other DTO value throws.
+        /// Any DTO value not listed throws.
         /// </summary>
         public static ContentItemType ToContentItemType(this Studio.BFF.Model.ContentItemTypeDTO type) => type switch {
-            Studio.BFF.Model.ContentItemTypeDTO.HtmlText=>ContentItemType.HTMLText,
+            Studio.BFF.Model.ContentItemTypeDTO.HTMLText=>ContentItemType.HTMLText,
             Studio.BFF.Model.ContentItemTypeDTO.MediaFile=>ContentItemType.MediaFile,
             Studio.BFF.Model.ContentItemTypeDTO.ExternalLink=>ContentItemType.ExternalLink,
             _=>throw new ArgumentOutOfRangeException(nameof(type), type, null)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PriviNex.Studio.RuleAndConstraints.DrawingOrder.DrawingNode;
 using Studio.Connectivity;
 using Unity.Mathematics;
 using UnityEngine;

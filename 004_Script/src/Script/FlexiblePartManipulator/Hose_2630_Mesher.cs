@@ -1,4 +1,3 @@
-using LDraw;
 using UnityEngine;
 
 namespace Script.FlexiblePartManipulator

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Studio.Connectivity;
 using UnityEngine;
 using Zenject;
-using LDraw;
 
 namespace Script.FlexiblePartManipulator
 {

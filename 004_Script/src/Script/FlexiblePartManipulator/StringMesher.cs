@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Studio.Editing.HistoryOperation;
 using UnityEngine;
 using UnityEngine.Rendering;
 

@@ -1,6 +1,5 @@
 using Script.LDrawFiles;
 using Script.Systems.ECSAuthoring;
-using Script.UserData;
 using Serilog;
 using Unity.Burst;
 using Unity.Collections;

@@ -2,7 +2,6 @@ using Infohazard.Core;
 using Newtonsoft.Json;
 using Script.Preference.Framework;
 using Script.Preference.PreferenceTypes;
-using Script.UI_Script.Preference;
 using UnityEngine;
 
 namespace Script.Preference

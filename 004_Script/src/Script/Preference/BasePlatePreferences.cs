@@ -1,7 +1,6 @@
 using System;
 using Infohazard.Core;
 using Script.Preference.Framework;
-using Script.UI_Script.Preference;
 using UnityEngine;
 using Zenject;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Studio.Common.Runtime;
 using UnityEngine;
 
 namespace Script.Preference

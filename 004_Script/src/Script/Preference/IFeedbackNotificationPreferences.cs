@@ -1,4 +1,3 @@
-using PriviNex.Studio.UI;
 using Script.Preference.Framework;
 using Script.Supports;
 using UnityEngine;

@@ -55,7 +55,7 @@ namespace Script.PriviNex
                 parsedData = new PriviNexTrackedActivityEvent
                 {
                     EventCode = (int)EventCode,
-                    StrArg1 = logEvent.Properties["EventName"].ToString("l"),
+                    StrArg1 = logEvent.Properties["EventName"].ToString("l", null),
                     StrArg2 = performanceAnalyticsMetadata.ToString(),
                     StrArg3 = logEvent.Properties["ApplicationContext"].ToString()
                 };

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Script.Render.Scripts.Extension;
 using Studio.Common.Path;
 using UnityEngine;
 

@@ -33,7 +33,7 @@ namespace Script.Services
 
     public async UniTask<List<CriticalNotification>> LoadCriticalNotificationsAsync()
     {
-      var appType = _appVersionService.IsEarlyAccess ? AppTypeDTO.StudioEa : AppTypeDTO.FullApp;
+      var appType = _appVersionService.IsEarlyAccess ? AppTypeDTO.EarlyAccess : AppTypeDTO.Production;
       var appVersion = _appVersionService.AppVersion.ToString();
       // Any OS value not listed throws, so on such a platform no notifications load at all.
       var platform = _systemInfoService.OSType switch

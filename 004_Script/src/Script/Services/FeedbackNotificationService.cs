@@ -89,7 +89,7 @@ namespace Script.Services {
 					continue;
 				}
 
-				int notificationId = notification.Id;
+				string notificationId = notification.Id;
 
 				int uses = _notificationPreferences.GetFeatureUsesForFeedbackNotification(notificationId);
 				uses++;
@@ -181,7 +181,7 @@ namespace Script.Services {
 		}
 
 		private async UniTask<List<FeedbackNotificationDTO>> LoadFeedbackNotificationsAsync() {
-			var appType = _appVersionService.IsEarlyAccess ? AppTypeDTO.EA : AppTypeDTO.GA;
+			var appType = _appVersionService.IsEarlyAccess ? AppTypeDTO.EarlyAccess : AppTypeDTO.Production;
 			var appVersion = _appVersionService.AppVersion.ToString();
 			var osType = _systemInfoService.OSType switch {
 				OSType.MacOS => OSTypeDTO.MacOS,

@@ -6,7 +6,7 @@ namespace Script.Services
   /// <summary>
   /// Loads critical notifications not yet dismissed and records dismissals.
   /// </summary>
-  public interface ICriticalNotificationService
+  public partial interface ICriticalNotificationService
   {
     UniTask<List<CriticalNotification>> LoadCriticalNotificationsAsync();
     /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using PriviNex.Studio.UI;
 using Cysharp.Threading.Tasks;
 using Script.Preference;
 using Zenject;

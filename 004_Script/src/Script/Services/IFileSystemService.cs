@@ -32,7 +32,7 @@ namespace Script.Services
     /// File access abstraction over paths so services can be tested or redirected. Implementations
     /// are expected to throw on missing paths as System.IO does.
     /// </summary>
-    public interface IFileSystemService
+    public partial interface IFileSystemService
     {
         public int ReadBytes(string path, out byte[] resultBytes, int length);
 

@@ -10,7 +10,7 @@ namespace Script.Services
     /// List, like and detail operations for gallery models and the user's own. Implementations may
     /// return null when a query fails.
     /// </summary>
-    public interface IGalleryModelService
+    public partial interface IGalleryModelService
     {
         UniTask<UserModelList> GetModelsAsync(
             int page,

@@ -1,4 +1,3 @@
-using PriviNex.Studio.Connectivity.HttpClient;
 using Cysharp.Threading.Tasks;
 
 namespace Script.Services

@@ -81,7 +81,7 @@ namespace Script.Services
                 // After unlinking, submodel points at the clone, so the parts are added to the
                 // clone and the other instances keep the original.
                 var clonedModel = _belleMexWrapper.unlinkSubModel(submodel);
-                if (undoType != UndoType.NoUndo)
+                if (undoType != UndoType.None)
                 {
                     UndoRedoManager.Instance.addAction(new UnlinkSubmodelAction(submodel, originalModel, clonedModel)
                     {
@@ -93,7 +93,7 @@ namespace Script.Services
                 }
             }
 
-            if (undoType == UndoType.NoUndo)
+            if (undoType == UndoType.None)
             {
                 RemoveAndAddToSubmodel(parts, submodel);
                 return true;

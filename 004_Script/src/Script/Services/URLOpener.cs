@@ -1,8 +1,9 @@
+using Studio.UI.Handler;
 using UnityEngine;
 
 namespace Script.Services
 {
-    public class URLOpener : IURLOpener
+    public class URLOpener : IURLOpener, ILinkHandler
     {
         /// <summary>
         /// Thin wrapper over Application.OpenURL so callers can depend on an interface.
@@ -11,5 +12,7 @@ namespace Script.Services
         {
             Application.OpenURL(url);
         }
+
+        public void OpenLink(string link) => OpenURL(link);
     }
 }

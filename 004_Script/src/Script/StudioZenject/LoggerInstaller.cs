@@ -35,7 +35,7 @@ namespace Script.StudioZenject
             if (Application.isEditor)
             {
                 // While an NUnit test is running, no logger is bound at all.
-                if (TestContext.CurrentTestExecutionContext?.ExecutionStatus ==
+                if (NUnit.Framework.Internal.TestExecutionContext.CurrentContext?.ExecutionStatus ==
                     NUnit.Framework.Internal.TestExecutionStatus.Running)
                 {
                     return;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
-using Studio.UI_Script.ModelThumbnail;
 using UnityEngine;
 
 namespace Script.Supports

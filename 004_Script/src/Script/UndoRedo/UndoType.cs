@@ -7,6 +7,7 @@ namespace Script.UndoRedo
     {
         None,
         NewAction,
-        SubAction
+        SubAction,
+        RedoAction
     }
 }

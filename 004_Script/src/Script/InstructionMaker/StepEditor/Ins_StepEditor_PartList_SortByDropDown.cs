@@ -1,6 +1,4 @@
 using System;
-using Script.Systems.ECSAuthoring.PartModification;
-using Script.UserData;
 using UnityEngine;
 
 namespace Script.InstructionMaker.StepEditor

@@ -1,5 +1,4 @@
 using System;
-using PriviNex.Studio.Common.Runtime.Data;
 using Script.Services.ModelContextService;
 using Zenject;
 

@@ -1,4 +1,3 @@
-using PriviNex.Studio.Common.Runtime.Data;
 using Script.Services.FPSMonitoringService;
 using Script.Services.ModelContextService;
 using Script.StudioZenject;

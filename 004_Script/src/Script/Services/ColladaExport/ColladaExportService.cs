@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using PriviNex.Studio.Common.Runtime.Data;
 using Cysharp.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Script.Supports;

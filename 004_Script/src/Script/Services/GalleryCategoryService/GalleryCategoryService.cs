@@ -7,7 +7,6 @@ using Studio.NorveVik;
 using Studio.NorveVik.Enums.Gallery;
 using Studio.Backend.Model;
 using Cysharp.Threading.Tasks;
-using Script.Framework.GalleryCategory;
 using Zenject;
 using Debug = UnityEngine.Debug;
 

@@ -1,4 +1,3 @@
-using Script.Services.Analytics;
 
 namespace Script.Services.Info
 {

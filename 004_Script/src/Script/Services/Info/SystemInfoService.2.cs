@@ -1,5 +1,3 @@
-using PriviNex.Studio.Connectivity.HttpClient;
-using Studio.Async.Tasks;
 using Cysharp.Threading.Tasks;
 
 namespace Script.Services.Info

@@ -1,5 +1,6 @@
 #nullable enable
 
+using Script.BLObjects;
 using Cysharp.Threading.Tasks;
 
 using Newtonsoft.Json;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PriviNex.Studio.LEGOAPI.PartConversion.Services;
 using Unity.Mathematics;
 using UnityEngine;
 using DM=Script.DataModels;

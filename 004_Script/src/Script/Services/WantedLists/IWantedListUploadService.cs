@@ -1,12 +1,7 @@
-using PriviNex.Studio.Connectivity.HttpClient;
-using PriviNex.Studio.Connectivity.Runtime;
-using PriviNex.Studio.UI;
 using Cysharp.Threading.Tasks;
 using Script.DataModels;
 using Script.Preference;
-using Script.Settings;
 using Studio.NorveVik;
-using Studio.NorveVik.Models.WantedListsModels;
 using UnityEngine;
 
 

@@ -20,12 +20,12 @@ namespace Script.Services.WantedLists
         /// Expands the whole model into its flattened parts before counting, so submodels
         /// contribute their own bricks rather than appearing as single items.
         /// </summary>
-        public WantedList ConvertToWantedList(LDrawModel model, string name)
+        public DataModels.WantedList ConvertToWantedList(LDrawModel model, string name)
         {
             return ConvertFlattenedPartsToWantedList(ModelInfoWindow.partsoutModel(model), name);
         }
 
-        public WantedList ConvertToWantedList(List<LDrawPart> parts, string name)
+        public DataModels.WantedList ConvertToWantedList(List<LDrawPart> parts, string name)
         {
             var flattenedParts = new List<LDrawPart>();
             // User-level submodels are expanded into their parts; any other part is kept as it is,
@@ -45,16 +45,16 @@ namespace Script.Services.WantedLists
         /// Identical parts are merged into quantities first, so each part and colour appears once
         /// in the list.
         /// </summary>
-        private WantedList ConvertFlattenedPartsToWantedList(List<LDrawPart> parts, string name)
+        private DataModels.WantedList ConvertFlattenedPartsToWantedList(List<LDrawPart> parts, string name)
         {
             var partCounts = ModelInfoWindow.calculateQtyOfPart(parts);
             return ConvertToWantedList(partCounts, name);
         }
 
-        public WantedList ConvertToWantedList(Dictionary<LDrawPart, int> partQuantities, string name)
+        public DataModels.WantedList ConvertToWantedList(Dictionary<LDrawPart, int> partQuantities, string name)
         {
             var items = GenerateWantedItems(partQuantities, out var unknownCount);
-            return new WantedList
+            return new DataModels.WantedList
             {
                 Name = name,
                 NumberOfUnknownItems = unknownCount,

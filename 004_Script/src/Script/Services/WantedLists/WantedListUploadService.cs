@@ -49,7 +49,7 @@ namespace Script.Services.WantedLists
         /// Completes once the user dismisses the result, is cancelled if the login is declined, and
         /// stays pending while a retry dialog is open.
         /// </summary>
-        public UniTask UploadInteractivelyAsync(WantedList wantedList, bool isSelectedPartsOnly = false)
+        public UniTask UploadInteractivelyAsync(DataModels.WantedList wantedList, bool isSelectedPartsOnly = false)
         {
             var tcs = new UniTaskCompletionSource();
             _loginDialogService.DoLoggedInAction(() =>
@@ -66,7 +66,7 @@ namespace Script.Services.WantedLists
         /// The analytics event is sent in the finally block, so every attempt, including each
         /// retry, reports success or failure exactly once.
         /// </summary>
-        private async UniTask UploadAndOpenWantedListLoggedIn(WantedList wantedList, bool isSelectedPartsOnly,
+        private async UniTask UploadAndOpenWantedListLoggedIn(DataModels.WantedList wantedList, bool isSelectedPartsOnly,
             UniTaskCompletionSource tcs)
         {
             try
@@ -105,7 +105,7 @@ namespace Script.Services.WantedLists
         /// Each retry runs the whole upload again with the same tcs, and declining the retry
         /// cancels the caller's task.
         /// </summary>
-        private void HandleFailedWantedListUpload(WantedList wantedList, bool isSelectedPartsOnly, UniTaskCompletionSource tcs)
+        private void HandleFailedWantedListUpload(DataModels.WantedList wantedList, bool isSelectedPartsOnly, UniTaskCompletionSource tcs)
         {
             var dialog = _tryAgainDialogFactory.Create(s_TryAgainData);
             dialog.Submitted += (retry) =>
@@ -125,7 +125,7 @@ namespace Script.Services.WantedLists
         /// When parts were skipped, the marketplace page opens only after the notice is closed, so
         /// the user sees the warning first.
         /// </summary>
-        private void HandleSuccessfulWantedListUpload(WantedList wantedList, UploadWantedListResponseDTO response, UniTaskCompletionSource tcs)
+        private void HandleSuccessfulWantedListUpload(DataModels.WantedList wantedList, UploadWantedListResponseDTO response, UniTaskCompletionSource tcs)
         {
             var unknownCount = wantedList.NumberOfUnknownItems;
             switch (unknownCount)

@@ -1,7 +1,5 @@
 using Script.Preference;
 using Script.Preference.Framework;
-using Security;
-using Security.Core;
 using Zenject;
 
 namespace Script.StudioZenject.PreferenceInstallers

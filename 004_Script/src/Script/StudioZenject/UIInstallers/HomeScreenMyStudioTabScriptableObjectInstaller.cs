@@ -4,7 +4,6 @@ using Script.UI_Script.Toolkit;
 using Script.UI_Script.Toolkit.Controllers.HomeScreen;
 using Script.UI_Script.Toolkit.Views;
 using Script.UI_Script.Toolkit.Views.HomeScreen;
-using Studio.Backend.NorveVik.Models.Gallery;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Zenject;

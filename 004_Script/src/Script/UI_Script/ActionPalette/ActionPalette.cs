@@ -1,31 +1,19 @@
 using System;
 using System.Collections.Generic;
-using DataBind;
-using Script.Analytics;
-using Script.Controller;
-using Script.Controller.Mouse;
-using Script.Controller.Selection;
 using Script.FlexibleElement;
-using Script.FolderManagement;
-using Script.Layer;
-using Script.LDraw;
-using Script.LDrawPartManager;
 using Script.Preference;
 using Script.Services;
 using Script.StudioZenject.Signals.Model;
 using Script.StudioZenject.Signals;
 using Script.UI_Script.ActionPalette;
 using Script.UI_Script.MoveTool;
-using Script.UI_Script.ScaleTool;
 using Script.UI_Script.Viewport;
 using Script.UndoRedo;
-using Script.Utility;
 using Studio.Connectivity;
 using UnityEngine;
 using Zenject;
 using ILogger = Serilog.ILogger;
 using Serilog;
-using Studio.NorveVik.DataStore;
 
 namespace Script.UI_Script.ActionPalette
 {

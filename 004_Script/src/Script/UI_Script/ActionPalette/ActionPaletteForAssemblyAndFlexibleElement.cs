@@ -1,13 +1,9 @@
 using System;
 using System.Linq;
-using Script.FolderManagement;
 using Script.UI_Script.Viewport;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Zenject;
-using Script.Controller.Selection;
-using Script.Controller;
-using Script.LDraw;
 using Script.StudioZenject.Signals;
 
 namespace Script.UI_Script.ActionPalette

@@ -7,7 +7,6 @@ using Studio.Connectivity;
 using UnityEngine;
 using Zenject;
 using static Script.UI_Script.RotationTool.IRotationTool;
-using Preferences = PriviNex.Studio.Preferences;
 
 namespace Script.UI_Script.ActionPalette
 {
@@ -443,7 +442,7 @@ namespace Script.UI_Script.ActionPalette
                 
                 rotationToolInstance = _rotationToolFactory.Create();
                 rotationToolInstance.TargetConn = connectivity;
-                connectivity.UpdateConnectivityOrientationInfo();
+                connectivity.updateConnectivityOrientationInfo();
                 rotationToolInstance.IsForHingeTool = isForHinge;
                 // Only the first tool shows the flex pose while no axis is being dragged.
                 rotationToolInstance.ShowPoseOfFlexToolOnNoneState = i == 1;

@@ -1,4 +1,3 @@
-using Script.Controllers;
 using Script.Supports;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Script.Supports;
 using Script.UI_Script.BuildingPalette;
-using Script.Utils;
 using UnityEngine;
 
 namespace Script.UI_Script.Exporter

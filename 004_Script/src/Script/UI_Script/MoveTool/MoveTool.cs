@@ -94,7 +94,7 @@ namespace Script.UI_Script.MoveTool
         private Transform _hitTransform;
         [FormerlySerializedAs("_collisionPreventerTranslation")]
         [SerializeField]
-        private CollisionPreventerMove collisionPreventerMove;
+        private CollisionPreventerTranslation collisionPreventerMove;
 
         [SerializeField]
         private Material _sliderXDefaultMaterial;
@@ -661,7 +661,7 @@ namespace Script.UI_Script.MoveTool
                 {
                     var isMoved = ConfirmUpdateTargetBricks();
                     // Records an undo step only when the header brick was committed.
-                    SelectableTransformService.Instance.EndTransformingSelectables(isMoved ? UndoType.Add : UndoType.DoNothing);
+                    SelectableTransformService.Instance.EndTransformingSelectables(isMoved ? UndoType.SubAction : UndoType.None);
 
                     if (_preferences.BelleMexConfig.UseCollisionCheck)
                     {

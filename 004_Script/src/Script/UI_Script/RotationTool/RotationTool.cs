@@ -523,7 +523,7 @@ namespace Script.UI_Script.RotationTool
         /// </summary>
         private void RotateTargetBricks(float degree, Vector3 rotationAxis, bool useUndo = false)
         {
-            _targetConn.UpdateConnectivityOrientationInfo();
+            _targetConn.updateConnectivityOrientationInfo();
             
             // While a flexible brick is active only the connection's own part is rotated, in the
             // space of the active flexible brick, instead of the whole selection.
@@ -1004,7 +1004,7 @@ namespace Script.UI_Script.RotationTool
             var targetConnectable = TargetConn as MatrixItem;
             if (targetConnectable != null)
             {
-                targetConnectable.UpdateConnectivityOrientationInfo();
+                targetConnectable.updateConnectivityOrientationInfo();
 
                 _targetPosition = SubModelEditingManager.Instance.ParentCombinedTransformMatrix
                     .MultiplyPoint3x4(targetConnectable.Position);
@@ -1028,7 +1028,7 @@ namespace Script.UI_Script.RotationTool
                 return;
             }
 
-            TargetConn.UpdateConnectivityOrientationInfo();
+            TargetConn.updateConnectivityOrientationInfo();
 
             var submodelTransformMatrix = SubModelEditingManager.Instance.ParentCombinedTransformMatrix;
             if (FlexibleBrickManager.Instance.ActiveFlexibleBrick != null)

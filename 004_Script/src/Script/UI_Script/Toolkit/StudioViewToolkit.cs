@@ -1,20 +1,15 @@
-using PriviNex.Studio.Common.Constants;
 using Script.Services;
 using Script.Supports.Events;
 using Script.UI_Script.Toolkit.Views;
 using Studio.UI;
 using Studio.UI.Handler;
 using Studio.UI.Manipulators;
-using Studio.UI.Theming;
 using Studio.UI.Utility;
-using Studio.UI.Utility.Collections;
 using System;
 using System.Net.Http;
 using UnityEngine;
 using UnityEngine.UIElements;
-using Script.UI_Script.Preference;
 using Zenject;
-using ZipFile = PriviNex.Studio.Common.Runtime.Utility.ZipFile;
 
 namespace Script.UI_Script.Toolkit
 {
@@ -126,9 +121,9 @@ namespace Script.UI_Script.Toolkit
         }
     }
 
-    public class StudioViewBase : ViewBase
+    public class StudioViewBase : Studio.UI.ViewBase
     {
-        public StudioViewBase(IViewRoot viewRoot) : base(viewRoot)
+        public StudioViewBase(Studio.UI.IViewRoot viewRoot) : base(viewRoot)
         {
         }
 

@@ -1,5 +1,3 @@
-using PriviNex.Studio.PartSearchResultGetter;
-using StudioUIFramework;
 using UnityEngine;
 
 namespace Script.UI_Script.Viewport

@@ -5,26 +5,16 @@ using PriviNex.PartUtils;
 using Script.ActivityTracking;
 using Script.PriviNex;
 using Script.PriviNex.Analytics;
-using Script.Character;
-using Script.Common;
-using Script.Manager;
-using Script.MeasurementTool;
 using Script.Preference;
 using Script.Services;
-using Script.StudioZenject.Installers;
 using Script.StudioZenject.Signals;
 using Script.Supports;
-using Script.UI.Setting;
-using Script.UI.Window;
 using Script.UI_Script;
 using Script.UI_Script.ActionPalette;
-using Script.UI_Script.EyeTool;
 using Script.UndoRedo;
-using ScriptableObject;
 using Studio.Backend;
 using UnityEngine;
 using Zenject;
-using Logger = PriviNex.Studio.Common.Logger;
 
 namespace Script.UI_Script.Viewport
 {
@@ -912,7 +902,7 @@ namespace Script.UI_Script.Viewport
                         var removedAnyBricks = BelleMexWrapper.Instance.removeBricks(SelectionManager.Instance.SelectingList);
                         // The undo step updates the modified state only if bricks were really
                         // removed. Reference images are removed in the same action.
-                        var undoType = removedAnyBricks ? UndoType.NewActionAndUpdateModified : UndoType.NewAction;
+                        var undoType = removedAnyBricks ? UndoType.SubAction : UndoType.NewAction;
                         Services.ReferenceImageService.Instance.RemoveReferenceImages(SelectionManager.Instance.SelectingListSelectables.OfType<ReferenceImage>(), undoType);
                         break;
                     }
@@ -938,7 +928,7 @@ namespace Script.UI_Script.Viewport
                 case k_ContextMenuString_Hide:
                     {
                         var removedAnyBricks = BelleMexWrapper.Instance.hideBricks(SelectionManager.Instance.SelectingList);
-                        var undoType = removedAnyBricks ? UndoType.NewActionAndUpdateModified : UndoType.NewAction;
+                        var undoType = removedAnyBricks ? UndoType.SubAction : UndoType.NewAction;
                         Services.SelectableHidingService.Instance.SetSelectablesHidden(SelectionManager.Instance.SelectingListSelectables, true, undoType);
                         break;
                     }

@@ -169,7 +169,7 @@ namespace Script.UI_Script.Viewport
 
         #endregion public properties
 
-        public static event PriviNex.PartUtils.VoidDelegate OnDeselectClick;
+        public static event global::PriviNex.PartUtils.VoidDelegate OnDeselectClick;
         public static event Action OnDragCompleted;
 
         /// <summary>
@@ -1521,9 +1521,9 @@ namespace Script.UI_Script.Viewport
                     }
                 }
 
-                // If the bricks already saved a command, the selectables' change is recorded as a
-                // new command. Otherwise it is recorded as an update.
-                _selectableTransformService.EndTransformingSelectables(isStudioCommandSaved? UndoType.CreateCommand : UndoType.UpdateCommand);
+                // If the bricks already saved an undo step, the selectables' change joins it.
+                // Otherwise it is recorded as a new step.
+                _selectableTransformService.EndTransformingSelectables(isStudioCommandSaved? UndoType.SubAction : UndoType.NewAction);
                 _selectionManager.updateInitialTransform();
 
                 _selectionManager.DraggingBrick = null;

@@ -1,4 +1,3 @@
-using PriviNex.Studio.InstructionsMaker;
 using UnityEngine;
 
 namespace Script.UndoRedo.InstMaker

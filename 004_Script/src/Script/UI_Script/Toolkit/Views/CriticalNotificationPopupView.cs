@@ -49,7 +49,7 @@ namespace Script.UI_Script.Toolkit.Views
 
         private ICriticalNotificationPopupView.InitializationData _data;
 
-        public IWebContentViewComponent ContentView { get; }
+        public Studio.UI.Components.IWebContentViewComponent ContentView { get; }
         public IObservableValue<bool> DismissValue { get; }
 
         public event Action ConfirmButtonClicked;
@@ -64,7 +64,7 @@ namespace Script.UI_Script.Toolkit.Views
         {
             // References must be resolved before the lines below use the controls.
             this.GetVisualElementReferences(VisualElement);
-            ContentView = new WebContentViewComponent(ContentContainer, formatter);
+            ContentView = new Studio.UI.Components.WebContentViewComponent(ContentContainer, formatter);
             DismissValue = new ObservableValue<bool>(false);
 
             ConfirmButton.clicked += HandleConfirmButtonClicked;

@@ -4,29 +4,6 @@ using UnityEngine.UIElements;
 using Zenject;
 
 namespace Script.UI_Script.Toolkit.Views {
-    public interface IGalleryItemViewComponent : IModelItemViewComponent<IGalleryItemViewComponent.InitializationData> {
-        public event Action LikeButtonPressed;
-        public Button LikeButton { get; }
-        public Label LikeButtonLabel { get; }
-        public VisualElement DownloadableIcon { get; }
-        public VisualElement ViewOnlyIcon { get; }
-
-        [System.Serializable]
-        public struct InitializationData : IModelItemViewComponent<InitializationData>.IData {
-            public string Name { get; set; }
-            public DateTime CreationTime { get; set; }
-
-            /// <summary>
-            /// Number of creation like count.
-            /// </summary>
-            public long LikeCount { get; set; }
-
-            public bool IsLikedByMe { get; set; }
-
-            public bool IsDownloadable { get; set; }
-        }
-    }
-
     public class GalleryItemViewComponent : ModelItemViewComponent<IGalleryItemViewComponent.InitializationData>,
         IGalleryItemViewComponent {
         private const string k_LikeButtonName = "LikeButton";

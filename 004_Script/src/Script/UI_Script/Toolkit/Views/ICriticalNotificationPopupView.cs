@@ -18,7 +18,7 @@ namespace Script.UI_Script.Toolkit.Views
     {
         #region Public interface
 
-        public IWebContentViewComponent ContentView { get; }
+        public Studio.UI.Components.IWebContentViewComponent ContentView { get; }
         public IObservableValue<bool> DismissValue { get; }
 
         /// <summary>

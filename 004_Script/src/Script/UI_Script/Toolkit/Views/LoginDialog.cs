@@ -1,8 +1,5 @@
 using System;
-using PriviNex.Studio.Common.Runtime;
 using Cysharp.Threading.Tasks;
-using Script.Configuration;
-using Script.Toolkit;
 using Script.UI_Script.Toolkit.Utility;
 using UnityEngine;
 using UnityEngine.UIElements;

@@ -1,5 +1,4 @@
 using System;
-using Script.Dialogs;
 using UnityEngine.UIElements;
 
 namespace Script.UI_Script.Toolkit.Views

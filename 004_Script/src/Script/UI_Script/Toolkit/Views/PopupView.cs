@@ -1,4 +1,3 @@
-using Script.Dialogs;
 using UnityEngine;
 using UnityEngine.UIElements;
 

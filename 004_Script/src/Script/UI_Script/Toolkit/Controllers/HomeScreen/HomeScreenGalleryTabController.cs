@@ -11,7 +11,6 @@ using Script.Services.GalleryCategoryService;
 using Script.StudioZenject.Signals;
 using Script.UI_Script.Toolkit.Views;
 using Script.UI_Script.Toolkit.Views.HomeScreen;
-using Script.UI_Script.Toolkit.Views.Modals;
 using UnityEngine;
 using Zenject;
 

@@ -5,7 +5,6 @@ using UnityEngine;
 using Script.Services;
 using Script.Services.LEGOSetImport;
 using Script.UI_Script.Toolkit.Views;
-using Script.UI_Script.Toolkit.Views.Dialog;
 using Script.UI_Script.Toolkit.Views.HomeScreen;
 using Zenject;
 

@@ -2,7 +2,6 @@ using Cysharp.Threading.Tasks;
 using Infohazard.Core;
 using Script.Services;
 using Script.Services.LEGOSetImport;
-using Script.Supports.ExtensionMethods;
 using Script.UI_Script.Toolkit.Views;
 using Script.UI_Script.Toolkit.Views.LEGOSetImporter;
 using Studio.LEGOAPI.Models;

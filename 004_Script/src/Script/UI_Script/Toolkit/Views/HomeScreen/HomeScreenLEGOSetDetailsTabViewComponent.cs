@@ -3,7 +3,6 @@ using System.Text;
 using Script;
 using Script.Services;
 using Script.UI_Script.Toolkit.Utility;
-using UI.Toolkit;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Zenject;

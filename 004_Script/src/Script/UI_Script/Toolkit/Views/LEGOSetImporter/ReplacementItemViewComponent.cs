@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UIElements;
 using Script.Services;
 using Script.Supports;
-using Script.UI_Script.Context;
 using Script.UI_Script.Toolkit.Controls;
 using Script.UI_Script.Toolkit.Utility;
 using Zenject;

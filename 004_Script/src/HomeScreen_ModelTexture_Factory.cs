@@ -1,0 +1,5 @@
+using Zenject;
+
+public class HomeScreen_ModelTexture_Factory : PlaceholderFactory<HomeScreen_ModelTexture>
+{
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// A building palette view and the palette it shows.
+/// </summary>
+public interface IBucketLibraryInstance
+{
+    BrickPalette BrickPaletteInstance { get; set; }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Something the user can give a name of its own, such as a reference image.
+/// </summary>
+public interface IRenameable
+{
+    string CustomName { get; set; }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using Zenject;
+
+/// <summary>
+/// Zenject factory that makes a StepItem view from a prefab.
+/// </summary>
+public class Ins_PageDesign_StepItem_Factory : PlaceholderFactory<GameObject, Ins_PageDesign_StepItem>
+{
+}

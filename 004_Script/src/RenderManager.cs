@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+/// <summary>
+/// The render queue: items still to render and items done, with the reasons the queue is paused
+/// (a file being loaded, the instruction maker being open). Bound as a single by
+/// RenderManagerInstaller with its two directories.
+/// </summary>
+public class RenderManager
+{
+    public delegate void VoidDelegate();
+
+    public static RenderManager Instance { get; private set; }
+
+    public List<RenderQueueItem> m_renderQueueToDo = new List<RenderQueueItem>();
+    public List<RenderQueueItem> m_renderQueueDone = new List<RenderQueueItem>();
+
+    /// <summary>
+    /// The image files the queue is going to write, so two items never write one file.
+    /// </summary>
+    public List<string> TargetFileNames = new List<string>();
+
+    public event VoidDelegate onChangeQueuePaused;
+    public event VoidDelegate onChangeQueueProgress;
+    public event VoidDelegate onChangeShouldShowQueueDone;
+
+    public string RenderPresetDirectory { get; }
+    public string RenderQueueCachedDataDirectory { get; }
+
+    public bool IsQueuePausedByFileLoad { get; set; }
+    public bool IsQueuePausedByInsMode { get; set; }
+
+    private bool m_isPaused;
+    public bool IsPaused
+    {
+        get { return m_isPaused; }
+        private set
+        {
+            if (m_isPaused == value)
+                return;
+            m_isPaused = value;
+            onChangeQueuePaused?.Invoke();
+        }
+    }
+
+    private bool m_shouldShowQueueDone;
+    /// <summary>
+    /// Whether the finished items are still to be shown to the user.
+    /// </summary>
+    public bool ShouldShowQueueDone
+    {
+        get { return m_shouldShowQueueDone; }
+        set
+        {
+            if (m_shouldShowQueueDone == value)
+                return;
+            m_shouldShowQueueDone = value;
+            onChangeShouldShowQueueDone?.Invoke();
+        }
+    }
+
+    public RenderManager(string renderPresetDirectory, string renderQueueCacheDataDirectory)
+    {
+        RenderPresetDirectory = renderPresetDirectory;
+        RenderQueueCachedDataDirectory = renderQueueCacheDataDirectory;
+        Directory.CreateDirectory(RenderPresetDirectory);
+        Directory.CreateDirectory(RenderQueueCachedDataDirectory);
+        Instance = this;
+    }
+
+    /// <summary>
+    /// The items to do, then the items done.
+    /// </summary>
+    public List<RenderQueueItem> RenderQueueFullList()
+    {
+        var list = new List<RenderQueueItem>(m_renderQueueToDo);
+        list.AddRange(m_renderQueueDone);
+        return list;
+    }
+
+    public bool IsExistQueueToDo()
+    {
+        return m_renderQueueToDo.Count > 0;
+    }
+
+    public void PauseQueueByFileLoad()
+    {
+        IsQueuePausedByFileLoad = true;
+        IsPaused = true;
+    }
+
+    public void PauseQueueByInsMode()
+    {
+        IsQueuePausedByInsMode = true;
+        IsPaused = true;
+    }
+
+    /// <summary>
+    /// Resumes only when no reason to pause is left.
+    /// </summary>
+    public void CheckAndResume_PauseQueueBy()
+    {
+        if (!IsQueuePausedByFileLoad && !IsQueuePausedByInsMode)
+            IsPaused = false;
+    }
+
+    /// <summary>
+    /// Stops the renders still running when the application quits.
+    /// </summary>
+    public void terminate()
+    {
+        IsPaused = true;
+        foreach (RenderQueueItem item in m_renderQueueToDo)
+        {
+            if (item.PovExporter != null && BelleMex.Instance != null && BelleMex.Instance.povExportProcess.ContainsKey(item.PovExporter))
+                BelleMex.Instance.KillPovExportProcess(item.PovExporter);
+        }
+        onChangeQueueProgress?.Invoke();
+    }
+
+    /// <summary>
+    /// The horizontal field of view, in degrees, that matches a vertical one for an image size.
+    /// </summary>
+    public static float GetHFov(float verticalFov, int width, int height)
+    {
+        double halfVertical = verticalFov * 0.5 * Math.PI / 180.0;
+        return (float)(2.0 * Math.Atan(Math.Tan(halfVertical) * width / height) * 180.0 / Math.PI);
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+using Zenject;
+
+public class SBPopUpList_Factory : PlaceholderFactory<GameObject, SBPopUpList>
+{
+}

@@ -1,0 +1,39 @@
+using Script.Services;
+using Script.Services.Info;
+using Script.StudioZenject;
+using Script.UI_Script.Toolkit;
+using Studio.BFF.API;
+using Studio.Common.Client;
+using Studio.UI.Utility;
+using UnityEngine;
+using Zenject;
+
+/// <summary>
+/// Binds the shared services the other installers leave out: the BFF API client with its
+/// configuration (the asset "StudioBFFAPIConfiguration" in Resources), the APIs and services the
+/// application's classes inject, and the HTML formatter of the toolkit views.
+/// </summary>
+public class StudioCommonInstaller : Installer<StudioCommonInstaller>
+{
+    private const string k_BFFAPIConfigurationResourcePath = "StudioBFFAPIConfiguration";
+
+    public override void InstallBindings()
+    {
+        Container.BindInterfacesToIfNotBound<IAPIClient, APIClient>()?.AsSingle();
+
+        if (!Container.HasBinding<IStudioBFFAPIConfiguration>())
+        {
+            var configuration = Resources.Load<StudioBFFAPIConfigurationWithSessionID>(k_BFFAPIConfigurationResourcePath);
+            Container.QueueForInject(configuration);
+            Container.Bind<IStudioBFFAPIConfiguration>().FromInstance(configuration).AsSingle();
+        }
+
+        Container.BindInterfacesToIfNotBound<IContentAPI, ContentAPI>()?.AsSingle();
+        Container.BindInterfacesToIfNotBound<ILEGOSetsAPI, LEGOSetsAPI>()?.AsSingle();
+
+        Container.BindInterfacesToIfNotBound<ISystemInfoService, SystemInfoService>()?.AsSingle();
+        Container.BindInterfacesToIfNotBound<IExternalLinksService, ExternalLinksService>()?.AsSingle();
+        Container.BindInterfacesToIfNotBound<ICriticalNotificationService, CriticalNotificationService>()?.AsSingle();
+        Container.BindInterfacesToIfNotBound<IHTMLToVisualElementFormatter, StudioHTMLFormatter>()?.AsSingle();
+    }
+}

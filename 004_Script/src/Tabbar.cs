@@ -1,0 +1,72 @@
+using System.Collections.Generic;
+using Script.Services;
+using UnityEngine;
+
+/// <summary>
+/// The tab bar over the viewports: a tab for each open file. Clicking a tab brings its file to the
+/// front; closing the last tab leaves no file loaded.
+/// </summary>
+public class Tabbar : MonoBehaviour
+{
+    [SerializeField] private Tabbar_TabItem _tabItemPrefab;
+
+    public static Tabbar Current { get; private set; }
+
+    public Dictionary<LDrawFile, Tabbar_TabItem> OpenedTabMap { get; } = new Dictionary<LDrawFile, Tabbar_TabItem>();
+
+    public void UpdateTabbarItemForCollaboration(LDrawFile file, bool isCollaborated)
+    {
+        if (file != null && OpenedTabMap.TryGetValue(file, out var tab))
+            tab.IsCollaboratedModel = isCollaborated;
+    }
+
+    private void HandleFileChanged()
+    {
+        var file = LoadedFileService.Instance.LoadedFile;
+        if (file == null || OpenedTabMap.ContainsKey(file) || _tabItemPrefab == null)
+            return;
+        var tab = Instantiate(_tabItemPrefab, transform);
+        tab.ActiveFile = file;
+        tab.onClick += HandleTabClick;
+        tab.onClose += HandleTabClose;
+        OpenedTabMap.Add(file, tab);
+    }
+
+    private static void HandleTabClick(LDrawFile file)
+    {
+        if (LoadedFileService.Instance.LoadedFile != file)
+            BelleMex.Instance.openModelByLDrawFile(file);
+    }
+
+    private void HandleTabClose(LDrawFile file)
+    {
+        OpenedTabMap.Remove(file);
+        var openedFiles = TabbarManager.Instance.OpenedLDrawFileList;
+        openedFiles.Remove(file);
+        if (LoadedFileService.Instance.LoadedFile != file)
+            return;
+        if (openedFiles.Count > 0)
+        {
+            BelleMex.Instance.openModelByLDrawFile(openedFiles[openedFiles.Count - 1]);
+            return;
+        }
+        TabbarManager.Instance.currentOpeningLDrawFile = null;
+        LoadedFileService.Instance.ClearLoadedFile();
+        BelleMex.Instance.OnCloseAll();
+    }
+
+    private void Awake()
+    {
+        Current = this;
+        LoadedFileService.Instance.FileChanged += HandleFileChanged;
+        HandleFileChanged();
+    }
+
+    private void OnDestroy()
+    {
+        if (LoadedFileService.Instance != null)
+            LoadedFileService.Instance.FileChanged -= HandleFileChanged;
+        if (Current == this)
+            Current = null;
+    }
+}
