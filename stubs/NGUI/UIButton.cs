@@ -8,6 +8,19 @@ public class UIButtonColor : MonoBehaviour
 
     protected State mState;
 
+    // The widget that shows the state's colour; this object's own when none is set.
+    public GameObject tweenTarget;
+    public Color hover = new Color(0.88f, 0.78f, 0.59f);
+    public Color pressed = new Color(0.72f, 0.64f, 0.48f);
+    public Color disabledColor = Color.grey;
+    Color mDefaultColor = Color.white;
+
+    public Color defaultColor
+    {
+        get => mDefaultColor;
+        set { mDefaultColor = value; if (mState == State.Normal) ApplyColor(); }
+    }
+
     public State state
     {
         get => mState;
@@ -17,12 +30,38 @@ public class UIButtonColor : MonoBehaviour
     public virtual void SetState(State state, bool instant)
     {
         mState = state;
+        ApplyColor();
+    }
+
+    void ApplyColor()
+    {
+        UIWidget w = (tweenTarget != null ? tweenTarget : gameObject).GetComponent<UIWidget>();
+        if (w != null)
+            w.color = mState == State.Hover ? hover : mState == State.Pressed ? pressed : mState == State.Disabled ? disabledColor : mDefaultColor;
     }
 }
 
 public class UIButton : UIButtonColor
 {
     public List<EventDelegate> onClick = new List<EventDelegate>();
+    public string hoverSprite, pressedSprite, disabledSprite;
+    string mNormalSprite;
+
+    public string normalSprite
+    {
+        get => mNormalSprite;
+        set { mNormalSprite = value; if (mState == State.Normal) SetState(State.Normal, true); }
+    }
+
+    // The target sprite shows the state's sprite, where one is named.
+    public override void SetState(State state, bool instant)
+    {
+        base.SetState(state, instant);
+        string name = state == State.Hover ? hoverSprite : state == State.Pressed ? pressedSprite : state == State.Disabled ? disabledSprite : normalSprite;
+        UISprite sprite = (tweenTarget != null ? tweenTarget : gameObject).GetComponent<UISprite>();
+        if (sprite != null && !string.IsNullOrEmpty(name))
+            sprite.spriteName = name;
+    }
 
     // A disabled button turns its collider off and ignores clicks.
     public bool isEnabled

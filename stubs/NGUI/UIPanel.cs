@@ -6,6 +6,7 @@ public class UIPanel : UIRect
 {
     public int depth;
     public Vector2 clipOffset;
+    public Vector2 clipSoftness;
     [SerializeField] Vector2 mClipCenter;
     [SerializeField] Vector2 mClipSize;
 

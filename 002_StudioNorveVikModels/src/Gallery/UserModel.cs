@@ -18,7 +18,10 @@ namespace Studio.NorveVik.Models.Gallery
         public int PreviousAccess { get; set; }
         /// <summary>Unix milliseconds.</summary>
         public long CreationDate { get; set; }
+        public long? ModifiedDate { get; set; }
         public long? PublishDate { get; set; }
+        public bool CanShowPartList { get; set; }
+        public bool IsForcedPrivate { get; set; }
         public UploadedFile MainImage { get; set; }
         public UploadedFile MainThumbnail { get; set; }
     }

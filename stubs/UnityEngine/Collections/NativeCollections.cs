@@ -22,6 +22,8 @@ namespace Unity.Collections
 
         public T this[int index] { get => _items[index]; set => _items[index] = value; }
 
+        public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)_items).GetEnumerator();
+
         public void Dispose() { _items = null; }
     }
 

@@ -1,0 +1,17 @@
+// Stand-in for Infohazard.Core: MathUtility's vector and angle helpers the project calls.
+using UnityEngine;
+
+namespace Infohazard.Core
+{
+    public static class MathUtility
+    {
+        public static Vector2 ToXY(this Vector3 v) => new Vector2(v.x, v.y);
+
+        // The same angle in degrees within [0, 360).
+        public static float NormalizeAngle(float degree)
+        {
+            degree %= 360f;
+            return degree < 0 ? degree + 360f : degree;
+        }
+    }
+}
