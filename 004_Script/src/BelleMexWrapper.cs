@@ -519,6 +519,309 @@ public class BelleMexWrapper
 
     #endregion
 
+    #region Instruction maker page design
+
+    /// <summary>
+    /// Applies a page design change and, when asked, records it; undo and redo set the values back
+    /// the same way, and the data raises its own change events.
+    /// </summary>
+    private static void DoPageDesignChange(System.Action redo, System.Action undo, bool useUndo = true)
+    {
+        redo();
+        if (useUndo)
+            Record(new PageDesignAction(redo, undo));
+    }
+
+    public void Ins_PageDesign_AddContentItem(Ins_SlotItemData slot, Ins_IContentItemData data, bool useUndo, bool isUserAction)
+    {
+        DoPageDesignChange(() =>
+        {
+            slot.AddContentData(data);
+            if (data is Ins_BOMItemData bom)
+                BOMManager.Instance.Register(bom);
+            slot.NotifySlotDataChanged();
+        }, () =>
+        {
+            slot.RemoveContentData(data);
+            if (data is Ins_BOMItemData bom)
+                BOMManager.Instance.UnRegister(bom.ID);
+            slot.NotifySlotDataChanged();
+        }, useUndo);
+        if (isUserAction && _loadedFileService.LoadedFile != null)
+            _loadedFileService.LoadedFile.IsModified = true;
+    }
+
+    public void Ins_PageDesign_DeleteContentItem(Ins_SlotItemData slot, Ins_IContentItemData data, bool notifyChange = true, bool useUndo = true)
+    {
+        DoPageDesignChange(() =>
+        {
+            slot.RemoveContentData(data);
+            if (notifyChange)
+                slot.NotifySlotDataChanged();
+        }, () =>
+        {
+            slot.AddContentData(data);
+            slot.NotifySlotDataChanged();
+        }, useUndo);
+    }
+
+    public Ins_PageItemData Ins_PageDesign_AddEmptyPage(int index, bool recordUndo)
+    {
+        var insData = Ins_InsData.Current;
+        var page = insData.AddNewEmptyPage(index);
+        if (recordUndo)
+            Record(new PageDesignAction(() =>
+            {
+                insData.InsertEmptyPage(index, page);
+                insData.NotifyPageDataChanged();
+            }, () =>
+            {
+                insData.RemoveEmptyPage(page, false);
+                insData.NotifyPageDataChanged();
+            }));
+        return page;
+    }
+
+    public void Ins_PageDesign_PageItem_ChangeLock(List<Ins_PageItemData> pages, bool isLocked, bool useUndo)
+    {
+        var pageList = new List<Ins_PageItemData>(pages);
+        var before = pageList.Select(p => p.IsLocked).ToList();
+        DoPageDesignChange(() => pageList.ForEach(p => p.IsLocked = isLocked),
+            () => { for (int i = 0; i < pageList.Count; i++) pageList[i].IsLocked = before[i]; }, useUndo);
+    }
+
+    public void Ins_PageDesign_PageItem_ResizeSlots(Ins_PageItemData page, int resizeBarIndex, float offset, bool useUndo)
+    {
+        var resizeBar = page.ResizebarList[resizeBarIndex];
+        float before = resizeBar.offset;
+        DoPageDesignChange(() => { resizeBar.offset = offset; page.NotifySlotSizeChanged(); },
+            () => { resizeBar.offset = before; page.NotifySlotSizeChanged(); }, useUndo);
+    }
+
+    public void Ins_PageDesign_ChangeImageItem(Ins_ImageItemData data, Rect rect, float rotation, bool isFlipedH, bool isFlipedV, float opacity, byte[] image)
+    {
+        var before = (data.ContentRect, data.Rotation, data.IsFliped_H, data.IsFliped_V, data.Opacity, data.CachedImageData);
+        void Set(Rect r, float rot, bool h, bool v, float o, byte[] img)
+        {
+            data.ContentRect = r;
+            data.Rotation = rot;
+            data.IsFliped_H = h;
+            data.IsFliped_V = v;
+            data.Opacity = o;
+            data.CachedImageData = img;
+        }
+        DoPageDesignChange(() => Set(rect, rotation, isFlipedH, isFlipedV, opacity, image),
+            () => Set(before.Item1, before.Item2, before.Item3, before.Item4, before.Item5, before.Item6));
+    }
+
+    public void Ins_PageDesign_ChangeArrowItem(Ins_ArrowItemData data, List<Vector2> points)
+    {
+        var before = new List<Vector2>(data.PointList);
+        DoPageDesignChange(() => data.PointList = new List<Vector2>(points), () => data.PointList = new List<Vector2>(before));
+    }
+
+    public void Ins_PageDesign_BOMItem_Translate(Ins_BOMItemData data, Rect rect, bool useUndo)
+    {
+        var before = (data.ContentRect, data.IsUsingCustomizedContentRect);
+        DoPageDesignChange(() => { data.IsUsingCustomizedContentRect = true; data.ContentRect = rect; },
+            () => { data.IsUsingCustomizedContentRect = before.Item2; data.ContentRect = before.Item1; }, useUndo);
+    }
+
+    /// <summary>
+    /// The item has already gone from one step inside fromDepth to one step inside toDepth, and the
+    /// neighbour it swapped with now holds its former depth; undo swaps them back.
+    /// </summary>
+    public void Ins_PageDesign_BOMItem_ChangeDepth(Ins_BOMItemData data, int fromDepth, int toDepth, bool useUndo)
+    {
+        RecordDepthChange(data, fromDepth, toDepth, d => d.Depth, (d, depth) => d.Depth = depth, useUndo);
+    }
+
+    public void Ins_PageDesign_SizeGuide_ChangeDepth(Ins_SizeGuideItemData data, int fromDepth, int toDepth, bool useUndo)
+    {
+        RecordDepthChange(data, fromDepth, toDepth, d => d.Depth, (d, depth) => d.Depth = depth, useUndo);
+    }
+
+    private static void RecordDepthChange<T>(T data, int fromDepth, int toDepth, System.Func<T, int> getDepth, System.Action<T, int> setDepth, bool useUndo)
+        where T : class, Ins_IContentItemData
+    {
+        int step = toDepth > fromDepth ? 1 : -1;
+        int before = fromDepth + step, after = getDepth(data);
+        var neighbours = data.ParentSlotItemData?.ContentDataList.OfType<T>().Where(d => d != data && getDepth(d) == before).ToList()
+            ?? new List<T>();
+        if (useUndo)
+            Record(new PageDesignAction(() =>
+            {
+                setDepth(data, after);
+                neighbours.ForEach(d => setDepth(d, before));
+            }, () =>
+            {
+                neighbours.ForEach(d => setDepth(d, after));
+                setDepth(data, before);
+            }));
+    }
+
+    public void Ins_PageDesign_DeleteCalloutArrow(Ins_CallOutItemData callout, Ins_CalloutArrowItemData arrow)
+    {
+        DoPageDesignChange(() => callout.RemoveCalloutArrow(arrow), () => callout.AddCalloutArrow(arrow));
+    }
+
+    public void Ins_PageDesign_StepItem_MoveStepPreview(Ins_StepItemData data, Vector3 targetPosOffset, bool isForced, bool useUndo)
+    {
+        var before = (data.TargetPosOffset, data.IsForcedTargetPosOffset);
+        DoPageDesignChange(() => { data.IsForcedTargetPosOffset = isForced; data.TargetPosOffset = targetPosOffset; },
+            () => { data.IsForcedTargetPosOffset = before.Item2; data.TargetPosOffset = before.Item1; }, useUndo);
+    }
+
+    /// <summary>
+    /// Reverting goes back to the global style; otherwise the step shows its own components, laid
+    /// out as given.
+    /// </summary>
+    public void Ins_PageDesign_StepItem_ChangeComponentVisibility(Ins_StepItemData data, bool revertToGlobal, bool isShowStepNumber,
+        bool isShowPartList, bool isShowSubmodelPreview, Ins_StepItem_LayoutData layoutData = null)
+    {
+        var slot = data.ParentSlotItemData;
+        var before = (data.IsStepComponentsUseGlobalStyle, data.IsShowStepNumber, data.IsShow_PartList, data.IsShowSubmodelPreview, slot?.StepItem_LayoutData);
+        DoPageDesignChange(() =>
+        {
+            if (revertToGlobal)
+            {
+                data.IsStepComponentsUseGlobalStyle = true;
+                if (slot != null)
+                    slot.StepItem_LayoutData = null;
+                return;
+            }
+            data.IsShowStepNumber = isShowStepNumber;
+            data.IsShow_PartList = isShowPartList;
+            data.IsShowSubmodelPreview = isShowSubmodelPreview;
+            if (slot != null)
+                slot.StepItem_LayoutData = layoutData;
+        }, () =>
+        {
+            data.IsShowStepNumber = before.Item2;
+            data.IsShow_PartList = before.Item3;
+            data.IsShowSubmodelPreview = before.Item4;
+            data.IsStepComponentsUseGlobalStyle = before.Item1;
+            if (slot != null)
+                slot.StepItem_LayoutData = before.Item5;
+        });
+    }
+
+    /// <summary>
+    /// Makes the step's components the style of every step that follows the global style.
+    /// </summary>
+    public void Ins_PageDesign_Style_Step_Components(Ins_StyleData style, Ins_StepItemData data, bool isShowStepNumber, bool isShowPartList,
+        bool isShowSubmodelPreview, Ins_StepItem_LayoutData layoutData, bool useUndo)
+    {
+        var slot = data.ParentSlotItemData;
+        var before = (style.IsShowStepNumber, style.IsShow_PartList, style.IsShowSubmodelPreview, style.StepItemLayoutData,
+            data.IsStepComponentsUseGlobalStyle, slot?.StepItem_LayoutData);
+        DoPageDesignChange(() =>
+        {
+            style.IsShowStepNumber = isShowStepNumber;
+            style.IsShow_PartList = isShowPartList;
+            style.IsShowSubmodelPreview = isShowSubmodelPreview;
+            if (layoutData != null)
+                style.StepItemLayoutData = layoutData;
+            data.IsStepComponentsUseGlobalStyle = true;
+            if (slot != null)
+                slot.StepItem_LayoutData = null;
+        }, () =>
+        {
+            style.IsShowStepNumber = before.Item1;
+            style.IsShow_PartList = before.Item2;
+            style.IsShowSubmodelPreview = before.Item3;
+            style.StepItemLayoutData = before.Item4;
+            data.IsStepComponentsUseGlobalStyle = before.Item5;
+            if (slot != null)
+                slot.StepItem_LayoutData = before.Item6;
+        }, useUndo);
+    }
+
+    public void Ins_PageDesign_StepItem_ChangePartSizeGuide(Ins_SizeGuideItemData data, bool useGlobalStyle, Rect rect, bool useBackground,
+        Color bgColor, bool useBorder, Color borderColor, int borderThickness, int borderRadius, string fontFamily, FontStyle fontStyle,
+        int fontSize, Color fontColor, Vector4 paddingInMili, Vector2 assemblyMarginInMili, Ins_StyleHelper.LengthUnitT paddingUnit,
+        bool useLengthIndicator, bool useLengthBackground, Color lengthBgColor, bool useLengthBorder, Color lengthBorderColor,
+        int lengthBorderThickness, string lengthFontFamily, FontStyle lengthFontStyle, int lengthFontSize, Color lengthFontColor)
+    {
+        var before = data.Clone();
+        data.IsPartSizeGuideUseGlobalStyle = useGlobalStyle;
+        data.ContentRect = rect;
+        data.IsPartSizeGuideUseBackground = useBackground;
+        data.PartSizeGuideBgColor = bgColor;
+        data.IsPartSizeGuideUseBorder = useBorder;
+        data.PartSizeGuideBorderColor = borderColor;
+        data.PartSizeGuideBorderThickness = borderThickness;
+        data.PartSizeGuideBorderRadius = borderRadius;
+        data.PartSizeGuideFontFamily = fontFamily;
+        data.PartSizeGuideFontStyle = fontStyle;
+        data.PartSizeGuideFontSize = fontSize;
+        data.PartSizeGuideFontColor = fontColor;
+        data.PartSizeGuidePaddingInMili = paddingInMili;
+        data.PartSizeGuideAssemblyMarginInMili = assemblyMarginInMili;
+        data.PaddingUnit = paddingUnit;
+        data.IsPartSizeGuideUseLengthIndicator = useLengthIndicator;
+        data.IsPartSizeGuideUseLengthBackground = useLengthBackground;
+        data.PartSizeGuideLengthBgColor = lengthBgColor;
+        data.IsPartSizeGuideUseLengthBorder = useLengthBorder;
+        data.PartSizeGuideLengthBorderColor = lengthBorderColor;
+        data.PartSizeGuideLengthBorderThickness = lengthBorderThickness;
+        data.PartSizeGuideLengthFontFamily = lengthFontFamily;
+        data.PartSizeGuideLengthFontStyle = lengthFontStyle;
+        data.PartSizeGuideLengthFontSize = lengthFontSize;
+        data.PartSizeGuideLengthFontColor = lengthFontColor;
+        var after = data.Clone();
+        Record(new PageDesignAction(() => CopyPartSizeGuide(after, data), () => CopyPartSizeGuide(before, data)));
+    }
+
+    private static void CopyPartSizeGuide(Ins_SizeGuideItemData from, Ins_SizeGuideItemData to)
+    {
+        to.IsPartSizeGuideUseGlobalStyle = from.IsPartSizeGuideUseGlobalStyle;
+        to.ContentRect = from.ContentRect;
+        to.IsPartSizeGuideUseBackground = from.IsPartSizeGuideUseBackground;
+        to.PartSizeGuideBgColor = from.PartSizeGuideBgColor;
+        to.IsPartSizeGuideUseBorder = from.IsPartSizeGuideUseBorder;
+        to.PartSizeGuideBorderColor = from.PartSizeGuideBorderColor;
+        to.PartSizeGuideBorderThickness = from.PartSizeGuideBorderThickness;
+        to.PartSizeGuideBorderRadius = from.PartSizeGuideBorderRadius;
+        to.PartSizeGuideFontFamily = from.PartSizeGuideFontFamily;
+        to.PartSizeGuideFontStyle = from.PartSizeGuideFontStyle;
+        to.PartSizeGuideFontSize = from.PartSizeGuideFontSize;
+        to.PartSizeGuideFontColor = from.PartSizeGuideFontColor;
+        to.PartSizeGuidePaddingInMili = from.PartSizeGuidePaddingInMili;
+        to.PartSizeGuideAssemblyMarginInMili = from.PartSizeGuideAssemblyMarginInMili;
+        to.PaddingUnit = from.PaddingUnit;
+        to.IsPartSizeGuideUseLengthIndicator = from.IsPartSizeGuideUseLengthIndicator;
+        to.IsPartSizeGuideUseLengthBackground = from.IsPartSizeGuideUseLengthBackground;
+        to.PartSizeGuideLengthBgColor = from.PartSizeGuideLengthBgColor;
+        to.IsPartSizeGuideUseLengthBorder = from.IsPartSizeGuideUseLengthBorder;
+        to.PartSizeGuideLengthBorderColor = from.PartSizeGuideLengthBorderColor;
+        to.PartSizeGuideLengthBorderThickness = from.PartSizeGuideLengthBorderThickness;
+        to.PartSizeGuideLengthFontFamily = from.PartSizeGuideLengthFontFamily;
+        to.PartSizeGuideLengthFontStyle = from.PartSizeGuideLengthFontStyle;
+        to.PartSizeGuideLengthFontSize = from.PartSizeGuideLengthFontSize;
+        to.PartSizeGuideLengthFontColor = from.PartSizeGuideLengthFontColor;
+    }
+
+    #endregion
+
+    /// <summary>
+    /// A page design change: redo and undo set the values of one side.
+    /// </summary>
+    private class PageDesignAction : UndoAction
+    {
+        private readonly System.Action _redo;
+        private readonly System.Action _undo;
+
+        public PageDesignAction(System.Action redo, System.Action undo)
+        {
+            _redo = redo;
+            _undo = undo;
+        }
+
+        public override void undo() => _undo();
+        public override void redo() => _redo();
+    }
+
     /// <summary>
     /// Hiding or showing parts; undo does the other.
     /// </summary>

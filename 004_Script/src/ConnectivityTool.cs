@@ -122,7 +122,7 @@ public class ConnectivityTool
 
             // Rotating and single-clutch connection points add nothing to grip strength here, so
             // an axle pin alone never holds parts together in the clutch search.
-            foreach (var conn in outerTargetPart.ConnectivityList)
+            foreach (var conn in outerTargetPart.ConnectivityList ?? new List<IConnectivity>())
             {
                 // NOTE: leave singleClutchPower to getConnectedPartsWithClutchPower
                 if (conn.ConnectivityType == ConnectivityType.ConnectingPoint || conn.ConnectivityType == ConnectivityType.RotateType || conn.ConnectivityType == ConnectivityType.SingleClutchPower || conn.ConnectivityType == ConnectivityType.ExtendingSingleClutchPower) continue;

@@ -964,7 +964,7 @@ public class FlexibleBrickManager : IInitializable
                 {
                     hoseInstance = _container.Instantiate<Axle>();
                     hoseInstance.AxleType = AxleType.HoseStudL;
-                    hoseInstance.Length = halfStudLength;
+                    hoseInstance.length = halfStudLength;
                     hoseInstance.ParentTransformable = middlePartTochangeConnectivity;
                     hoseInstance.OriginalParentTransformable = middlePartTochangeConnectivity;
                     // The last point points back along the segment from the point before it. Every

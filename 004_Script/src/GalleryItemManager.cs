@@ -164,7 +164,7 @@ public class GalleryItemManager : System.IDisposable, IInitializable, IValidatab
 
     public bool IsReadyToGetMyStudioModelList()
     {
-        var publishStatus = _homeScreenGalleryPreferences.MyGalleryPublishStatusFilter.Value;
+        var publishStatus = _homeScreenGalleryPreferences.MyModelsPublishStatusFilter.Value;
         if (_lastMyStudioPublishStatus != publishStatus)
         {
             lock (syncRoot_modelList)
@@ -193,7 +193,7 @@ public class GalleryItemManager : System.IDisposable, IInitializable, IValidatab
         var sortOrder = _homeScreenGalleryPreferences.SortOrder.Value;
         var publishedFilter = _homeScreenGalleryPreferences.PublishDateFilter.Value;
         var visibilityFilter = _homeScreenGalleryPreferences.VisibilityFilter.Value;
-        var categoryFilter = _homeScreenGalleryPreferences.CategoryFilter.Value;
+        var categoryFilter = System.Enum.TryParse(_homeScreenGalleryPreferences.CategoryFilter.Value, out CategoryFilter category) ? category : CategoryFilter.All;
 
         return IsReadyToGetModelList(nPage, nPageSize, sortType, sortOrder, publishedFilter,
             visibilityFilter, categoryFilter, strTextFilter, idUser);

@@ -167,7 +167,7 @@ public class Ins_StepEditor : MonoBehaviour
 
         NotifyCurrentStepModified();
         
-        if (undoType != UndoType.RedoAction)
+        if (undoType != UndoType.None)
         {
             var act = new Ins_PageDesign_UpdatePartDummyAction((LDrawPart)submodel);
             act.IsSubAction = true;

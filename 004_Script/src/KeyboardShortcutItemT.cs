@@ -1,5 +1,5 @@
 /// <summary>
-/// The commands a keyboard shortcut can trigger. Saved maps store the names, not the numbers.
+/// The commands a keyboard shortcut can trigger. The user's saved map stores the names.
 /// </summary>
 public enum KeyboardShortcutItemT
 {

@@ -5,8 +5,6 @@ using UnityEngine.Rendering;
 using System.Collections.Generic;
 using Unity.Mathematics;
 using Unity.Collections;
-using Stud.IO;
-using Stud;
 using Script;
 using System.Linq;
 using System;

@@ -369,7 +369,7 @@ public class LDrawFile
 
         name = LDrawPathLibrary.extractFileNameFromPath(name);
 
-        return ModelLibrary.Instance.getModelForFileNameReload(name, safeMode: false);
+        return ModelLibrary.Instance.getModelForFileNameReload(name, false);
     }
 
     private LDrawModel getModelForPart(LDrawPart part)
@@ -386,7 +386,7 @@ public class LDrawFile
 
         // Falls back to the library by part name, and then to the part's own model, so the result
         // is null only when both are missing.
-        model = ModelLibrary.Instance.getModelForFileNameReload(part.PartName, safeMode: false);
+        model = ModelLibrary.Instance.getModelForFileNameReload(part.PartName, false);
         if(model == null)
         {
             return part.Model;

@@ -252,7 +252,7 @@ public class LDrawPart : LDrawPrimitive, ICollapsable, ITransformable
             }
 
             // Returns an empty list, never null, when there is no connectivity.
-            return studMatrixItemList ?? Array.Empty<MatrixItem>();
+            return (IReadOnlyList<MatrixItem>)studMatrixItemList ?? Array.Empty<MatrixItem>();
         }
         // A List is stored as it is; any other read-only list is copied into a new List.
         set => studMatrixItemList = value is List<MatrixItem> list ? list : value == null ? null : new List<MatrixItem>(value);
@@ -280,7 +280,7 @@ public class LDrawPart : LDrawPrimitive, ICollapsable, ITransformable
                             }
             }
 
-            return holeMatrixItemList ?? Array.Empty<MatrixItem>();
+            return (IReadOnlyList<MatrixItem>)holeMatrixItemList ?? Array.Empty<MatrixItem>();
         }
         set => holeMatrixItemList = value is List<MatrixItem> list ? list : value == null ? null : new List<MatrixItem>(value);
     }

@@ -1,4 +1,3 @@
-using debug = UnityEngine.Debug;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using System;
@@ -12,7 +11,6 @@ using Script.LDrawFiles;
 using Script.Preference;
 using Script.Services;
 using Script.Services.WantedList;
-using Script.UI_Script.Exporter;
 using Script.UI_Script.PopUpDialog;
 using Script.UI_Script.RecentWidget;
 using Script.UI_Script.Toolkit;

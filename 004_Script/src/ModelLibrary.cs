@@ -264,7 +264,7 @@ public class ModelLibrary : IModelLibrary, IDisposable
         return IsModelOptimized(model, useLOD1);
     }
 
-    public LDrawModel getModelForFileNameReload(string modelFileName, bool useLOD1)
+    public LDrawModel getModelForFileNameReload(string modelFileName, bool useLOD1 = false)
     {
         var partPath = LDrawPathLibrary.Instance.getPartPath(modelFileName);
         var str1 = LDrawPathLibrary.Instance.getPartPath(modelFileName, true);

@@ -71,11 +71,14 @@ public class SBMenuItem : MonoBehaviour
     }
 
     /// <summary>
-    /// The sub list sits beside the owning list, so a click in it is not taken for one in the owner.
+    /// The sub list sits beside the owning list, so a click in it is not taken for one in the owner;
+    /// a sibling's open sub list closes first.
     /// </summary>
     protected virtual void OpenSubList()
     {
         SBPopUpList owner = GetComponentInParent<SBPopUpList>();
+        if (owner != null)
+            foreach (SBMenuItem sibling in owner.GetComponentsInChildren<SBMenuItem>()) sibling.CloseSubList();
         mSubList = SBPopUpList.Create(subListPrefab, owner != null ? owner.transform.parent : transform.parent, gameObject);
         foreach (SBMenuItemInfo info in subItems)
         {

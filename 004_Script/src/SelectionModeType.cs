@@ -8,5 +8,6 @@ public enum SelectionModeType
     Connected,
     Type,
     ColorNType,
-    Rotate
+    Rotate,
+    Move
 }

@@ -24,7 +24,8 @@ public class StudioCommonInstaller : Installer<StudioCommonInstaller>
         if (!Container.HasBinding<IStudioBFFAPIConfiguration>())
         {
             var configuration = Resources.Load<StudioBFFAPIConfigurationWithSessionID>(k_BFFAPIConfigurationResourcePath);
-            Container.QueueForInject(configuration);
+            if (configuration != null)
+                Container.QueueForInject(configuration);
             Container.Bind<IStudioBFFAPIConfiguration>().FromInstance(configuration).AsSingle();
         }
 

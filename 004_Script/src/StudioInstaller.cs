@@ -2,6 +2,7 @@ using Script;
 using Script.Bucket;
 using Script.LDrawFiles;
 using Script.Services;
+using Script.Services.Info;
 using Script.Services.ModelContextService;
 using Script.Services.Mapping;
 using Script.StudioZenject;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using System.Threading;
-using PriviNex.Studio.Infrastructure;
 using Script.Services;
 using Studio.Backend;
 using UnityEngine;
@@ -265,11 +264,11 @@ public class Tabbar_TabItem : MonoBehaviour
     }
 
     /// <summary>
-    /// With forceClose, unsaved changes are thrown away without asking.
+    /// With isForced, unsaved changes are thrown away without asking.
     /// </summary>
-    public void close(bool forceClose = false)
+    public void close(bool isForced = false)
     {
-        if (loadedFile.IsModified && !forceClose)
+        if (loadedFile.IsModified && !isForced)
         {
             var saveNoCancelMessageDialog = SaveNoCancelMessageDialog.Instantiate();
             saveNoCancelMessageDialog.Text = "Save changes of this model before closing?";

@@ -362,7 +362,7 @@ public class UnityConfiguration : MonoBehaviour
                     $"Studio {latestVersionNumber} has been released and is required to run.\r\n" +
                     $"Please update now to continue using the application.";
 
-                var window = UpdateCancelWindow.Instantiate(message, info: "");
+                var window = UpdateCancelWindow.Instantiate(message, title: "");
                 window.CancelText    = "Exit";
                 window.UpdateNowText = "Update";
 
@@ -393,7 +393,7 @@ public class UnityConfiguration : MonoBehaviour
 
                 var gotResponse = false;
 
-                var window = UpdateCancelWindow.Instantiate(message, info: "");
+                var window = UpdateCancelWindow.Instantiate(message, title: "");
 
                 window.onSubmit += () => {
                     gotResponse = true;

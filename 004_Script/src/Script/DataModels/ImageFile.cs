@@ -55,6 +55,11 @@ namespace Script.DataModels
             return JsonConvert.SerializeObject(this, Newtonsoft.Json.Formatting.Indented);
         }
 
+        public static ImageFile Map(Studio.BFF.Model.MediaFileDTO mediaFile)
+        {
+            return new ImageFile(mediaFile.Name, mediaFile.Extension, mediaFile.Width, mediaFile.Height, mediaFile.Size, mediaFile.Url);
+        }
+
         /// <summary>
         /// Builds the client-side image model from a gallery upload record; the field names differ
         /// between the two shapes, so FileName becomes Name and FileSize becomes Size.

@@ -213,7 +213,7 @@ namespace Script.DataModels
         /// Gallery models have no liked flag for the current user, so IsModelLiked is always false
         /// when a model comes from this path.
         /// </summary>
-        public static UploadedModel Map(GalleryModel model)
+        public static UploadedModel Map(Studio.Backend.Model.GalleryModel model)
         {
             return new UploadedModel()
             {
@@ -233,7 +233,7 @@ namespace Script.DataModels
                 IsDownloadable = model.IsDownloadable,
                 IsPartsListAvailable = model.IsPartsListAvailable,
                 IsForcedPrivate = model.IsForcedPrivate,
-                IsPublished = model.PublishStatus.Equals(GalleryModel.PublishStatusEnum.Publish),
+                IsPublished = model.PublishStatus.Equals(Studio.Backend.Model.GalleryModel.PublishStatusEnum.Publish),
                 IsModelLiked = false
             };
         }
@@ -242,22 +242,22 @@ namespace Script.DataModels
         /// A null category, or a value not listed below, maps to Unknown. StaffPicks is only
         /// reachable through the filter mapping.
         /// </summary>
-        public static CategoryEnum Map(GalleryModel.CategoryEnum? categoryEnum)
+        public static CategoryEnum Map(Studio.Backend.Model.GalleryModel.CategoryEnum? categoryEnum)
         {
             if (categoryEnum != null)
             {
                 switch (categoryEnum)
                 {
-                    case GalleryModel.CategoryEnum.Vehicle: return CategoryEnum.Vehicle; 
-                    case GalleryModel.CategoryEnum.Space: return CategoryEnum.Space;
-                    case GalleryModel.CategoryEnum.Mecha: return CategoryEnum.Mecha; 
-                    case GalleryModel.CategoryEnum.Building: return CategoryEnum.Building; 
-                    case GalleryModel.CategoryEnum.Animal: return CategoryEnum.Animal; 
-                    case GalleryModel.CategoryEnum.Character: return CategoryEnum.Character;
-                    case GalleryModel.CategoryEnum.Seasonal: return CategoryEnum.Seasonal;
-                    case GalleryModel.CategoryEnum.Life: return CategoryEnum.Life;
-                    case GalleryModel.CategoryEnum.Misc: return CategoryEnum.Misc;
-                    case GalleryModel.CategoryEnum.Unknown: return CategoryEnum.Unknown;
+                    case Studio.Backend.Model.GalleryModel.CategoryEnum.Vehicle: return CategoryEnum.Vehicle; 
+                    case Studio.Backend.Model.GalleryModel.CategoryEnum.Space: return CategoryEnum.Space;
+                    case Studio.Backend.Model.GalleryModel.CategoryEnum.Mecha: return CategoryEnum.Mecha; 
+                    case Studio.Backend.Model.GalleryModel.CategoryEnum.Building: return CategoryEnum.Building; 
+                    case Studio.Backend.Model.GalleryModel.CategoryEnum.Animal: return CategoryEnum.Animal; 
+                    case Studio.Backend.Model.GalleryModel.CategoryEnum.Character: return CategoryEnum.Character;
+                    case Studio.Backend.Model.GalleryModel.CategoryEnum.Seasonal: return CategoryEnum.Seasonal;
+                    case Studio.Backend.Model.GalleryModel.CategoryEnum.Life: return CategoryEnum.Life;
+                    case Studio.Backend.Model.GalleryModel.CategoryEnum.Misc: return CategoryEnum.Misc;
+                    case Studio.Backend.Model.GalleryModel.CategoryEnum.Unknown: return CategoryEnum.Unknown;
                 }
             }
 

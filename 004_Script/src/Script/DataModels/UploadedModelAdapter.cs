@@ -34,7 +34,7 @@ namespace Script.DataModels
 
         public new int CommentCount => CommentsCount;
 
-        public UploadedModelAdapter(GalleryModel model)
+        public UploadedModelAdapter(Studio.Backend.Model.GalleryModel model)
         {
             ModelId = model.ModelId;
             ModelName = model.ModelName;
@@ -53,7 +53,27 @@ namespace Script.DataModels
             IsPartsListAvailable = model.IsPartsListAvailable;
             // Like the mapper in UploadedModel, this treats only the Publish status as published
             // and sets IsModelLiked to false.
-            IsPublished = model.PublishStatus == GalleryModel.PublishStatusEnum.Publish;
+            IsPublished = model.PublishStatus == Studio.Backend.Model.GalleryModel.PublishStatusEnum.Publish;
+        }
+
+        public UploadedModelAdapter(GalleryModel model)
+        {
+            ModelId = model.ModelId;
+            ModelName = model.ModelName;
+            ViewCount = model.ViewCount;
+            DownloadCount = model.DownloadCount;
+            LikesCount = model.LikeCount;
+            CommentsCount = model.CommentCount;
+            IsModelLiked = model.IsModelLiked;
+            Creator = model.Creator;
+            CreationDate = model.CreationDate;
+            PublishDate = model.PublishDate ?? default;
+            ModifiedDate = model.ModifiedDate;
+            MainImage = model.MainImage;
+            MainThumbnail = model.MainThumbnail;
+            IsDownloadable = model.IsDownloadable;
+            IsPartsListAvailable = model.IsPartsListAvailable;
+            IsPublished = model.IsPublished;
         }
     }
 }

@@ -48,6 +48,11 @@ namespace Script.DataModels
 
         public int ProfileRevision { get; set; }
         
+        public static User Map(Studio.BFF.Model.PriviNexUserDTO user)
+        {
+            return new User(user.UserId, user.Username, user.AvatarUrl);
+        }
+
         /// <summary>
         /// This mapping copies the avatar URL but no profile image fields. The gallery mapping
         /// below does the reverse, so which fields are filled depends on the source.

@@ -235,7 +235,7 @@ namespace Script.FlexiblePartManipulator
 
                     axle.AxleType = AxleType.Hose3mm;
 
-                    axle.Length = 5;
+                    axle.length = 5;
 
                     axle.ParentTransformable = meshPart;
                     axle.OriginalParentTransformable = meshPart;

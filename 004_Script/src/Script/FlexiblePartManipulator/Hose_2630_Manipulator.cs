@@ -288,7 +288,7 @@ namespace Script.FlexiblePartManipulator
                         var instance = ProjectContext.Instance.Container.Instantiate<Axle>();
 
                         instance.AxleType = AxleType.AxleDouble;
-                        instance.Length = k_LinkLength;
+                        instance.length = k_LinkLength;
                         instance.ParentTransformable = subPart;
                         instance.OriginalParentTransformable = subPart;
                         instance.TransformMatrix = Matrix4x4.TRS(model.ControlPointPositionForFlexiblePart[i],

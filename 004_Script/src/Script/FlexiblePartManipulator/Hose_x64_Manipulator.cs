@@ -252,7 +252,7 @@ namespace Script.FlexiblePartManipulator
                     {
                         var connectivity = ProjectContext.Instance.Container.Instantiate<Axle>();
                         connectivity.AxleType = AxleType.Axle;
-                        connectivity.Length = k_LinkLength;
+                        connectivity.length = k_LinkLength;
                         connectivity.ParentTransformable = part;
                         connectivity.OriginalParentTransformable = part;
                         connectivity.TransformMatrix = Matrix4x4.TRS(

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Script.Services;
 using Zenject;
 
 namespace Script.LDrawFiles

@@ -16,7 +16,7 @@ namespace Script.LDrawFiles
         public LDrawFileForImport(string path, IStudioFileInfoService studioFileInfoService)
         {
             var content = LDrawFileLoader.Read(path, studioFileInfoService);
-            StudioFileInfo = content.StudioFileInfo ?? new StudioFileInfo();
+            StudioFileInfo = content.StudioFileInfo;
             string[] lines = content.Lines;
             var byFileName = new Dictionary<string, LDrawModel>();
             foreach (var customModel in content.CustomModels)

@@ -40,9 +40,9 @@ namespace Script.Preference
             // config's.
             if (TesterType == TesterTypeT.TBD || _lastAssignedVersion.CompareTo(testConfigVersionDate) < 0)
             {
-                // Continue keeps an existing A or B tester; Default and TBD testers are drawn
+                // ChangeRatio keeps an existing A or B tester; Default and TBD testers are drawn
                 // again.
-                if (testConfig.abTest_OverwriteMethod == RuntimeTestConfig.OverwriteMethodT.Continue
+                if (testConfig.abTest_OverwriteMethod == RuntimeTestConfig.ABTestOverwriteMethodT.ChangeRatio
                     && (TesterType == TesterTypeT.A || TesterType == TesterTypeT.B))
                 {
                     return;

@@ -196,7 +196,7 @@ namespace Script.Services
                     return result;
                 }
 
-                var models = apiResponse.Data.Models.Select(x => (UserModel)new UploadedModelAdapter(x)
+                var models = apiResponse.Data.Models.Select(x => (UserModel)new UploadedModelAdapter(GalleryModel.Map(x))
                 {
                     // Every model from this endpoint is one the user liked, so the flag is set
                     // here without a separate AreLikedAsync call.
@@ -373,7 +373,7 @@ namespace Script.Services
                 model.Creator = loggedInUser;
             }
 
-            var models = response.Data.Models.ConvertAll(x => (UserModel)new UploadedModelAdapter(x)).ToArray();
+            var models = response.Data.Models.ConvertAll(x => (UserModel)new UploadedModelAdapter(GalleryModel.Map(x))).ToArray();
             result.Models = models;
             return result;
         }
@@ -400,7 +400,7 @@ namespace Script.Services
                 return modelResults;
             }
             
-            var requestedGalleryModels = response.Data.Models.Select(x => (UserModel)new UploadedModelAdapter(x)).ToArray();
+            var requestedGalleryModels = response.Data.Models.Select(x => (UserModel)new UploadedModelAdapter(GalleryModel.Map(x))).ToArray();
 
             if (_loginService.IsLoggedIn)
             {

@@ -26,12 +26,12 @@ namespace Script.Services
         /// <summary>
         /// Removes the reference image from the scene
         /// </summary>
-        bool RemoveReferenceImages(IEnumerable<ReferenceImage> referenceImages, UndoType undoType);
+        bool RemoveReferenceImages(IEnumerable<ReferenceImage> referenceImages, UndoType undoType = UndoType.NewAction);
 
         /// <summary>
         /// Sets the IsOverlayed property of the reference image
         /// </summary>
-        bool SetReferenceImageOverlay(IEnumerable<ReferenceImage> referenceImages, bool value, UndoType undoType);
+        bool SetReferenceImageOverlay(IEnumerable<ReferenceImage> referenceImages, bool value, UndoType undoType = UndoType.NewAction);
 
         /// <summary>
         /// Sets the image opacity of the reference image

@@ -12,11 +12,11 @@ namespace Script.Services
         /// <summary>
         /// Hide or show a list of selectables with the undoType command
         /// </summary>
-        bool SetSelectablesHidden(IEnumerable<ISelectable> selectables, bool isHidden, UndoType undoType);
+        bool SetSelectablesHidden(IEnumerable<ISelectable> selectables, bool isHidden, UndoType undoType = UndoType.NewAction);
 
         /// <summary>
         /// Lock or unlock a list of selectables with the undoType command
         /// </summary>
-        bool SetSelectablesLocked(IEnumerable<ISelectable> selectables, bool isLocked, UndoType undoType);
+        bool SetSelectablesLocked(IEnumerable<ISelectable> selectables, bool isLocked, UndoType undoType = UndoType.NewAction);
     }
 }

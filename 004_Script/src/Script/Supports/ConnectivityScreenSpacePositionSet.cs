@@ -10,7 +10,6 @@ using Unity.Jobs;
 using Unity.Mathematics;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
-using static Script.UI_Script.DesignViewport;
 using static Unity.Mathematics.math;
 
 namespace Script.Supports

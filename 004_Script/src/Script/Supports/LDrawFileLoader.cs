@@ -46,8 +46,8 @@ namespace Script.Supports
                 ldrawFile.initWithLines(content.Lines);
                 if (ldrawFile.SubModels.Count > 0)
                     ldrawFile.FilePath = _path;
-                if (content.StudioFileInfo != null)
-                    ldrawFile.StudioFileInfo = content.StudioFileInfo;
+                // The archive info, or the defaults when it had none.
+                ldrawFile.StudioFileInfo = content.StudioFileInfo;
                 ldrawFile.ThumbnailBytes = content.ThumbnailBytes;
                 ProgressChanged?.Invoke("Done", 2, 2);
             }

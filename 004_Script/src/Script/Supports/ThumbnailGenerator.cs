@@ -112,7 +112,7 @@ namespace Script.Supports
 
             var ldrawPart = new LDrawPart(ldrawModelname) {ColorCode = ldrawColorCode};
             var texture = (Texture2D) RenderTextureGenerator.makeTexture(ldrawPart, width, height,
-                connectionIndicated: false, isSlopBrick: false, scaleFactor: 2f, cameraControlInfo);
+                useCache: false, useSameScale: false, partScale: 2f, cameraControlInfo);
 
             if (useCache)
             {

@@ -7,7 +7,6 @@ namespace Script.UndoRedo
     {
         None,
         NewAction,
-        SubAction,
-        RedoAction
+        SubAction
     }
 }

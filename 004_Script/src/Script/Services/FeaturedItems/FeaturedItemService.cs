@@ -89,7 +89,7 @@ namespace Script.Services.FeaturedItems
 
         private bool ShouldDisplayItem(in FeaturedItem featuredItem)
         {
-            if (featuredItem.DisplayMode == FeaturedItemDisplayMode.Always)
+            if (featuredItem.DisplayMode == FeaturedItemDisplayMode.Default)
             {
                 return true;
             }
@@ -98,7 +98,7 @@ namespace Script.Services.FeaturedItems
                 return !_dismissedFeaturedItemPreferences.IsDismissed(featuredItem.Name);
             }
 
-            // Any display mode other than Always or Once depends on the survey banner setting.
+            // Any display mode other than Default or Once depends on the survey banner setting.
             return _npsSurveyConfig.IsShowInvitationBanner;
         }
     }

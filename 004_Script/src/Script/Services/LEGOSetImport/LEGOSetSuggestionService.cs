@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Cysharp.Threading.Tasks;
 using Infohazard.Core;
+using Script.Services.Info;
 
 namespace Script.Services.LEGOSetImport
 {
@@ -125,7 +126,7 @@ namespace Script.Services.LEGOSetImport
 
         private async UniTask AddSuggestedSetsFromCategory(ILEGOSetCategory category, CancellationToken cancellationToken, Random random, List<LEGOSetQueryResultItem> outList)
         {
-            var wantedCategoryResult = await category.GetSetsAsync(pageNumber: 1, pageSize: 100, new LEGOSetQueryParameters { CompleteFilter = true });
+            var wantedCategoryResult = await category.GetSetsAsync(page: 1, pageSize: 100, new LEGOSetQueryParameters { CompleteFilter = true });
             cancellationToken.ThrowIfCancellationRequested();
 
             if (wantedCategoryResult.Results != null && wantedCategoryResult.Results.Count > 0)

@@ -43,7 +43,16 @@ namespace Script.Services.LEGOSetImport
             return true;
         }
 
-        public static IEnumerable<LEGOSetEnumerationResult> EnumerateSubsetInfo(in this Subset subset, LEGOSetPartOutOptions options,
+        /// <summary>
+        /// The theme of a category: the text before its first '/', trimmed.
+        /// </summary>
+        public static string ToMainCategory(string categoryName)
+        {
+            int index = categoryName.IndexOf('/');
+            return index >= 0 ? categoryName.Substring(0, index).Trim() : categoryName;
+        }
+
+        public static IEnumerable<LEGOSetEnumerationResult> EnumerateSubsetInfo(this Subset subset, LEGOSetPartOutOptions options,
                                                                                 Mapping.IPartInfoMapper mapper)
         {
             var subsetParts = subset.Parts;
@@ -85,7 +94,7 @@ namespace Script.Services.LEGOSetImport
         private static LEGOSetPartOutHandling GetHandlingForPart(in SubsetItem item, LEGOSetPartOutOptions options, 
                                                                  Mapping.IPartInfoMapper mapper, bool hasCounterpart)
         {
-            if (item.IsCounterpart && options.CounterpartHandling == LEGOSetCounterpartHandling.Exclude) {
+            if (item.IsCounterpart && options.CounterpartHandling == LEGOSetCounterpartHandling.UseMain) {
                 return LEGOSetPartOutHandling.Exclude;
             }
 
@@ -151,9 +160,9 @@ namespace Script.Services.LEGOSetImport
                 return Enumerable.Empty<LEGOSetEnumerationResult>();
             }
 
-            if (result == LEGOSetPartOutHandling.EnumerateSubparts) {
+            if (result == LEGOSetPartOutHandling.PartOut) {
                 SubsetItem[] subparts = item.SubParts;
-                // An item set to EnumerateSubparts that has no subparts falls through and is
+                // An item set to PartOut that has no subparts falls through and is
                 // emitted as a single whole entry.
                 if (subparts is { Length: > 0 }) {
                     return item.SubParts.SelectMany(

@@ -34,10 +34,11 @@ namespace Script.StudioZenject.PreferenceInstallers
 
             // Each migrator handles one comma-separated field of the old value in order, so this
             // list must match the old field order; reordering writes values into the wrong fields.
+            // The old gallery-expanded flag is read and no longer kept.
             var valueMigrations = new System.Collections.Generic.List<IStringValueMigrator<HomeScreenGalleryPreferencesData>>
             {
                 new StringToIntMigrator<HomeScreenGalleryPreferencesData>(
-                    (ref HomeScreenGalleryPreferencesData data, int value) => data.CategoryFilter = (CategoryFilter)value),
+                    (ref HomeScreenGalleryPreferencesData data, int value) => data.CategoryNameFilter = ((CategoryFilter)value).ToString()),
                     
                 new StringToIntMigrator<HomeScreenGalleryPreferencesData>(
                     (ref HomeScreenGalleryPreferencesData data, int value) => data.SortType = (SortType)value),
@@ -52,10 +53,10 @@ namespace Script.StudioZenject.PreferenceInstallers
                     (ref HomeScreenGalleryPreferencesData data, int value) => data.VisibilityFilter = (VisibilityFilter)value),
                     
                 new StringToBoolMigrator<HomeScreenGalleryPreferencesData>(
-                    (ref HomeScreenGalleryPreferencesData data, bool value) => data.IsGalleryExpanded = value),
+                    (ref HomeScreenGalleryPreferencesData data, bool value) => { }),
 
                 new StringToEnumMigrator<HomeScreenGalleryPreferencesData, PublishStatus>(
-                    (ref HomeScreenGalleryPreferencesData data, PublishStatus value) => data.MyGalleryPublishStatusFilter = value)
+                    (ref HomeScreenGalleryPreferencesData data, PublishStatus value) => data.MyModelsPublishStatusFilter = value)
             };
 
             // Reads the old value under k_HomeScreenPrefOldKey and splits it on commas before

@@ -7,6 +7,7 @@ using Cysharp.Threading.Tasks;
 using Script.PriviNex.Analytics;
 using Script.Preference;
 using Script.Services;
+using Script.Services.Info;
 using Script.Services.LEGOSetImport;
 using Script.StudioZenject.Signals;
 using Script.Tutorial;

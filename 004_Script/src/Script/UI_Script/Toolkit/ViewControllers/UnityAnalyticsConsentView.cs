@@ -1,8 +1,7 @@
 using UnityEngine;
 using UnityEngine.UIElements;
 using System;
-using Script.UI_Script.Factory;
-using Studio.Common.Runtime.ServiceInterfaces;
+using Script.UI_Script.Toolkit.Views;
 using UnityEngine.UIElements.Experimental;
 
 namespace Script.UI_Script.Toolkit.ViewControllers

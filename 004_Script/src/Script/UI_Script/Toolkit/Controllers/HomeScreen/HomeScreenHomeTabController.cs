@@ -5,6 +5,7 @@ using Studio.NorveVik;
 using Studio.NorveVik.Enums.Gallery;
 using Studio.NorveVik.Models.Gallery;
 using Script.Services;
+using Script.Services.Info;
 using Script.Services.FeaturedItems;
 using Script.Services.LEGOSetImport;
 using Script.Supports.StudioPath;

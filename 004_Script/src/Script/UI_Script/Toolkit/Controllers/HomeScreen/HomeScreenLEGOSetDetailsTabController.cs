@@ -156,6 +156,30 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
 			_viewComponent.Data = data;
 		}
 
+		/// <summary>
+		/// Counts the set's contents: the sets it holds, its minifigures kept whole and its other
+		/// parts.
+		/// </summary>
+		void LoadSetContents(LEGOSetInfo setInfo)
+		{
+			static bool IsOfType(SubsetItem item, Studio.NorveVik.Enums.BLItemType type) =>
+				string.Equals(item.Item?.Type, type.ToString(), StringComparison.OrdinalIgnoreCase);
+
+			var data = _viewComponent.Data;
+			data.SetCount = setInfo.SubsetInfo.Parts?.SelectMany(list => list.Entries ?? Array.Empty<SubsetItem>())
+				.Where(item => IsOfType(item, Studio.NorveVik.Enums.BLItemType.SET)).Sum(item => item.Quantity) ?? 0;
+			data.MinifigureCount = 0;
+			data.PartCount = 0;
+			foreach (var result in setInfo.SubsetInfo.EnumerateSubsetInfo(s_PartOutOptionsForContentStats, _partInfoMapper))
+			{
+				if (IsOfType(result.Item, Studio.NorveVik.Enums.BLItemType.MINIFIG))
+					data.MinifigureCount += result.TotalQuantity;
+				else
+					data.PartCount += result.TotalQuantity;
+			}
+			_viewComponent.Data = data;
+		}
+
 		void LoadParts(LEGOSetInfo setInfo, CancellationToken cancellationToken)
 		{
 			var initData = _viewComponent.Data;

@@ -442,8 +442,8 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
 
                 _homeScreenController.OpenFile(
                     pathToCachedIOFile,
-                    makeTemporary: true, 
-                    name: temporaryModelFilePath
+                    setToModified: true, 
+                    defaultFilePath: temporaryModelFilePath
                 );
 
                 _studioAnalyticsService.ReportFeatureUsage("InAppGallery", IsModelOwnedByLoggedInUser(model) ? "Import_Mine" : "Import");
@@ -486,8 +486,8 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
 
                 _homeScreenController.OpenFile(
                     pathToCachedIOFile,
-                    makeTemporary: true, 
-                    name: temporaryModelFilePath
+                    setToModified: true, 
+                    defaultFilePath: temporaryModelFilePath
                 );
 
                 _studioAnalyticsService.ReportFeatureUsage("InAppGallery", IsModelOwnedByLoggedInUser(model) ? "Import_Mine" : "Import");

@@ -6,7 +6,7 @@ using Zenject;
 
 namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
 {
-    public interface IGalleryItemController : ICanToggleLikeStatus, ISwappableController<IGalleryItemViewComponent>, IModelController
+    public interface IGalleryItemController : ICanToggleLikeStatus, ISwappableController<IGalleryItemViewComponent>, IModelController, System.IDisposable
     {
         /// <summary>
         /// Each item gets its model, a shared like-status updater and a texture cache at creation.

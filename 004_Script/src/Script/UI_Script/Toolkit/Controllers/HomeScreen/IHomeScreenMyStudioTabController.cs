@@ -22,7 +22,7 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
     /// Controller for one list entry in the user's own designs; it can be swapped between recycled
     /// views.
     /// </summary>
-    public interface IMyStudioItemController : ISwappableController<Views.IMyStudioItemViewComponent>, IModelController
+    public interface IMyStudioItemController : ISwappableController<Views.IMyStudioItemViewComponent>, IModelController, System.IDisposable
     {
         public class Factory : PlaceholderFactory<UserModel, IWebCache<Texture2D>, IMyStudioItemController>
         {

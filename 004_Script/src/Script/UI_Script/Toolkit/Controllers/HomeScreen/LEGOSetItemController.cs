@@ -13,7 +13,7 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
     /// <summary>
     /// A set entry in a virtual list; its view can be swapped while the cached data is kept.
     /// </summary>
-    public interface ILEGOSetItemController : ISwappableController<ILEGOSetItemViewComponent>, IModelController
+    public interface ILEGOSetItemController : ISwappableController<ILEGOSetItemViewComponent>, IModelController, IDisposable
     {
         public LEGOSetInfo  SetInfo { get; }
         public UniTask UpdateInfo(System.Threading.CancellationToken cancellationToken);

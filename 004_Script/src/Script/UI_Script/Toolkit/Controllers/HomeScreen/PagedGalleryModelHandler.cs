@@ -39,7 +39,7 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
             setTotalItemCountAction,
             getModelsFunc,
             null,
-            preferredPageSize: 10, preloadPages: 3)
+            pageSize: 10, initialPageCount: 3, additionalPageCount: 3)
         {
             _galleryItemControllerFactory = galleryItemControllerFactory;
             // One updater is shared by every item controller this handler creates, so like state
