@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class CollapsableWidget : MonoBehaviour
 {
-    public delegate void VoidDelegate();
+    public delegate void VoidDelegate(bool isCollapsed);
 
     public GameObject goTitle;
     public bool isCollapsed;
@@ -45,6 +45,6 @@ public class CollapsableWidget : MonoBehaviour
     {
         UIWidget title = goTitle != null ? goTitle.GetComponent<UIWidget>() : null;
         if (Widget != null) Widget.height = isCollapsed ? (title != null ? title.height : 0) : originalHeight;
-        onFinishTween?.Invoke();
+        onFinishTween?.Invoke(isCollapsed);
     }
 }

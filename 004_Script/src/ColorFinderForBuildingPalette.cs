@@ -95,7 +95,7 @@ public class ColorFinderForBuildingPalette : MonoBehaviour
         // Without this yield the window is swallowed and the ProgressBox is never created.
         await UniTask.Yield();    //이 Yield 가 없으면 창이 씹히면서 ProgressBox가 생성이 안됩니다..
 
-        ProgressBox.Instance(true, true, progressType: ProgressBox.ProgressType.LoadingMetaInfoForAvailableColor);
+        ProgressBox.Instance(true, true);
         await UniTask.NextFrame();
 
         var progressData = BLBrickMetaInfoManager.Instance.LoadAllMetaInfoProgressData;

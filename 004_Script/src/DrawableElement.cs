@@ -2278,6 +2278,26 @@ public partial class DrawableElement : MonoBehaviour
             return false;
         }
 
+        private ref CollisionCountEntry GetOrCreateEntry(int instanceId, DrawableElement element, out int index)
+        {
+            for (index = 0; index < _count; index++)
+            {
+                if (_entries[index].InstanceID == instanceId)
+                {
+                    return ref _entries[index];
+                }
+            }
+
+            if (_entries == null || _count == _entries.Length)
+            {
+                Array.Resize(ref _entries, _count == 0 ? 4 : _count * 2);
+            }
+
+            index = _count++;
+            _entries[index] = new CollisionCountEntry { InstanceID = instanceId, DrawableElement = element };
+            return ref _entries[index];
+        }
+
         private void RemoveAt(int index)
         {
             // Swap-remove: the last entry overwrites the removed slot. Removal is O(1), but entry

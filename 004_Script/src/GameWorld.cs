@@ -199,7 +199,7 @@ public class GameWorld : MonoBehaviour
 		partGameObject.transform.SetLocalPositionAndRotation(part.Position, part.Rotation);
 
 		var drawableElement = partGameObject.GetComponent(typeof(DrawableElement)) as DrawableElement;
-		drawableElement.draw(part, colorCode: part.ColorCode, isNeedRebound: true, isNeedToRender: true, isSuppliment: false, isNeedToInitTransform: true, isUpdateEnableState: null);
+		drawableElement.draw(part, colorCode: part.ColorCode);
 		
 		// Parts outside the active model need their transform refreshed after drawing.
 		if (_loadedFileService?.LoadedFile?.ActiveModel != part.ParentStep.ParentModel)
@@ -801,7 +801,7 @@ public class GameWorld : MonoBehaviour
 			{
 				foreach (DrawableElement de in ldrawPartToDrawableElementDicForFile.Values)
 				{
-					de.UpdateEnableState(DrawableElement.DrawableElementStateT.Enable, partlist: null, enablePartList: enablePartList);
+					de.UpdateEnableState(DrawableElement.DrawableElementStateT.Enable, editingPartTree: null, enabledPartSet: enablePartList);
 				}
 			}
 		}
@@ -830,7 +830,7 @@ public class GameWorld : MonoBehaviour
 						continue;
 
 					if (kv.Key == editingPartHList[0])
-						de.UpdateEnableState(DrawableElement.DrawableElementStateT.Enable, partlist: editingPartHList, enablePartList: enablePartList);
+						de.UpdateEnableState(DrawableElement.DrawableElementStateT.Enable, editingPartTree: editingPartHList, enabledPartSet: enablePartList);
 					else
 						de.UpdateEnableState(DrawableElement.DrawableElementStateT.Disable);
 				}

@@ -39,63 +39,63 @@ public class HomeScreen_Filters : MonoBehaviour {
 			return;
 		SBMenuItem item = selectingItems[0];
 
-		IPreference<CategoryFilter> gcategoryfilter = _homeScreenGalleryPreferences.CategoryFilter;
+		IPreference<string> gcategoryfilter = _homeScreenGalleryPreferences.CategoryFilter;
 
 		// Matches on OriginalText, so renaming a menu entry without updating this case sends it to
 		// the default branch.
 		switch( item.OriginalText ){
 		case "Staff picks":
-			gcategoryfilter.Value = CategoryFilter.FeatureDesign;
+			gcategoryfilter.Value = CategoryFilter.FeatureDesign.ToString();
 			break;
 					
 		case "Popular":
-			gcategoryfilter.Value = CategoryFilter.TotalPopular;
+			gcategoryfilter.Value = CategoryFilter.TotalPopular.ToString();
 			break;
 			
 		case "Vehicle":
-			gcategoryfilter.Value = CategoryFilter.Vehicle;
+			gcategoryfilter.Value = CategoryFilter.Vehicle.ToString();
 			break;
 			
 		case "Military":
-			gcategoryfilter.Value = CategoryFilter.Military;
+			gcategoryfilter.Value = CategoryFilter.Military.ToString();
 			break;
 			
 		case "Space":
-			gcategoryfilter.Value = CategoryFilter.Space;
+			gcategoryfilter.Value = CategoryFilter.Space.ToString();
 			break;
 
 		case "Mecha":
-			gcategoryfilter.Value = CategoryFilter.Machine;
+			gcategoryfilter.Value = CategoryFilter.Machine.ToString();
 			break;
 					
 		case "Building":
-			gcategoryfilter.Value = CategoryFilter.Building;
+			gcategoryfilter.Value = CategoryFilter.Building.ToString();
 			break;
 			
 		case "Animal":
-			gcategoryfilter.Value = CategoryFilter.Animal;
+			gcategoryfilter.Value = CategoryFilter.Animal.ToString();
 			break;
 			
 		case "Character":
-			gcategoryfilter.Value = CategoryFilter.Character;
+			gcategoryfilter.Value = CategoryFilter.Character.ToString();
 			break;
 			
 		case "Seasonal":
-			gcategoryfilter.Value = CategoryFilter.Seasonal;
+			gcategoryfilter.Value = CategoryFilter.Seasonal.ToString();
 			break;
 			
 		case "Life":
-			gcategoryfilter.Value = CategoryFilter.Life;
+			gcategoryfilter.Value = CategoryFilter.Life.ToString();
 			break;
 			
 		case "Misc":
-			gcategoryfilter.Value = CategoryFilter.Misc;
+			gcategoryfilter.Value = CategoryFilter.Misc.ToString();
 			break;
 
 			// The case label text must match InitComponent exactly for the label to show the
 			// stored choice again.
 			case "AFOL Designer Program":
-			gcategoryfilter.Value = CategoryFilter.OfficialDesigner;
+			gcategoryfilter.Value = CategoryFilter.OfficialDesigner.ToString();
 			break;
 
 		default:
@@ -200,7 +200,7 @@ public class HomeScreen_Filters : MonoBehaviour {
 	/// </summary>
 	void InitComponent(){
 		UILabel l = null;
-		switch( _homeScreenGalleryPreferences.CategoryFilter.Value ){
+		switch( System.Enum.TryParse(_homeScreenGalleryPreferences.CategoryFilter.Value, out CategoryFilter categoryFilter) ? categoryFilter : CategoryFilter.All ){
 		case CategoryFilter.TotalPopular:
 			l = m_PopUpRoot_Category.GetComponent<UILabel>();
 			l.text = "Popular";

@@ -5,6 +5,7 @@ using Script.Services;
 using UnityEngine;
 using Zenject;
 using Script.Preference;
+using Script.StudioZenject.Signals;
 
 /// <summary>
 /// 首页，展示了模型的图片列表
@@ -25,6 +26,8 @@ public class HomeScreen_ScrollView : MonoBehaviour
     private PriviNexManager _priviNexManager;
 
     private IHomeScreenGalleryPreferences _homeScreenGalleryPreferences;
+    private SignalBus _signalBus;
+    private readonly Script.UI_Script.Toolkit.Views.ObservableValue<bool> _isGalleryExpanded = new();
 
     /// <summary>
     /// 模型的索引号与模型图片和基础信息对象的映射字典
@@ -123,13 +126,15 @@ public class HomeScreen_ScrollView : MonoBehaviour
         PriviNexManager priviNexManager,
         IPriviNexLoginService priviNexLoginService,
         PriviNexLoginDialogService priviNexLoginDialogService,
-        IHomeScreenGalleryPreferences homeScreenGalleryPreferences)
+        IHomeScreenGalleryPreferences homeScreenGalleryPreferences,
+        SignalBus signalBus)
     {
         _modelTextureFactory = homeScreenModelTextureFactory;
         _priviNexManager = priviNexManager;
         _priviNexLoginService = priviNexLoginService;
         _priviNexLoginDialogService = priviNexLoginDialogService;
         _homeScreenGalleryPreferences = homeScreenGalleryPreferences;
+        _signalBus = signalBus;
     }
 
     /// <summary>
@@ -573,10 +578,10 @@ public class HomeScreen_ScrollView : MonoBehaviour
     /// </summary>
     private void UpdateLayoutForGalleryFullMode()
     {
-        // Keeps the expand tab in step with the saved preference. Passing true makes SetActiveTab
-        // fire again, so the tab always matches the stored value.
-        m_TabControl_ExpandToFull.SetActiveTab(_homeScreenGalleryPreferences.IsGalleryExpanded.Value ? 1 : 0, true);
-        if (_homeScreenGalleryPreferences.IsGalleryExpanded.Value)
+        // Keeps the expand tab in step with the expanded state. Passing true makes SetActiveTab
+        // fire again, so the tab always matches the state.
+        m_TabControl_ExpandToFull.SetActiveTab(_isGalleryExpanded.Value ? 1 : 0, true);
+        if (_isGalleryExpanded.Value)
         {
             m_Widget_RecentCreations.gameObject.SetActive(false);
             m_Widget_GalleryItems.topAnchor.absolute = -8;
@@ -671,17 +676,17 @@ public class HomeScreen_ScrollView : MonoBehaviour
         });
 
         _homeScreenGalleryPreferences.FiltersChanged += SetReInit;
-        _homeScreenGalleryPreferences.IsGalleryExpanded.ValueChanged += IsGalleryExpanded_ValueChanged;
+        _isGalleryExpanded.ValueChanged += IsGalleryExpanded_ValueChanged;
         m_TabControl_Mode.onActived += HandleGalleryModeChanged;
 
         HomeScreen_RefreshModelList.onClick += RefreshContent;
-        _priviNexLoginService.LoginStateChanged += RefreshContent;
+        _signalBus.Subscribe<LoginStateChangedSignal>(RefreshContent);
     }
 
     private void OnHandleClickExpandingGalleryView()
     {
-        _homeScreenGalleryPreferences.IsGalleryExpanded.Value = !_homeScreenGalleryPreferences.IsGalleryExpanded.Value;
-        m_TabControl_ExpandToFull.SetActiveTab(_homeScreenGalleryPreferences.IsGalleryExpanded.Value ? 1 : 0, true);
+        _isGalleryExpanded.Value = !_isGalleryExpanded.Value;
+        m_TabControl_ExpandToFull.SetActiveTab(_isGalleryExpanded.Value ? 1 : 0, true);
     }
 
     /// <summary>
@@ -841,10 +846,10 @@ public class HomeScreen_ScrollView : MonoBehaviour
     {
         // Only the handlers added to objects outside this one are removed here.
         _homeScreenGalleryPreferences.FiltersChanged -= SetReInit;
-        _homeScreenGalleryPreferences.IsGalleryExpanded.ValueChanged -= IsGalleryExpanded_ValueChanged;
+        _isGalleryExpanded.ValueChanged -= IsGalleryExpanded_ValueChanged;
 
         HomeScreen_RefreshModelList.onClick -= RefreshContent;
-        _priviNexLoginService.LoginStateChanged -= RefreshContent;
+        _signalBus.Unsubscribe<LoginStateChangedSignal>(RefreshContent);
     }
 
     /// <summary>

@@ -132,8 +132,7 @@ public class ToolBar_Contest : MonoBehaviour
         OkayWindow.Instantiate(
             $"Step list's unavailable parts filter will be enabled and the building palette will switch to {_bdpConfig.BDPPaletteName} Palette.",
             "Checking invalid parts", 
-            okayText: "Enable step list filter",
-            overlayoutCloseButtonType: OkayWindow.ButtonType.Positive).OnSubmit += isOkay =>
+            buttonText: "Enable step list filter").OnSubmit += isOkay =>
         {
             if (!isOkay)
                 return;

@@ -60,7 +60,7 @@ public class YesNoDialog : MonoBehaviour
 		AdjustLayout();
 	    
 	    GameObject gameObjectForOverlay = null;
-	    if (PanelForOverlay == PanelForOverlayT.eFULLAREA) {
+	    if (PanelForOverlay == PanelForOverlayT.PanelForOverlay) {
 		    gameObjectForOverlay = GameObject.Find("PanelForOverlay");
 	    }
 	    else {

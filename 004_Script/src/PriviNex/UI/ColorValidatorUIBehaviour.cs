@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PriviNex.PartUtils;
 using Infohazard.Core;
+using Script.UI_Script.Viewport;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;

@@ -36,4 +36,11 @@ namespace Script.PriviNex.Analytics
         public string EventName => "SkipTutorial";
         public object EventPayload => null;
     }
+
+    public class MyCollectionPalette_InformingDialog : IAnalyticsEvent
+    {
+        public EventCodeForTracking EventCode => EventCodeForTracking.Feature;
+        public string EventName => "MyCollectionPalette_InformingDialog";
+        public object EventPayload => null;
+    }
 }

@@ -107,7 +107,7 @@ namespace Script.UI_Script.MoveTool
         #endregion
 
         #region Status
-        private Viewport _parentViewport;
+        private Script.UI_Script.Viewport.Viewport _parentViewport;
         private Transform _prevHoveredTransform;
 
         private float _recoverOffset;

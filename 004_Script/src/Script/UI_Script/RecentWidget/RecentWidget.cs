@@ -222,7 +222,7 @@ namespace Script.UI_Script.RecentWidget
                             : brickItemKey.ColorCode,
                         Model = _modelLibrary.getModelForFileName(brickItemKey.ModelFileName)
                     };
-                    RenderTextureWorld.Current.RenderGameWorldToRenderTexture(part, null, tex);
+                    RenderTextureWorld.Current.RenderGameWorldToRenderTexture(part, null, tex, true);
                 }
 
                 texture.mainTexture = tex;

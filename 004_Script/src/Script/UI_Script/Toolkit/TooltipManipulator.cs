@@ -19,13 +19,13 @@ namespace Script.UI_Script.Toolkit {
 
         public TooltipManipulator(
             ITooltipService tooltipService,
-            string tooltipText = null, KeyboardShortcutItemT shortcutItem = KeyboardShortcutItemT.None, string helpLink = null,
+            string tooltipText = null, KeyboardShortcutItemT shortcut = KeyboardShortcutItemT.None, string customHelpUri = null,
             float timeDelay = 0.5f,
             bool allowClick = false) {
             this._tooltipService = tooltipService;
             this.TooltipText = tooltipText;
-            this.ShortcutItem = shortcutItem;
-            this.HelpLink = helpLink;
+            this.ShortcutItem = shortcut;
+            this.HelpLink = customHelpUri;
             this._allowClick = allowClick;
             this._timeDelay = timeDelay;
         }

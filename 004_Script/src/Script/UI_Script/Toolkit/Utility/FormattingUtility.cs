@@ -4,7 +4,7 @@ namespace Script.UI_Script.Toolkit.Utility
 {
     public static class FormattingUtility
     {
-        public static string FormatDateAsTimeSince(DateTime dateTime)
+        public static string FormatDateAsTimeSince(this DateTime dateTime)
         {
             // Elapsed time is measured against UtcNow, so the argument is treated as a UTC time
             // whatever its Kind.

@@ -40,7 +40,7 @@ namespace Script.UI_Script.Toolkit.Utility
         public const string LinkOpeningTag = "<link=\"{0}\"><color=" + LinkColor + "><u>";
         public const string LinkClosingTag = "</u></color></link>";
 
-        public static string FormatLabelLinkOpeningTag(string url)
+        public static string FormatLabelLinkOpeningTag(this string url)
         {
             return string.Format(LinkOpeningTag, url);
         }

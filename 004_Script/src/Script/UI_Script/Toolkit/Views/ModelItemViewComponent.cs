@@ -12,7 +12,7 @@ namespace Script.UI_Script.Toolkit.Views
     /// Thumbnail card shared by the saved and recent model lists. Setting Data replaces the whole
     /// struct and redraws the card.
     /// </summary>
-    public abstract class ModelItemViewComponent<T> : IModelItemViewComponent<T> where T : struct, IModelItemViewComponent<T>.IData
+    public abstract class ModelItemViewComponent<T> : IModelItemViewComponent<T>, IToolkitViewComponent, IDataViewComponent<T> where T : struct, IModelItemViewComponent<T>.IData
     {
         private const string k_ImageButtonName = "ImageButton";
         private const string k_ThumbnailImageName = "ThumbnailImage";

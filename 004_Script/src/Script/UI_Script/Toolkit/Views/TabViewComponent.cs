@@ -38,7 +38,7 @@ namespace Script.UI_Script.Toolkit.Views
         private bool _isAnyTabActive;
         private T? _currentTab;
 
-        public TabViewComponent(string tabActiveClass, string tabInactiveClass, string tabButtonActiveClass, string tabButtonInactiveClass)
+        public TabViewComponent(string tabActiveClass, string tabInactiveClass, string tabButtonActiveClass, string tabButtonInactiveClass = null)
         {
             TabActiveClass = tabActiveClass;
             TabInactiveClass = tabInactiveClass;
@@ -46,7 +46,7 @@ namespace Script.UI_Script.Toolkit.Views
             TabButtonInactiveClass = tabButtonInactiveClass;
         }
 
-        public void AddTab(T tab, VisualElement buttonElement, VisualElement tabElement, bool makeActive)
+        public void AddTab(T tab, VisualElement buttonElement, VisualElement tabElement, bool startsVisible = false)
         {
             if (_tabs.ContainsKey(tab))
                 throw new ArgumentException($"Tab with ID {tab} already exists.");
@@ -54,7 +54,7 @@ namespace Script.UI_Script.Toolkit.Views
             var info = new TabInfo(tab, buttonElement, tabElement, this);
             _tabs.Add(tab, info);
 
-            if (makeActive)
+            if (startsVisible)
             {
                 // Goes through CurrentTab so the previously active tab is deactivated and
                 // CurrentTabChanged fires.

@@ -31,7 +31,7 @@ public class WrappingVirtualListViewComponent<TAbstract, TConcrete> : IVirtualLi
     private int _totalRowCount;
 
     public WrappingVirtualListViewComponent(ScrollView scrollView, VisualElement contentContainer,
-        IListViewItemSizing itemSizing, Vector2 spacing, Func<TConcrete> createAction, float extraTrailingSize)
+        IListViewItemSizing itemSizing, Vector2 spacing, Func<TConcrete> createAction, float extraTrailingSize = 0)
     {
         _createAction = createAction;
         _itemSizing = itemSizing;

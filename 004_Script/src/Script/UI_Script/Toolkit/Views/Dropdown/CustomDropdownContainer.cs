@@ -53,6 +53,19 @@ namespace Script.UI_Script.Toolkit.Views.Dropdown
         
         public event Action<bool> Hidden;
         
+        /// <summary>
+        /// Opens the dropdown just below the given world rect and takes focus, so a focus-out closes it.
+        /// </summary>
+        public void DropDown(Rect position)
+        {
+            _originalPosition = position;
+            DropdownContainer.style.left = position.x;
+            DropdownContainer.style.top = position.yMax;
+            EnabledState(true);
+            RegisterCallbacks();
+            DropdownContainer.Focus();
+        }
+
         public void Hide(bool giveFocusBack = false)
         {
             EnabledState(false);

@@ -53,7 +53,7 @@ namespace Script.UI_Script.Toolkit.Views.Dropdown
             hideMethod.Invoke(InnerMenu, new object[] { giveFocusBack });
         }
 
-        public void AddItem(string itemName, bool isChecked, Action action)
+        public void AddItem(string itemName, bool isChecked, Action action = null)
         {
             InnerMenu.AddItem(itemName, isChecked, action);
         }
@@ -63,12 +63,12 @@ namespace Script.UI_Script.Toolkit.Views.Dropdown
             InnerMenu.AddItem(itemName, isChecked, action, data);
         }
 
-        public void AddDisabledItem(string itemName, bool isChecked)
+        public void AddDisabledItem(string itemName, bool isChecked = false)
         {
             InnerMenu.AddDisabledItem(itemName, isChecked);
         }
 
-        public void AddSeparator(string path)
+        public void AddSeparator(string path = "")
         {
             InnerMenu.AddSeparator(path);
         }

@@ -238,7 +238,8 @@ namespace Script.UI_Script.Toolkit.Views.HomeScreen
             var contentListRootElement = rootElement.Q<VisualElement>(k_ContentListName);
 
             var viewComponent = new ScrollButtonsViewComponent
-                (innerScrollView, contentListRootElement, scrollLeftButton, scrollRightButton, scrollLeftHideElement, scrollRightHideElement);
+                (innerScrollView, contentListRootElement, scrollLeftButton, scrollRightButton, scrollLeftHideElement, scrollRightHideElement,
+                0.1f, ScrollButtonsViewComponent.ScrollType.Horizontal);
             return viewComponent;
         }
 

@@ -149,7 +149,7 @@ namespace Script.UI_Script.Toolkit.Views.HomeScreen
                 ImageScrollView, ModelImageList,
                 ModelImageListScrollLeftButton, ModelImageListScrollRightButton,
                 ModelImageListScrollLeftHideElement, ModelImageListScrollRightHideElement,
-                offsetRatio: 0.1f);
+                0.1f, ScrollButtonsViewComponent.ScrollType.Horizontal);
 
             ImportAsPartsButton.clicked += HandleClickImportAsPartsButton;
             ImportAsPaletteButton.clicked += HandleClickImportAsPaletteButton;

@@ -225,17 +225,14 @@ namespace Script.UI_Script.Toolkit.Views.HomeScreen
             // Kept in a field because its text is swapped between the downloadable and view-only
             // messages; the other tooltips get no such updates here.
             _importButtonTooltip =
-                new TooltipManipulator(tooltipService, null, KeyboardShortcutItemT.None, mouseOffsetY: 0.5f);
+                new TooltipManipulator(tooltipService, null, KeyboardShortcutItemT.None);
             ImportButton.AddManipulator(_importButtonTooltip);
 
             // Tooltips attach to each label's parent, so hovering the whole count row shows them,
             // not just the text.
-            PartCountLabel.parent.AddManipulator(new TooltipManipulator(tooltipService, null,
-                mouseOffsetY: 0.5f));
-            LotCountLabel.parent.AddManipulator(new TooltipManipulator(tooltipService, null,
-                mouseOffsetY: 0.5f));
-            ColorCountLabel.parent.AddManipulator(new TooltipManipulator(tooltipService, null,
-                mouseOffsetY: 0.5f));
+            PartCountLabel.parent.AddManipulator(new TooltipManipulator(tooltipService, null));
+            LotCountLabel.parent.AddManipulator(new TooltipManipulator(tooltipService, null));
+            ColorCountLabel.parent.AddManipulator(new TooltipManipulator(tooltipService, null));
             
             GalleryExternalLink.AddManipulator(new CursorManipulator(MouseCursorManager.MouseState.Link, true));
             GalleryExternalLink.AddManipulator(new LinkClickManipulator());

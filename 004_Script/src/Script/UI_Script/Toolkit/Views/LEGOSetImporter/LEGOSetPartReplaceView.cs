@@ -29,7 +29,7 @@ namespace Script.UI_Script.Toolkit.Views.LEGOSetImporter
         /// Rich text link tag around the label, which needs rich text and the link manipulators to
         /// be clickable.
         /// </summary>
-        private readonly string _undeterminedPartsCopy = $"• {VisualElementUtility.FormatLabelLinkOpeningTag(s_HelpArticleURLForUndeterminedTypeParts)}Undetermined parts{VisualElementUtility.LinkEndingTag} " +
+        private readonly string _undeterminedPartsCopy = $"• {VisualElementUtility.FormatLabelLinkOpeningTag(s_HelpArticleURLForUndeterminedTypeParts)}Undetermined parts{VisualElementUtility.LinkClosingTag} " +
                                                          $"are automatically replaced by the system with recent molds";
         
         public VisualElement RootElement { get; }
@@ -101,7 +101,7 @@ namespace Script.UI_Script.Toolkit.Views.LEGOSetImporter
             for (int index = 0; index < numberOfStickers; index++)
             {
                 string urlToMissingSticker = string.Format(_priviNexURLToItem, stickerPartIDs[index]);
-                missingStickerText.Append($"{VisualElementUtility.FormatLabelLinkOpeningTag(urlToMissingSticker)}{stickerPartIDs[index]}{VisualElementUtility.LinkEndingTag}");
+                missingStickerText.Append($"{VisualElementUtility.FormatLabelLinkOpeningTag(urlToMissingSticker)}{stickerPartIDs[index]}{VisualElementUtility.LinkClosingTag}");
                 if (numberOfStickers >= 2 && index != numberOfStickers - 1)
                 {
                     string linkDelimiter = index == numberOfStickers - 2 ? " and " : ", ";

@@ -15,7 +15,7 @@ namespace Script.UI_Script.Toolkit.Views.LEGOSetImporter
 	/// dropdown of suggested and custom parts, and the choice updates the row and
 	/// SelectedReplacement.
 	/// </summary>
-	public class ReplacementItemViewComponent : IReplacementItemViewComponent
+	public class ReplacementItemViewComponent : IReplacementItemViewComponent, IToolkitViewComponent
 	{
 		private readonly IPartDesignerService _partDesignerService;
 		private readonly IReplacePartsDropdown.Factory _replacePartsDropdownViewFactory;
