@@ -69,7 +69,8 @@ namespace Studio.NorveVik
             }
             catch (Exception e) when (e is HttpRequestException || e is OperationCanceledException || e is JsonException)
             {
-                Debug.LogException(e);
+                // A failed request is a warning, not an exception: exception logs are themselves reported online.
+                Debug.LogWarning($"Request {path} failed: {e.Message}");
             }
             return default;
         }

@@ -84,12 +84,12 @@ namespace Studio.NorveVik
             }
             catch (OperationCanceledException e)
             {
-                Debug.LogException(e);
+                Debug.LogWarning($"Request {request.RequestUri} failed: {e.Message}");
                 return new T { ReturnCode = (int)AccountResponse.ReturnCodeType.TimeoutError };
             }
             catch (Exception e) when (e is HttpRequestException || e is JsonException)
             {
-                Debug.LogException(e);
+                Debug.LogWarning($"Request {request.RequestUri} failed: {e.Message}");
             }
             return new T { ReturnCode = (int)AccountResponse.ReturnCodeType.Fail };
         }

@@ -109,7 +109,7 @@ namespace Studio.NorveVik
             }
             catch (Exception e) when (e is HttpRequestException || e is OperationCanceledException)
             {
-                Debug.LogException(e);
+                Debug.LogWarning($"Failed model download {modelId}: {e.Message}");
                 return false;
             }
         }
