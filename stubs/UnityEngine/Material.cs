@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Material and Shader keep their properties and keywords; nothing is compiled or drawn.
 using System;
+using System.IO;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -19,6 +20,15 @@ namespace UnityEngine
         HashSet<string> m_Keywords = new();
 
         public Material(Shader shader) { this.shader = shader; }
+
+        // A material asset is Resources/<path>.mat: JSON naming its shader; nothing is rendered, so that is all it keeps.
+        internal static Object LoadFile(string fullPathWithoutExtension)
+        {
+            string file = Resources.FindFile(fullPathWithoutExtension, ".mat");
+            if (file == null) return null;
+            string shader = (string)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(file))["shader"];
+            return new Material(Shader.Find(shader ?? "Standard"));
+        }
         public Material(Material source) { CopyProperties(source); shader = source.shader; m_Name = source.m_Name; renderQueue = source.renderQueue; globalIlluminationFlags = source.globalIlluminationFlags; }
 
         public Shader shader { get; set; }

@@ -13,6 +13,7 @@ namespace UnityEngine
         internal static readonly Dictionary<Type, Func<string, Object>> FileLoaders = new() {
             [typeof(TextAsset)] = TextAsset.LoadFile,
             [typeof(Texture2D)] = Texture2D.LoadFile,
+            [typeof(Material)] = Material.LoadFile,
         };
 
         static readonly Dictionary<(string, Type), Object> s_Cache = new();
@@ -31,6 +32,9 @@ namespace UnityEngine
                 Object asset = null;
                 if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance)) {
                     asset = LoadScriptable(full, systemTypeInstance);
+                } else if (typeof(Component).IsAssignableFrom(systemTypeInstance)) {
+                    // A component asked of a prefab is the prefab root's component, as in Unity.
+                    return (Load(path, typeof(GameObject)) as GameObject)?.GetComponent(systemTypeInstance);
                 } else {
                     foreach (var loader in FileLoaders.ToArray()) {
                         if (systemTypeInstance.IsAssignableFrom(loader.Key) && (asset = loader.Value(full)) != null) break;
