@@ -1321,7 +1321,7 @@ public class GameWorld : MonoBehaviour
 
 	/// <summary>
 	/// On macOS the app is brought to the front with an AppleScript run through osascript, and
-	/// elsewhere through user32.
+	/// on Windows through user32.
 	/// </summary>
 	public static void SwitchToThisWindow()
 	{
@@ -1343,7 +1343,7 @@ public class GameWorld : MonoBehaviour
 			};
 			proc.Start();
 		}
-		else
+		else if (UnityEngine.Application.platform == RuntimePlatform.WindowsPlayer || UnityEngine.Application.platform == RuntimePlatform.WindowsEditor)
 		{
 			SwitchToThisWindow(GetActiveWindow(), true);
 		}

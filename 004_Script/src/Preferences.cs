@@ -604,7 +604,9 @@ public class Preferences : IDisposable
   void InitializeScreenSettings()
   {
     m_isFullScreen = Screen.fullScreen;
-    setMinimumWindowSize(k_MinApplicationWidth, k_MinApplicationHeight);
+    // The WindowHandler plugin is not built for the Linux player.
+    if (Application.platform != RuntimePlatform.LinuxPlayer)
+      setMinimumWindowSize(k_MinApplicationWidth, k_MinApplicationHeight);
   }
   private void resizeScreen()
   {

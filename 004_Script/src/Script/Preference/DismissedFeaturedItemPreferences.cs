@@ -1,10 +1,11 @@
 using System;
+using Script.Preference.Framework;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace Script.Preference
 {
-    public class DismissedFeaturedItemPreferences : IDismissedFeaturedItemPreferences
+    public class DismissedFeaturedItemPreferences : IDismissedFeaturedItemPreferences, IPreferences<string[]>
     {
         private HashSet<string> _dismissedItems = new HashSet<string>();
 

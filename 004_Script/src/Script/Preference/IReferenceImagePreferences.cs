@@ -2,7 +2,7 @@ using Script.Preference.Framework;
 
 namespace Script.Preference
 {
-    public interface IReferenceImagePreferences
+    public interface IReferenceImagePreferences : IPreferences<ReferenceImagePreferencesData>
     {
         IPreference<ReferenceImageSizeUnit> SizeUnit { get; }
         IPreference<bool> ShowLockExplanation { get; }

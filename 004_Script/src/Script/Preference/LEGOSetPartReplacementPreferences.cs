@@ -1,8 +1,9 @@
+using Script.Preference.Framework;
 using System.Collections.Generic;
 
 namespace Script.Preference
 {
-    public class LEGOSetPartReplacementPreferences : ILEGOSetPartReplacementPreferences
+    public class LEGOSetPartReplacementPreferences : ILEGOSetPartReplacementPreferences, IPreferences<Dictionary<string, string>>
     {
         /// <summary>
         /// This may be null until assigned or first written, so readers check for null first.

@@ -58,13 +58,14 @@ namespace Script.StudioZenject{
             {
                 case RuntimePlatform.OSXEditor:
                 case RuntimePlatform.OSXPlayer:
+                case RuntimePlatform.LinuxPlayer:
                     return Path.Combine(osxPath,fileName);                
                 case RuntimePlatform.WindowsEditor:
                 case RuntimePlatform.WindowsPlayer:
                     return Path.Combine(windowsPath,fileName);
             }
 
-            // Reached for every platform other than the four listed above.
+            // Reached for every platform other than the ones listed above.
             throw new Exception(string.Format("Unrecognized platform: {0}", platform));
         }
         

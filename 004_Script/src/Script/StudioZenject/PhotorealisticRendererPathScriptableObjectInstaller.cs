@@ -61,6 +61,7 @@ namespace Script.StudioZenject
             {
                 case RuntimePlatform.OSXEditor:
                 case RuntimePlatform.OSXPlayer:
+                case RuntimePlatform.LinuxPlayer:
                     return basePath + _photorealisticRendererRelativePathMac;
                 case RuntimePlatform.WindowsEditor:
                 case RuntimePlatform.WindowsPlayer:
@@ -84,6 +85,7 @@ namespace Script.StudioZenject
             {
                 case RuntimePlatform.OSXEditor:
                 case RuntimePlatform.OSXPlayer:
+                case RuntimePlatform.LinuxPlayer:
                     return dirPath + _photorealisticRendererBinaryRelativePathMac;
                 case RuntimePlatform.WindowsEditor:
                 case RuntimePlatform.WindowsPlayer:

@@ -8,7 +8,7 @@ namespace Script.Preference.Framework
     /// <summary>
     /// Loads the preferences on Initialize and saves them on Dispose, under Preferences.Key.
     /// </summary>
-    public class PreferenceManager<T> : IPreferenceManager
+    public class PreferenceManager<T> : IPreferenceManager, IInitializable, IDisposable
     {
         public const string PreferenceLoadingExceptionMessage = "Failed to load preferences for key:";
         
