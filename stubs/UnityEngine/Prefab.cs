@@ -1,6 +1,9 @@
 // Stand-in for the Unity engine: a prefab asset read from Resources/<path>.prefab (JSON: name, components with their serialized values, children); Instantiate clones it.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
 
@@ -23,10 +26,22 @@ namespace UnityEngine
                 s_Assets.SetActive(false);
                 Object.DontDestroyOnLoad(s_Assets);
             }
-            return Build(JObject.Parse(File.ReadAllText(file)), Path.GetFileName(fullPathWithoutExtension), s_Assets.transform);
+            var references = new List<(Component, JObject)>();
+            GameObject root = Build(JObject.Parse(File.ReadAllText(file)), Path.GetFileName(fullPathWithoutExtension), s_Assets.transform, references);
+            // A serialized value "./a/b" refers to the object at that path within the prefab ("./" is the root), or to its component of the field's type.
+            foreach (var (component, values) in references) {
+                foreach (JProperty value in values.Properties()) {
+                    if (value.Value.Type != JTokenType.String || !((string)value.Value).StartsWith("./")) continue;
+                    FieldInfo field = SerializedData.SerializedFields(component.GetType()).FirstOrDefault(f => f.Name == value.Name);
+                    Transform target = ((string)value.Value).Length == 2 ? root.transform : root.transform.Find(((string)value.Value).Substring(2));
+                    if (field == null || target == null) throw new ArgumentException($"Prefab {root.name}: no {value.Name} or no {value.Value}");
+                    field.SetValue(component, field.FieldType == typeof(GameObject) ? target.gameObject : target.GetComponent(field.FieldType));
+                }
+            }
+            return root;
         }
 
-        static GameObject Build(JObject node, string name, Transform parent)
+        static GameObject Build(JObject node, string name, Transform parent, List<(Component, JObject)> references)
         {
             var go = new GameObject((string)node["name"] ?? name);
             go.transform.SetParent(parent, false);
@@ -34,9 +49,10 @@ namespace UnityEngine
                 Type type = SerializedData.FindType((string)values["$type"]) ?? throw new ArgumentException($"Unknown component type {values["$type"]} in prefab {name}");
                 Component component = type == typeof(Transform) ? go.transform : go.GetComponent(type) ?? go.AddComponent(type);
                 JsonUtility.FromJsonOverwrite(values.ToString(), component);
+                references.Add((component, values));
             }
             foreach (JObject child in node["children"] ?? new JArray()) {
-                Build(child, null, go.transform);
+                Build(child, null, go.transform, references);
             }
             return go;
         }
