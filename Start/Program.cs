@@ -34,42 +34,44 @@ static class Program
             typeof(BuildModePreferencesScriptableObjectInstaller),
             typeof(LoggerInstaller),
             typeof(BackendAPIInstaller),
-            typeof(ToolkitPopupScriptableObjectInstaller),
             typeof(CustomColorPathScriptableObjectInstaller),
             typeof(ColladaExporterPathsScriptableObjectInstaller),
             typeof(PovRayRendererScriptableObjectInstaller),
             typeof(PhotorealisticRendererPathScriptableObjectInstaller),
             typeof(PartDesignerScriptableObjectInstaller),
-            typeof(StudioInsModeStepEditor_PopUpDialogScriptableObjectInstaller),
             typeof(FPSMonitoringServiceScriptableObjectInstaller),
             typeof(FeaturedItemServiceScriptableObjectInstaller),
         }).Run();
         Debug.Log("Start: project context installed");
 
+        // A scene's NGUI root (Resources/Scenes/UI Root.prefab) is there before its installers run.
         SceneManager.Register(0, "Initialization", () => Scene(new Type[] {
             typeof(StudioForAllInitializationMonoInstaller),
         }, new Type[] {
+            typeof(OverlayShadowPanelRoot_ScriptableObjectInstaller),
+            typeof(ToolkitPopupScriptableObjectInstaller),
             typeof(InitializationModeToolkitPopupInstaller),
         }, new Type[] {
             typeof(UnityConfiguration),
-        }));
+        }, "UI Root"));
         SceneManager.Register(1, "BuildMode", () => Scene(new Type[] {
             typeof(StudioForAllMonoInstaller),
             typeof(ReferenceImageMonoInstaller),
         }, new Type[] {
+            typeof(OverlayShadowPanelRoot_ScriptableObjectInstaller),
+            typeof(ToolkitPopupScriptableObjectInstaller),
+            typeof(StudioInsModeStepEditor_PopUpDialogScriptableObjectInstaller),
             typeof(BuildModeToolkitPopupScriptableObjectInstaller),
+            typeof(HomeScreenScriptableObjectInstaller),
             typeof(ActionPaletteToolsScriptableObjectInstaller),
             typeof(StepListUIScriptableObjectInstaller),
             typeof(LEGOSetImportInstaller),
             typeof(OriginIndicatorScriptableObjectInstaller),
-            // Left out until a prefab field typed as a component loads (the engine stand-in reads prefabs as GameObjects only):
-            // OverlayShadowPanelRoot_ScriptableObjectInstaller instantiates its OverlayShadowPanelRoot prefab (under a UIRoot
-            // root), HomeScreenScriptableObjectInstaller checks that its HomeScreen prefabs are set.
         }, new Type[] {
             typeof(GameWorld),
             typeof(ReferenceImageRoot),
             typeof(MouseCursorManager),
-        }));
+        }, "UI Root"));
         SceneManager.Register(2, "InstructionMaker", () => Scene(new Type[] {
             typeof(InstructionMakerMonoInstaller),
         }, new Type[] {
@@ -106,8 +108,9 @@ static class Program
     }
 
     // The roots are made inactive, the scene's context injects them, then they wake up.
-    static void Scene(Type[] monoInstallers, Type[] assetInstallers, Type[] roots)
+    static void Scene(Type[] monoInstallers, Type[] assetInstallers, Type[] roots, params string[] prefabs)
     {
+        foreach (string prefab in prefabs) Object.Instantiate(Resources.Load<GameObject>("Scenes/" + prefab)).name = prefab;
         List<Component> objects = roots.Select(type => Make(new GameObject(type.Name), type, false)).ToList();
         SceneContext context = Context<SceneContext>(monoInstallers, assetInstallers);
         foreach (Component component in context.Installers.Concat(objects)) {

@@ -39,8 +39,7 @@ public class BLCurrencyInfoManager
     List<CurrencyInfo> sortedCurrencyList;
 
     /// <summary>
-    /// Returns null for an unknown id. If the data file was missing the dictionaries are never
-    /// created, so this lookup throws instead.
+    /// Returns null for an unknown id.
     /// </summary>
     public CurrencyInfo getCurrencyInfoById(int id)
     {
@@ -77,16 +76,16 @@ public class BLCurrencyInfoManager
     {
         // Each call to loadData replaces all three collections with freshly built ones, so a
         // reload drops entries that are gone from the file.
+        currencyInfoDic = new Dictionary<int, CurrencyInfo>();
+        currencyInfoDicByName = new Dictionary<string, CurrencyInfo>();
+        sortedCurrencyList = new List<CurrencyInfo>();
+
         var path = StudioPathInfoManager.Instance.ApplicationDataDirectory + "currencyInfo.js";
         if (!_fileSystemService.FileExists(path))
         {
             Debug.Log("No Currency Info File Exist");
             return;
         }
-
-        currencyInfoDic = new Dictionary<int, CurrencyInfo>();
-        currencyInfoDicByName = new Dictionary<string, CurrencyInfo>();
-        sortedCurrencyList = new List<CurrencyInfo>();
 
         var lines = _fileSystemService.ReadAllText(path).Replace("\r", "").Split('\n');
         // The first and last lines are skipped; every line between them must hold exactly one

@@ -104,12 +104,9 @@ public class ModelLibrary : IModelLibrary, IDisposable
         if (_isTerminated)
             return;
         _isTerminated = true;
+        // Both worker loops end once they see their flag.
         loaderThread.terminate();
-        // Thread.Abort throws PlatformNotSupportedException on .NET Core and .NET 5+, but Unity's
-        // Mono runtime supports it.
-        modelLoaderThread.Abort();
         modelOptimizer.Terminate();
-        modelOptimizerThread.Abort();
     }
 
     public bool isNewFileName(string filename)

@@ -331,12 +331,6 @@ public class PartIdInfoManager : IPartInfoMapper, IDisposable
         if (mappingFilePath == null)
             mappingFilePath = _studioPathInfoManager.ApplicationDataDirectory + "StudioPartDefinition2.txt";
 
-        if (!_fileSystemService.FileExists(mappingFilePath))
-        {
-            Debug.Log("No Mapping File Exist: " + mappingFilePath);
-            return;
-        }
-
         // When reset is false, these dictionaries must already exist from an earlier full load, or
         // the lookups below throw. LoadNewPartsUpdates relies on the constructor having run the
         // base load first.
@@ -351,6 +345,12 @@ public class PartIdInfoManager : IPartInfoMapper, IDisposable
             xpCategoryIndexToPartInfo = new Dictionary<string, List<PartInfo>>();
             easyCategoryIndexToPartInfo = new Dictionary<int, List<PartInfo>>();
             baseIdToPartInfoList = new Dictionary<string, List<PartInfo>>();
+        }
+
+        if (!_fileSystemService.FileExists(mappingFilePath))
+        {
+            Debug.Log("No Mapping File Exist: " + mappingFilePath);
+            return;
         }
 
         var lines = _fileSystemService.ReadAllLines(mappingFilePath);

@@ -2,6 +2,8 @@ using System.Text;
 using Script.Services;
 using Script.Services.GalleryCategoryService;
 using Script.StudioZenject;
+using Script.UI_Script.PopUpDialog;
+using Script.UI_Script.RecentWidget;
 using Studio.NorveVik;
 using Studio.NorveVik.API;
 using Studio.Common.Path;
@@ -50,6 +52,16 @@ public class StudioForAllMonoInstaller : MonoInstaller
     [Tooltip("Settings object for StudioServerStatus API")]
     public StudioServerStatusAPISettings serverStatusAPISettings;
 
+    #endregion
+
+    #region Window Prefabs
+    [Header("Window Prefabs")]
+    [SerializeField] private SetImportWindow setImportWindowPrefab;
+    [SerializeField] private RecentWidget recentWidgetPrefab;
+    [SerializeField] private PreferencesWindow preferencesWindowPrefab;
+    [SerializeField] private Import3DModelDialog import3DModelDialogPrefab;
+    [SerializeField] private UploadToMyModelsDialog uploadToMyModelsDialogPrefab;
+    [SerializeField] private AddToWantedListDialog addToWantedListDialogPrefab;
     #endregion
 
     public override void InstallBindings()
@@ -119,6 +131,14 @@ public class StudioForAllMonoInstaller : MonoInstaller
         }
 
         Container.BindInterfacesTo<MouseCursorManager>().FromInstance(_mouseCursorManager).AsSingle();
+
+        // Each Create instantiates a new copy of the window prefab.
+        Container.BindFactory<SetImportWindow, SetImportWindow_Factory>().FromComponentInNewPrefab(setImportWindowPrefab);
+        Container.BindFactory<RecentWidget, RecentWidget_Factory>().FromComponentInNewPrefab(recentWidgetPrefab);
+        Container.BindFactory<PreferencesWindow, PreferencesWindow_Factory>().FromComponentInNewPrefab(preferencesWindowPrefab);
+        Container.BindFactory<Import3DModelDialog, Import3DModelDialog_Factory>().FromComponentInNewPrefab(import3DModelDialogPrefab);
+        Container.BindFactory<UploadToMyModelsDialog, UploadToMyModelsDialog_Factory>().FromComponentInNewPrefab(uploadToMyModelsDialogPrefab);
+        Container.BindFactory<AddToWantedListDialog, AddToWantedListDialog_Factory>().FromComponentInNewPrefab(addToWantedListDialogPrefab);
     }
 
     private void Validate() {

@@ -303,7 +303,7 @@ public class UnityConfiguration : MonoBehaviour
             Debug.Log("CheckNewPatches");
 
             var localVersion    = this._studioVersionInfoService.ClientVersionInfo;
-            Debug.Log(string.Format("Local Stud.io Version: {0}", localVersion.version));
+            Debug.Log(string.Format("Local Stud.io Version: {0}", localVersion?.version));
 
             // The launch is reported once per analytics service state, with the version and
             // palette settings.

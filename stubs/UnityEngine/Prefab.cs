@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: a prefab asset read from Resources/<path>.prefab (JSON: name, components with their serialized values, children); Instantiate clones it.
+// Stand-in for the Unity engine: a prefab asset read from Resources/<path>.prefab (JSON: name, tag, components with their serialized values, children); Instantiate clones it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,7 +43,7 @@ namespace UnityEngine
 
         static GameObject Build(JObject node, string name, Transform parent, List<(Component, JObject)> references)
         {
-            var go = new GameObject((string)node["name"] ?? name);
+            var go = new GameObject((string)node["name"] ?? name) { tag = (string)node["tag"] ?? "Untagged" };
             go.transform.SetParent(parent, false);
             foreach (JObject values in node["components"] ?? new JArray()) {
                 Type type = SerializedData.FindType((string)values["$type"]) ?? throw new ArgumentException($"Unknown component type {values["$type"]} in prefab {name}");

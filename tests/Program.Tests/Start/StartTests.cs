@@ -20,14 +20,15 @@ namespace Program.Tests.Start
         [Fact]
         public void StartLoadsTheInitializationSceneAndQuitsWhenAsked() => Run((lines, _) => WaitFor(lines, "Start: scene 0 (Initialization) loaded"));
 
-        [Fact(Skip = "blocked: scene 1 is not built yet: GameWorld injects SetImportWindow_Factory and RecentWidget_Factory, "
-            + "which no installer binds; then the UI Toolkit views need the ViewRoot prefab, a field typed as a component")]
+        [Fact]
         public void StartOpensTheModelGivenOnTheCommandLine() => Run((lines, model) => {
             WaitFor(lines, "Start: scene 1 (BuildMode) loaded");
+            WaitFor(lines, "answered: Update Notice of Software License Agreement");
             Assert.Equal($"loaded: {model} 2", WaitFor(lines, "loaded: "));
-        });
+        }, prefs => Assert.Contains(@"AcceptNewSoftwareLicense_2_1_8\"":true", prefs));
 
-        static void Run(Action<BlockingCollection<string>, string> check)
+        // quit: checks the PlayerPrefs the program saved on quitting.
+        static void Run(Action<BlockingCollection<string>, string> check, Action<string> quit = null)
         {
             string dir = Directory.CreateTempSubdirectory("start").FullName;
             string model = Path.Combine(dir, "model.ldr");
@@ -35,10 +36,9 @@ namespace Program.Tests.Start
                 "0 Two bricks", "0 Name: model.ldr",
                 "1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat", "1 1 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat",
             });
-            // A returning user: the licence notice and the analytics consent were answered on an earlier run.
+            // The analytics consent was answered on an earlier run; the licence notice is answered by StartupHook.
             Directory.CreateDirectory(Path.Combine(dir, "persistent"));
             File.WriteAllText(Path.Combine(dir, "persistent", "PlayerPrefs.json"), @"{
-                ""BelleMexConfig_Json"": ""{\""AcceptNewSoftwareLicense_2_1_8\"": true}"",
                 ""Script.Preference.UnityAnalyticsPreferences"": ""{\""HasDisplayedOptInDialog\"": true}""
             }");
             var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") {
@@ -60,6 +60,7 @@ namespace Program.Tests.Start
                 Assert.Equal(0, kill(start.Id, SIGTERM));
                 Assert.True(start.WaitForExit(30000), "the start did not quit");
                 Assert.Equal(0, start.ExitCode);
+                quit?.Invoke(File.ReadAllText(Path.Combine(dir, "persistent", "PlayerPrefs.json")));
             }
             finally {
                 if (!start.HasExited) start.Kill(true);

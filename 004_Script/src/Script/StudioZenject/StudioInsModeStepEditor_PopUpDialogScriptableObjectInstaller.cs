@@ -12,6 +12,10 @@ namespace Script.StudioZenject
         private YesNoDialog _yesNoDialogPrefab;
         [SerializeField][Tooltip("YesNoDialog With Dont Show Again CheckBox Prefab")]
         private YesNoDialogWithDontShowAgainCheckBox yesNoDialogWithDontShowAgainCheckBoxPrefab;
+        [SerializeField][Tooltip("YesNoDialog Style2 Popup Prefab")]
+        private YesNoDialog _yesNoDialogStyle2Prefab;
+        [SerializeField][Tooltip("YesNoDialog With Learn More Button Prefab")]
+        private YesNoLearnMoreDialog _yesNoLearnMoreDialogPrefab;
 
         /// <summary>
         /// Each call of the factory creates a new dialog instance; nothing here caches or reuses
@@ -39,6 +43,26 @@ namespace Script.StudioZenject
                     // initialization data type, so callers can switch dialog kind without changing
                     // the data they build.
                     var component = container.InstantiatePrefabForComponent<YesNoDialogWithDontShowAgainCheckBox>(yesNoDialogWithDontShowAgainCheckBoxPrefab);
+                    component.Init(yesNoDialogInitializationData);
+
+                    return component;
+                });
+
+            Container
+                .BindFactory<YesNoDialogInitializationData, YesNoDialog, YesNoDialogStyle2_Factory>()
+                .FromMethod((container, yesNoDialogInitializationData) =>
+                {
+                    var component = container.InstantiatePrefabForComponent<YesNoDialog>(_yesNoDialogStyle2Prefab);
+                    component.Init(yesNoDialogInitializationData);
+
+                    return component;
+                });
+
+            Container
+                .BindFactory<YesNoDialogInitializationData, YesNoLearnMoreDialog, YesNoLearnMoreDialog_Factory>()
+                .FromMethod((container, yesNoDialogInitializationData) =>
+                {
+                    var component = container.InstantiatePrefabForComponent<YesNoLearnMoreDialog>(_yesNoLearnMoreDialogPrefab);
                     component.Init(yesNoDialogInitializationData);
 
                     return component;
