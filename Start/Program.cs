@@ -75,11 +75,14 @@ static class Program
         SceneManager.Register(2, "InstructionMaker", () => Scene(new Type[] {
             typeof(InstructionMakerMonoInstaller),
         }, new Type[] {
+            typeof(OverlayShadowPanelRoot_ScriptableObjectInstaller),
+            typeof(ToolkitPopupScriptableObjectInstaller),
+            typeof(StudioInsModeStepEditor_PopUpDialogScriptableObjectInstaller),
             typeof(PageDesign_Dialog_ScriptableObjectInstaller),
         }, new Type[] {
             typeof(Ins_MenuHandler),
             typeof(MouseCursorManager),
-        }));
+        }, "UI Root"));
 
         using var interrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, Close);
         using var terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, Close);
