@@ -243,30 +243,11 @@ public class PovExporter
         _hasBounds = false;
         povStat.numParts = 0;
 
-        var stack = new Stack<(LDrawModel model, Matrix4x4 matrix, int color)>();
-        stack.Push((ldrawFile.ActiveModel, Matrix4x4.identity, 16));
-        while (stack.Count > 0)
+        foreach (var (part, matrix, color) in ldrawFile.ActiveModel.EnumerateRenderedParts(Matrix4x4.identity, 16))
         {
-            var (model, parentMatrix, parentColor) = stack.Pop();
-            foreach (LDrawStep step in model.Steps)
-            {
-                foreach (LDrawPart part in step.SubParts)
-                {
-                    if (part.IsHided || part.Model == null)
-                        continue;
-                    int color = part.ColorCode == 16 ? parentColor : part.ColorCode;
-                    Matrix4x4 matrix = parentMatrix * part.TransformMatrix;
-                    if (part.Model.IsRenderedAsSubModel)
-                    {
-                        stack.Push((part.Model, matrix, color));
-                        continue;
-                    }
-
-                    WritePart(declarations, objects, part.Model, matrix, color);
-                    if (++povStat.numParts % k_PartsPerFrame == 0)
-                        yield return null;
-                }
-            }
+            WritePart(declarations, objects, part.Model, matrix, color);
+            if (++povStat.numParts % k_PartsPerFrame == 0)
+                yield return null;
         }
 
         var scene = new StringBuilder();

@@ -61,7 +61,13 @@ namespace Script.UI_Script.Exporter
             try
             {
                 var placements = new List<(string key, Matrix4x4 matrix, int color)>();
-                CollectParts(Model, Matrix4x4.identity, 16, placements);
+                foreach (var (part, matrix, color) in Model.EnumerateRenderedParts(Matrix4x4.identity, 16))
+                {
+                    string key = ColladaExportJobUtility.FormatName(ColladaExportJobUtility.PartNameForDictionary(part));
+                    if (!_geometries.ContainsKey(key))
+                        _geometries.Add(key, GetMeshModel(part.Model));
+                    placements.Add((key, matrix, color));
+                }
                 ProgressTotal = placements.Count;
                 Progress = 0;
 
@@ -134,30 +140,6 @@ namespace Script.UI_Script.Exporter
         private void Report(string text)
         {
             _progressUpdate?.Report(new BasicProgressData(ProgressTotal, Progress, text));
-        }
-
-        private void CollectParts(LDrawModel model, Matrix4x4 parentMatrix, int parentColor, List<(string, Matrix4x4, int)> placements)
-        {
-            foreach (LDrawStep step in model.Steps)
-            {
-                foreach (LDrawPart part in step.SubParts)
-                {
-                    if (part.IsHided || part.Model == null)
-                        continue;
-                    int color = part.ColorCode == 16 ? parentColor : part.ColorCode;
-                    Matrix4x4 matrix = parentMatrix * part.TransformMatrix;
-                    if (part.Model.IsRenderedAsSubModel)
-                    {
-                        CollectParts(part.Model, matrix, color, placements);
-                        continue;
-                    }
-
-                    string key = ColladaExportJobUtility.FormatName(ColladaExportJobUtility.PartNameForDictionary(part));
-                    if (!_geometries.ContainsKey(key))
-                        _geometries.Add(key, GetMeshModel(part.Model));
-                    placements.Add((key, matrix, color));
-                }
-            }
         }
 
         private LDrawModel GetMeshModel(LDrawModel model)
