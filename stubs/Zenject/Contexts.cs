@@ -41,7 +41,8 @@ namespace Zenject
                 installer.InstallBindings();
             }
             Container.ResolveRoots();
-            var initializables = Container.ResolveLocal<IInitializable>();
+            var initializables = Container.ResolveLocal<IInitializable>()
+                .OrderBy(i => Container.InitializableOrder.TryGetValue(i.GetType(), out int order) ? order : 0).ToList();
             _tickables = Container.ResolveLocal<ITickable>();
             _lateTickables = Container.ResolveLocal<ILateTickable>();
             _disposables = Container.ResolveLocal<IDisposable>();

@@ -21,6 +21,7 @@ namespace Zenject
         readonly HashSet<object> _queued = new(ReferenceEqualityComparer.Instance);
         internal readonly HashSet<Type> Signals = new();
         internal readonly Dictionary<Type, int> LateDisposableOrder = new();
+        internal readonly Dictionary<Type, int> InitializableOrder = new();
         internal DiContainer Parent { get; }
 
         public DiContainer(DiContainer parent = null)
@@ -52,6 +53,7 @@ namespace Zenject
         public FactoryBinder<TValue> BindFactory<TParam1, TParam2, TParam3, TParam4, TValue, TFactory>() => new(Bind<TFactory>().Binding);
 
         public void BindLateDisposableExecutionOrder<T>(int order) => LateDisposableOrder[typeof(T)] = order;
+        public void BindInitializableExecutionOrder<T>(int order) => InitializableOrder[typeof(T)] = order;
 
         // A signal declared here is owned by this container's SignalBus, bound here once.
         public void DeclareSignal<T>()

@@ -1,8 +1,15 @@
 // Stand-in for the Unity engine's UnityEngine.Video: VideoClip and VideoPlayer keep what is set; nothing is decoded or played.
+using System.IO;
+using System.Runtime.CompilerServices;
+
 namespace UnityEngine.Video
 {
+    // A clip loads through Resources from <path>.mp4 as a blank clip (nothing is decoded).
     public class VideoClip : Object
     {
+        [ModuleInitializer]
+        internal static void RegisterLoader() => Resources.FileLoaders[typeof(VideoClip)] = path => File.Exists(path + ".mp4") ? new VideoClip() : null;
+
         public uint width { get; internal set; }
         public uint height { get; internal set; }
     }
