@@ -62,6 +62,15 @@ namespace UnityEngine.UIElements
                 if (bag.TryGetAttributeValue("picking-mode", out s)) {
                     ve.pickingMode = Enum.Parse<PickingMode>(s, true);
                 }
+                // Of an inline style, only width and height in pixels or percent (the layout this stand-in has).
+                foreach (string rule in bag.TryGetAttributeValue("style", out s) ? s.Split(';') : new string[0]) {
+                    string[] pair = rule.Split(':');
+                    if (pair.Length != 2 || !float.TryParse(pair[1].Trim().TrimEnd('%').Replace("px", ""), System.Globalization.NumberStyles.Float,
+                        System.Globalization.CultureInfo.InvariantCulture, out float value)) continue;
+                    var length = new Length(value, pair[1].Trim().EndsWith("%") ? LengthUnit.Percent : LengthUnit.Pixel);
+                    if (pair[0].Trim() == "width") ve.style.width = length;
+                    else if (pair[0].Trim() == "height") ve.style.height = length;
+                }
             }
         }
 

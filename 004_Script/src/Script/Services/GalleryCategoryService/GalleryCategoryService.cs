@@ -64,7 +64,7 @@ namespace Script.Services.GalleryCategoryService
             BuildingCategory = new DefaultGalleryCategory(CategoryFilter.Building, galleryAPI);
             AnimalCategory = new DefaultGalleryCategory(CategoryFilter.Animal, galleryAPI);
             SeasonalCategory = new DefaultGalleryCategory(CategoryFilter.Seasonal, galleryAPI);
-            VehiclesCategory = new DefaultGalleryCategory(CategoryFilter.Vehicles, galleryAPI);
+            VehiclesCategory = new DefaultGalleryCategory(CategoryFilter.Vehicle, galleryAPI);
             MechaCategory = new DefaultGalleryCategory(CategoryFilter.Mecha, galleryAPI);
             CharacterCategory = new DefaultGalleryCategory(CategoryFilter.Character, galleryAPI);
             LifeCategory = new DefaultGalleryCategory(CategoryFilter.Life, galleryAPI);
