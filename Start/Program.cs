@@ -71,7 +71,16 @@ static class Program
             typeof(GameWorld),
             typeof(ReferenceImageRoot),
             typeof(MouseCursorManager),
-        }, "UI Root"));
+            typeof(MenuHandler),
+            typeof(FileBrowserHelper),
+            typeof(KeyboardShortCutManager),
+            typeof(RenderTextureWorld),
+            typeof(Tabbar),
+            typeof(StepList),
+            typeof(StepList_SearchBox),
+            typeof(CollaborationManager),
+            typeof(InstructionModeUIManager),
+        }, "UI Root", "Viewports"));
         SceneManager.Register(2, "InstructionMaker", () => Scene(new Type[] {
             typeof(InstructionMakerMonoInstaller),
         }, new Type[] {
@@ -142,14 +151,23 @@ static class Program
         return component;
     }
 
-    // A serialized field left empty refers, as a reference within a scene does, to the root of its type, or, for a GameObject,
-    // to a blank object standing for the scene object that is not written.
+    // A serialized field left empty refers, as a reference within a scene does, to the root of its type, or, for a GameObject or
+    // a root's component, to a blank child (with that component) standing for the scene object that is not written.
     static void Link(Component component, List<Component> roots)
     {
         foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
             if (!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.GetValue(component) != null) continue;
             if (roots.FirstOrDefault(field.FieldType.IsInstanceOfType) is Component root) field.SetValue(component, root);
-            else if (field.FieldType == typeof(GameObject)) field.SetValue(component, new GameObject(field.Name));
+            else if (field.FieldType == typeof(GameObject)) field.SetValue(component, Blank(component, field.Name));
+            else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract && !(component is MonoInstaller)) field.SetValue(component, Blank(component, field.Name).AddComponent(field.FieldType));
         }
+    }
+
+    // A blank object standing for a widget or object of the scene that is not written; a root's are its children.
+    static GameObject Blank(Component owner, string name)
+    {
+        var blank = new GameObject(name);
+        if (!(owner is MonoInstaller)) blank.transform.SetParent(owner.transform, false);
+        return blank;
     }
 }

@@ -10,6 +10,8 @@ public class ConnectivityInstaller : Installer<ConnectivityInstaller>
     {
         Container.Bind<PhysicsFileReaderQueue>().AsSingle().IfNotBound();
         Container.Bind<ConnectivityFileWriter>().AsSingle().IfNotBound();
+        Container.Bind<ConnectivityFileReader>().AsSingle().IfNotBound();
+        Container.Bind<ColliderFileReader>().AsSingle().IfNotBound();
         Container.Bind<PhysicsWriterMap>().AsSingle().IfNotBound();
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using Script.Services;
 using UnityEngine;
 
@@ -20,8 +21,16 @@ public class Tabbar : MonoBehaviour
             tab.IsCollaboratedModel = isCollaborated;
     }
 
+    private SynchronizationContext _mainThread;
+
     private void HandleFileChanged()
     {
+        // A file opened by the loader thread gets its tab on the main thread.
+        if (SynchronizationContext.Current != _mainThread)
+        {
+            _mainThread.Post(_ => HandleFileChanged(), null);
+            return;
+        }
         var file = LoadedFileService.Instance.LoadedFile;
         if (file == null || OpenedTabMap.ContainsKey(file) || _tabItemPrefab == null)
             return;
@@ -58,6 +67,7 @@ public class Tabbar : MonoBehaviour
     private void Awake()
     {
         Current = this;
+        _mainThread = SynchronizationContext.Current;
         LoadedFileService.Instance.FileChanged += HandleFileChanged;
         HandleFileChanged();
     }

@@ -70,14 +70,22 @@ namespace UnityEngine
                     if (!ask()) return;
                 }
             }
+            s_QuitCancelled = false;
             Player.SendToAll("OnApplicationQuit");
+            if (s_QuitCancelled) {
+                s_QuitCancelled = false;
+                return;
+            }
             quitting?.Invoke();
             PlayerPrefs.Save();
             Environment.ExitCode = exitCode;
             EngineLoop.RequestQuit();
         }
 
-        public static void CancelQuit() { }
+        static bool s_QuitCancelled;
+
+        // Called from OnApplicationQuit, the quit goes no further; the program keeps running.
+        public static void CancelQuit() => s_QuitCancelled = true;
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: immediate-mode GUI types keep what is set and draw nothing; Event.current stays empty.
+// Stand-in for the Unity engine: immediate-mode GUI types keep what is set and draw nothing; Event.current is a pressed key's event (Input.PressKey) during OnGUI.
 using System;
 
 namespace UnityEngine

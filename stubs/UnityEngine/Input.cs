@@ -1,4 +1,8 @@
-// Stand-in for the Unity engine: Input reads no device: keys and buttons are up, the pointer rests at the origin.
+// Stand-in for the Unity engine: Input reads no device: a key pressed through PressKey is down (with its modifiers held) for
+// one frame, in which OnGUI gets its KeyDown event; other keys and buttons are up, the pointer rests at the origin.
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public enum KeyCode
@@ -16,17 +20,37 @@ namespace UnityEngine
 
     public static class Input
     {
+        static readonly ConcurrentQueue<Event> s_Pressed = new();
+        static readonly HashSet<KeyCode> s_Down = new();
+
         public static Vector3 mousePosition => Vector3.zero;
         public static string inputString => "";
 
-        public static bool GetKey(KeyCode key) => false;
+        public static bool GetKey(KeyCode key) => s_Down.Contains(key);
         public static bool GetKey(string name) => false;
-        public static bool GetKeyDown(KeyCode key) => false;
+        public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
         public static bool GetKeyDown(string name) => false;
         public static bool GetKeyUp(KeyCode key) => false;
         public static bool GetKeyUp(string name) => false;
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
-        public static void ResetInputAxes() { }
+        public static void ResetInputAxes() => s_Down.Clear();
+
+        // Stand-in's entry point (no Unity member): the key is pressed in the next frame, with the modifiers' keys held.
+        public static void PressKey(KeyCode key, EventModifiers modifiers = EventModifiers.None) =>
+            s_Pressed.Enqueue(new Event { type = EventType.KeyDown, keyCode = key, modifiers = modifiers });
+
+        // Called by the frame loop: at the start of a frame the next pressed key goes down, and comes up at its end.
+        internal static Event BeginFrame()
+        {
+            s_Down.Clear();
+            if (!s_Pressed.TryDequeue(out Event e)) return null;
+            s_Down.Add(e.keyCode);
+            if (e.shift) s_Down.Add(KeyCode.LeftShift);
+            if (e.control) s_Down.Add(KeyCode.LeftControl);
+            if (e.alt) s_Down.Add(KeyCode.LeftAlt);
+            if (e.command) s_Down.Add(KeyCode.LeftCommand);
+            return e;
+        }
     }
 }

@@ -17,11 +17,13 @@ namespace UnityEngine
         static readonly List<(MonoBehaviour target, string method, float time, float rate)> s_Invokes = new();
         internal static readonly List<ScriptableObject> s_ScriptableObjects = new();
         static readonly ConcurrentDictionary<(Type, string), MethodInfo> s_Methods = new();
+        static Event s_Key;
 
         [ModuleInitializer]
         internal static void Hook()
         {
             EngineLoop.EarlyUpdate += Time.Advance;
+            EngineLoop.EarlyUpdate += () => s_Key = Input.BeginFrame();
             EngineLoop.Update += OnUpdate;
             EngineLoop.LateUpdate += OnLateUpdate;
             EngineLoop.EndOfFrame += OnEndOfFrame;
@@ -73,7 +75,7 @@ namespace UnityEngine
         internal static void Register(MonoBehaviour mb)
         {
             Type t = mb.GetType();
-            if (HasMessage(t, "Start") || HasMessage(t, "Update") || HasMessage(t, "LateUpdate")) s_Behaviours.Add(mb);
+            if (HasMessage(t, "Start") || HasMessage(t, "Update") || HasMessage(t, "LateUpdate") || HasMessage(t, "OnGUI")) s_Behaviours.Add(mb);
         }
 
         // Frames
@@ -119,6 +121,13 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in Live()) {
                 if (mb.m_Started && mb.isActiveAndEnabled) Send(mb, "LateUpdate");
             }
+            // A pressed key's event reaches OnGUI after LateUpdate, as the player's GUI pass does.
+            if (s_Key == null) return;
+            Event.current = s_Key;
+            foreach (MonoBehaviour mb in Live()) {
+                if (mb.m_Started && mb.isActiveAndEnabled) Send(mb, "OnGUI");
+            }
+            Event.current = null;
         }
 
         static void OnEndOfFrame()

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: a prefab asset read from Resources/<path>.prefab (JSON: name, tag, components with their serialized values, children); Instantiate clones it.
+// Stand-in for the Unity engine: a prefab asset read from Resources/<path>.prefab (JSON: name, tag, components with their serialized values
+// or, for an engine component, its properties, children); Instantiate clones it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,7 +49,12 @@ namespace UnityEngine
             foreach (JObject values in node["components"] ?? new JArray()) {
                 Type type = SerializedData.FindType((string)values["$type"]) ?? throw new ArgumentException($"Unknown component type {values["$type"]} in prefab {name}");
                 Component component = type == typeof(Transform) ? go.transform : go.GetComponent(type) ?? go.AddComponent(type);
-                JsonUtility.FromJsonOverwrite(values.ToString(), component);
+                if (type != typeof(Transform)) JsonUtility.FromJsonOverwrite(values.ToString(), component);
+                // An engine component's values name its properties (its serialized fields are the engine's own).
+                foreach (JProperty value in values.Properties()) {
+                    PropertyInfo property = type.Assembly == typeof(Object).Assembly ? type.GetProperty(value.Name) : null;
+                    if (property != null && property.CanWrite) property.SetValue(component, value.Value.ToObject(property.PropertyType));
+                }
                 references.Add((component, values));
             }
             foreach (JObject child in node["children"] ?? new JArray()) {
