@@ -10,7 +10,7 @@ namespace Program.Tests.Jobs
         [Fact]
         public void SaveAsWritesTheModelThatOpensAgain()
         {
-            Job job = Job.Run(typeof(FileJobs), nameof(SaveAs), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks));
+            using Job job = Job.Run(typeof(FileJobs), nameof(SaveAs), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks));
             Assert.True(File.Exists(job.PathOf("saved.io")), job.Log);
         }
 

@@ -22,7 +22,7 @@ namespace Program.Tests.Jobs
     // given on its command line; inside the program's process (StartupHook) the step named runs once the building screen
     // is up, a frame at a time: it yields null for the next frame or Until(condition), and throws when the job went wrong.
     // The test then checks what the step printed (Say) and what the program wrote into the folder.
-    public class Job
+    public class Job : IDisposable
     {
         const int SIGTERM = 15;
 
@@ -36,6 +36,8 @@ namespace Program.Tests.Jobs
         public string Log { get; private set; }
 
         public string PathOf(string name) => Path.Combine(Dir, name);
+
+        public void Dispose() => Directory.Delete(Dir, true);
 
         // Runs the step (type.method) on a program started with the given files (name -> text, written into Dir) and command
         // line; prepare may write more into Dir first. The program is asked to quit after the step unless it quit itself.
@@ -75,6 +77,10 @@ namespace Program.Tests.Jobs
                 Assert.Equal(0, start.ExitCode);
                 job.Log = log.ToString();
                 return job;
+            }
+            catch {
+                job.Dispose();
+                throw;
             }
             finally {
                 if (!start.HasExited) start.Kill(true);
