@@ -22,6 +22,8 @@ namespace Script.StudioZenject
             Container.DeclareSignal<UnityAnalyticsDataDeletionRequestedSignal>();
 
             Container.DeclareSignal<LoginStateChangedSignal>();
+            Container.DeclareSignal<UploadToMyModelsSucceededSignal>();
+            Container.DeclareSignal<UploadToMyModelsFailedSignal>();
 
             Container.DeclareSignal<HomeScreenOpenSignal>();
             Container.DeclareSignal<HomeScreenClosedSignal>();

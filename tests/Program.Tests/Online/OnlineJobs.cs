@@ -1,0 +1,289 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using Ionic.Zip;
+using Newtonsoft.Json.Linq;
+using Program.Tests.Jobs;
+using Script.Services;
+using Script.UI_Script.Toolkit;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Xunit;
+using Zenject;
+using Object = UnityEngine.Object;
+
+namespace Program.Tests.Online
+{
+    // The online jobs (68-73) from the start, against the online service's stand-in (stubs/OnlineService) on a port of
+    // the test's own: the program reaches it through the endpoint redirects of its data folder (ExternalEndPointsMap.json).
+    public class OnlineJobs
+    {
+        // The stand-in with two users and three gallery models; ann (pw) made "Blue truck" and likes it.
+        sealed class Online : IDisposable
+        {
+            public readonly string Folder = Directory.CreateTempSubdirectory("online").FullName;
+            public readonly string Url;
+            readonly OnlineService.Service _service;
+
+            public Online()
+            {
+                File.WriteAllText(Path.Combine(Folder, "users.json"), @"[
+                    {""UserNumber"": 7, ""Username"": ""ann"", ""Password"": ""pw"", ""Liked"": [3]},
+                    {""UserNumber"": 8, ""Username"": ""bob"", ""Password"": ""x"", ""Liked"": [2, 3]}]");
+                File.WriteAllText(Path.Combine(Folder, "models.json"), @"[
+                    {""ModelId"": 1, ""ModelName"": ""Red car"", ""UserNumber"": 8, ""Category"": ""Vehicle"", ""CreationDate"": ""2026-01-01T00:00:00Z"", ""File"": ""car.io""},
+                    {""ModelId"": 2, ""ModelName"": ""Space ship"", ""UserNumber"": 8, ""Category"": ""Space"", ""StaffPick"": true, ""CreationDate"": ""2026-02-01T00:00:00Z""},
+                    {""ModelId"": 3, ""ModelName"": ""Blue truck"", ""UserNumber"": 7, ""Category"": ""Vehicle"", ""CreationDate"": ""2026-03-01T00:00:00Z""}]");
+                using (var zip = new ZipFile()) {
+                    zip.AddEntry("model.ldr", Job.TwoBricks);
+                    zip.Save(Path.Combine(Folder, "car.io"));
+                }
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                _service = OnlineService.Service.Start(port, Folder);
+                Url = _service.BaseUrl;
+            }
+
+            // Into the program's data folder: the redirect of the shipped address to this stand-in.
+            public void Prepare(string dir) => File.WriteAllText(Path.Combine(dir, "persistent", "ExternalEndPointsMap.json"),
+                $@"{{""EndPoints"": [{{""OriginalUri"": ""http://127.0.0.1:5080"", ""RedirectUri"": ""{Url.TrimEnd('/')}""}}]}}");
+
+            public JArray Read(string name) => JArray.Parse(File.ReadAllText(Path.Combine(Folder, name)));
+
+            public void Dispose()
+            {
+                _service.Dispose();
+                Directory.Delete(Folder, true);
+            }
+        }
+
+        static Job Run(Online online, string step, string[] args = null, Action<string> prepare = null, params (string, string)[] files) =>
+            Job.Run(typeof(OnlineJobs), step, args, dir => { online.Prepare(dir); prepare?.Invoke(dir); }, files: files);
+
+        [Fact]
+        public void SignInShowsTheAccountNameAndSignOutForgetsIt()
+        {
+            using var online = new Online();
+            using Job job = Run(online, nameof(SignInAndOut));
+            Assert.Equal(new[] { "signed in: ann", "signed out" }, job.Said);
+        }
+
+        [Fact]
+        public void AWrongPasswordIsRefusedWithTheProgramsMessage()
+        {
+            using var online = new Online();
+            using Job job = Run(online, nameof(WrongPassword));
+            Assert.Equal(new[] { "refused: Incorrect username or password.", "user: none" }, job.Said);
+        }
+
+        [Fact]
+        public void TheHomeScreenListsARecentFileAndOpensItOnAClick()
+        {
+            using var online = new Online();
+            using Job job = Run(online, nameof(OpenRecent), prepare: dir => File.WriteAllText(Path.Combine(dir, "persistent", "PlayerPrefs.json"),
+                    @"{""Script.Preference.UnityAnalyticsPreferences"": ""{\""HasDisplayedOptInDialog\"": true}"", ""RecentlyOpenedModels2"": """
+                    + Path.Combine(dir, "model.ldr") + @"""}"), files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "recent: model.ldr", $"loaded: {job.PathOf("model.ldr")} 2", "home screen: closed" }, job.Said);
+        }
+
+        [Fact]
+        public void TheGalleryListsTheServicesModelsInTheOrderAndFilterAsked()
+        {
+            using var online = new Online();
+            using Job job = Run(online, nameof(BrowseGallery));
+            Assert.Equal(new[] { "newest: Blue truck,Space ship,Red car", "search car: Red car", "Vehicle: Blue truck,Red car" }, job.Said);
+        }
+
+        [Fact]
+        public void AGalleryModelIsLikedAndDownloadedAndOpens()
+        {
+            using var online = new Online();
+            using Job job = Run(online, nameof(LikeAndOpen));
+            Assert.Equal("details: Red car, 0 likes", job.Said[0]);
+            Assert.Equal("liked: 1 likes", job.Said[1]);
+            Assert.Equal("loaded: Red car 2", job.Said[2]);
+            Assert.Equal(new[] { 3, 1 }, online.Read("users.json")[0]["Liked"].Values<int>());
+            Assert.Equal(1, (int)online.Read("models.json")[0]["DownloadCount"]);
+        }
+
+        [Fact]
+        public void MyStudioAndMyLikesListTheSignedInUsersModels()
+        {
+            using var online = new Online();
+            using Job job = Run(online, nameof(MyStudioAndMyLikes));
+            Assert.Equal(new[] { "my studio: Blue truck", "my likes: Blue truck" }, job.Said);
+        }
+
+        [Fact]
+        public void UploadSendsTheLoadedModelWithItsTitleToMyStudio()
+        {
+            using var online = new Online();
+            using Job job = Run(online, nameof(Upload), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks));
+            JToken uploaded = online.Read("models.json").Single(m => (string)m["ModelName"] == "Two bricks on top");
+            Assert.Equal(7, (int)uploaded["UserNumber"]);
+            using (var zip = ZipFile.Read(Path.Combine(online.Folder, (string)uploaded["File"]))) {
+                Assert.Contains("3001.dat", new StreamReader(zip["model.ldr"].OpenReader()).ReadToEnd());
+            }
+            string gallery = new HttpClient().GetStringAsync(online.Url + "models?page=1&pageSize=20&text=bricks").Result;
+            Assert.Contains("Two bricks on top", gallery);
+        }
+
+        // In the program's process
+
+        static IEnumerable<VisualElement> Roots => Object.FindObjectsOfType<ViewRoot>().Select(r => r.RootVisualElement);
+
+        // The first element of the name under the view root that holds an element named within.
+        static T Find<T>(string name, string within = null) where T : VisualElement =>
+            Roots.Where(r => within == null || r.Q<VisualElement>(within) != null).Select(r => r.Q<T>(name)).FirstOrDefault(e => e != null);
+
+        static IEnumerable<T> All<T>(VisualElement e, string name = null) where T : VisualElement
+        {
+            for (int i = 0; i < e.childCount; i++) {
+                if (e[i] is T t && (name == null || t.name == name)) yield return t;
+                foreach (T d in All<T>(e[i], name)) yield return d;
+            }
+        }
+
+        static string Names(VisualElement list) => string.Join(",", All<Label>(list, "NameLabel").Select(l => l.text));
+
+        static void Click(VisualElement element)
+        {
+            using var click = ClickEvent.GetPooled();
+            click.target = element;
+            element.SendEvent(click);
+        }
+
+        // The steps of a part of a step (the job runs one level of steps).
+        static IEnumerable<object> Each(IEnumerator steps)
+        {
+            while (steps.MoveNext()) yield return steps.Current;
+        }
+
+        static VisualElement Home => Find<VisualElement>("HomeScreen_HomeTab");
+        static IPriviNexLoginService Login => ProjectContext.Instance.Container.Resolve<IPriviNexLoginService>();
+
+        // Fills the shown sign-in dialog and submits it.
+        static IEnumerator SignInWith(string password)
+        {
+            yield return Job.Until(() => Find<TextField>("UsernameInput") != null);
+            Find<TextField>("UsernameInput").value = "ann";
+            Find<TextField>("PasswordInput").value = password;
+            Click(Find<Button>("SignInButton", "UsernameInput"));
+        }
+
+        // From the home screen's sign-in button.
+        static IEnumerator SignIn()
+        {
+            yield return Job.Until(() => Home != null);
+            Click(Find<Button>("SignInButton", "HomeScreen_HomeTab"));
+            foreach (object wait in Each(SignInWith("pw"))) yield return wait;
+            yield return Job.Until(() => Find<Label>("UsernameLabel").text == "ann");
+        }
+
+        static IEnumerator SignInAndOut()
+        {
+            foreach (object wait in Each(SignIn())) yield return wait;
+            Job.Say("signed in: " + Find<Label>("UsernameLabel").text);
+            Click(Find<Button>("SignOutButton"));
+            yield return Job.Until(() => Login.LoggedInUser == null && Find<VisualElement>("SignedInElement").style.display.value == DisplayStyle.None);
+            Job.Say("signed out");
+        }
+
+        static IEnumerator WrongPassword()
+        {
+            yield return Job.Until(() => Home != null);
+            Click(Find<Button>("SignInButton", "HomeScreen_HomeTab"));
+            foreach (object wait in Each(SignInWith("guess"))) yield return wait;
+            VisualElement dialog = null;
+            yield return Job.Until(() => (dialog = Roots.FirstOrDefault(r => r.Q<VisualElement>("UsernameInput") != null
+                && r.Q<VisualElement>(className: "login-dialog--error") != null)) != null);
+            Job.Say("refused: " + dialog.Q<Label>("ErrorLabel").text);
+            Job.Say("user: " + (Login.LoggedInUser?.Username ?? "none"));
+        }
+
+        static IEnumerator OpenRecent()
+        {
+            VisualElement recent = null;
+            yield return Job.Until(() => (recent = Find<VisualElement>("HomeScreen_RecentSection")) != null && Names(recent) != "");
+            Job.Say("recent: " + Names(recent));
+            Click(recent.Q<Button>("ImageButton"));
+            yield return Job.Until(() => Job.Loaded?.FilePath != null);
+            Job.Say($"loaded: {Job.Loaded.FilePath} {Job.Loaded.ActiveModel.SubLDrawPartsList.Count}");
+            yield return Job.Until(() => Home == null);
+            Job.Say("home screen: closed");
+        }
+
+        // The gallery tab once it counts the creations asked.
+        // Until the gallery tab counts and shows the creations asked.
+        static object Gallery(int count) => Job.Until(() => Find<VisualElement>("HomeScreen_GalleryTab") is { } tab
+            && tab.Q<Label>("ModelCountLabel").text == $"<b>{count} creations</b>" && All<Label>(tab.Q<ScrollView>("GalleryScrollView"), "NameLabel").Count() == count);
+
+        static IEnumerator BrowseGallery()
+        {
+            yield return Job.Until(() => Home != null);
+            Click(Find<Button>("GalleryTabButton"));
+            yield return Gallery(3);
+            var tab = Find<VisualElement>("HomeScreen_GalleryTab");
+            Job.Say("newest: " + Names(tab.Q<ScrollView>("GalleryScrollView")));
+            tab.Q<TextField>("SearchField").value = "car";
+            yield return Gallery(1);
+            Job.Say("search car: " + Names(tab.Q<ScrollView>("GalleryScrollView")));
+            tab.Q<TextField>("SearchField").value = "";
+            yield return Gallery(3);
+            Click(All<RadioButton>(tab.Q<GroupBox>("CategoryGroupBox")).First(b => b.text == "Vehicle"));
+            yield return Gallery(2);
+            Job.Say("Vehicle: " + Names(tab.Q<ScrollView>("GalleryScrollView")));
+        }
+
+        static IEnumerator LikeAndOpen()
+        {
+            foreach (object wait in Each(SignIn())) yield return wait;
+            Click(Find<Button>("GalleryTabButton"));
+            yield return Gallery(3);
+            var item = All<VisualElement>(Find<ScrollView>("GalleryScrollView")).First(e => e.Q<Label>("NameLabel")?.text == "Red car" && e.Q<Button>("ImageButton") != null);
+            Click(item.Q<Button>("ImageButton"));
+            var details = Find<VisualElement>("HomeScreen_ModelDetailsTab");
+            yield return Job.Until(() => details.Q<Label>("ModelNameLabel").text == "Red car" && details.Q<Label>("LikeCountLabel").text != "");
+            Job.Say($"details: {details.Q<Label>("ModelNameLabel").text}, {details.Q<Label>("LikeCountLabel").text}");
+            Click(details.Q<Button>("LikeButton"));
+            yield return Job.Until(() => details.Q<Label>("LikeCountLabel").text == "1 likes");
+            Job.Say("liked: " + details.Q<Label>("LikeCountLabel").text);
+            Click(details.Q<Button>("ImportButton"));
+            yield return Job.Until(() => Job.Loaded?.FilePath != null);
+            Job.Say($"loaded: {Job.Loaded.FilePath} {Job.Loaded.ActiveModel.SubLDrawPartsList.Count}");
+            // A gallery model opens unsaved; the program then quits without asking where to save it.
+            Job.Loaded.IsModified = false;
+        }
+
+        static IEnumerator MyStudioAndMyLikes()
+        {
+            foreach (object wait in Each(SignIn())) yield return wait;
+            Click(Find<Button>("MyStudioTabButton"));
+            yield return Job.Until(() => Names(Find<VisualElement>("MyStudioModelList")) != "");
+            Job.Say("my studio: " + Names(Find<VisualElement>("MyStudioModelList")));
+            Click(Find<Button>("MyLikedModelsTabButton"));
+            yield return Job.Until(() => Names(Find<VisualElement>("MyLikedModelList")) != "");
+            Job.Say("my likes: " + Names(Find<VisualElement>("MyLikedModelList")));
+        }
+
+        static IEnumerator Upload()
+        {
+            Job.Menu("Upload to My Studio");
+            foreach (object wait in Each(SignInWith("pw"))) yield return wait;
+            UploadToMyModelsDialog dialog = null;
+            // Until the dialog's Start has hooked up its buttons.
+            yield return Job.Until(() => (dialog = Object.FindObjectsOfType<UploadToMyModelsDialog>().FirstOrDefault()) != null
+                && dialog.transform.Find("Upload").GetComponent<UIButton>().onClick.Count > 0);
+            dialog.transform.Find("Name").GetComponent<UIInput>().value = "Two bricks on top";
+            Job.Click(dialog.transform.Find("Upload").gameObject);
+            yield return Job.Until(() => !dialog);
+        }
+    }
+}
