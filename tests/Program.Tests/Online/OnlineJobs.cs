@@ -68,11 +68,17 @@ namespace Program.Tests.Online
             Job.Run(typeof(OnlineJobs), step, args, dir => { online.Prepare(dir); prepare?.Invoke(dir); }, files: files);
 
         [Fact]
-        public void SignInShowsTheAccountNameAndSignOutForgetsIt()
+        public void SignInShowsTheAccountNameSignsInAgainOnTheNextStartAndSignOutForgetsIt()
         {
             using var online = new Online();
-            using Job job = Run(online, nameof(SignInAndOut));
-            Assert.Equal(new[] { "signed in: ann", "signed out" }, job.Said);
+            string prefs;
+            using (Job first = Run(online, nameof(SignInAndStay))) {
+                Assert.Equal(new[] { "signed in: ann" }, first.Said);
+                prefs = File.ReadAllText(first.PathOf("persistent/PlayerPrefs.json"));
+            }
+            using Job next = Run(online, nameof(SignedInAgainThenOut), prepare: dir => File.WriteAllText(Path.Combine(dir, "persistent", "PlayerPrefs.json"), prefs));
+            Assert.Equal(new[] { "signed in again: ann", "signed out" }, next.Said);
+            Assert.DoesNotContain("\"SavedLoginInfo_Username\": \"ann\"", File.ReadAllText(next.PathOf("persistent/PlayerPrefs.json")));
         }
 
         [Fact]
@@ -170,27 +176,34 @@ namespace Program.Tests.Online
         static IPriviNexLoginService Login => ProjectContext.Instance.Container.Resolve<IPriviNexLoginService>();
 
         // Fills the shown sign-in dialog and submits it.
-        static IEnumerator SignInWith(string password)
+        static IEnumerator SignInWith(string password, bool stay = false)
         {
             yield return Job.Until(() => Find<TextField>("UsernameInput") != null);
             Find<TextField>("UsernameInput").value = "ann";
             Find<TextField>("PasswordInput").value = password;
+            Find<Toggle>("StaySignedInToggle").value = stay;
             Click(Find<Button>("SignInButton", "UsernameInput"));
         }
 
         // From the home screen's sign-in button.
-        static IEnumerator SignIn()
+        static IEnumerator SignIn(bool stay = false)
         {
             yield return Job.Until(() => Home != null);
             Click(Find<Button>("SignInButton", "HomeScreen_HomeTab"));
-            foreach (object wait in Each(SignInWith("pw"))) yield return wait;
+            foreach (object wait in Each(SignInWith("pw", stay))) yield return wait;
             yield return Job.Until(() => Find<Label>("UsernameLabel").text == "ann");
         }
 
-        static IEnumerator SignInAndOut()
+        static IEnumerator SignInAndStay()
         {
-            foreach (object wait in Each(SignIn())) yield return wait;
+            foreach (object wait in Each(SignIn(stay: true))) yield return wait;
             Job.Say("signed in: " + Find<Label>("UsernameLabel").text);
+        }
+
+        static IEnumerator SignedInAgainThenOut()
+        {
+            yield return Job.Until(() => Find<Label>("UsernameLabel")?.text == "ann");
+            Job.Say("signed in again: " + Find<Label>("UsernameLabel").text);
             Click(Find<Button>("SignOutButton"));
             yield return Job.Until(() => Login.LoggedInUser == null && Find<VisualElement>("SignedInElement").style.display.value == DisplayStyle.None);
             Job.Say("signed out");
