@@ -106,11 +106,14 @@ namespace OnlineService
             var response = context.Response;
             response.StatusCode = reply.Status;
             byte[] bytes = reply.FilePath != null ? File.ReadAllBytes(reply.FilePath)
-                : Encoding.UTF8.GetBytes(reply.Text ?? (reply.Json == null ? "" : JsonConvert.SerializeObject(reply.Json)));
+                : Encoding.UTF8.GetBytes(reply.Text ?? (reply.Json == null ? "" : JsonConvert.SerializeObject(reply.Json, s_Json)));
             response.ContentType = reply.FilePath != null ? "application/octet-stream" : reply.Text != null ? "text/plain" : "application/json";
             response.OutputStream.Write(bytes);
             response.Close();
         }
+
+        // Absent values are left out, so a client keeps its own defaults.
+        static readonly JsonSerializerSettings s_Json = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
 
         static Reply Json(object value, int status = 200) => new Reply { Json = value, Status = status };
         static readonly Reply NotFound = new Reply { Status = 404, Json = new { message = "not found" } };
