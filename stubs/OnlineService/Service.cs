@@ -343,7 +343,8 @@ namespace OnlineService
             {
                 case null: case "": case "All": case "Everything": case "Unfiltered": case "Invalid": case "Popular": case "TotalPopular": case "Daily":
                     return true;
-                case "StaffPicks": case "Featured": case "FeatureDesign":
+                // The home screen asks for its staff picks as LEGOModel.
+                case "StaffPicks": case "Featured": case "FeatureDesign": case "LEGOModel":
                     return model.StaffPick;
                 default:
                     return string.Equals(model.Category?.TrimEnd('s'), category.TrimEnd('s'), StringComparison.OrdinalIgnoreCase);
@@ -398,8 +399,6 @@ namespace OnlineService
         }
 
         static long Unix(DateTime date) => new DateTimeOffset(DateTime.SpecifyKind(date, DateTimeKind.Utc)).ToUnixTimeMilliseconds();
-
-        string ImageUrl(Model model) => BaseUrl + "images/" + model.ModelId + ".png";
 
         Dictionary<string, object> UserModel(Model m, User viewer)
         {
@@ -584,7 +583,6 @@ namespace OnlineService
                 ["Creator"] = new { UserId = m.UserNumber, owner?.Username },
                 ["ViewCount"] = m.ViewCount, ["DownloadCount"] = m.DownloadCount, ["LikeCount"] = _state.LikeCount(m), ["CommentCount"] = 0,
                 ["CreationDate"] = m.CreationDate, ["PublishDate"] = m.PublishDate, ["ModifiedDate"] = m.ModifiedDate ?? m.CreationDate,
-                ["MainImage"] = new { Name = m.ModelId + ".png", Extension = "png", Url = ImageUrl(m) },
                 ["IsDownloadable"] = m.Downloadable, ["IsPartsListAvailable"] = false, ["IsForcedPrivate"] = false,
                 ["IsPublished"] = m.Published, ["PublishStatus"] = m.Published ? "Publish" : "Private",
             };

@@ -104,7 +104,8 @@ namespace Program.Tests.Online
         {
             using var online = new Online();
             using Job job = Run(online, nameof(BrowseGallery));
-            Assert.Equal(new[] { "newest: Blue truck,Space ship,Red car", "search car: Red car", "Vehicle: Blue truck,Red car" }, job.Said);
+            Assert.Equal(new[] { "home staff picks: Space ship", "Staff Picks: Space ship", "newest: Blue truck,Space ship,Red car", "search car: Red car",
+                "Vehicle: Blue truck,Red car" }, job.Said);
         }
 
         [Fact]
@@ -240,17 +241,23 @@ namespace Program.Tests.Online
 
         static IEnumerator BrowseGallery()
         {
-            yield return Job.Until(() => Home != null);
-            Click(Find<Button>("GalleryTabButton"));
-            yield return Gallery(3);
+            VisualElement staffPicks = null;
+            yield return Job.Until(() => (staffPicks = Find<VisualElement>("HomeScreen_StaffPicksSection")) != null && Names(staffPicks) != "");
+            Job.Say("home staff picks: " + Names(staffPicks));
+            Click(staffPicks.Q<Button>("MoreButton"));
+            yield return Gallery(1);
             var tab = Find<VisualElement>("HomeScreen_GalleryTab");
+            var categories = tab.Q<GroupBox>("CategoryGroupBox");
+            Job.Say($"{All<RadioButton>(categories).Single(b => b.value).text}: {Names(tab.Q<ScrollView>("GalleryScrollView"))}");
+            Click(All<RadioButton>(categories).First(b => b.text == "Popular"));
+            yield return Gallery(3);
             Job.Say("newest: " + Names(tab.Q<ScrollView>("GalleryScrollView")));
             tab.Q<TextField>("SearchField").value = "car";
             yield return Gallery(1);
             Job.Say("search car: " + Names(tab.Q<ScrollView>("GalleryScrollView")));
             tab.Q<TextField>("SearchField").value = "";
             yield return Gallery(3);
-            Click(All<RadioButton>(tab.Q<GroupBox>("CategoryGroupBox")).First(b => b.text == "Vehicle"));
+            Click(All<RadioButton>(categories).First(b => b.text == "Vehicle"));
             yield return Gallery(2);
             Job.Say("Vehicle: " + Names(tab.Q<ScrollView>("GalleryScrollView")));
         }
