@@ -44,7 +44,8 @@ static class Program
         }).Run();
         Debug.Log("Start: project context installed");
 
-        // A scene's NGUI root (Resources/Scenes/UI Root.prefab) is there before its installers run.
+        // A scene's NGUI root (Resources/Scenes/UI Root.prefab) is there before its installers run; its other prefabs (Resources/Scenes/)
+        // hold the roots that need a hierarchy.
         SceneManager.Register(0, "Initialization", () => Scene(new Type[] {
             typeof(StudioForAllInitializationMonoInstaller),
         }, new Type[] {
@@ -80,7 +81,7 @@ static class Program
             typeof(StepList_SearchBox),
             typeof(CollaborationManager),
             typeof(InstructionModeUIManager),
-        }, "UI Root", "Viewports"));
+        }, "UI Root", "Viewports", "ToolBar"));
         SceneManager.Register(2, "InstructionMaker", () => Scene(new Type[] {
             typeof(InstructionMakerMonoInstaller),
         }, new Type[] {
@@ -122,7 +123,15 @@ static class Program
     // The roots are made inactive, the scene's context injects them, then they wake up.
     static void Scene(Type[] monoInstallers, Type[] assetInstallers, Type[] roots, params string[] prefabs)
     {
-        foreach (string prefab in prefabs) Object.Instantiate(Resources.Load<GameObject>("Scenes/" + prefab)).name = prefab;
+        // The first prefab, the NGUI root, is awake before the installers run; the others wake with the roots.
+        List<GameObject> wakeLater = prefabs.Select((prefab, i) => {
+            GameObject asset = Resources.Load<GameObject>("Scenes/" + prefab);
+            asset.SetActive(i == 0);
+            GameObject instance = Object.Instantiate(asset);
+            instance.name = prefab;
+            asset.SetActive(true);
+            return instance;
+        }).Skip(1).ToList();
         List<Component> objects = roots.Select(type => Make(new GameObject(type.Name), type, false)).ToList();
         SceneContext context = Context<SceneContext>(monoInstallers, assetInstallers);
         foreach (Component component in context.Installers.Concat(objects)) {
@@ -130,6 +139,7 @@ static class Program
         }
         context.Run();
         objects.ForEach(o => o.gameObject.SetActive(true));
+        wakeLater.ForEach(o => o.SetActive(true));
         Debug.Log($"Start: scene {SceneManager.GetActiveScene().buildIndex} ({SceneManager.GetActiveScene().name}) loaded: {string.Join(", ", roots.Select(t => t.Name))}");
     }
 

@@ -1,24 +1,162 @@
 using System.Collections;
 using System.IO;
+using System.Linq;
+using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Program.Tests.Jobs
 {
-    // The File jobs (1-8) from the start.
+    // The File jobs (1-8) from the start, on a model of two bricks (3001.dat, red at the origin, blue one brick above).
     public class FileJobs
     {
+        const string Blue3001 = "0 One\n0 Name: one.ldr\n1 1 20 0 40 1 0 0 0 1 0 0 0 1 3001.dat\n";
+
+        static int Parts => Job.Loaded.ActiveModel.SubLDrawPartsList.Count;
+        static string Here(string name) => Path.Combine(Directory.GetCurrentDirectory(), name);
+
+        static Job Run(string step, params (string, string)[] more) =>
+            Job.Run(typeof(FileJobs), step, new[] { "model.ldr" }, files: more.Append(("model.ldr", Job.TwoBricks)).ToArray());
+
+        [Fact]
+        public void NewModelFromTheKeyBecomesTheLoadedFileInANewTab()
+        {
+            using Job job = Run(nameof(NewByKey));
+        }
+
+        static IEnumerator NewByKey()
+        {
+            LDrawFile before = Job.Loaded;
+            int tabs = Tabbar.Current.OpenedTabMap.Count;
+            Input.PressKey(KeyCode.N, EventModifiers.Control);
+            yield return Job.Until(() => Job.Loaded != before && Tabbar.Current.OpenedTabMap.Count == tabs + 1);
+            Job.Check(Parts == 0, "an empty model");
+        }
+
+        [Fact]
+        public void OpenReadsTheChosenFilesPartsAndGeometry()
+        {
+            using Job job = Run(nameof(Open), ("house.mpd", "0 FILE main.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 sub.ldr\n1 1 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n" +
+                "0 FILE sub.ldr\n1 14 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 14 40 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n"));
+            Assert.Equal(new[] { "house.mpd 2 2" }, job.Said);
+        }
+
+        static IEnumerator Open()
+        {
+            Job.Dialog(Here("house.mpd"));
+            Job.Menu("Open...");
+            yield return Job.Until(() => Job.Loaded.FilePath == Here("house.mpd") && !GameWorld.Current.IsOnOpenOrLoadingModel);
+            // The part's shape is read from the data folder's LDraw library.
+            Job.Check(ModelLibrary.Instance.getModelForFileName("3001.dat").Steps.Sum(s => s.SubPrimitives.Count) == 2, "3001.dat's two faces");
+            Job.Say($"{Path.GetFileName(Job.Loaded.FilePath)} {Parts} {Job.Loaded.SubModels[1].SubLDrawPartsList.Count}");
+        }
+
+        [Fact]
+        public void OpeningAFileThatDoesNotExistLeavesTheModelAndSaysSo()
+        {
+            using Job job = Run(nameof(OpenMissing));
+            Assert.Equal(new[] { "model.ldr 2" }, job.Said);
+        }
+
+        static IEnumerator OpenMissing()
+        {
+            LDrawFile before = Job.Loaded;
+            BelleMexWrapper.Instance.openModelByPath(Here("gone.ldr"));
+            yield return null;
+            Job.Check(Object.FindObjectsOfType<OkayWindow>().Length == 1, "the program's message");
+            Job.Say($"{Path.GetFileName(before.FilePath)} {before.ActiveModel.SubLDrawPartsList.Count}");
+        }
+
         [Fact]
         public void SaveAsWritesTheModelThatOpensAgain()
         {
-            using Job job = Job.Run(typeof(FileJobs), nameof(SaveAs), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks));
-            Assert.True(File.Exists(job.PathOf("saved.io")), job.Log);
+            using Job job = Run(nameof(SaveAsAndOpen));
+            Assert.Equal(new[] { "False 4 0,0,0 1 0,-24,0" }, job.Said);
         }
 
-        static IEnumerator SaveAs()
+        static IEnumerator SaveAsAndOpen()
         {
-            Job.Dialog(Path.Combine(Directory.GetCurrentDirectory(), "saved.io"));
+            Job.Dialog(Here("saved.io"));
             Job.Menu("Save As...");
             yield return Job.Until(() => File.Exists("saved.io"));
+            bool modified = Job.Loaded.IsModified;
+            Job.Dialog(Here("saved.io"));
+            Job.Menu("Open...");
+            yield return Job.Until(() => Job.Loaded.FilePath == Here("saved.io") && !GameWorld.Current.IsOnOpenOrLoadingModel);
+            Job.Check(Job.Loaded.ThumbnailBytes?.Length > 0, "a thumbnail");
+            Job.Say(modified + " " + string.Join(" ", Job.Loaded.ActiveModel.SubLDrawPartsList.Select(p => $"{p.ColorCode} {(int)p.Position.x},{(int)p.Position.y},{(int)p.Position.z}")));
+        }
+
+        [Fact]
+        public void TabsSwitchAndAModifiedOneAsksBeforeClosing()
+        {
+            using Job job = Run(nameof(Tabs), ("one.ldr", Blue3001));
+            Assert.Equal(new[] { "one.ldr", "model.ldr", "model.ldr" }, job.Said);
+        }
+
+        static IEnumerator Tabs()
+        {
+            Job.Dialog(Here("one.ldr"));
+            Job.Menu("Open...");
+            yield return Job.Until(() => Job.Loaded.FilePath == Here("one.ldr") && !GameWorld.Current.IsOnOpenOrLoadingModel);
+            int tabs = Tabbar.Current.OpenedTabMap.Count;
+            Job.Say(Path.GetFileName(Job.Loaded.FilePath));
+            LDrawFile one = Job.Loaded, model = Tabbar.Current.OpenedTabMap.Keys.First(f => f.FilePath == Here("model.ldr"));
+            Tabbar.Current.OpenedTabMap[model].OnClick();
+            yield return Job.Until(() => Job.Loaded == model && !GameWorld.Current.IsOnOpenOrLoadingModel);
+            Job.Say(Path.GetFileName(Job.Loaded.FilePath));
+            one.IsModified = true;
+            Job.Click(Tabbar.Current.OpenedTabMap[one].transform.Find("Close").gameObject);
+            yield return null;
+            Job.Answer<SaveNoCancelMessageDialog>("Don't Save");
+            yield return Job.Until(() => Tabbar.Current.OpenedTabMap.Count == tabs - 1);
+            Job.Say(Path.GetFileName(Job.Loaded.FilePath));
+        }
+
+        [Fact]
+        public void AModelLeftInTheAutoSaveFolderIsOfferedAndReopened()
+        {
+            using Job job = Job.Run(typeof(FileJobs), nameof(Recover), files: ("persistent/AutoSavedModels/left.ldr", Blue3001));
+            Assert.Equal(new[] { "1" }, job.Said);
+        }
+
+        static IEnumerator Recover()
+        {
+            OkayWindow offer = null;
+            yield return Job.Until(() => (offer = Object.FindObjectsOfType<OkayWindow>().FirstOrDefault(w => w.GetComponentsInChildren<UILabel>().Any(l => l.text == "Auto Recovering"))) != null);
+            Job.Click(offer.GetComponentInChildren<UIButton>().gameObject);
+            yield return Job.Until(() => Job.Loaded?.ActiveModel.SubLDrawPartsList.Count == 1);
+            Job.Say(Job.Loaded.ActiveModel.SubLDrawPartsList[0].ColorCode);
+        }
+
+        [Fact]
+        public void ImportAddsTheOtherFilesParts()
+        {
+            using Job job = Run(nameof(Import), ("one.ldr", Blue3001));
+            Assert.Equal(new[] { "3 model.ldr" }, job.Said);
+        }
+
+        static IEnumerator Import()
+        {
+            Job.Dialog(Here("one.ldr"));
+            Job.Menu("Import Model");
+            yield return Job.Until(() => Parts == 3);
+            Job.Say($"{Parts} {Path.GetFileName(Job.Loaded.FilePath)}");
+        }
+
+        [Fact]
+        public void ExitAsksAboutUnsavedChangesThenQuits()
+        {
+            using Job job = Job.Run(typeof(FileJobs), nameof(Exit), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks));
+            Assert.Contains("Quit", job.Log);
+        }
+
+        static IEnumerator Exit()
+        {
+            Job.Loaded.IsModified = true;
+            Job.Menu("Exit");
+            yield return Job.Until(() => Object.FindObjectsOfType<SaveNoCancelMessageDialog>().Length == 1);
+            Job.Answer<SaveNoCancelMessageDialog>("Don't Save");
         }
     }
 }

@@ -75,6 +75,8 @@ namespace Program.Tests.Jobs
                 if (!quits) Assert.Equal(0, kill(start.Id, SIGTERM));
                 Assert.True(start.WaitForExit(30000), "the start did not quit\n" + log);
                 Assert.Equal(0, start.ExitCode);
+                start.WaitForExit();
+                while (lines.TryTake(out string line)) log.AppendLine(line);
                 job.Log = log.ToString();
                 return job;
             }
@@ -112,6 +114,16 @@ namespace Program.Tests.Jobs
             File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioColorDefinition.txt"), new[] { "header",
                 "1\t7\t1\t23\tBlue\tBlue\tBlue\tBr. Blue\t0055BF\t1\tSolid Colors\t1\tfalse",
                 "4\t5\t4\t21\tRed\tRed\tRed\tBr. Red\tC91A09\t1\tSolid Colors\t2\tfalse" });
+            // The library's index, as LDrawPathLibrary reads it for each level of detail: name, path, kind.
+            // The index of the render level starts with the kind of model, and those of the first level of detail have no kind.
+            for (int lod = 0; lod < 3; lod++) {
+                string index = Path.Combine(ldraw, $"cachedLibraryPath_{lod}.txt");
+                if (lod == 2 && !File.Exists(index)) File.WriteAllText(index, "HighModel\n");
+                File.AppendAllLines(index, names.Select(name => $"{name}\tparts/{name}\tParts"));
+            }
+            foreach (string lod1 in new[] { "l", "h" }) {
+                File.AppendAllLines(Path.Combine(ldraw, $"cachedLibraryPath_LOD1{lod1}.txt"), names.Select(name => $"{name}\tparts/{name}"));
+            }
             foreach (string name in names) {
                 File.WriteAllText(Path.Combine(ldraw, "parts", name), $"0 Box {name}\n0 Name: {name}\n" +
                     "4 16 -10 0 -10 10 0 -10 10 0 10 -10 0 10\n4 16 -10 24 -10 10 24 -10 10 24 10 -10 24 10\n");
@@ -122,6 +134,8 @@ namespace Program.Tests.Jobs
 
         static IEnumerator s_Step;
         static float s_Deadline;
+        static int s_ReadyFrames;
+        static bool s_Done;
 
         public static ILoadedFileService Files => ProjectContext.Instance.Container.Resolve<ILoadedFileService>();
         public static LDrawFile Loaded => Files.LoadedFile;
@@ -149,13 +163,20 @@ namespace Program.Tests.Jobs
 
         public static bool Ready(string[] args) =>
             SceneManager.GetActiveScene().buildIndex == 1 && MenuHandler.Current != null && KeyboardShortCutManager.current != null
-            && !GameWorld.Current.IsOnOpenOrLoadingModel && (args.Length == 0 || Loaded?.FilePath != null);
+            && !GameWorld.Current.IsOnOpenOrLoadingModel && GameWorld.Current.waitingPartToAddList.Count == 0 && (args.Length == 0 || Loaded?.FilePath == args.Last());
 
         // Called by StartupHook each frame.
         public static void Frame(string[] args)
         {
             string step = Environment.GetEnvironmentVariable("JOB_STEP");
-            if (step == null || s_Step == null && (s_Deadline < 0 || !Ready(args))) return;
+            // Once the job is done, the program is asked to quit: unsaved changes are not saved.
+            if (s_Done) {
+                foreach (SaveNoCancelMessageDialog ask in Object.FindObjectsOfType<SaveNoCancelMessageDialog>()) Answer<SaveNoCancelMessageDialog>("Don't Save");
+                return;
+            }
+            // The building screen is ready once it has been so for ten frames: a file set by the loader thread is drawn in later frames.
+            s_ReadyFrames = s_Step == null && s_Deadline >= 0 && Ready(args) ? s_ReadyFrames + 1 : 0;
+            if (step == null || s_Step == null && s_ReadyFrames < 10) return;
             try {
                 if (s_Step == null) {
                     int dot = step.LastIndexOf('.');
@@ -170,6 +191,7 @@ namespace Program.Tests.Jobs
                 }
                 if (s_Step.MoveNext()) return;
                 Console.WriteLine("job: done");
+                s_Done = true;
             }
             catch (Exception e) {
                 Console.WriteLine("job: failed: " + (e is TargetInvocationException ? e.InnerException : e).ToString().Replace("\n", " | "));
