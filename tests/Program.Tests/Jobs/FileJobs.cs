@@ -52,6 +52,27 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
+        public void OpenConvertsADesignFileThroughTheMapping()
+        {
+            using Job job = Job.Run(typeof(FileJobs), nameof(OpenDesign), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks), prepare: dir => {
+                File.WriteAllText(Path.Combine(dir, "Data/data/ldraw.xml"), "<LDrawMapping/>");
+                File.WriteAllText(Path.Combine(dir, "Data/data/ExceptionalLDD.txt"), "LDD\tcolour\tLDraw\n");
+                File.WriteAllText(Path.Combine(dir, "brick.lxfml"), "<LXFML><Bricks><Brick refID=\"0\" designID=\"3001\"><Part refID=\"0\" designID=\"3001\" materials=\"21\">" +
+                    "<Bone refID=\"0\" transformation=\"1,0,0,0,1,0,0,0,1,0.8,0,0\"/></Part></Brick></Bricks></LXFML>");
+            });
+            Assert.Equal(new[] { "3001.dat 4 20" }, job.Said);
+        }
+
+        static IEnumerator OpenDesign()
+        {
+            Job.Dialog(Here("brick.lxfml"));
+            Job.Menu("Open...");
+            yield return Job.Until(() => Job.Loaded.FilePath == Here("brick.lxfml") && !GameWorld.Current.IsOnOpenOrLoadingModel);
+            LDrawPart part = Job.Loaded.ActiveModel.SubLDrawPartsList.Single();
+            Job.Say($"{part.PartName} {part.ColorCode} {Mathf.RoundToInt(part.Position.x)}");
+        }
+
+        [Fact]
         public void OpeningAFileThatDoesNotExistLeavesTheModelAndSaysSo()
         {
             using Job job = Run(nameof(OpenMissing));

@@ -9,7 +9,7 @@ using UnityEngine;
 namespace Script.Supports
 {
     /// <summary>
-    /// Reads a model file (.ldr, .mpd, .dat, or an .io archive) into an LDrawFile on the thread that
+    /// Reads a model file (.ldr, .mpd, .dat, an .io archive, or an .lxf/.lxfml design file) into an LDrawFile on the thread that
     /// runs DoWork, and hands the file, or null when it could not be read, to the callback.
     /// </summary>
     public class LDrawFileLoader : ILDrawFileLoader
@@ -74,12 +74,18 @@ namespace Script.Supports
         }
 
         /// <summary>
-        /// The model lines of the file. From an .io archive: the newest model entry, the file info,
+        /// The model lines of the file, or of the LDraw text a design file converts to. From an .io archive: the newest model entry, the file info,
         /// the thumbnail and the custom parts stored with it.
         /// </summary>
         public static FileContent Read(string path, IStudioFileInfoService studioFileInfoService)
         {
             var content = new FileContent();
+            // A design file (.lxf, .lxfml) is read through the LDD converter.
+            if (path.EndsWith(".lxf") || path.EndsWith(".lxfml"))
+            {
+                content.Lines = LDDLDrawConverter.Instacne.convertLxfToLdr(path).Split('\n');
+                return content;
+            }
             if (!path.ToLower().EndsWith(".io"))
             {
                 content.Lines = File.ReadAllLines(path);
