@@ -278,8 +278,6 @@ namespace Program.Tests.Online
             Click(details.Q<Button>("ImportButton"));
             yield return Job.Until(() => Job.Loaded?.FilePath != null);
             Job.Say($"loaded: {Job.Loaded.FilePath} {Job.Loaded.ActiveModel.SubLDrawPartsList.Count}");
-            // A gallery model opens unsaved; the program then quits without asking where to save it.
-            Job.Loaded.IsModified = false;
         }
 
         static IEnumerator MyStudioAndMyLikes()
