@@ -119,7 +119,7 @@ namespace Program.Tests.Jobs
         {
             Job.Dialog(Here("one.ldr"));
             Job.Menu("Open...");
-            yield return Job.Until(() => Job.Loaded.FilePath == Here("one.ldr") && !GameWorld.Current.IsOnOpenOrLoadingModel);
+            yield return Job.Until(() => Job.Loaded.FilePath == Here("one.ldr") && !GameWorld.Current.IsOnOpenOrLoadingModel && Tabbar.Current.OpenedTabMap.ContainsKey(Job.Loaded));
             int tabs = Tabbar.Current.OpenedTabMap.Count;
             Job.Say(Path.GetFileName(Job.Loaded.FilePath));
             LDrawFile one = Job.Loaded, model = Tabbar.Current.OpenedTabMap.Keys.First(f => f.FilePath == Here("model.ldr"));
