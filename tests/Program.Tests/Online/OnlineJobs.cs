@@ -90,12 +90,13 @@ namespace Program.Tests.Online
         }
 
         [Fact]
+        // Job 3 too: the recent file that no longer exists is not listed.
         public void TheHomeScreenListsARecentFileAndOpensItOnAClick()
         {
             using var online = new Online();
             using Job job = Run(online, nameof(OpenRecent), prepare: dir => File.WriteAllText(Path.Combine(dir, "persistent", "PlayerPrefs.json"),
                     @"{""Script.Preference.UnityAnalyticsPreferences"": ""{\""HasDisplayedOptInDialog\"": true}"", ""RecentlyOpenedModels2"": """
-                    + Path.Combine(dir, "model.ldr") + @"""}"), files: ("model.ldr", Job.TwoBricks));
+                    + Path.Combine(dir, "gone.ldr") + "," + Path.Combine(dir, "model.ldr") + @"""}"), files: ("model.ldr", Job.TwoBricks));
             Assert.Equal(new[] { "recent: model.ldr", $"loaded: {job.PathOf("model.ldr")} 2", "home screen: closed" }, job.Said);
         }
 
