@@ -901,6 +901,7 @@ if (_newPartsUpdatePathList.HasUpdatesDirectory)
                         else
                         {
                             Debug.LogWarning("No Mapping Info.: " + partName);
+                            _missingParts.Add(partItemIdll);
                         }
 
                     }

@@ -1,0 +1,200 @@
+using System.Collections;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine.UIElements;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Program.Tests.Jobs
+{
+    // The export and parts-list jobs (50-62) from the start.
+    public class ExportJobs
+    {
+        // Two red bricks and a blue one, the blue one inside a submodel.
+        const string Model = "0 FILE model.mpd\n0 Three bricks\n0 Name: model.mpd\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n" +
+            "1 4 40 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 16 0 -24 0 1 0 0 0 1 0 0 0 1 top.ldr\n0 NOFILE\n" +
+            "0 FILE top.ldr\n0 Top\n0 Name: top.ldr\n1 1 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n";
+
+        static string Here(string name) => Path.Combine(Directory.GetCurrentDirectory(), name);
+
+        // The library's index (name, path, type) for each detail level, as the installer leaves it beside the parts,
+        // and the part mapping (studio, base, BrickLink no and key, LDraw, LDD, name, option, categories) for brick 3001.
+        static void Library(string dir)
+        {
+            string ldraw = Path.Combine(dir, "Data", "ldraw");
+            string[] lines = Directory.GetFiles(Path.Combine(ldraw, "parts")).Select(f => $"{Path.GetFileName(f)}\tparts/{Path.GetFileName(f)}\tParts").ToArray();
+            for (int lod = 0; lod < 3; lod++) File.WriteAllLines(Path.Combine(ldraw, $"cachedLibraryPath_{lod}.txt"), lines);
+            File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioPartDefinition2.txt"),
+                new[] { "header", "3001\t3001\t3001\t3001\t3001\t3001\tBrick 2 x 4\to\t5\t0\t0" });
+        }
+
+        static Job Export(string step, string model = Model) =>
+            Job.Run(typeof(ExportJobs), step, new[] { "model.mpd" }, prepare: Library, files: ("model.mpd", model));
+
+        // The type-1 lines of an LDraw text, numbers written plainly.
+        static string[] Placements(string text) => text.Split('\n').Select(l => Regex.Replace(l.Trim(), @"(-?\d+)\.0+\b", "$1"))
+            .Where(l => l.StartsWith("1 ")).ToArray();
+
+        // A click on the button of the shown UI Toolkit view.
+        static void Press(string name)
+        {
+            Button button = Object.FindObjectsOfType<UIDocument>().Select(d => d.rootVisualElement?.Q<Button>(name)).First(b => b != null);
+            using var click = ClickEvent.GetPooled();
+            button.SendEvent(click);
+        }
+
+        [Fact]
+        public void ExportAsLDrawWritesTheModelWithItsSubmodel()
+        {
+            using Job job = Export(nameof(ExportLDraw));
+            Assert.Equal(Placements(Model), Placements(File.ReadAllText(job.PathOf("out.ldr"))));
+        }
+
+        // Waits until the parts' models are read from the library.
+        static object PartsLoaded() => Job.Until(() => Job.Loaded.ActiveModel.SubLDrawPartsList.All(p => p.Model != null));
+
+        // Waits until the shown parts have their meshes.
+        static object MeshesBuilt() => Job.Until(() => Job.Loaded.ActiveModel.IsFullyLoaded &&
+            Job.Loaded.ActiveModel.EnumerateRenderedParts(UnityEngine.Matrix4x4.identity, 16).All(p => p.part.Model.MeshForFace != null));
+
+        static IEnumerator ExportLDraw()
+        {
+            yield return PartsLoaded();
+            Job.Dialog(Here("out.ldr"));
+            Job.Menu("Export As LDraw");
+            yield return Job.Until(() => File.Exists("out.ldr"));
+        }
+
+        [Fact]
+        public void AnExportWhoseDialogIsCancelledWritesNothing()
+        {
+            using Job job = Export(nameof(ExportCancelled));
+            Assert.Empty(Directory.GetFiles(job.Dir, "model.ldr"));
+            Assert.Equal(new[] { "model.mpd" }, Directory.GetFiles(job.Dir, "*.*").Select(Path.GetFileName).Where(f => !f.EndsWith(".log")));
+        }
+
+        static IEnumerator ExportCancelled()
+        {
+            Job.Dialog();
+            Job.Menu("Export As LDraw");
+            for (int i = 0; i < 10; i++) yield return null;
+        }
+
+        [Fact]
+        public void ExportAsLxfWritesTheLxfmlAndListsThePartsItCannotMap()
+        {
+            using Job job = Export(nameof(ExportLxf), Model.Replace("1 4 40 0 0 1 0 0 0 1 0 0 0 1 3001.dat", "1 4 40 0 0 1 0 0 0 1 0 0 0 1 3002.dat"));
+            string lxfml = File.ReadAllText(job.PathOf("out.lxfml"));
+            // The red brick and the submodel's blue one (LDD materials 21, 23), the blue one 24 LDU (0.96 LDD units) up.
+            Assert.Equal(new[] { "3001 21 0,0,0", "3001 23 0,0.96,0" }, Regex.Matches(lxfml, @"designID=""(\d+)"" partType=""rigid"" materials=""(\d+):0"">\s*<Bone refID=""\d+"" transformation=""1,0,0,0,1,0,0,0,1,(\S+)""")
+                .Select(m => $"{m.Groups[1]} {m.Groups[2]} {m.Groups[3]}"));
+            Assert.Contains("3002.dat", job.Said);
+        }
+
+        static IEnumerator ExportLxf()
+        {
+            yield return PartsLoaded();
+            Job.Dialog(Here("out.lxfml"));
+            Job.Menu("Export As LXF");
+            yield return null;
+            Object.FindObjectsOfType<UIDocument>().Select(d => d.rootVisualElement?.Q<RadioButtonGroup>()).First(b => b != null).value = 1;
+            Press("ExportButton");
+            yield return Job.Until(() => Object.FindObjectOfType<ExportAsLxfResultWindow>() != null);
+            yield return null;
+            yield return null;
+            foreach (UILabel label in Object.FindObjectOfType<ExportAsLxfResultWindow>().GetComponentsInChildren<UILabel>()) Job.Say(label.text);
+        }
+
+        [Fact]
+        public void ExportAsColladaPlacesThePartsMeshes()
+        {
+            using Job job = Export(nameof(ExportCollada));
+            string dae = File.ReadAllText(job.PathOf("out.dae"));
+            // The box's eight corners; the placements with Y and Z swapped, as the dialog's left-handed default writes them.
+            Assert.Contains("count=\"24\">-10 0 -10 -10 0 10 -10 24 -10 -10 24 10 10 0 -10 10 0 10 10 24 -10 10 24 10<", dae);
+            Assert.Equal(new[] { "0 0 0", "40 0 0", "0 0 -24" }, Regex.Matches(dae, @"<matrix>1 0 0 (\S+) 0 1 0 (\S+) 0 0 1 (\S+) 0 0 0 1</matrix>\s*<instance_geometry url=""#Part-3001_dot_dat""")
+                .Select(m => $"{m.Groups[1]} {m.Groups[2]} {m.Groups[3]}"));
+        }
+
+        static IEnumerator ExportCollada()
+        {
+            yield return MeshesBuilt();
+            Job.Dialog(Here("out.dae"));
+            Job.Menu("Export As Collada");
+            yield return null;
+            Job.Answer<ColladaExportDialog>("Export");
+            yield return Job.Until(() => File.Exists("out.dae") && File.ReadAllText("out.dae").Contains("</COLLADA>"));
+        }
+
+        [Fact]
+        public void ExportAsMosaicWritesTheMosaicFile()
+        {
+            using Job job = Export(nameof(ExportMosaic));
+            using ZipArchive mosaic = ZipFile.OpenRead(job.PathOf("out.mo"));
+            using var model = new StreamReader(mosaic.GetEntry("model.ldr").Open());
+            Assert.Equal(Placements(Model), Placements(model.ReadToEnd()));
+        }
+
+        static IEnumerator ExportMosaic()
+        {
+            yield return PartsLoaded();
+            Job.Dialog(Here("out.mo"));
+            Job.Menu("Export As Mosaic");
+            yield return Job.Until(() => File.Exists("out.mo"));
+        }
+
+        [Fact]
+        public void ExportAsPovRayWritesTheScene()
+        {
+            using Job job = Export(nameof(ExportPov));
+            string pov = File.ReadAllText(job.PathOf("out.pov"));
+            Assert.Contains("smooth_triangle { <-10,24,-10>,<0,1,0>,<10,24,-10>,<0,1,0>,<10,24,10>,<0,1,0> }", pov);
+            Assert.Equal(new[] { "4 0,0,0", "4 40,0,0", "1 0,-24,0" }, Regex.Matches(pov, @"object { Part_0 material { Color_(\d+) }\s*matrix <1,0,0,0,1,0,0,0,1,(\S+)>")
+                .Select(m => $"{m.Groups[1]} {m.Groups[2]}"));
+        }
+
+        static IEnumerator ExportPov()
+        {
+            yield return MeshesBuilt();
+            Job.Dialog(Here("out.pov"));
+            Job.Menu("Export As POV-Ray");
+            yield return Job.Until(() => File.Exists("out.pov") && File.ReadAllText("out.pov").Contains("Color_1 }"));
+        }
+
+        [Fact]
+        public void ExportPartsListAsCSVCountsEachPartAndColour()
+        {
+            using Job job = Export(nameof(ExportCSV));
+            string[] lines = File.ReadAllLines(job.PathOf("out.csv"));
+            Assert.Contains("3001,,3001.dat,Box 3001.dat,5,4,Red,Solid Colors,2,0", lines);
+            Assert.Contains("3001,,3001.dat,Box 3001.dat,7,1,Blue,Solid Colors,1,0", lines);
+        }
+
+        static IEnumerator ExportCSV()
+        {
+            yield return PartsLoaded();
+            Job.Dialog(Here("out.csv"));
+            Job.Menu("Export Parts List as CSV");
+            yield return Job.Until(() => File.Exists("out.csv"));
+        }
+
+        [Fact]
+        public void ExportWantedListXMLListsItemsColoursAndQuantities()
+        {
+            using Job job = Export(nameof(ExportXML));
+            string xml = Regex.Replace(File.ReadAllText(job.PathOf("out.xml")), @"\s", "");
+            Assert.Contains("<ITEM><ITEMTYPE>P</ITEMTYPE><ITEMID>3001</ITEMID><COLOR>5</COLOR><MINQTY>2</MINQTY></ITEM>", xml);
+            Assert.Contains("<ITEM><ITEMTYPE>P</ITEMTYPE><ITEMID>3001</ITEMID><COLOR>7</COLOR><MINQTY>1</MINQTY></ITEM>", xml);
+        }
+
+        static IEnumerator ExportXML()
+        {
+            yield return PartsLoaded();
+            Job.Dialog(Here("out.xml"));
+            Job.Menu("Export Parts List as Wanted List XML");
+            yield return Job.Until(() => File.Exists("out.xml"));
+        }
+    }
+}
