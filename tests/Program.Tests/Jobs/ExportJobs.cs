@@ -163,6 +163,35 @@ namespace Program.Tests.Jobs
             yield return Job.Until(() => File.Exists("out.pov") && File.ReadAllText("out.pov").Contains("Color_1 }"));
         }
 
+        // POV-Ray where its path setting looks for it: a launcher of the renderer stand-in built beside the tests.
+        static void PovRay(string dir)
+        {
+            Library(dir);
+            string binary = Path.Combine(dir, "Data", "PovRay", @"win\bin\pvengine64.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(binary));
+            string dotnet = System.Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
+            File.WriteAllText(binary, $"#!/bin/sh\nunset DOTNET_STARTUP_HOOKS\nexec \"{dotnet}\" \"{Path.Combine(System.AppContext.BaseDirectory, "Renderer.dll")}\" \"$@\"\n");
+            File.SetUnixFileMode(binary, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        }
+
+        [Fact]
+        public void RenderImageWithPovRayWritesTheImageOfTheAskedSize()
+        {
+            using Job job = Job.Run(typeof(ExportJobs), nameof(RenderPov), new[] { "model.mpd" }, prepare: PovRay, files: ("model.mpd", Model));
+            using var image = File.OpenRead(job.PathOf("render.png"));
+            var info = StbImageSharp.ImageInfo.FromStream(image);
+            Assert.Equal((64, 48), (info.Value.Width, info.Value.Height));
+        }
+
+        static IEnumerator RenderPov()
+        {
+            yield return MeshesBuilt();
+            Job.Menu("Render Image");
+            Job.Check(RenderImageWindow.current != null, "the render window is shown");
+            MenuHandler.Current.OnHandleRenderByPov(new PovConfig { filePath = Here("render.png"), ImageFormat = ".png", ImageWidth = 64, ImageHeight = 48 });
+            yield return Job.Until(() => File.Exists("render.png") && BelleMex.Instance.povExportProcess.Count == 0);
+        }
+
         [Fact]
         public void ExportPartsListAsCSVCountsEachPartAndColour()
         {
