@@ -19,19 +19,12 @@ namespace Program.Tests.Jobs
 
         static string Here(string name) => Path.Combine(Directory.GetCurrentDirectory(), name);
 
-        // The library's index (name, path, type) for each detail level, as the installer leaves it beside the parts,
-        // and the part mapping (studio, base, BrickLink no and key, LDraw, LDD, name, option, categories) for brick 3001.
-        static void Library(string dir)
-        {
-            string ldraw = Path.Combine(dir, "Data", "ldraw");
-            string[] lines = Directory.GetFiles(Path.Combine(ldraw, "parts")).Select(f => $"{Path.GetFileName(f)}\tparts/{Path.GetFileName(f)}\tParts").ToArray();
-            for (int lod = 0; lod < 3; lod++) File.WriteAllLines(Path.Combine(ldraw, $"cachedLibraryPath_{lod}.txt"), lines);
-            File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioPartDefinition2.txt"),
-                new[] { "header", "3001\t3001\t3001\t3001\t3001\t3001\tBrick 2 x 4\to\t5\t0\t0" });
-        }
+        // The part mapping (studio, base, BrickLink no and key, LDraw, LDD, name, option, categories) for brick 3001.
+        static void Mapping(string dir) => File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioPartDefinition2.txt"),
+            new[] { "header", "3001\t3001\t3001\t3001\t3001\t3001\tBrick 2 x 4\to\t5\t0\t0" });
 
         static Job Export(string step, string model = Model) =>
-            Job.Run(typeof(ExportJobs), step, new[] { "model.mpd" }, prepare: Library, files: ("model.mpd", model));
+            Job.Run(typeof(ExportJobs), step, new[] { "model.mpd" }, prepare: Mapping, files: ("model.mpd", model));
 
         // The type-1 lines of an LDraw text, numbers written plainly.
         static string[] Placements(string text) => text.Split('\n').Select(l => Regex.Replace(l.Trim(), @"(-?\d+)\.0+\b", "$1"))
@@ -166,7 +159,7 @@ namespace Program.Tests.Jobs
         // POV-Ray where its path setting looks for it: a launcher of the renderer stand-in built beside the tests.
         static void PovRay(string dir)
         {
-            Library(dir);
+            Mapping(dir);
             string binary = Path.Combine(dir, "Data", "PovRay", @"win\bin\pvengine64.exe");
             Directory.CreateDirectory(Path.GetDirectoryName(binary));
             string dotnet = System.Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
