@@ -811,9 +811,18 @@ public class MenuHandler : MonoBehaviour
         this._loginDialogService.DoLoggedInAction(() => CollaborationManager.current.setUpUDPListener());
     }
 
+    /// <summary>
+    /// The whole model, or the selected parts, go to the wanted list; a failed upload offers a retry.
+    /// </summary>
     public void HandleAddToWantedList(VoidDelegator callback = null)
     {
-        this._addToWantedListDialogFactory.Create();
+        this._addToWantedListDialogFactory.Create().OnProceed = option =>
+        {
+            if (option == AddToWantedListDialog.OptionT.SelectedPartsOnly)
+                this._wantedListService.UploadWantedListAndOpenAsync(LoadedFile.ActiveModel.ModelName, SelectionManager.Instance.SelectingList).Forget();
+            else
+                this._wantedListService.UploadWantedListAndOpenAsync(LoadedFile.ActiveModel).Forget();
+        };
     }
 
     #endregion

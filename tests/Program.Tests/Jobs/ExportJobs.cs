@@ -186,6 +186,23 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
+        public void AddToWantedListWithTheServiceUnreachableOffersARetry()
+        {
+            using Job job = Export(nameof(AddToWantedList));
+            Assert.Contains("Failed to add to wanted list. Do you want to try again?", job.Said);
+        }
+
+        static IEnumerator AddToWantedList()
+        {
+            yield return PartsLoaded();
+            Job.Menu("Add to Wanted List");
+            yield return null;
+            Job.Click(Object.FindObjectOfType<AddToWantedListDialog>().transform.Find("Proceed").gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<TryAgainWindow>() != null);
+            foreach (UILabel label in Object.FindObjectOfType<TryAgainWindow>().GetComponentsInChildren<UILabel>()) Job.Say(label.text);
+        }
+
+        [Fact]
         public void ExportPartsListAsCSVCountsEachPartAndColour()
         {
             using Job job = Export(nameof(ExportCSV));
