@@ -359,6 +359,7 @@ public class BLBrickMetaInfoManager : IBrickMetaInfoManager, IInitializable, IDi
     private async UniTaskVoid SaveAllMetaInfoToLocalCacheAsync()
     {
         var serializedJson = JsonConvert.SerializeObject(blBrickMetaInfoDic);
+        Directory.CreateDirectory(_cachedBLBrickMetaInfoDirectory);
         await File.WriteAllTextAsync(_cachedBLBrickMetaInfoFilePath, serializedJson, Encoding.UTF8);
     }
 

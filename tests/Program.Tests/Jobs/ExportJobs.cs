@@ -203,12 +203,16 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
-        public void ExportPartsListAsCSVCountsEachPartAndColour()
+        public void ExportPartsListAsCSVCountsEachPartAndColourWithItsWeight()
         {
-            using Job job = Export(nameof(ExportCSV));
+            // The brick's meta info (colours, weight in grams) as the program keeps it from the catalogue.
+            using Job job = Job.Run(typeof(ExportJobs), nameof(ExportCSV), new[] { "model.mpd" }, files: new[] { ("model.mpd", Model),
+                ("persistent/BLBrickMetaInfo/BLBrickMetaInfo.dat", $"{{\"3001\": {{\"AvailableColors\": [{{\"ColorId\": 5}}, {{\"ColorId\": 7}}], \"Weight\": \"2.5\", \"LastUpdatedTime\": \"{System.DateTime.Now:s}\"}}}}") },
+                prepare: Mapping);
             string[] lines = File.ReadAllLines(job.PathOf("out.csv"));
-            Assert.Contains("3001,,3001.dat,Box 3001.dat,5,4,Red,Solid Colors,2,0", lines);
-            Assert.Contains("3001,,3001.dat,Box 3001.dat,7,1,Blue,Solid Colors,1,0", lines);
+            Assert.Contains("3001,,3001.dat,Box 3001.dat,5,4,Red,Solid Colors,2,2.5", lines);
+            Assert.Contains("3001,,3001.dat,Box 3001.dat,7,1,Blue,Solid Colors,1,2.5", lines);
+            Assert.Equal("3,7.5,,,,,,,,", lines.Last());
         }
 
         static IEnumerator ExportCSV()
