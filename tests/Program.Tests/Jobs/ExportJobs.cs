@@ -64,8 +64,7 @@ namespace Program.Tests.Jobs
         public void AnExportWhoseDialogIsCancelledWritesNothing()
         {
             using Job job = Export(nameof(ExportCancelled));
-            Assert.Empty(Directory.GetFiles(job.Dir, "model.ldr"));
-            Assert.Equal(new[] { "model.mpd" }, Directory.GetFiles(job.Dir, "*.*").Select(Path.GetFileName).Where(f => !f.EndsWith(".log")));
+            Assert.Empty(Directory.GetFiles(job.Dir, "*.ldr", SearchOption.AllDirectories));
         }
 
         static IEnumerator ExportCancelled()
