@@ -2976,10 +2976,19 @@ public class BelleMex : bl.IInitializable, bl.ILateDisposable, Script.Services.I
         }
     }
 
+    /// <summary>
+    /// The steps, in model order, take each other's places end for end.
+    /// </summary>
     public void flipSteps(List<LDrawStep> stepList)
     {
         if (stepList.Count == 0)
             return;
+        var steps = stepList[0].ParentModel.Steps;
+        var indices = stepList.Select(step => steps.IndexOf(step)).ToList();
+        for (int i = 0; i < indices.Count; i++)
+            steps[indices[i]] = stepList[stepList.Count - 1 - i];
+        _loadedFileServiceSetter.SetLoadedFileDirty(true);
+        _signalBus.Fire(new StepsReorderedSignal(stepList));
     }
 
     /*

@@ -555,7 +555,9 @@ public class MenuHandler : MonoBehaviour
     {
         if (SelectionManager.Instance.SelectingCount == 1)
         {
-            SubModelViewHistoryManager.Instance.ViewSubModel(SelectionManager.Instance.SelectingList[0].Model);
+            var submodel = SelectionManager.Instance.SelectingList[0].Model;
+            SubModelViewHistoryManager.Instance.ViewSubModel(LoadedFile.ActiveModel);
+            LoadedFile.ActiveModel = submodel;
         }
     }
 

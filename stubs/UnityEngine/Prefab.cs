@@ -53,7 +53,9 @@ namespace UnityEngine
                 // An engine component's values name its properties (its serialized fields are the engine's own).
                 foreach (JProperty value in values.Properties()) {
                     PropertyInfo property = type.Assembly == typeof(Object).Assembly ? type.GetProperty(value.Name) : null;
-                    if (property != null && property.CanWrite) property.SetValue(component, value.Value.ToObject(property.PropertyType));
+                    // An asset (a material) is named by its Resources path.
+                    if (property != null && property.CanWrite) property.SetValue(component, typeof(Object).IsAssignableFrom(property.PropertyType) && value.Value.Type == JTokenType.String
+                        ? Resources.Load((string)value.Value, property.PropertyType) : value.Value.ToObject(property.PropertyType));
                 }
                 references.Add((component, values));
             }

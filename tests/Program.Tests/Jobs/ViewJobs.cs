@@ -1,0 +1,173 @@
+using System.Collections;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.Jobs
+{
+    // The View/Camera, Submodels and Steps jobs (32-43) from the start.
+    public class ViewJobs
+    {
+        // Two bricks in two steps.
+        const string TwoSteps = "0 Two steps\n0 Name: model.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 1 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n";
+
+        static void Go(string step, string model = Job.TwoBricks)
+        {
+            using Job job = Job.Run(typeof(ViewJobs), step, new[] { "model.ldr" }, files: ("model.ldr", model));
+            Assert.Contains("job: done", job.Log);
+        }
+
+        // Saved, as its user would before closing, so quitting asks nothing.
+        static object Saved()
+        {
+            Job.Dialog(Path.Combine(Directory.GetCurrentDirectory(), "saved.io"));
+            Job.Menu("Save As");
+            return Job.Until(() => File.Exists("saved.io"));
+        }
+
+        static OrbitControl Orbit => ViewportsManager.Instance.CurrentViewport.ViewportCameraRig.OrbitControl;
+
+        static void Select(params LDrawPart[] parts)
+        {
+            SelectionManager.Instance.clearSelection();
+            SelectionManager.Instance.addToSelection(parts);
+        }
+
+        [Fact]
+        public void ZoomChangesTheCameraDistanceAndOrigin() => Go(nameof(Zoom));
+
+        static IEnumerator Zoom()
+        {
+            // The view has settled after the fit that follows loading.
+            float distance = -1;
+            int still = 0;
+            yield return Job.Until(() => ViewportsManager.Instance.CurrentViewport != null && (still = Orbit.ZoomDistance == distance ? still + 1 : 0) == 5 | (distance = Orbit.ZoomDistance) < 0);
+            Input.PressKey(KeyCode.Equals, EventModifiers.Control);
+            yield return null;
+            yield return null;
+            Job.Check(Orbit.ZoomDistance < distance, "Ctrl+= zooms in: " + Orbit.ZoomDistance);
+            distance = Orbit.ZoomDistance;
+            Job.Menu("Zoom Out");
+            Job.Check(Orbit.ZoomDistance > distance, "zoom out");
+            Orbit.TargetPos = new Vector3(1000, 0, 0);
+            Job.Menu("Zoom to Fit");
+            yield return Job.Until(() => Orbit.TargetPos.x < 100);
+            MenuHandler.Current.HandleSetAsOrigin(Orbit, new Vector3(0, -50, 0));
+            Job.Check(Orbit.TargetPos == new Vector3(0, -50, 0), "set as origin");
+        }
+
+        [Fact]
+        public void OrientationPresetsTurnTheCameraAndAreKept() => Go(nameof(Orientation));
+
+        static IEnumerator Orientation()
+        {
+            yield return Job.Until(() => ViewportsManager.Instance.CurrentViewport != null);
+            Job.Menu("Top");
+            yield return null;
+            Job.Check(Orbit.ViewportCameraOrientation == CameraOrientationT.Top, "top view");
+            Job.Check(ViewportsManager.Instance.CurrentViewport.ViewportCameraRig.Cameras.All(c => c.orthographic), "a preset is orthographic");
+            Job.Check(Preferences.Instance.ViewportsLayoutInfo.CameraOrientations[0] == CameraOrientationT.Top, "kept in the layout");
+            Job.Menu("Perspective");
+            yield return null;
+            Job.Check(!ViewportsManager.Instance.CurrentViewport.ViewportCameraRig.Cameras.Any(c => c.orthographic), "perspective");
+            Job.Check(Preferences.Instance.ViewportsLayoutInfo.CameraOrientations[0] == CameraOrientationT.Free, "free kept");
+        }
+
+        [Fact]
+        public void ViewportsAreAddedAndDeleted() => Go(nameof(Viewports));
+
+        static IEnumerator Viewports()
+        {
+            yield return Job.Until(() => ViewportsManager.Instance.CurrentViewport != null);
+            Job.Menu("Add Viewport");
+            yield return Job.Until(() => ViewportsManager.Instance.ViewportList.Count == 2);
+            Job.Check(Preferences.Instance.ViewportsLayoutInfo.NumOfViewport == 2, "two in the layout");
+            Job.Menu("Delete Viewport");
+            yield return Job.Until(() => ViewportsManager.Instance.ViewportList.Count == 1);
+            Job.Check(Preferences.Instance.ViewportsLayoutInfo.NumOfViewport == 1, "one in the layout");
+        }
+
+        [Fact]
+        public void PanelsGroundAndFullScreenFollowTheCommands() => Go(nameof(Panels));
+
+        static IEnumerator Panels()
+        {
+            MeshRenderer ground = Object.FindObjectOfType<Ground>().GetComponent<MeshRenderer>();
+            Input.PressKey(KeyCode.B, EventModifiers.Control);
+            yield return Job.Until(() => !ground.enabled);
+            Job.Menu("Show Ground");
+            Job.Check(ground.enabled, "ground shown");
+            Job.Menu("Hide All Panels");
+            Job.Check(Preferences.Instance.LayoutInfo.IsRightPanelMinimized && Preferences.Instance.LayoutInfo.IsBuildingPalettePanelMinimized, "panels hidden");
+            Job.Menu("Show Side Panel");
+            Job.Check(!Preferences.Instance.LayoutInfo.IsRightPanelMinimized, "side panel shown");
+            Job.Menu("Show All Panels");
+            Job.Check(!Preferences.Instance.LayoutInfo.IsBuildingPalettePanelMinimized, "panels shown");
+            Job.Menu("Enter Full Screen");
+            Job.Check(Screen.fullScreen, "full screen");
+            Job.Menu("Exit Full Screen");
+            Job.Check(!Screen.fullScreen, "windowed");
+        }
+
+        [Fact]
+        public void SelectedPartsBecomeASubmodelThatIsEditedAndReleased() => Go(nameof(Submodel));
+
+        static IEnumerator Submodel()
+        {
+            LDrawModel main = Job.Loaded.ActiveModel;
+            Select(main.SubLDrawPartsList.ToArray());
+            Input.PressKey(KeyCode.G, EventModifiers.Control);
+            yield return Job.Until(() => main.SubLDrawPartsList.Count == 1);
+            LDrawPart sub = main.SubLDrawPartsList[0];
+            Job.Check(sub.Model.IsUserLevelSubModel && sub.Model.SubLDrawPartsList.Count == 2, "the submodel holds both bricks");
+            Select(sub);
+            Job.Menu("Edit Submodel");
+            yield return null;
+            Job.Check(SubModelEditingManager.Instance.EditingPart == sub, "editing the submodel");
+            Job.Menu("Return to Main Model");
+            yield return null;
+            Job.Check(SubModelEditingManager.Instance.EditingPart == null, "back at the main model");
+            Select(sub);
+            Job.Menu("View Submodel");
+            yield return Job.Until(() => Job.Loaded.ActiveModel == sub.Model);
+            Job.Menu("Return to Upper Model");
+            yield return Job.Until(() => Job.Loaded.ActiveModel == main);
+            sub = main.SubLDrawPartsList[0];
+            LDrawModel linked = sub.Model;
+            Select(sub);
+            Job.Menu("Unlink Submodel");
+            yield return null;
+            Job.Check(main.SubLDrawPartsList[0].Model != linked, "unlinked: a copy of its own");
+            Select(main.SubLDrawPartsList[0]);
+            Input.PressKey(KeyCode.U, EventModifiers.Control);
+            yield return Job.Until(() => main.SubLDrawPartsList.Count == 2);
+            yield return Saved();
+        }
+
+        [Fact]
+        public void StepsAreAddedMergedFlippedAndRemoved() => Go(nameof(Steps), TwoSteps);
+
+        static IEnumerator Steps()
+        {
+            LDrawModel main = Job.Loaded.ActiveModel;
+            LDrawStep a = main.Steps[0], b = main.Steps[1];
+            Input.PressKey(KeyCode.T, EventModifiers.Control);
+            yield return Job.Until(() => main.Steps.Count == 3);
+            Job.Menu("Undo");
+            Job.Check(main.Steps.Count == 2, "the added step undone");
+            StepList.current.SelectedStepItemSet.Add(a);
+            StepList.current.SelectedStepItemSet.Add(b);
+            Job.Menu("Flip Steps");
+            Job.Check(main.Steps[0] == b && main.Steps[1] == a, "flipped");
+            Job.Menu("Merge Steps");
+            Job.Check(main.Steps.Count == 1 && main.Steps[0].SubParts.Count == 2, "merged");
+            Job.Menu("Add Step");
+            StepList.current.SelectedStepItemSet.Clear();
+            StepList.current.SelectedStepItemSet.Add(main.Steps.Last());
+            Job.Menu("Remove Step(s)");
+            Job.Check(main.Steps.Count == 1, "removed");
+            yield return Saved();
+        }
+    }
+}
