@@ -26,6 +26,9 @@ namespace Program.Tests.Jobs
             return Job.Until(() => File.Exists("saved.io"));
         }
 
+        // No window is up (the progress of loading has gone), so clicks and keys reach the building screen.
+        static object Idle() => Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0);
+
         static OrbitControl Orbit => ViewportsManager.Instance.CurrentViewport.ViewportCameraRig.OrbitControl;
 
         static void Select(params LDrawPart[] parts)
@@ -39,6 +42,7 @@ namespace Program.Tests.Jobs
 
         static IEnumerator Zoom()
         {
+            yield return Idle();
             // The view has settled after the fit that follows loading.
             float distance = -1;
             int still = 0;
@@ -62,6 +66,7 @@ namespace Program.Tests.Jobs
 
         static IEnumerator Orientation()
         {
+            yield return Idle();
             yield return Job.Until(() => ViewportsManager.Instance.CurrentViewport != null);
             Job.Menu("Top");
             yield return null;
@@ -79,6 +84,7 @@ namespace Program.Tests.Jobs
 
         static IEnumerator Viewports()
         {
+            yield return Idle();
             yield return Job.Until(() => ViewportsManager.Instance.CurrentViewport != null);
             Job.Menu("Add Viewport");
             yield return Job.Until(() => ViewportsManager.Instance.ViewportList.Count == 2);
@@ -93,6 +99,7 @@ namespace Program.Tests.Jobs
 
         static IEnumerator Panels()
         {
+            yield return Idle();
             MeshRenderer ground = Object.FindObjectOfType<Ground>().GetComponent<MeshRenderer>();
             Input.PressKey(KeyCode.B, EventModifiers.Control);
             yield return Job.Until(() => !ground.enabled);
@@ -115,6 +122,7 @@ namespace Program.Tests.Jobs
 
         static IEnumerator Submodel()
         {
+            yield return Idle();
             LDrawModel main = Job.Loaded.ActiveModel;
             Select(main.SubLDrawPartsList.ToArray());
             Input.PressKey(KeyCode.G, EventModifiers.Control);
@@ -150,6 +158,7 @@ namespace Program.Tests.Jobs
 
         static IEnumerator Steps()
         {
+            yield return Idle();
             LDrawModel main = Job.Loaded.ActiveModel;
             LDrawStep a = main.Steps[0], b = main.Steps[1];
             Input.PressKey(KeyCode.T, EventModifiers.Control);
@@ -168,6 +177,70 @@ namespace Program.Tests.Jobs
             Job.Menu("Remove Step(s)");
             Job.Check(main.Steps.Count == 1, "removed");
             yield return Saved();
+        }
+
+        [Fact]
+        public void ModelInfoCountsThePartsAndSteps() => Go(nameof(ModelInfo), TwoSteps);
+
+        static IEnumerator ModelInfo()
+        {
+            yield return Idle();
+            Job.Menu("Model Info");
+            yield return Job.Until(() => ModelInfoWindow.current != null && ModelInfoWindow.current.GetComponentInChildren<UILabel>().text != "");
+            string text = ModelInfoWindow.current.GetComponentInChildren<UILabel>().text;
+            Job.Check(text.Contains("Parts: 2") && text.Contains("Lots: 2") && text.Contains("Steps: 2"), text);
+            Job.Click(ModelInfoWindow.current.GetComponentInChildren<UIEventListener>().gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<ModelInfoWindow>() == null);
+        }
+
+        // One submodel placed twice.
+        const string SharedSubmodel = "0 FILE model.ldr\n0 Name: model.ldr\n1 16 0 0 0 1 0 0 0 1 0 0 0 1 sub.ldr\n1 16 100 0 0 1 0 0 0 1 0 0 0 1 sub.ldr\n0 NOFILE\n"
+            + "0 FILE sub.ldr\n0 Name: sub.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 1 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n";
+
+        [Fact]
+        public void SubmodelsAreUnlinkedLinkedAndReleasedFromThePartPanel() => Go(nameof(LinkSubmodels), SharedSubmodel);
+
+        static IEnumerator LinkSubmodels()
+        {
+            yield return Idle();
+            LDrawModel main = Job.Loaded.ActiveModel;
+            LDrawPart a = main.SubLDrawPartsList[0], b = main.SubLDrawPartsList[1];
+            Job.Check(a.Model == b.Model && a.Model.IsUserLevelSubModel, "one submodel placed twice");
+            var single = Object.FindObjectOfType<BrickInfo_SubModelSelectionView>();
+            Select(a);
+            Job.Click(single.btnUnlinkSubmodel.gameObject);
+            Job.Check(a.Model != b.Model, "unlinked");
+            Select(a, b);
+            Job.Click(Object.FindObjectOfType<BrickInfo_MultipleSubmodelsSelection>().btnLinkSubmodels.gameObject);
+            Job.Check(a.Model == b.Model, "linked");
+            Select(a);
+            Job.Click(single.btnPartsOutSubmodel.gameObject);
+            yield return Job.Until(() => main.SubLDrawPartsList.Count == 3);
+            yield return Saved();
+        }
+
+        [Fact]
+        public void ShowByStepFilterAndSearchFollowTheStepListButtons() => Go(nameof(StepListButtons), TwoSteps);
+
+        static IEnumerator StepListButtons()
+        {
+            yield return Idle();
+            var showByStep = Object.FindObjectOfType<StepList_ShowByStep>();
+            Job.Click(showByStep.gameObject);
+            Job.Check(Preferences.Instance.BelleMexConfig.IsShowByStep && showByStep.GetComponent<SBButtonColor>().IsChecked, "shown by step");
+            SBButton filter = Object.FindObjectOfType<StepList_Filter>().GetComponent<SBButton>();
+            bool on = filter.IsChecked;
+            Job.Click(filter.gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<StepListFilterConfigDialog>() != null);
+            Job.Click(Object.FindObjectOfType<StepListFilterConfigDialog>().transform.Find("OnOff/On").gameObject);
+            yield return null;
+            Job.Click(Object.FindObjectOfType<OverlayShadowPanel>().transform.Find("Shadow").gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<StepListFilterConfigDialog>() == null);
+            Job.Check(filter.IsChecked == !on, "the filter turned");
+            UIInput search = StepList_SearchBox.Current.GetComponentInChildren<UIInput>();
+            search.value = "3001";
+            UICamera.Notify(search.gameObject, "OnKey", KeyCode.Return);
+            Job.Check(StepList_SearchBox.SearchKeyword == "3001", "searched");
         }
     }
 }
