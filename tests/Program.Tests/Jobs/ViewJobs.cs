@@ -57,8 +57,12 @@ namespace Program.Tests.Jobs
             Orbit.TargetPos = new Vector3(1000, 0, 0);
             Job.Menu("Zoom to Fit");
             yield return Job.Until(() => Orbit.TargetPos.x < 100);
-            MenuHandler.Current.HandleSetAsOrigin(Orbit, new Vector3(0, -50, 0));
-            Job.Check(Orbit.TargetPos == new Vector3(0, -50, 0), "set as origin");
+            // Over the viewport, the selected top brick becomes the orbit's origin.
+            UICamera.Notify(ViewportsManager.Instance.CurrentViewport.gameObject, "OnHover", true);
+            Select(Job.Loaded.ActiveModel.SubLDrawPartsList[1]);
+            Vector3 center = SelectionManager.Instance.CenterOfSelectingList;
+            Input.PressKey(KeyCode.F, EventModifiers.Shift);
+            yield return Job.Until(() => Orbit.TargetPos == center);
         }
 
         [Fact]
@@ -206,15 +210,14 @@ namespace Program.Tests.Jobs
             LDrawModel main = Job.Loaded.ActiveModel;
             LDrawPart a = main.SubLDrawPartsList[0], b = main.SubLDrawPartsList[1];
             Job.Check(a.Model == b.Model && a.Model.IsUserLevelSubModel, "one submodel placed twice");
-            var single = Object.FindObjectOfType<BrickInfo_SubModelSelectionView>();
             Select(a);
-            Job.Click(single.btnUnlinkSubmodel.gameObject);
+            Job.Click(Object.FindObjectOfType<BrickInfo_SubModelSelectionView>().btnUnlinkSubmodel.gameObject);
             Job.Check(a.Model != b.Model, "unlinked");
             Select(a, b);
             Job.Click(Object.FindObjectOfType<BrickInfo_MultipleSubmodelsSelection>().btnLinkSubmodels.gameObject);
             Job.Check(a.Model == b.Model, "linked");
             Select(a);
-            Job.Click(single.btnPartsOutSubmodel.gameObject);
+            Job.Click(Object.FindObjectOfType<BrickInfo_SubModelSelectionView>().btnPartsOutSubmodel.gameObject);
             yield return Job.Until(() => main.SubLDrawPartsList.Count == 3);
             yield return Saved();
         }
@@ -241,6 +244,21 @@ namespace Program.Tests.Jobs
             search.value = "3001";
             UICamera.Notify(search.gameObject, "OnKey", KeyCode.Return);
             Job.Check(StepList_SearchBox.SearchKeyword == "3001", "searched");
+        }
+
+        [Fact]
+        public void ThePartPanelDescribesTheSelection() => Go(nameof(PartPanel));
+
+        static IEnumerator PartPanel()
+        {
+            yield return Idle();
+            LDrawModel main = Job.Loaded.ActiveModel;
+            Select(main.SubLDrawPartsList[0]);
+            var single = Object.FindObjectOfType<BrickInfo_SingleBrickSelectionView>();
+            Job.Check(single.labelBrickPartNo.text == "3001.dat" && single.labelBrickName.text.Contains("Size:"), "one part described");
+            Select(main.SubLDrawPartsList.ToArray());
+            var several = Object.FindObjectOfType<BrickInfo_MultipleBricksSelection>();
+            Job.Check(!single.gameObject.activeSelf && several.labelBricksInfo.text.StartsWith("2"), "two parts described");
         }
     }
 }
