@@ -134,10 +134,11 @@ namespace Program.Tests.Jobs
             LDrawPart sub = main.SubLDrawPartsList[0];
             Job.Check(sub.Model.IsUserLevelSubModel && sub.Model.SubLDrawPartsList.Count == 2, "the submodel holds both bricks");
             Select(sub);
-            Job.Menu("Edit Submodel");
+            Job.Click(Object.FindObjectOfType<BrickInfo_SubModelSelectionView>().btnModifySubmodel.gameObject);
             yield return null;
             Job.Check(SubModelEditingManager.Instance.EditingPart == sub, "editing the submodel");
-            Job.Menu("Return to Main Model");
+            SelectionManager.Instance.clearSelection();
+            Job.Click(Object.FindObjectOfType<BrickInfo_StandbyView>().transform.Find("ReturnToMainModel").gameObject);
             yield return null;
             Job.Check(SubModelEditingManager.Instance.EditingPart == null, "back at the main model");
             Select(sub);
