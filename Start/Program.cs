@@ -81,7 +81,7 @@ static class Program
             typeof(StepList_SearchBox),
             typeof(CollaborationManager),
             typeof(InstructionModeUIManager),
-        }, "UI Root", "Viewports", "ToolBar"));
+        }, "UI Root", "Viewports", "ToolBar", "Ground", "BrickInfo", "StepListButtons"));
         SceneManager.Register(2, "InstructionMaker", () => Scene(new Type[] {
             typeof(InstructionMakerMonoInstaller),
         }, new Type[] {

@@ -1,0 +1,265 @@
+using System.Collections;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.Jobs
+{
+    // The View/Camera, Submodels and Steps jobs (32-43) from the start.
+    public class ViewJobs
+    {
+        // Two bricks in two steps.
+        const string TwoSteps = "0 Two steps\n0 Name: model.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 1 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n";
+
+        static void Go(string step, string model = Job.TwoBricks)
+        {
+            using Job job = Job.Run(typeof(ViewJobs), step, new[] { "model.ldr" }, files: ("model.ldr", model));
+            Assert.Contains("job: done", job.Log);
+        }
+
+        // Saved, as its user would before closing, so quitting asks nothing.
+        static object Saved()
+        {
+            Job.Dialog(Path.Combine(Directory.GetCurrentDirectory(), "saved.io"));
+            Job.Menu("Save As");
+            return Job.Until(() => File.Exists("saved.io"));
+        }
+
+        // No window is up (the progress of loading has gone), so clicks and keys reach the building screen.
+        static object Idle() => Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0);
+
+        static OrbitControl Orbit => ViewportsManager.Instance.CurrentViewport.ViewportCameraRig.OrbitControl;
+
+        static void Select(params LDrawPart[] parts)
+        {
+            SelectionManager.Instance.clearSelection();
+            SelectionManager.Instance.addToSelection(parts);
+        }
+
+        [Fact]
+        public void ZoomChangesTheCameraDistanceAndOrigin() => Go(nameof(Zoom));
+
+        static IEnumerator Zoom()
+        {
+            yield return Idle();
+            // The view has settled after the fit that follows loading.
+            float distance = -1;
+            int still = 0;
+            yield return Job.Until(() => ViewportsManager.Instance.CurrentViewport != null && (still = Orbit.ZoomDistance == distance ? still + 1 : 0) == 5 | (distance = Orbit.ZoomDistance) < 0);
+            Input.PressKey(KeyCode.Equals, EventModifiers.Control);
+            yield return null;
+            yield return null;
+            Job.Check(Orbit.ZoomDistance < distance, "Ctrl+= zooms in: " + Orbit.ZoomDistance);
+            distance = Orbit.ZoomDistance;
+            Job.Menu("Zoom Out");
+            Job.Check(Orbit.ZoomDistance > distance, "zoom out");
+            Orbit.TargetPos = new Vector3(1000, 0, 0);
+            Job.Menu("Zoom to Fit");
+            yield return Job.Until(() => Orbit.TargetPos.x < 100);
+            // Over the viewport, the selected top brick becomes the orbit's origin.
+            UICamera.Notify(ViewportsManager.Instance.CurrentViewport.gameObject, "OnHover", true);
+            Select(Job.Loaded.ActiveModel.SubLDrawPartsList[1]);
+            Vector3 center = SelectionManager.Instance.CenterOfSelectingList;
+            Input.PressKey(KeyCode.F, EventModifiers.Shift);
+            yield return Job.Until(() => Orbit.TargetPos == center);
+        }
+
+        [Fact]
+        public void OrientationPresetsTurnTheCameraAndAreKept() => Go(nameof(Orientation));
+
+        static IEnumerator Orientation()
+        {
+            yield return Idle();
+            yield return Job.Until(() => ViewportsManager.Instance.CurrentViewport != null);
+            Job.Menu("Top");
+            yield return null;
+            Job.Check(Orbit.ViewportCameraOrientation == CameraOrientationT.Top, "top view");
+            Job.Check(ViewportsManager.Instance.CurrentViewport.ViewportCameraRig.Cameras.All(c => c.orthographic), "a preset is orthographic");
+            Job.Check(Preferences.Instance.ViewportsLayoutInfo.CameraOrientations[0] == CameraOrientationT.Top, "kept in the layout");
+            Job.Menu("Perspective");
+            yield return null;
+            Job.Check(!ViewportsManager.Instance.CurrentViewport.ViewportCameraRig.Cameras.Any(c => c.orthographic), "perspective");
+            Job.Check(Preferences.Instance.ViewportsLayoutInfo.CameraOrientations[0] == CameraOrientationT.Free, "free kept");
+        }
+
+        [Fact]
+        public void ViewportsAreAddedAndDeleted() => Go(nameof(Viewports));
+
+        static IEnumerator Viewports()
+        {
+            yield return Idle();
+            yield return Job.Until(() => ViewportsManager.Instance.CurrentViewport != null);
+            Job.Menu("Add Viewport");
+            yield return Job.Until(() => ViewportsManager.Instance.ViewportList.Count == 2);
+            Job.Check(Preferences.Instance.ViewportsLayoutInfo.NumOfViewport == 2, "two in the layout");
+            Job.Menu("Delete Viewport");
+            yield return Job.Until(() => ViewportsManager.Instance.ViewportList.Count == 1);
+            Job.Check(Preferences.Instance.ViewportsLayoutInfo.NumOfViewport == 1, "one in the layout");
+        }
+
+        [Fact]
+        public void PanelsGroundAndFullScreenFollowTheCommands() => Go(nameof(Panels));
+
+        static IEnumerator Panels()
+        {
+            yield return Idle();
+            MeshRenderer ground = Object.FindObjectOfType<Ground>().GetComponent<MeshRenderer>();
+            Input.PressKey(KeyCode.B, EventModifiers.Control);
+            yield return Job.Until(() => !ground.enabled);
+            Job.Menu("Show Ground");
+            Job.Check(ground.enabled, "ground shown");
+            Job.Menu("Hide All Panels");
+            Job.Check(Preferences.Instance.LayoutInfo.IsRightPanelMinimized && Preferences.Instance.LayoutInfo.IsBuildingPalettePanelMinimized, "panels hidden");
+            Job.Menu("Show Side Panel");
+            Job.Check(!Preferences.Instance.LayoutInfo.IsRightPanelMinimized, "side panel shown");
+            Job.Menu("Show All Panels");
+            Job.Check(!Preferences.Instance.LayoutInfo.IsBuildingPalettePanelMinimized, "panels shown");
+            Job.Menu("Enter Full Screen");
+            Job.Check(Screen.fullScreen, "full screen");
+            Job.Menu("Exit Full Screen");
+            Job.Check(!Screen.fullScreen, "windowed");
+        }
+
+        [Fact]
+        public void SelectedPartsBecomeASubmodelThatIsEditedAndReleased() => Go(nameof(Submodel));
+
+        static IEnumerator Submodel()
+        {
+            yield return Idle();
+            LDrawModel main = Job.Loaded.ActiveModel;
+            Select(main.SubLDrawPartsList.ToArray());
+            Input.PressKey(KeyCode.G, EventModifiers.Control);
+            yield return Job.Until(() => main.SubLDrawPartsList.Count == 1);
+            LDrawPart sub = main.SubLDrawPartsList[0];
+            Job.Check(sub.Model.IsUserLevelSubModel && sub.Model.SubLDrawPartsList.Count == 2, "the submodel holds both bricks");
+            Select(sub);
+            Job.Click(Object.FindObjectOfType<BrickInfo_SubModelSelectionView>().btnModifySubmodel.gameObject);
+            yield return null;
+            Job.Check(SubModelEditingManager.Instance.EditingPart == sub, "editing the submodel");
+            SelectionManager.Instance.clearSelection();
+            Job.Click(Object.FindObjectOfType<BrickInfo_StandbyView>().transform.Find("ReturnToMainModel").gameObject);
+            yield return null;
+            Job.Check(SubModelEditingManager.Instance.EditingPart == null, "back at the main model");
+            Select(sub);
+            Job.Menu("View Submodel");
+            yield return Job.Until(() => Job.Loaded.ActiveModel == sub.Model);
+            Job.Menu("Return to Upper Model");
+            yield return Job.Until(() => Job.Loaded.ActiveModel == main);
+            sub = main.SubLDrawPartsList[0];
+            LDrawModel linked = sub.Model;
+            Select(sub);
+            Job.Menu("Unlink Submodel");
+            yield return null;
+            Job.Check(main.SubLDrawPartsList[0].Model != linked, "unlinked: a copy of its own");
+            Select(main.SubLDrawPartsList[0]);
+            Input.PressKey(KeyCode.U, EventModifiers.Control);
+            yield return Job.Until(() => main.SubLDrawPartsList.Count == 2);
+            yield return Saved();
+        }
+
+        [Fact]
+        public void StepsAreAddedMergedFlippedAndRemoved() => Go(nameof(Steps), TwoSteps);
+
+        static IEnumerator Steps()
+        {
+            yield return Idle();
+            LDrawModel main = Job.Loaded.ActiveModel;
+            LDrawStep a = main.Steps[0], b = main.Steps[1];
+            Input.PressKey(KeyCode.T, EventModifiers.Control);
+            yield return Job.Until(() => main.Steps.Count == 3);
+            Job.Menu("Undo");
+            Job.Check(main.Steps.Count == 2, "the added step undone");
+            StepList.current.SelectedStepItemSet.Add(a);
+            StepList.current.SelectedStepItemSet.Add(b);
+            Job.Menu("Flip Steps");
+            Job.Check(main.Steps[0] == b && main.Steps[1] == a, "flipped");
+            Job.Menu("Merge Steps");
+            Job.Check(main.Steps.Count == 1 && main.Steps[0].SubParts.Count == 2, "merged");
+            Job.Menu("Add Step");
+            StepList.current.SelectedStepItemSet.Clear();
+            StepList.current.SelectedStepItemSet.Add(main.Steps.Last());
+            Job.Menu("Remove Step(s)");
+            Job.Check(main.Steps.Count == 1, "removed");
+            yield return Saved();
+        }
+
+        [Fact]
+        public void ModelInfoCountsThePartsAndSteps() => Go(nameof(ModelInfo), TwoSteps);
+
+        static IEnumerator ModelInfo()
+        {
+            yield return Idle();
+            Job.Menu("Model Info");
+            yield return Job.Until(() => ModelInfoWindow.current != null && ModelInfoWindow.current.GetComponentInChildren<UILabel>().text != "");
+            string text = ModelInfoWindow.current.GetComponentInChildren<UILabel>().text;
+            Job.Check(text.Contains("Parts: 2") && text.Contains("Lots: 2") && text.Contains("Steps: 2"), text);
+            Job.Click(ModelInfoWindow.current.GetComponentInChildren<UIEventListener>().gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<ModelInfoWindow>() == null);
+        }
+
+        // One submodel placed twice.
+        const string SharedSubmodel = "0 FILE model.ldr\n0 Name: model.ldr\n1 16 0 0 0 1 0 0 0 1 0 0 0 1 sub.ldr\n1 16 100 0 0 1 0 0 0 1 0 0 0 1 sub.ldr\n0 NOFILE\n"
+            + "0 FILE sub.ldr\n0 Name: sub.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 1 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n";
+
+        [Fact]
+        public void SubmodelsAreUnlinkedLinkedAndReleasedFromThePartPanel() => Go(nameof(LinkSubmodels), SharedSubmodel);
+
+        static IEnumerator LinkSubmodels()
+        {
+            yield return Idle();
+            LDrawModel main = Job.Loaded.ActiveModel;
+            LDrawPart a = main.SubLDrawPartsList[0], b = main.SubLDrawPartsList[1];
+            Job.Check(a.Model == b.Model && a.Model.IsUserLevelSubModel, "one submodel placed twice");
+            Select(a);
+            Job.Click(Object.FindObjectOfType<BrickInfo_SubModelSelectionView>().btnUnlinkSubmodel.gameObject);
+            Job.Check(a.Model != b.Model, "unlinked");
+            Select(a, b);
+            Job.Click(Object.FindObjectOfType<BrickInfo_MultipleSubmodelsSelection>().btnLinkSubmodels.gameObject);
+            Job.Check(a.Model == b.Model, "linked");
+            Select(a);
+            Job.Click(Object.FindObjectOfType<BrickInfo_SubModelSelectionView>().btnPartsOutSubmodel.gameObject);
+            yield return Job.Until(() => main.SubLDrawPartsList.Count == 3);
+            yield return Saved();
+        }
+
+        [Fact]
+        public void ShowByStepFilterAndSearchFollowTheStepListButtons() => Go(nameof(StepListButtons), TwoSteps);
+
+        static IEnumerator StepListButtons()
+        {
+            yield return Idle();
+            var showByStep = Object.FindObjectOfType<StepList_ShowByStep>();
+            Job.Click(showByStep.gameObject);
+            Job.Check(Preferences.Instance.BelleMexConfig.IsShowByStep && showByStep.GetComponent<SBButtonColor>().IsChecked, "shown by step");
+            SBButton filter = Object.FindObjectOfType<StepList_Filter>().GetComponent<SBButton>();
+            bool on = filter.IsChecked;
+            Job.Click(filter.gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<StepListFilterConfigDialog>() != null);
+            Job.Click(Object.FindObjectOfType<StepListFilterConfigDialog>().transform.Find("OnOff/On").gameObject);
+            yield return null;
+            Job.Click(Object.FindObjectOfType<OverlayShadowPanel>().transform.Find("Shadow").gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<StepListFilterConfigDialog>() == null);
+            Job.Check(filter.IsChecked == !on, "the filter turned");
+            UIInput search = StepList_SearchBox.Current.GetComponentInChildren<UIInput>();
+            search.value = "3001";
+            UICamera.Notify(search.gameObject, "OnKey", KeyCode.Return);
+            Job.Check(StepList_SearchBox.SearchKeyword == "3001", "searched");
+        }
+
+        [Fact]
+        public void ThePartPanelDescribesTheSelection() => Go(nameof(PartPanel));
+
+        static IEnumerator PartPanel()
+        {
+            yield return Idle();
+            LDrawModel main = Job.Loaded.ActiveModel;
+            Select(main.SubLDrawPartsList[0]);
+            var single = Object.FindObjectOfType<BrickInfo_SingleBrickSelectionView>();
+            Job.Check(single.labelBrickPartNo.text == "3001" && single.labelBrickName.text.Contains("Size: 1 x 1 x 1.2"), "one part described");
+            Select(main.SubLDrawPartsList.ToArray());
+            var several = Object.FindObjectOfType<BrickInfo_MultipleBricksSelection>();
+            Job.Check(!single.gameObject.activeSelf && several.labelBricksInfo.text.StartsWith("2"), "two parts described");
+        }
+    }
+}
