@@ -29,14 +29,28 @@ namespace UnityEngine
             }
             var references = new List<(Component, JObject)>();
             GameObject root = Build(JObject.Parse(File.ReadAllText(file)), Path.GetFileName(fullPathWithoutExtension), s_Assets.transform, references);
-            // A serialized value "./a/b" refers to the object at that path within the prefab ("./" is the root), or to its component of the field's type.
+            // A serialized value "./a/b" refers to the object at that path within the prefab ("./" is the root), or to its component of the field's type;
+            // so does each item of a list or array of such values.
+            object Find(JToken path, Type type, string name)
+            {
+                Transform target = ((string)path).Length == 2 ? root.transform : root.transform.Find(((string)path).Substring(2));
+                if (target == null) throw new ArgumentException($"Prefab {root.name}: no {name} or no {path}");
+                return type == typeof(GameObject) ? target.gameObject : target.GetComponent(type);
+            }
+            static bool IsPath(JToken token) => token.Type == JTokenType.String && ((string)token).StartsWith("./");
             foreach (var (component, values) in references) {
                 foreach (JProperty value in values.Properties()) {
-                    if (value.Value.Type != JTokenType.String || !((string)value.Value).StartsWith("./")) continue;
+                    bool isList = value.Value is JArray items && items.Count > 0 && items.All(IsPath);
+                    if (!IsPath(value.Value) && !isList) continue;
                     FieldInfo field = SerializedData.SerializedFields(component.GetType()).FirstOrDefault(f => f.Name == value.Name);
-                    Transform target = ((string)value.Value).Length == 2 ? root.transform : root.transform.Find(((string)value.Value).Substring(2));
-                    if (field == null || target == null) throw new ArgumentException($"Prefab {root.name}: no {value.Name} or no {value.Value}");
-                    field.SetValue(component, field.FieldType == typeof(GameObject) ? target.gameObject : target.GetComponent(field.FieldType));
+                    if (field == null) throw new ArgumentException($"Prefab {root.name}: no {value.Name} or no {value.Value}");
+                    if (!isList) {
+                        field.SetValue(component, Find(value.Value, field.FieldType, value.Name));
+                        continue;
+                    }
+                    var list = (System.Collections.IList)field.GetValue(component);
+                    Type item = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
+                    for (int i = 0; i < list.Count; i++) list[i] = Find(value.Value[i], item, value.Name);
                 }
             }
             return root;

@@ -1,0 +1,65 @@
+using System.Collections;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.Jobs
+{
+    // The Import jobs (63-67) from the start.
+    public class ImportJobs
+    {
+        static readonly string[] MosaicPlates = { "3001.dat", "3020.dat", "3021.dat", "3710.dat", "3022.dat", "3623.dat", "3023.dat", "3024.dat" };
+
+        // An 8x4 picture, its top half red and its bottom half blue.
+        static void Picture(string path)
+        {
+            var texture = new Texture2D(8, 4, TextureFormat.RGBA32, false);
+            for (int x = 0; x < 8; x++) {
+                for (int y = 0; y < 4; y++) texture.SetPixel(x, y, y >= 2 ? new Color32(0xC9, 0x1A, 0x09, 255) : new Color32(0x00, 0x55, 0xBF, 255));
+            }
+            File.WriteAllBytes(path, texture.EncodeToPNG());
+        }
+
+        [Fact]
+        public void MosaicFromAPictureLaysPlatesOfItsColoursAtTheSizeChosen()
+        {
+            using Job job = Job.Run(typeof(ImportJobs), nameof(Mosaic), new[] { "model.ldr" }, dir => {
+                Job.Parts(dir, MosaicPlates);
+                Picture(Path.Combine(dir, "picture.png"));
+            }, files: ("model.ldr", Job.TwoBricks));
+            // 4 x 2 studs: a red 1x4 plate on the top row (z 0), a blue one on the row below.
+            Assert.Equal(new[] { "3710.dat 4 30 -24 0", "3710.dat 1 30 -24 -20" }, job.Said.OrderByDescending(s => s.Split(' ')[1]));
+        }
+
+        static IEnumerator Mosaic()
+        {
+            Job.Dialog(Path.Combine(Directory.GetCurrentDirectory(), "picture.png"));
+            Job.Menu("Import Mosaic");
+            yield return Job.Until(() => TestMosaicDialog.current != null && TestMosaicDialog.current.m_UITexture_Mosaic.mainTexture != null);
+            TestMosaicDialog dialog = TestMosaicDialog.current;
+            foreach (var (input, value) in new[] { (dialog.m_Input_ResultSizeWidth, "4"), (dialog.m_Input_ResultSizeHeight, "2") }) {
+                input.isSelected = true;
+                input.value = value;
+                input.isSelected = false;
+            }
+            yield return null;
+            int before = Job.Loaded.ActiveModel.Steps.Sum(step => step.SubParts.Count);
+            Job.Click(dialog.m_Button_Import.gameObject);
+            yield return Job.Until(() => dialog == null);
+            foreach (LDrawPart part in Job.Loaded.ActiveModel.Steps.SelectMany(step => step.SubParts).Skip(before)) {
+                Vector3 at = part.TransformMatrix.GetColumn(3);
+                Job.Say($"{part.PartName} {part.ColorCode} {at.x + 0f} {at.y + 0f} {at.z + 0f}");
+            }
+            yield return Saved();
+        }
+
+        // Saves the changed model, so that the program quits without asking.
+        static object Saved()
+        {
+            Job.Dialog(Path.Combine(Directory.GetCurrentDirectory(), "saved.io"));
+            Job.Menu("Save As...");
+            return Job.Until(() => File.Exists("saved.io"));
+        }
+    }
+}
