@@ -2900,7 +2900,7 @@ public class KeyboardShortCutManager : MonoBehaviour
     /// Places one 1x1 brick per surface cell on a 20 × 24 × 20 grid with y going down. Example:
     /// cell (2,1,0) goes to (40,-24,0).
     /// </summary>
-    void HandleImportObjToGameWorld_StudUp(WorldInfo[,,] world)
+    public void HandleImportObjToGameWorld_StudUp(WorldInfo[,,] world)
     {
         for (int y = 0; y < world.GetLength(1); y++)
         {

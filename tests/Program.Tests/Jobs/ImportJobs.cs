@@ -2,7 +2,10 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using Script.Preference;
 using Xunit;
+using Zenject;
+using Object = UnityEngine.Object;
 
 namespace Program.Tests.Jobs
 {
@@ -44,10 +47,9 @@ namespace Program.Tests.Jobs
                 input.isSelected = false;
             }
             yield return null;
-            int before = Job.Loaded.ActiveModel.Steps.Sum(step => step.SubParts.Count);
             Job.Click(dialog.m_Button_Import.gameObject);
             yield return Job.Until(() => dialog == null);
-            foreach (LDrawPart part in Job.Loaded.ActiveModel.Steps.SelectMany(step => step.SubParts).Skip(before)) {
+            foreach (LDrawPart part in Job.Loaded.ActiveModel.Steps.SelectMany(step => step.SubParts).Where(part => part.PartName != "3001.dat")) {
                 Vector3 at = part.TransformMatrix.GetColumn(3);
                 Job.Say($"{part.PartName} {part.ColorCode} {at.x + 0f} {at.y + 0f} {at.z + 0f}");
             }
@@ -60,6 +62,56 @@ namespace Program.Tests.Jobs
             Job.Dialog(Path.Combine(Directory.GetCurrentDirectory(), "saved.io"));
             Job.Menu("Save As...");
             return Job.Until(() => File.Exists("saved.io"));
+        }
+
+        // A box 4 x 2.4 x 2 long (y up).
+        const string Box = "v 0 0 0\nv 4 0 0\nv 4 2.4 0\nv 0 2.4 0\nv 0 0 2\nv 4 0 2\nv 4 2.4 2\nv 0 2.4 2\n" +
+            "f 1 4 3 2\nf 5 6 7 8\nf 1 2 6 5\nf 4 8 7 3\nf 1 5 8 4\nf 2 3 7 6\n";
+
+        [Fact]
+        public void A3DModelBecomesBricksFillingItsVolume()
+        {
+            using Job job = Job.Run(typeof(ImportJobs), nameof(Import3DModel), new[] { "model.ldr" }, dir => {
+                Job.Parts(dir, "3001.dat", "3005.dat");
+                File.AppendAllText(Path.Combine(dir, "Data", "data", "StudioColorDefinition.txt"), "15\t1\t15\t1\tWhite\tWhite\tWhite\tWhite\tFFFFFF\t1\tSolid Colors\t3\tfalse\n");
+            },
+                files: new[] { ("model.ldr", Job.TwoBricks), ("box.obj", Box) });
+            // Four studs long: 4 x 2 x 2 bricks, a brick high each.
+            var expected = from x in new[] { 0, 20, 40, 60 } from y in new[] { 0, -24 } from z in new[] { 0, 20 } select $"3005.dat {x} {y} {z}";
+            Assert.Equal(expected.OrderBy(s => s), job.Said.OrderBy(s => s));
+        }
+
+        static IEnumerator Import3DModel()
+        {
+            ProjectContext.Instance.Container.Resolve<ISculptureImportPreferences>().ResultSize.Value = 4;
+            Job.Dialog(Path.Combine(Directory.GetCurrentDirectory(), "box.obj"));
+            int before = Job.Loaded.ActiveModel.Steps.Sum(step => step.SubParts.Count);
+            Job.Menu("Import 3D Model");
+            yield return Job.Until(() => Job.Loaded.ActiveModel.Steps.Sum(step => step.SubParts.Count) > before);
+            yield return null;
+            foreach (LDrawPart part in Job.Loaded.ActiveModel.Steps.SelectMany(step => step.SubParts).Where(part => part.PartName != "3001.dat")) {
+                Vector3 at = part.TransformMatrix.GetColumn(3);
+                Job.Say($"{part.PartName} {at.x + 0f} {at.y + 0f} {at.z + 0f}");
+            }
+            yield return Saved();
+        }
+
+        [Fact]
+        public void A3DModelFileThatCannotBeReadShowsTheMessageAndAddsNothing()
+        {
+            using Job job = Job.Run(typeof(ImportJobs), nameof(ImportBroken3DModel), new[] { "model.ldr" }, files: new[] { ("model.ldr", Job.TwoBricks), ("box.obj", "f 1 2 3\n") });
+            Assert.Equal(new[] { "Failed to read the 3D model file. box.obj", "parts 2" }, job.Said);
+        }
+
+        static IEnumerator ImportBroken3DModel()
+        {
+            Job.Dialog(Path.Combine(Directory.GetCurrentDirectory(), "box.obj"));
+            Job.Menu("Import 3D Model");
+            yield return Job.Until(() => Object.FindObjectOfType<OkayWindow>() != null);
+            yield return null;
+            Job.Say(Object.FindObjectOfType<OkayWindow>().GetComponentsInChildren<UILabel>().Single(label => label.name == "Message").text.Replace("\n", " "));
+            Job.Say("parts " + Job.Loaded.ActiveModel.Steps.Sum(step => step.SubParts.Count));
+            Job.Click(Object.FindObjectOfType<OkayWindow>().transform.Find("Okay").gameObject);
         }
     }
 }
