@@ -253,9 +253,40 @@ public class MenuHandler : MonoBehaviour
         });
     }
 
+    [Inject] private Script.Services.LEGOSetImport.ILEGOSetInfoService _setInfoService;
+    [Inject] private Script.Services.LEGOSetImport.ILEGOSetImportService _setImportService;
+
+    /// <summary>
+    /// The window's Import fetches the set typed in ("set-seq") and imports it into the model as
+    /// parts, or as a palette; the window closes once the import has started.
+    /// </summary>
     public void HandleImportLEGOSet(VoidDelegator callback = null)
     {
-        this._setImportWindowFactory.Create();
+        var window = this._setImportWindowFactory.Create();
+        window.onClickImport = () => ImportLEGOSetAsync(window, callback).Forget();
+    }
+
+    private async UniTaskVoid ImportLEGOSetAsync(SetImportWindow window, VoidDelegator callback)
+    {
+        string setNumber = window.SetNumber + "-" + window.SeqNumber;
+        try
+        {
+            var setInfo = (await _setInfoService.GetSetInfoAsync(new[] { setNumber }, System.Threading.CancellationToken.None))[0];
+            var desiredImporter = window.IsImportToScene ? typeof(Script.Services.LEGOSetImport.LEGOSetImportMethodLooseParts) : typeof(Script.Services.LEGOSetImport.LEGOSetImportMethodPalette);
+            var importer = (await _setImportService.GetImportMethodsAsync(setInfo)).First(m => desiredImporter.IsInstanceOfType(m));
+            var options = Script.Services.LEGOSetImport.LEGOSetImportService.DefaultSetPartOutOptions;
+            if (!window.IsImportMinifigParts) options.MinifigHandling = Script.Services.LEGOSetImport.LEGOSetPartOutHandling.Exclude;
+            if (await _setImportService.ImportInteractivelyAsync(setInfo, importer, options))
+            {
+                if (window != null) Destroy(window.gameObject);
+                callback?.Invoke();
+            }
+        }
+        catch (Exception ex)
+        {
+            Debug.LogError("Failed to import LEGO Set: " + setNumber);
+            Debug.LogException(ex);
+        }
     }
 
     public void HandleImport3DModel(VoidDelegator callback = null)
