@@ -1,8 +1,10 @@
+using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
 using UnityEngine;
 using Script.Preference;
+using Script.Services;
 using Xunit;
 using Zenject;
 using Object = UnityEngine.Object;
@@ -105,6 +107,7 @@ namespace Program.Tests.Jobs
 
         static IEnumerator ImportBroken3DModel()
         {
+            yield return Job.Until(() => Job.Loaded.ActiveModel.Steps.Sum(step => step.SubParts.Count) == 2);
             Job.Dialog(Path.Combine(Directory.GetCurrentDirectory(), "box.obj"));
             Job.Menu("Import 3D Model");
             yield return Job.Until(() => Object.FindObjectOfType<OkayWindow>() != null);
@@ -112,6 +115,42 @@ namespace Program.Tests.Jobs
             Job.Say(Object.FindObjectOfType<OkayWindow>().GetComponentsInChildren<UILabel>().Single(label => label.name == "Message").text.Replace("\n", " "));
             Job.Say("parts " + Job.Loaded.ActiveModel.Steps.Sum(step => step.SubParts.Count));
             Job.Click(Object.FindObjectOfType<OkayWindow>().transform.Find("Okay").gameObject);
+        }
+
+        // The Part Designer's stand-in as built beside the tests (stubs/PartDesigner), named in the file the Part Designer path setting names.
+        static void PartDesignerInstalled(string dir)
+        {
+            string root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Program.sln"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
+            string application = Directory.GetFiles(Path.Combine(root, "stubs", "PartDesigner", "bin"), "PartDesigner", SearchOption.AllDirectories).First();
+            Directory.CreateDirectory(Path.Combine(dir, "persistent", "PartDesigner"));
+            File.WriteAllText(Path.Combine(dir, "persistent", "PartDesigner", "application.txt"), application);
+        }
+
+        [Fact]
+        public void PartDesignerStartsAndTheCustomPartItMadeIsListed()
+        {
+            using Job job = Job.Run(typeof(ImportJobs), nameof(PartDesigner), new[] { "model.ldr" }, PartDesignerInstalled, files: ("model.ldr", Job.TwoBricks));
+            Assert.True(job.Log.Contains("PartDesigner: started"), job.Log);
+            Assert.Equal(new[] { "mypart.dat My custom part" }, job.Said);
+        }
+
+        static IEnumerator PartDesigner()
+        {
+            // The test's start-up hook is the program's only.
+            Environment.SetEnvironmentVariable("DOTNET_STARTUP_HOOKS", null);
+            ProjectContext.Instance.Container.Resolve<IPartDesignerService>().OpenPartDesigner();
+            // The part the user saved there, and the program's window active again.
+            string parts = Path.Combine(StudioPathInfoManager.Instance.CustomPartsDir, "parts");
+            Directory.CreateDirectory(parts);
+            File.WriteAllText(Path.Combine(parts, "mypart.dat"), "0 My custom part\n0 Name: mypart.dat\n4 16 -10 0 -10 10 0 -10 10 0 10 -10 0 10\n");
+            yield return null;
+            GameWorld.Current.SendMessage("OnApplicationFocus", true);
+            yield return null;
+            foreach (BucketItem item in PaletteDataBase.Instance.CustomParts.RootBucket.AllBucketItemList) Job.Say(item.ModelFileName + " " + item.Description);
+            // Time for the Part Designer to say it started.
+            float end = Time.realtimeSinceStartup + 3;
+            yield return Job.Until(() => Time.realtimeSinceStartup > end);
         }
     }
 }
