@@ -152,5 +152,28 @@ namespace Program.Tests.Jobs
             float end = Time.realtimeSinceStartup + 3;
             yield return Job.Until(() => Time.realtimeSinceStartup > end);
         }
+
+        // With the online service out of reach (the sets API of its stand-in gives the inventory), the set cannot be had: nothing is added.
+        [Fact]
+        public void ASetTheServiceCannotGiveAddsNothing()
+        {
+            using Job job = Job.Run(typeof(ImportJobs), nameof(ImportUnreachableSet), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks));
+            Assert.True(job.Log.Contains("Failed to import LEGO Set: 1234-1"), job.Log);
+            Assert.Equal(new[] { "parts 2 window True" }, job.Said);
+        }
+
+        static IEnumerator ImportUnreachableSet()
+        {
+            yield return Job.Until(() => Job.Loaded.ActiveModel.Steps.Sum(step => step.SubParts.Count) == 2);
+            Job.Menu("Import LEGO Set");
+            yield return Job.Until(() => SetImportWindow.Current != null);
+            SetImportWindow window = SetImportWindow.Current;
+            window.SetNumber = "1234";
+            window.SeqNumber = "1";
+            Job.Click(window.transform.Find("Contents/ImportBtn").gameObject);
+            float end = Time.realtimeSinceStartup + 5;
+            yield return Job.Until(() => Time.realtimeSinceStartup > end);
+            Job.Say($"parts {Job.Loaded.ActiveModel.Steps.Sum(step => step.SubParts.Count)} window {window != null}");
+        }
     }
 }
