@@ -175,5 +175,100 @@ namespace Program.Tests.Jobs
             yield return Job.Until(() => Time.realtimeSinceStartup > end);
             Job.Say($"parts {Job.Loaded.ActiveModel.Steps.Sum(step => step.SubParts.Count)} window {window != null}");
         }
+
+        // The online service's stand-in on a port of the test's own, holding set 1234-1: two red 2x4 bricks and one part (99999)
+        // with no 3D model whose alternate is the 2x4 brick. The program reaches it through the endpoint redirect of its data folder.
+        sealed class Sets : IDisposable
+        {
+            readonly string _folder = Directory.CreateTempSubdirectory("online").FullName;
+            readonly OnlineService.Service _service;
+
+            public Sets(bool withMissingPart)
+            {
+                File.WriteAllText(Path.Combine(_folder, "sets.json"), @"[{""SetNumber"": ""1234-1"", ""SetName"": ""Red bricks"", ""ReleaseYear"": 2020, ""Inventory"": [
+                    {""ItemNumber"": ""3001"", ""ColorId"": 5, ""Quantity"": 2}" + (withMissingPart ? @", {""ItemNumber"": ""99999"", ""ColorId"": 5, ""Quantity"": 1}" : "") + "]}]");
+                File.WriteAllText(Path.Combine(_folder, "items.json"), @"[{""ItemNumber"": ""3001"", ""Name"": ""Brick 2 x 4""},
+                    {""ItemNumber"": ""99999"", ""Name"": ""Brick 2 x 4 Odd"", ""Related"": {""PartOutToAlternate"": [""3001""]}}]");
+                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                _service = OnlineService.Service.Start(port, _folder);
+            }
+
+            // The redirect, and the catalogue's 2x4 brick as the LDraw part 3001.
+            public void Prepare(string dir)
+            {
+                File.WriteAllText(Path.Combine(dir, "persistent", "ExternalEndPointsMap.json"),
+                    $@"{{""EndPoints"": [{{""OriginalUri"": ""http://127.0.0.1:5080"", ""RedirectUri"": ""{_service.BaseUrl.TrimEnd('/')}""}}]}}");
+                File.WriteAllText(Path.Combine(dir, "Data", "data", "StudioPartDefinition2.txt"), "header\n3001\t3001\t3001\t3001\t3001\t3001\tBrick 2 x 4\to\t5\t0\t0\n");
+            }
+
+            public void Dispose()
+            {
+                _service.Dispose();
+                Directory.Delete(_folder, true);
+            }
+        }
+
+        static System.Collections.Generic.IEnumerable<string> RedBricks() => Job.Loaded.ActiveModel.Steps.SelectMany(step => step.SubParts)
+            .Where(part => part.ColorCode == 4).Select(part => part.PartName);
+
+        // The set typed into the Import LEGO Set window, imported as parts.
+        static IEnumerator ImportSet()
+        {
+            Job.Menu("Import LEGO Set");
+            yield return Job.Until(() => SetImportWindow.Current != null);
+            SetImportWindow window = SetImportWindow.Current;
+            window.SetNumber = "1234";
+            window.SeqNumber = "1";
+            Job.Click(window.transform.Find("Contents/ImportBtn").gameObject);
+        }
+
+        [Fact]
+        public void AnOfficialSetIsImportedAsParts()
+        {
+            using var sets = new Sets(false);
+            using Job job = Job.Run(typeof(ImportJobs), nameof(SetAsParts), new[] { "model.ldr" }, sets.Prepare, files: ("model.ldr", Job.TwoBricks));
+            // The model's red brick and the set's two.
+            Assert.Equal(new[] { "3001.dat", "3001.dat", "3001.dat" }, job.Said);
+        }
+
+        static IEnumerator SetAsParts()
+        {
+            for (IEnumerator import = ImportSet(); import.MoveNext();) yield return import.Current;
+            yield return Job.Until(() => RedBricks().Count() == 3);
+            foreach (string brick in RedBricks()) Job.Say(brick);
+        }
+
+        // The replacement popup's view: the element named, in whichever view root shows it.
+        static T Shown<T>(string name) where T : UnityEngine.UIElements.VisualElement =>
+            Object.FindObjectsOfType<UnityEngine.UIElements.UIDocument>().Where(d => d.rootVisualElement != null).Select(d => UnityEngine.UIElements.UQueryExtensions.Q<T>(d.rootVisualElement, name)).FirstOrDefault(e => e != null);
+
+        static void Click(UnityEngine.UIElements.VisualElement element)
+        {
+            using var click = UnityEngine.UIElements.ClickEvent.GetPooled();
+            click.target = element;
+            element.SendEvent(click);
+        }
+
+        [Fact]
+        public void ASetsPartWithNoShapeIsReplacedByItsAlternate()
+        {
+            using var sets = new Sets(true);
+            using Job job = Job.Run(typeof(ImportJobs), nameof(SetWithMissingPart), new[] { "model.ldr" }, sets.Prepare, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "99999 => 3001 True", "3001.dat", "3001.dat", "3001.dat", "3001.dat" }, job.Said);
+        }
+
+        static IEnumerator SetWithMissingPart()
+        {
+            for (IEnumerator import = ImportSet(); import.MoveNext();) yield return import.Current;
+            // The popup offers the alternate for the part with no shape.
+            yield return Job.Until(() => !string.IsNullOrEmpty(Shown<UnityEngine.UIElements.Label>("ReplacementPartID")?.text));
+            Job.Say($"99999 => 3001 {Shown<UnityEngine.UIElements.Label>("MissingPartID").text.Contains("99999") && Shown<UnityEngine.UIElements.Label>("ReplacementPartID").text.Contains("3001")}");
+            Click(Shown<UnityEngine.UIElements.Button>("ReplaceButton"));
+            yield return Job.Until(() => RedBricks().Count() == 4);
+            foreach (string brick in RedBricks()) Job.Say(brick);
+        }
     }
 }
