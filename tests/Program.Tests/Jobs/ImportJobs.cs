@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Script.Preference;
-using Script.Services;
 using Xunit;
 using Zenject;
 using Object = UnityEngine.Object;
@@ -130,16 +129,25 @@ namespace Program.Tests.Jobs
         [Fact]
         public void PartDesignerStartsAndTheCustomPartItMadeIsListed()
         {
-            using Job job = Job.Run(typeof(ImportJobs), nameof(PartDesigner), new[] { "model.ldr" }, PartDesignerInstalled, files: ("model.ldr", Job.TwoBricks));
+            using var sets = new Sets(true);
+            using Job job = Job.Run(typeof(ImportJobs), nameof(PartDesigner), new[] { "model.ldr" }, dir => {
+                sets.Prepare(dir);
+                PartDesignerInstalled(dir);
+            }, files: ("model.ldr", Job.TwoBricks));
             Assert.True(job.Log.Contains("PartDesigner: started"), job.Log);
             Assert.Equal(new[] { "mypart.dat My custom part" }, job.Said);
         }
 
+        // From the replacement popup of a set with a part that has no shape: the link under the replacement's options.
         static IEnumerator PartDesigner()
         {
             // The test's start-up hook is the program's only.
             Environment.SetEnvironmentVariable("DOTNET_STARTUP_HOOKS", null);
-            ProjectContext.Instance.Container.Resolve<IPartDesignerService>().OpenPartDesigner();
+            for (IEnumerator import = ImportSet(); import.MoveNext();) yield return import.Current;
+            yield return Job.Until(() => !string.IsNullOrEmpty(Shown<UnityEngine.UIElements.Label>("ReplacementPartID")?.text));
+            Click(Shown<UnityEngine.UIElements.VisualElement>("ReplacementPartContainer"));
+            yield return Job.Until(() => Shown<UnityEngine.UIElements.Label>("CreateCustomPartsLink") != null);
+            Click(Shown<UnityEngine.UIElements.Label>("CreateCustomPartsLink"));
             // The part the user saved there, and the program's window active again.
             string parts = Path.Combine(StudioPathInfoManager.Instance.CustomPartsDir, "parts");
             Directory.CreateDirectory(parts);
