@@ -362,12 +362,15 @@ public class Ins_KeyboardShortCutManager : MonoBehaviour
     }
 
     /// <summary>
-    /// A key is free if it is unbound or already bound to this same item, so reassigning an item
-    /// its own key counts as valid.
+    /// A key is free if it is not empty and is unbound or already bound to this same item, so
+    /// reassigning an item its own key counts as valid.
     /// </summary>
     public bool CheckIsValid(KeyboardShortcutItemT item,
                              string newKeyString)
     {
+        if (string.IsNullOrEmpty(newKeyString))
+            return false;
+
         if (m_keyStringToShortcutItemDic.TryGetValue(newKeyString, out var existedItem)
             && existedItem != item
             )

@@ -659,6 +659,9 @@ public class KeyboardShortCutManager : MonoBehaviour
     //检验该快捷键是否合法，是否与静态快捷键冲突。
     public bool CheckIsValid(KeyboardShortcutItemT item, string newKeyString)
     {
+        if (string.IsNullOrEmpty(newKeyString))
+            return false;
+
         if (m_keyStringToShortcutItemDic.TryGetValue(newKeyString, out KeyboardShortcutItemT oldType))
         {
             if (oldType != item)

@@ -1,0 +1,68 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.Jobs
+{
+    // The Preferences jobs (79-81) from the start.
+    public class PreferenceJobs
+    {
+        // 79: a checkbox of the window's General page, confirmed, is saved on quit and read back on the next start.
+        [Fact]
+        public void PreferenceChangedInTheWindowHoldsOnTheNextStart()
+        {
+            string prefs;
+            using (Job job = Job.Run(typeof(PreferenceJobs), nameof(ToggleBrickInserting), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks))) {
+                Assert.Equal(new[] { "False", "True" }, job.Said);
+                prefs = File.ReadAllText(job.PathOf("persistent/PlayerPrefs.json"));
+            }
+            using Job next = Job.Run(typeof(PreferenceJobs), nameof(SayBrickInserting), new[] { "model.ldr" },
+                prepare: dir => File.WriteAllText(Path.Combine(dir, "persistent/PlayerPrefs.json"), prefs), files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "True" }, next.Said);
+        }
+
+        static IEnumerator ToggleBrickInserting()
+        {
+            yield return Job.Until(() => ProgressBox.current == null);
+            Job.Menu("Preferences");
+            PreferencesWindow window = null;
+            yield return Job.Until(() => (window = Object.FindObjectOfType<PreferencesWindow>()) != null
+                && window.transform.Find("Contents/Okay").GetComponent<UIButton>().onClick.Count > 0);
+            Job.Say(Preferences.Instance.BelleMexConfig.IsRepeatToInsertingBrick);
+            Job.Click(window.transform.Find("Contents/General/Scroll View/flowLayout/Brick Inserting/CheckBox").gameObject);
+            Job.Say(Preferences.Instance.BelleMexConfig.IsRepeatToInsertingBrick);
+            Job.Click(window.transform.Find("Contents/Okay").gameObject);
+            yield return Job.Until(() => window == null);
+        }
+
+        static IEnumerator SayBrickInserting()
+        {
+            Job.Say(Preferences.Instance.BelleMexConfig.IsRepeatToInsertingBrick);
+            yield break;
+        }
+
+        // 80: a command given a free key on the shortcut page runs on that key, and the map is saved on quit; a taken key
+        // and an empty key are refused.
+        [Fact]
+        public void ShortcutGivenANewKeyRunsOnIt()
+        {
+            using Job job = Job.Run(typeof(PreferenceJobs), nameof(NewKey), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks));
+            Assert.Contains("ctrl+k\\\":\\\"Preferences", File.ReadAllText(job.PathOf("persistent/PlayerPrefs.json")));
+        }
+
+        static IEnumerator NewKey()
+        {
+            yield return Job.Until(() => ProgressBox.current == null);
+            KeyboardShortCutManager keys = KeyboardShortCutManager.current;
+            Job.Check(!keys.CheckIsValid(KeyboardShortcutItemT.Preferences, "ctrl+b"), "a taken key is refused");
+            Job.Check(!keys.CheckIsValid(KeyboardShortcutItemT.Preferences, ""), "an empty key is refused");
+            Job.Check(keys.CheckIsValid(KeyboardShortcutItemT.Preferences, "ctrl+k"), "a free key is allowed");
+            keys.UpdateShortcut(new Dictionary<string, KeyboardShortcutItemT>(keys.KeyStringToShortcutItemDic) { ["ctrl+k"] = KeyboardShortcutItemT.Preferences });
+            Input.PressKey(KeyCode.K, EventModifiers.Control);
+            yield return Job.Until(() => Object.FindObjectOfType<PreferencesWindow>() != null);
+        }
+    }
+}
