@@ -78,6 +78,8 @@ namespace UnityEngine
             }
             quitting?.Invoke();
             PlayerPrefs.Save();
+            // Written again as the player's process ends, after the scenes' objects are destroyed (their OnDestroy may set some).
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => PlayerPrefs.Save();
             Environment.ExitCode = exitCode;
             EngineLoop.RequestQuit();
         }

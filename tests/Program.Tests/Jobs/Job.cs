@@ -41,7 +41,9 @@ namespace Program.Tests.Jobs
 
         // Runs the step (type.method) on a program started with the given files (name -> text, written into Dir) and command
         // line; prepare may write more into Dir first. The program is asked to quit after the step unless it quit itself.
-        public static Job Run(Type type, string step, string[] args = null, Action<string> prepare = null, bool quits = false, params (string name, string text)[] files)
+        // A step atStart begins with the first frame (scene 0) instead of on the building screen.
+        public static Job Run(Type type, string step, string[] args = null, Action<string> prepare = null, bool quits = false, bool atStart = false,
+            params (string name, string text)[] files)
         {
             var job = new Job { Dir = Directory.CreateTempSubdirectory("job").FullName };
             // The analytics consent was answered on an earlier run; the licence notice is answered by StartupHook.
@@ -62,6 +64,7 @@ namespace Program.Tests.Jobs
             info.Environment["HOME"] = job.Dir;
             info.Environment["DOTNET_STARTUP_HOOKS"] = typeof(Job).Assembly.Location;
             if (step != null) info.Environment["JOB_STEP"] = type.FullName + "." + step;
+            if (atStart) info.Environment["JOB_AT_START"] = "1";
             var lines = new BlockingCollection<string>();
             var log = new StringBuilder();
             using var start = Process.Start(info);
@@ -155,7 +158,7 @@ namespace Program.Tests.Jobs
         public static void Frame(string[] args)
         {
             string step = Environment.GetEnvironmentVariable("JOB_STEP");
-            if (step == null || s_Step == null && (s_Deadline < 0 || !Ready(args))) return;
+            if (step == null || s_Step == null && (s_Deadline < 0 || !Ready(args) && Environment.GetEnvironmentVariable("JOB_AT_START") == null)) return;
             try {
                 if (s_Step == null) {
                     int dot = step.LastIndexOf('.');

@@ -3,7 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UIElements;
 using Xunit;
+using Zenject;
+using Object = UnityEngine.Object;
 
 namespace Program.Tests.Jobs
 {
@@ -63,6 +67,42 @@ namespace Program.Tests.Jobs
             keys.UpdateShortcut(new Dictionary<string, KeyboardShortcutItemT>(keys.KeyStringToShortcutItemDic) { ["ctrl+k"] = KeyboardShortcutItemT.Preferences });
             Input.PressKey(KeyCode.K, EventModifiers.Control);
             yield return Job.Until(() => Object.FindObjectOfType<PreferencesWindow>() != null);
+        }
+
+        // 81: on the first start the consent dialog asks before the building screen; the answer is stored, analytics follows it,
+        // and the next start goes on without asking.
+        [Fact]
+        public void ConsentAskedOnceOnTheFirstStart()
+        {
+            string prefs;
+            using (Job job = Job.Run(typeof(PreferenceJobs), nameof(AcceptConsent), new[] { "model.ldr" }, atStart: true,
+                prepare: dir => File.WriteAllText(Path.Combine(dir, "persistent/PlayerPrefs.json"), "{}"), files: ("model.ldr", Job.TwoBricks))) {
+                Assert.Equal(new[] { "asked in scene 0", "opted in True" }, job.Said);
+                Assert.Contains("Analytics is enabled.", job.Log);
+                prefs = File.ReadAllText(job.PathOf("persistent/PlayerPrefs.json"));
+            }
+            using Job next = Job.Run(typeof(PreferenceJobs), nameof(ConsentNotAsked), new[] { "model.ldr" }, atStart: true,
+                prepare: dir => File.WriteAllText(Path.Combine(dir, "persistent/PlayerPrefs.json"), prefs), files: ("model.ldr", Job.TwoBricks));
+        }
+
+        static Button Consent(string name) =>
+            Object.FindObjectsOfType<UIDocument>().Select(document => document.rootVisualElement.Q<Button>(name)).FirstOrDefault(button => button != null);
+
+        static IEnumerator AcceptConsent()
+        {
+            yield return Job.Until(() => Consent("AcceptButton") != null);
+            Job.Say("asked in scene " + SceneManager.GetActiveScene().buildIndex);
+            Consent("AcceptButton").SendEvent(new ClickEvent());
+            yield return Job.Until(() => Job.Ready(new string[0]));
+            Job.Say("opted in " + ProjectContext.Instance.Container.Resolve<Script.Preference.IUnityAnalyticsPreferences>().IsOptedIn.Value);
+        }
+
+        static IEnumerator ConsentNotAsked()
+        {
+            while (!Job.Ready(new string[0])) {
+                Job.Check(Consent("AcceptButton") == null, "not asked again");
+                yield return null;
+            }
         }
     }
 }
