@@ -1028,7 +1028,16 @@ public class GameWorld : MonoBehaviour
 
 		// A load counts as complete only when nothing is queued and no file is still being
 		// prepared. This block runs once per load because it sets the completed flag first.
-		if (m_isOpenOrLoadModelIsCompleted == false && waitingPartToAddList.Count == 0 && m_isOnPreparingOpenLDrawFile == false)
+		// Once the parts' data is loaded, parts whose number the part data renamed take their new
+		// number, and the model is drawn again with them before the load completes.
+		if (m_isOpenOrLoadModelIsCompleted == false && waitingPartToAddList.Count == 0 && m_isOnPreparingOpenLDrawFile == false
+		    && _loadedFileService.LoadedFile != null
+		    && _outdatedLDrawPartsUpdateService.ContainsOutdatedParts(_loadedFileService.LoadedFile, out var outdatedPartNames))
+		{
+			_outdatedLDrawPartsUpdateService.ReplaceOutdatedParts(_loadedFileService.LoadedFile, outdatedPartNames);
+			m_isNeedOpenOrReLoadActiveModel = true;
+		}
+		else if (m_isOpenOrLoadModelIsCompleted == false && waitingPartToAddList.Count == 0 && m_isOnPreparingOpenLDrawFile == false)
 		{
 			m_isOpenOrLoadModelIsCompleted = true;
 			m_loadCompletedPartsCount = 0;
@@ -1758,6 +1767,7 @@ public class GameWorld : MonoBehaviour
 	private ILoadedFileService _loadedFileService;
 	private ILEGOSetImportService _setImportService;
 	private ILEGOSetInfoService _setInfoService;
+	private Script.Services.Mapping.IOutdatedLDrawPartsUpdateService _outdatedLDrawPartsUpdateService;
 	private SignalBus _signalBus;
 	
 	[Inject]
@@ -1790,7 +1800,8 @@ public class GameWorld : MonoBehaviour
 		ILoadedFileService loadedFileService,
 		ILEGOSetImportService setImportService,
 		ILEGOSetInfoService setInfoService,
-		SignalBus signalBus)
+		SignalBus signalBus,
+		Script.Services.Mapping.IOutdatedLDrawPartsUpdateService outdatedLDrawPartsUpdateService)
 	{
 		// Current is set here, before Awake, so code run during injection can already reach it.
 		Current = this;
@@ -1823,6 +1834,7 @@ public class GameWorld : MonoBehaviour
 		_setImportService = setImportService;
 		_setInfoService = setInfoService;
 		_signalBus = signalBus;
+		_outdatedLDrawPartsUpdateService = outdatedLDrawPartsUpdateService;
 	}
 	#endregion Singleton scope
 }

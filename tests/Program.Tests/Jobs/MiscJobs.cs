@@ -1,0 +1,39 @@
+using System.Collections;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Program.Tests.Jobs
+{
+    // The Misc jobs (83-85) and the help links (78) from the start.
+    public class MiscJobs
+    {
+        // 83: the part data in the data folder gives part 3002 the newer number 3001 (one BrickLink item, the higher studio
+        // number first); a file using 3002 opens with 3001.
+        [Fact]
+        public void RenamedPartOpensWithItsNewNumber()
+        {
+            using Job job = Job.Run(typeof(MiscJobs), nameof(SayPartNames), new[] { "old.ldr" }, prepare: dir => {
+                Job.Parts(dir, "3001.dat", "3002.dat");
+                // The library's index of its parts, for each level of detail.
+                foreach (string lod in new[] { "0", "1", "2" }) {
+                    File.WriteAllLines(Path.Combine(dir, "Data", "ldraw", $"cachedLibraryPath_{lod}.txt"),
+                        new[] { "3001.dat\tparts/3001.dat\tParts", "3002.dat\tparts/3002.dat\tParts" });
+                }
+                File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioPartDefinition2.txt"), new[] { "header",
+                    "1\t1\t3001\t3001\t3002\t\tBrick 2 x 4 old\to\t0\t0\t0",
+                    "2\t2\t3001\t3001\t3001\t3001\tBrick 2 x 4\to\t0\t0\t0" });
+            }, files: ("old.ldr", "0 Old\n0 Name: old.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3002.dat\n"));
+            Assert.Equal(new[] { "3001.dat" }, job.Said);
+        }
+
+        static IEnumerator SayPartNames()
+        {
+            yield return Job.Until(() => ProgressBox.current == null && !GameWorld.Current.IsOnOpenOrLoadingModel);
+            foreach (LDrawPart part in Job.Loaded.ActiveModel.SubLDrawPartsList) {
+                Job.Check(GameWorld.Current.LDrawPartToDrawableElementDic.ContainsKey(part), "the part is drawn");
+                Job.Say(part.Model.FileName);
+            }
+        }
+    }
+}
