@@ -1,7 +1,9 @@
 using System.Collections;
 using System.IO;
 using System.Linq;
+using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Program.Tests.Jobs
 {
@@ -34,6 +36,31 @@ namespace Program.Tests.Jobs
                 Job.Check(GameWorld.Current.LDrawPartToDrawableElementDic.ContainsKey(part), "the part is drawn");
                 Job.Say(part.Model.FileName);
             }
+        }
+
+        // 85: the tool bar's admin button opens the admin window, its close button ends it; the developer command's key
+        // (Ctrl+Alt+F12) shows the part ids on the building screen.
+        [Fact]
+        public void AdminWindowOpensAndDeveloperCommandRuns()
+        {
+            using Job job = Job.Run(typeof(MiscJobs), nameof(Admin), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "opened", "closed", "part ids True" }, job.Said);
+        }
+
+        static IEnumerator Admin()
+        {
+            yield return Job.Until(() => ProgressBox.current == null);
+            Job.Click(Object.FindObjectOfType<ToolBar_Admin>().gameObject);
+            Job.Check(AdminWindow.current != null, "the admin window is open");
+            Job.Say("opened");
+            yield return null;
+            AdminWindow window = AdminWindow.current;
+            Job.Click(window.transform.Find("Close").gameObject);
+            yield return Job.Until(() => window == null && AdminWindow.current == null);
+            Job.Say("closed");
+            Input.PressKey(KeyCode.F12, EventModifiers.Control | EventModifiers.Alt);
+            yield return Job.Until(() => BrickTexture.ShowPartId);
+            Job.Say("part ids " + BrickTexture.ShowPartId);
         }
     }
 }
