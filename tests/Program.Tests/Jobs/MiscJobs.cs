@@ -62,5 +62,27 @@ namespace Program.Tests.Jobs
             yield return Job.Until(() => BrickTexture.ShowPartId);
             Job.Say("part ids " + BrickTexture.ShowPartId);
         }
+
+        // 78: About (Help menu) shows the installed version; its LDraw link opens the address in the browser (the engine
+        // stand-in prints it).
+        [Fact]
+        public void AboutShowsTheVersionAndOpensItsLink()
+        {
+            using Job job = Job.Run(typeof(MiscJobs), nameof(About), new[] { "model.ldr" },
+                prepare: dir => File.WriteAllText(Path.Combine(dir, "Data", "version.txt"), "Version\n2.25.3\n"), files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "Version 2.25.3 (0)" }, job.Said);
+            Assert.Contains("Application.OpenURL: https://ldraw.org", job.Log);
+        }
+
+        static IEnumerator About()
+        {
+            yield return Job.Until(() => ProgressBox.current == null);
+            Job.Menu("About Studio");
+            UILabel version = null;
+            yield return Job.Until(() => AboutDialog.current != null
+                && !string.IsNullOrEmpty((version = AboutDialog.current.transform.Find("Panel/Version").GetComponent<UILabel>()).text));
+            Job.Say(version.text);
+            Job.Click(AboutDialog.current.transform.Find("Panel/Recognition/Link_ldraw").gameObject);
+        }
     }
 }
