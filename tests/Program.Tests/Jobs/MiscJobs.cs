@@ -16,12 +16,7 @@ namespace Program.Tests.Jobs
         public void RenamedPartOpensWithItsNewNumber()
         {
             using Job job = Job.Run(typeof(MiscJobs), nameof(SayPartNames), new[] { "old.ldr" }, prepare: dir => {
-                Job.Parts(dir, "3001.dat", "3002.dat");
-                // The library's index of its parts, for each level of detail.
-                foreach (string lod in new[] { "0", "1", "2" }) {
-                    File.WriteAllLines(Path.Combine(dir, "Data", "ldraw", $"cachedLibraryPath_{lod}.txt"),
-                        new[] { "3001.dat\tparts/3001.dat\tParts", "3002.dat\tparts/3002.dat\tParts" });
-                }
+                Job.Parts(dir, "3002.dat");
                 File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioPartDefinition2.txt"), new[] { "header",
                     "1\t1\t3001\t3001\t3002\t\tBrick 2 x 4 old\to\t0\t0\t0",
                     "2\t2\t3001\t3001\t3001\t3001\tBrick 2 x 4\to\t0\t0\t0" });
