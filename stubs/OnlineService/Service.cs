@@ -132,6 +132,12 @@ namespace OnlineService
         {
             string route = r.Method + " " + string.Join("/", r.Path.Select(p => Regex.IsMatch(p, "^[0-9]+$") ? "#" : p));
             int id = r.Path.Length > 1 && int.TryParse(r.Path[1], out int n) ? n : 0;
+            // The update server's files (version list, new-parts history and updates) from the state's Studio folder.
+            if (r.Method == "GET" && r.Path[0] == "Studio")
+            {
+                string file = Path.Combine(_state.Folder, Path.Combine(r.Path));
+                return File.Exists(file) ? new Reply { FilePath = file } : NotFound;
+            }
             switch (route)
             {
                 case "POST login":

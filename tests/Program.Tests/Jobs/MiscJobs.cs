@@ -79,5 +79,40 @@ namespace Program.Tests.Jobs
             Job.Say(version.text);
             Job.Click(AboutDialog.current.transform.Find("Panel/Recognition/Link_ldraw").gameObject);
         }
+
+        // 82: at start the update server (the online service's stand-in) lists a new-parts update newer than the parts in
+        // use; it is downloaded and unpacked into the new-parts folder, and a model using its part finds it.
+        [Fact]
+        public void NewPartsUpdateDownloadedAtStart()
+        {
+            string server = Directory.CreateTempSubdirectory("online").FullName;
+            Directory.CreateDirectory(Path.Combine(server, "Studio", "NewParts"));
+            File.WriteAllText(Path.Combine(server, "Studio", "NewParts", "history.txt"), "5\tupdate5.zip\n");
+            using (var zip = new Ionic.Zip.ZipFile()) {
+                zip.AddEntry("parts/3003.dat", "0 Box 3003.dat\n0 Name: 3003.dat\n4 16 -10 0 -10 10 0 -10 10 0 10 -10 0 10\n");
+                zip.Save(Path.Combine(server, "Studio", "NewParts", "update5.zip"));
+            }
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using OnlineService.Service service = OnlineService.Service.Start(port, server);
+            try {
+                using Job job = Job.Run(typeof(MiscJobs), nameof(SayPartFound), new[] { "new.ldr" },
+                    prepare: dir => File.WriteAllText(Path.Combine(dir, "Data", "TestServer2.txt"), service.BaseUrl + "Studio/versionInfo.txt"),
+                    files: ("new.ldr", "0 New\n0 Name: new.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3003.dat\n"));
+                Assert.True(File.Exists(job.PathOf("persistent/NewPartsUpdates/5/parts/3003.dat")), job.Log);
+                Assert.Equal(new[] { "3003.dat found" }, job.Said);
+            }
+            finally {
+                Directory.Delete(server, true);
+            }
+        }
+
+        static IEnumerator SayPartFound()
+        {
+            foreach (LDrawPart part in Job.Loaded.ActiveModel.SubLDrawPartsList) Job.Say(part.PartName + (part.Model.isNullModel ? " missing" : " found"));
+            yield break;
+        }
     }
 }

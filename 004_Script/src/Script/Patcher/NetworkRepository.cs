@@ -17,7 +17,7 @@ namespace Script.Patcher
     /// </summary>
     public class NetworkRepository : INetworkRepository
     {
-        private const string DefaultVersionInfoURL = "https://updates.example/Studio/versionInfo.txt";
+        private const string DefaultVersionInfoURL = "http://127.0.0.1:5080/Studio/versionInfo.txt";
         private const string TestServerFileName = "TestServer2.txt";
 
         private static HttpClient s_client = new HttpClient();

@@ -77,6 +77,7 @@ namespace Script.Patcher
                 try
                 {
                     System.IO.Compression.ZipFile.ExtractToDirectory(zipPath, Path.Combine(_updatesDirectory, info.VersionNo.ToString()), true);
+                    Directory.CreateDirectory(_newPartsDirectory);
                     File.AppendAllLines(HistoryPath, new[] { info.ToLine() });
                 }
                 catch (Exception e)
