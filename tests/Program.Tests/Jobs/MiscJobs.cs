@@ -80,13 +80,15 @@ namespace Program.Tests.Jobs
             Job.Click(AboutDialog.current.transform.Find("Panel/Recognition/Link_ldraw").gameObject);
         }
 
-        // 82: at start the update server (the online service's stand-in) lists a new-parts update newer than the parts in
-        // use; it is downloaded and unpacked into the new-parts folder, and a model using its part finds it.
+        // 82: at start the update server (the online service's stand-in) lists a newer version than the installed one, which
+        // the program reports (the user answers not now), and a new-parts update newer than the parts in use, which is
+        // downloaded and unpacked into the new-parts folder; a model using its part finds it.
         [Fact]
-        public void NewPartsUpdateDownloadedAtStart()
+        public void StartUpUpdatesFromTheServer()
         {
             string server = Directory.CreateTempSubdirectory("online").FullName;
             Directory.CreateDirectory(Path.Combine(server, "Studio", "NewParts"));
+            File.WriteAllText(Path.Combine(server, "Studio", "versionInfo.txt"), "Patches\n0 2.25.3\n0 2.26.0\n");
             File.WriteAllText(Path.Combine(server, "Studio", "NewParts", "history.txt"), "5\tupdate5.zip\n");
             using (var zip = new Ionic.Zip.ZipFile()) {
                 zip.AddEntry("parts/3003.dat", "0 Box 3003.dat\n0 Name: 3003.dat\n4 16 -10 0 -10 10 0 -10 10 0 10 -10 0 10\n");
@@ -98,21 +100,31 @@ namespace Program.Tests.Jobs
             probe.Stop();
             using OnlineService.Service service = OnlineService.Service.Start(port, server);
             try {
-                using Job job = Job.Run(typeof(MiscJobs), nameof(SayPartFound), new[] { "new.ldr" },
-                    prepare: dir => File.WriteAllText(Path.Combine(dir, "Data", "TestServer2.txt"), service.BaseUrl + "Studio/versionInfo.txt"),
+                using Job job = Job.Run(typeof(MiscJobs), nameof(Updates), new[] { "new.ldr" }, atStart: true, prepare: dir => {
+                    File.WriteAllText(Path.Combine(dir, "Data", "TestServer2.txt"), service.BaseUrl + "Studio/versionInfo.txt");
+                    File.WriteAllText(Path.Combine(dir, "Data", "version.txt"), "Version\n2.25.3\n");
+                },
                     files: ("new.ldr", "0 New\n0 Name: new.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3003.dat\n"));
                 Assert.True(File.Exists(job.PathOf("persistent/NewPartsUpdates/5/parts/3003.dat")), job.Log);
-                Assert.Equal(new[] { "3003.dat found" }, job.Said);
+                Assert.Equal(new[] { "Studio 2.26.0 has been released.", "3003.dat found" }, job.Said);
             }
             finally {
                 Directory.Delete(server, true);
             }
         }
 
-        static IEnumerator SayPartFound()
+        static IEnumerator Updates()
         {
+            yield return Job.Until(() => Object.FindObjectOfType<UpdateCancelWindow>() != null);
+            Transform panel = Object.FindObjectOfType<UpdateCancelWindow>().transform.Find("Panel");
+            Job.Say(panel.Find("Msg").GetComponent<UILabel>().text.Split('\r')[0]);
+            yield return Job.Until(() => panel.Find("Not now").GetComponent<UIButton>().onClick.Count > 0);
+            Job.Click(panel.Find("Not now").gameObject);
+            // The building screen, once the file set by the loader thread is drawn (as Job.Frame waits for a step of its own).
+            for (int frames = 0; frames < 10; frames++) {
+                yield return Job.Until(() => Job.Ready(new[] { Path.GetFullPath("new.ldr") }));
+            }
             foreach (LDrawPart part in Job.Loaded.ActiveModel.SubLDrawPartsList) Job.Say(part.PartName + (part.Model.isNullModel ? " missing" : " found"));
-            yield break;
         }
     }
 }
