@@ -400,7 +400,7 @@ public class MenuHandler : MonoBehaviour
 
     public void HandlePaste(VoidDelegator callback = null)
     {
-        if (IsLastSelectedObjectTextBox()) return;
+        if (IsLastSelectedObjectTextBox() || CopyNPasteManager.Instance.IsEmpty) return;
         CopyNPasteManager.Instance.Paste();
     }
 

@@ -149,7 +149,7 @@ namespace Program.Tests.Jobs
 
         public static bool Ready(string[] args) =>
             SceneManager.GetActiveScene().buildIndex == 1 && MenuHandler.Current != null && KeyboardShortCutManager.current != null
-            && !GameWorld.Current.IsOnOpenOrLoadingModel && (args.Length == 0 || Loaded?.FilePath != null);
+            && !GameWorld.Current.IsOnOpenOrLoadingModel && (args.Length == 0 || !string.IsNullOrEmpty(Loaded?.FilePath));
 
         // Called by StartupHook each frame.
         public static void Frame(string[] args)

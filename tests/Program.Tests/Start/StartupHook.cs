@@ -18,7 +18,7 @@ internal static class StartupHook
     {
         bool told = false;
         OkayWindow answered = null;
-        string[] args = Environment.GetCommandLineArgs().Skip(2).Where(a => !a.StartsWith("-")).ToArray();
+        string[] args = Environment.GetCommandLineArgs().Skip(1).Where(a => !a.StartsWith("-")).ToArray();
         EngineLoop.EndOfFrame += () => {
             foreach (OkayWindow window in Object.FindObjectsOfType<OkayWindow>()) {
                 UIButton button = window.GetComponentInChildren<UIButton>();

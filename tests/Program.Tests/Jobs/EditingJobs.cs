@@ -1,0 +1,114 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.Jobs
+{
+    // The editing jobs (9-21) from the start, on the two bricks of Job.TwoBricks (red below, blue on top).
+    public class EditingJobs
+    {
+        static void Run(string step) => Job.Run(typeof(EditingJobs), step, new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks)).Dispose();
+
+        static List<LDrawPart> Parts => Job.Loaded.ActiveModel.Steps.SelectMany(step => step.SubParts).ToList();
+
+        // The key is pressed in the next frame; the step goes on the frame after.
+        static object Key(KeyCode key, EventModifiers modifiers = EventModifiers.None)
+        {
+            Input.PressKey(key, modifiers);
+            int frame = Time.frameCount + 2;
+            return Job.Until(() => Time.frameCount >= frame);
+        }
+
+        // After the checks: the changes are dropped, so the program quits without asking to save them.
+        static void Discard() => Job.Loaded.IsModified = false;
+
+        static object SelectAll() => Key(KeyCode.A, EventModifiers.Control);
+
+        [Fact]
+        public void DeleteUndoRedo() => Run(nameof(DeleteThenUndoAndRedo));
+
+        // Jobs 9 and 11: Delete removes the selected parts; Ctrl+Z brings them back, Ctrl+Y takes them away again.
+        static IEnumerator DeleteThenUndoAndRedo()
+        {
+            yield return SelectAll();
+            Job.Check(SelectionManager.Instance.SelectingCount == 2, "Ctrl+A selects both bricks: " + SelectionManager.Instance.SelectingCount);
+            yield return Key(KeyCode.Delete);
+            Job.Check(Parts.Count == 0, "Delete removed the bricks, left " + Parts.Count);
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Parts.Count == 2, "Ctrl+Z brought them back: " + Parts.Count);
+            yield return Key(KeyCode.Y, EventModifiers.Control);
+            Job.Check(Parts.Count == 0, "Ctrl+Y removed them again: " + Parts.Count);
+            Discard();
+        }
+
+        [Fact]
+        public void EditWithNothingSelectedChangesNothing() => Run(nameof(EditWithNothingSelected));
+
+        // The harmless mistake: Delete, Copy then Paste, and Hide with nothing selected leave the model and the undo history as they were.
+        static IEnumerator EditWithNothingSelected()
+        {
+            string before = Job.Loaded.ActiveModel.ToString();
+            yield return Key(KeyCode.Delete);
+            Job.Check(UndoRedoManager.Instance.IsEmpty_Undo, "no undo step after Delete");
+            yield return Key(KeyCode.C, EventModifiers.Control);
+            yield return Key(KeyCode.V, EventModifiers.Control);
+            Job.Check(UndoRedoManager.Instance.IsEmpty_Undo, "no undo step after Copy, Paste");
+            yield return Key(KeyCode.L, EventModifiers.Control);
+            Job.Check(Parts.Count == 2 && Parts.All(part => !part.IsHided), "the bricks stay: " + Parts.Count);
+            Job.Check(UndoRedoManager.Instance.IsEmpty_Undo, "no undo step");
+        }
+
+        [Fact]
+        public void CopyPasteAndCut() => Run(nameof(CopyPasteCut));
+
+        // Job 10: Ctrl+C, Ctrl+V adds the selected bricks again; Ctrl+X removes the selection.
+        static IEnumerator CopyPasteCut()
+        {
+            yield return SelectAll();
+            yield return Key(KeyCode.C, EventModifiers.Control);
+            yield return Key(KeyCode.V, EventModifiers.Control);
+            yield return Job.Until(() => Parts.Count == 4);
+            Job.Check(Parts.Select(part => part.ColorCode).OrderBy(c => c).SequenceEqual(new[] { 1, 1, 4, 4 }), "the copies keep their colours");
+            yield return SelectAll();
+            yield return Key(KeyCode.X, EventModifiers.Control);
+            Job.Check(Parts.Count == 0, "Ctrl+X removed the selection: " + Parts.Count);
+            Discard();
+        }
+
+        [Fact]
+        public void HideAndShow() => Run(nameof(HideShow));
+
+        // Job 16: Ctrl+L hides the selected bricks, Ctrl+Z shows them again, Shift+Ctrl+L shows all.
+        static IEnumerator HideShow()
+        {
+            yield return SelectAll();
+            yield return Key(KeyCode.L, EventModifiers.Control);
+            Job.Check(Parts.All(part => part.IsHided), "Ctrl+L hid the bricks");
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Parts.All(part => !part.IsHided), "Ctrl+Z showed them");
+            yield return Key(KeyCode.L, EventModifiers.Control);
+            yield return Key(KeyCode.L, EventModifiers.Control | EventModifiers.Shift);
+            Job.Check(Parts.All(part => !part.IsHided), "Shift+Ctrl+L showed all");
+            Discard();
+        }
+
+        [Fact]
+        public void MoveByArrowKeys() => Run(nameof(MoveByArrow));
+
+        // Job 13: an arrow key moves the selected bricks by the grid step; Ctrl+Z puts them back.
+        static IEnumerator MoveByArrow()
+        {
+            yield return SelectAll();
+            Vector3 before = Parts[0].Position;
+            yield return Key(KeyCode.LeftArrow);
+            Vector3 moved = Parts[0].Position - before;
+            Job.Say("moved " + moved);
+            Job.Check(moved.magnitude > 0, "the arrow key moved the brick");
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Parts[0].Position == before, "Ctrl+Z put it back");
+            Discard();
+        }
+    }
+}
