@@ -80,6 +80,7 @@ static class Program
             typeof(StepList_SearchBox),
             typeof(CollaborationManager),
             typeof(InstructionModeUIManager),
+            typeof(StablityTestResultIndicator),
         }, "UI Root", "Viewports"));
         SceneManager.Register(2, "InstructionMaker", () => Scene(new Type[] {
             typeof(InstructionMakerMonoInstaller),

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Program.Tests.Jobs
 {
@@ -109,6 +110,57 @@ namespace Program.Tests.Jobs
             yield return Key(KeyCode.Z, EventModifiers.Control);
             Job.Check(Parts[0].Position == before, "Ctrl+Z put it back");
             Discard();
+        }
+    
+        [Fact]
+        public void EachFileKeepsItsOwnHistory() => Run(nameof(HistoryPerFile));
+
+        // Job 9: an edit in one file is not undone in another; back in its tab Ctrl+Z takes it back.
+        static IEnumerator HistoryPerFile()
+        {
+            LDrawFile model = Job.Loaded;
+            yield return SelectAll();
+            yield return Key(KeyCode.Delete);
+            yield return Key(KeyCode.N, EventModifiers.Control);
+            yield return Job.Until(() => Job.Loaded != model && !GameWorld.Current.IsOnOpenOrLoadingModel);
+            Job.Check(UndoRedoManager.Instance.IsEmpty_Undo, "the new file has no history");
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(model.ActiveModel.Steps.Sum(step => step.SubParts.Count) == 0, "Ctrl+Z in the new file left the model as it was");
+            Job.Click(Tabbar.Current.OpenedTabMap[model].gameObject);
+            yield return Job.Until(() => Job.Loaded == model && !GameWorld.Current.IsOnOpenOrLoadingModel);
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Parts.Count == 2, "Ctrl+Z in the model's tab brought the bricks back: " + Parts.Count);
+            Discard();
+        }
+
+        [Fact]
+        public void InvertSelection() => Run(nameof(Invert));
+
+        // Job 15: Shift+Ctrl+V selects the bricks not selected: all of them from none, none from all.
+        static IEnumerator Invert()
+        {
+            yield return Key(KeyCode.V, EventModifiers.Control | EventModifiers.Shift);
+            Job.Check(SelectionManager.Instance.SelectingCount == 2, "both bricks selected: " + SelectionManager.Instance.SelectingCount);
+            yield return Key(KeyCode.V, EventModifiers.Control | EventModifiers.Shift);
+            Job.Check(SelectionManager.Instance.SelectingCount == 0, "none selected: " + SelectionManager.Instance.SelectingCount);
+        }
+
+        [Fact]
+        public void StabilityTest() => Run(nameof(Stability));
+
+        // Job 20: the stability test marks the parts and shows its result panel; the detached-sections tab finds the two
+        // bricks apart (the test library's boxes have no connection points).
+        static IEnumerator Stability()
+        {
+            Job.Menu("Stability Test");
+            yield return Job.Until(() => StabilitySimulator.Instance.IsSimulationOn);
+            StablityTestResultIndicator panel = Object.FindObjectOfType<StablityTestResultIndicator>(true);
+            yield return Job.Until(() => panel.gameObject.activeSelf);
+            panel.m_TabControl.SetActiveTab(1, true);
+            yield return Job.Until(() => StabilitySimulator.Instance.LastTestIndex == 1 && panel.m_Label_DetachedSections.text == "1 detached sections");
+            Job.Check(GameWorld.Current.LDrawPartToDrawableElementDic.Values.All(element => element.State == DrawableElement.DrawableElementStateT.StabilityTest), "the parts show the result");
+            Job.Menu("Stability Test");
+            yield return Job.Until(() => !panel.gameObject.activeSelf);
         }
     }
 }
