@@ -234,7 +234,7 @@ public class RulerTool : MonoBehaviour
 		
 		// Uses the first NGUI camera, so at least one must exist.
 		uiCamera = UICamera.list[0].GetComponent<Camera>();
-		targetCamera = parentViewport.transform.Find("ViewportCamera").GetComponent<Camera>();
+		targetCamera = parentViewport.ViewportCameraRig.RaycastCamera;
 		
 		
 		fromCube_Tr = mControlTr.Find("FromCube");

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: Input reads no device: a key pressed through PressKey is down (with its modifiers held) for
-// one frame, in which OnGUI gets its KeyDown event; other keys and buttons are up, the pointer rests at the origin.
+// one frame, in which OnGUI gets its KeyDown event; other keys and buttons are up, the pointer rests where MovePointer put it.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 
@@ -23,7 +23,10 @@ namespace UnityEngine
         static readonly ConcurrentQueue<Event> s_Pressed = new();
         static readonly HashSet<KeyCode> s_Down = new();
 
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition { get; private set; }
+
+        // Stand-in's entry point (no Unity member): the pointer moves to the screen position.
+        public static void MovePointer(Vector3 position) => mousePosition = position;
         public static string inputString => "";
 
         public static bool GetKey(KeyCode key) => s_Down.Contains(key);

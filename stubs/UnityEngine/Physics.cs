@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: colliders and rigidbodies keep their values; Physics queries hit nothing.
+// Stand-in for the Unity engine: colliders and rigidbodies keep their values; a ray hits the nearest active collider's bounds
+// (its world box), other Physics queries hit nothing.
 using System;
 
 namespace UnityEngine
@@ -12,7 +13,31 @@ namespace UnityEngine
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
-            return false;
+            return enabled && gameObject.activeInHierarchy && Hit(ray, maxDistance, ref hitInfo);
+        }
+
+        // The ray's entry into the bounds (slab test), if nearer than maxDistance; a ray starting inside hits nothing.
+        internal bool Hit(Ray ray, float maxDistance, ref RaycastHit hitInfo)
+        {
+            Bounds b = bounds;
+            float near = float.NegativeInfinity, far = float.PositiveInfinity;
+            int axis = 0;
+            for (int i = 0; i < 3; i++) {
+                float o = ray.origin[i], d = ray.direction[i];
+                if (d == 0f) {
+                    if (o < b.min[i] || o > b.max[i]) return false;
+                    continue;
+                }
+                float t1 = (b.min[i] - o) / d, t2 = (b.max[i] - o) / d;
+                if (t1 > t2) (t1, t2) = (t2, t1);
+                if (t1 > near) { near = t1; axis = i; }
+                far = Math.Min(far, t2);
+            }
+            if (near > far || near < 0f || near > maxDistance) return false;
+            Vector3 normal = Vector3.zero;
+            normal[axis] = ray.direction[axis] > 0f ? -1f : 1f;
+            hitInfo = new RaycastHit { point = ray.GetPoint(near), normal = normal, distance = near, collider = this };
+            return true;
         }
 
         internal static Bounds WorldBounds(Transform t, Vector3 center, Vector3 size)
@@ -100,15 +125,33 @@ namespace UnityEngine
     {
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
-        public static bool Raycast(Ray ray) => false;
-        public static bool Raycast(Ray ray, float maxDistance) => false;
-        public static bool Raycast(Ray ray, float maxDistance, int layerMask) => false;
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction) => false;
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask = -5) => false;
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = -5) { hitInfo = default; return false; }
+        public const int DefaultRaycastLayers = -5;
+
+        public static bool Raycast(Ray ray) => Raycast(ray, out _);
+        public static bool Raycast(Ray ray, float maxDistance) => Raycast(ray, out _, maxDistance);
+        public static bool Raycast(Ray ray, float maxDistance, int layerMask) => Raycast(ray, out _, maxDistance, layerMask);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray, out hitInfo, Mathf.Infinity);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers);
+
+        // The nearest hit among the active, enabled colliders on the mask's layers.
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = default;
+            bool any = false;
+            foreach (Collider collider in Object.FindObjectsOfType<Collider>()) {
+                if (!collider.enabled || (layerMask & (1 << collider.gameObject.layer)) == 0) continue;
+                var hit = default(RaycastHit);
+                if (collider.Hit(ray, any ? hitInfo.distance : maxDistance, ref hit)) {
+                    hitInfo = hit;
+                    any = true;
+                }
+            }
+            return any;
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction) => Raycast(new Ray(origin, direction));
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask = DefaultRaycastLayers) => Raycast(new Ray(origin, direction), maxDistance, layerMask);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = -5) { hitInfo = default; return false; }
         public static bool CheckSphere(Vector3 position, float radius, int layerMask = -5) => false;
     }

@@ -25,6 +25,33 @@ namespace Program.Tests.Jobs
         // After the checks: the changes are dropped, so the program quits without asking to save them.
         static void Discard() => Job.Loaded.IsModified = false;
 
+        // Three bricks in a row, five studs apart: red, blue, red.
+        const string ThreeBricks = "0 Three bricks\n0 Name: model.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 1 100 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 4 200 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n";
+
+        static Script.UI_Script.Viewport.Viewport Viewport => ViewportsManager.Instance.CurrentViewport;
+
+        // The pointer moves over the viewport onto the part's middle, once the part is drawn; the step goes on a frame later.
+        static object PointAt(int index)
+        {
+            int frame = -1;
+            return Job.Until(() => {
+                if (frame < 0 && GameWorld.Current.LDrawPartToDrawableElementDic.TryGetValue(Parts[index], out DrawableElement element)) {
+                    Input.MovePointer(Viewport.ViewportCameraRig.RaycastCamera.WorldToScreenPoint(element.meshCollider.bounds.center));
+                    UICamera.Notify(Viewport.gameObject, "OnHover", true);
+                    frame = Time.frameCount + 1;
+                }
+                return frame >= 0 && Time.frameCount >= frame;
+            });
+        }
+
+        // A left click where the pointer is: press, release, click.
+        static void ClickViewport()
+        {
+            UICamera.Notify(Viewport.gameObject, "OnPress", true);
+            UICamera.Notify(Viewport.gameObject, "OnPress", false);
+            UICamera.Notify(Viewport.gameObject, "OnClick", null);
+        }
+
         static object SelectAll() => Key(KeyCode.A, EventModifiers.Control);
 
         [Fact]
@@ -161,6 +188,45 @@ namespace Program.Tests.Jobs
             Job.Check(GameWorld.Current.LDrawPartToDrawableElementDic.Values.All(element => element.State == DrawableElement.DrawableElementStateT.StabilityTest), "the parts show the result");
             Job.Menu("Stability Test");
             yield return Job.Until(() => !panel.gameObject.activeSelf);
+        }
+    
+        [Fact]
+        public void SelectByColour() => Job.Run(typeof(EditingJobs), nameof(ClickSelectsByMode), new[] { "model.ldr" }, files: ("model.ldr", ThreeBricks)).Dispose();
+
+        // Job 15: a click on a brick selects it; after Shift+V (the next selection mode, by colour) the click selects both red bricks.
+        static IEnumerator ClickSelectsByMode()
+        {
+            Preferences.Instance.BelleMexConfig.SelectionMode = SelectionModeType.Default;
+            yield return PointAt(0);
+            ClickViewport();
+            Job.Check(SelectionManager.Instance.SelectingList.SequenceEqual(new[] { Parts[0] }), "the click selected the red brick: " + SelectionManager.Instance.SelectingCount);
+            yield return Key(KeyCode.V, EventModifiers.Shift);
+            Job.Check(Preferences.Instance.BelleMexConfig.SelectionMode == SelectionModeType.Color, "Shift+V: by colour");
+            yield return PointAt(2);
+            ClickViewport();
+            Job.Check(SelectionManager.Instance.SelectingList.OrderBy(Parts.IndexOf).SequenceEqual(new[] { Parts[0], Parts[2] }), "the click selected both red bricks: " + SelectionManager.Instance.SelectingCount);
+        }
+
+        [Fact]
+        public void RulerMeasuresInStuds() => Job.Run(typeof(EditingJobs), nameof(Ruler), new[] { "model.ldr" }, files: ("model.ldr", ThreeBricks)).Dispose();
+
+        // Job 19: with the ruler (the RulerTool shortcut's tool mode) a click on the first brick and one on the last show the
+        // distance between the picked points in studs.
+        static IEnumerator Ruler()
+        {
+            Preferences.Instance.BelleMexConfig.ToolMode = ToolModeT.Ruler;
+            yield return PointAt(0);
+            ClickViewport();
+            Vector3 from = Viewport.ViewportBrickControl.LastHittedPos;
+            yield return PointAt(2);
+            ClickViewport();
+            Vector3 to = Viewport.ViewportBrickControl.LastHittedPos;
+            yield return null;
+            yield return null;
+            string shown = RulerTool.Instace.GetComponentInChildren<UILabel>(true).text;
+            Job.Say(from + " " + to + " " + shown);
+            Job.Check(RulerTool.Instace.State == RulerTool.RulerStateT.StandBy && to != from, "two points picked");
+            Job.Check(shown == string.Format("{0:f1} in Stud", (to - from).magnitude / 20f), "the label shows the distance in studs: " + shown);
         }
     }
 }

@@ -100,7 +100,7 @@ namespace Program.Tests.Jobs
             return null;
         }
 
-        // An LDraw library in the data folder with the parts named, each a 20x24x20 box (LDraw units), and their LDD mapping.
+        // An LDraw library in the data folder with the parts named, each a 20x24x20 box (LDraw units), its index and their LDD mapping.
         public static void Parts(string dir, params string[] names)
         {
             string ldraw = Path.Combine(dir, "Data", "ldraw");
@@ -112,6 +112,10 @@ namespace Program.Tests.Jobs
             File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioColorDefinition.txt"), new[] { "header",
                 "1\t7\t1\t23\tBlue\tBlue\tBlue\tBr. Blue\t0055BF\t1\tSolid Colors\t1\tfalse",
                 "4\t5\t4\t21\tRed\tRed\tRed\tBr. Red\tC91A09\t1\tSolid Colors\t2\tfalse" });
+            // The library's index (one per level of detail) names each part's file.
+            foreach (string lod in new[] { "0", "1", "2" }) {
+                File.WriteAllLines(Path.Combine(ldraw, "cachedLibraryPath_" + lod + ".txt"), names.Select(name => $"{name}\tparts/{name}\tParts"));
+            }
             foreach (string name in names) {
                 File.WriteAllText(Path.Combine(ldraw, "parts", name), $"0 Box {name}\n0 Name: {name}\n" +
                     "4 16 -10 0 -10 10 0 -10 10 0 10 -10 0 10\n4 16 -10 24 -10 10 24 -10 10 24 10 -10 24 10\n");
@@ -149,7 +153,8 @@ namespace Program.Tests.Jobs
 
         public static bool Ready(string[] args) =>
             SceneManager.GetActiveScene().buildIndex == 1 && MenuHandler.Current != null && KeyboardShortCutManager.current != null
-            && !GameWorld.Current.IsOnOpenOrLoadingModel && (args.Length == 0 || !string.IsNullOrEmpty(Loaded?.FilePath));
+            && !GameWorld.Current.IsOnOpenOrLoadingModel && (args.Length == 0 || !string.IsNullOrEmpty(Loaded?.FilePath))
+            && Loaded?.ActiveModel.SubLDrawPartsList.All(part => part.Model != null) != false;
 
         // Called by StartupHook each frame.
         public static void Frame(string[] args)
