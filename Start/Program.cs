@@ -81,7 +81,7 @@ static class Program
             typeof(CollaborationManager),
             typeof(InstructionModeUIManager),
             typeof(StablityTestResultIndicator),
-        }, "UI Root", "Viewports"));
+        }, "UI Root", "Viewports", "ToolBar", "BuildingPalettePanel"));
         SceneManager.Register(2, "InstructionMaker", () => Scene(new Type[] {
             typeof(InstructionMakerMonoInstaller),
         }, new Type[] {

@@ -44,7 +44,7 @@ namespace UnityEngine
 
         static GameObject Build(JObject node, string name, Transform parent, List<(Component, JObject)> references)
         {
-            var go = new GameObject((string)node["name"] ?? name) { tag = (string)node["tag"] ?? "Untagged" };
+            var go = new GameObject((string)node["name"] ?? name) { tag = (string)node["tag"] ?? "Untagged", layer = (int?)node["layer"] ?? 0 };
             go.transform.SetParent(parent, false);
             foreach (JObject values in node["components"] ?? new JArray()) {
                 Type type = SerializedData.FindType((string)values["$type"]) ?? throw new ArgumentException($"Unknown component type {values["$type"]} in prefab {name}");

@@ -228,5 +228,27 @@ namespace Program.Tests.Jobs
             Job.Check(RulerTool.Instace.State == RulerTool.RulerStateT.StandBy && to != from, "two points picked");
             Job.Check(shown == string.Format("{0:f1} in Stud", (to - from).magnitude / 20f), "the label shows the distance in studs: " + shown);
         }
+    
+        [Fact]
+        public void CloneTool() => Run(nameof(Clone));
+
+        // Job 10: with the clone tool (C) a click on a brick takes a copy of it along with the pointer, and the next click puts it
+        // down (and takes the next copy, which Escape drops): a third brick of its colour; Ctrl+Z takes the copy back.
+        static IEnumerator Clone()
+        {
+            yield return Key(KeyCode.C);
+            Job.Check(Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.Clone && ToolBar_Clone.Current.IsCloneOn, "C: the clone tool");
+            yield return PointAt(1);
+            ClickViewport();
+            yield return null;
+            ClickViewport();
+            yield return null;
+            yield return Key(KeyCode.Escape);
+            yield return Job.Until(() => !SelectionManager.Instance.IsOnDraggingBrick);
+            Job.Check(Parts.Count == 3 && Parts.Count(part => part.ColorCode == 1) == 2, "a blue copy: " + string.Join(",", Parts.Select(part => part.ColorCode)));
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Parts.Count == 2, "Ctrl+Z took the copy back: " + Parts.Count);
+            Discard();
+        }
     }
 }
