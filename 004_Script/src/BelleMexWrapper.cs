@@ -186,6 +186,8 @@ public class BelleMexWrapper
     public void AlignSelectingBricks(BelleMex.AlignDirectionT direction, bool useUndo = true)
     {
         var parts = SelectionManager.Instance.SelectingList.ToList();
+        if (parts.Count == 0)
+            return;
         var action = new TransformBricksAction(parts);
         _belleMex.alignSelectingBricks(direction);
         action.UpdateToTransform(parts);

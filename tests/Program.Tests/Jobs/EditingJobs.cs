@@ -74,7 +74,7 @@ namespace Program.Tests.Jobs
         [Fact]
         public void EditWithNothingSelectedChangesNothing() => Run(nameof(EditWithNothingSelected));
 
-        // The harmless mistake: Delete, Copy then Paste, and Hide with nothing selected leave the model and the undo history as they were.
+        // The harmless mistake: Delete, Copy then Paste, Hide and Align with nothing selected leave the model and the undo history as they were.
         static IEnumerator EditWithNothingSelected()
         {
             string before = Job.Loaded.ActiveModel.ToString();
@@ -84,6 +84,7 @@ namespace Program.Tests.Jobs
             yield return Key(KeyCode.V, EventModifiers.Control);
             Job.Check(UndoRedoManager.Instance.IsEmpty_Undo, "no undo step after Copy, Paste");
             yield return Key(KeyCode.L, EventModifiers.Control);
+            KeyboardShortCutManager.current.HandleAlignSelectingBricks(KeyboardShortcutItemT.Align_Top);
             Job.Check(Parts.Count == 2 && Parts.All(part => !part.IsHided), "the bricks stay: " + Parts.Count);
             Job.Check(UndoRedoManager.Instance.IsEmpty_Undo, "no undo step");
         }
@@ -248,6 +249,23 @@ namespace Program.Tests.Jobs
             Job.Check(Parts.Count == 3 && Parts.Count(part => part.ColorCode == 1) == 2, "a blue copy: " + string.Join(",", Parts.Select(part => part.ColorCode)));
             yield return Key(KeyCode.Z, EventModifiers.Control);
             Job.Check(Parts.Count == 2, "Ctrl+Z took the copy back: " + Parts.Count);
+            Discard();
+        }
+    
+        [Fact]
+        public void AlignTop() => Job.Run(typeof(EditingJobs), nameof(Align), new[] { "model.ldr" },
+            files: ("model.ldr", "0 Two bricks\n0 Name: model.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 1 100 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n")).Dispose();
+
+        // Job 14: the viewport menu's Align > Top (KeyboardShortCutManager.HandleAlignSelectingBricks) brings the selected bricks to
+        // the same height, the top one's; Ctrl+Z puts them back.
+        static IEnumerator Align()
+        {
+            yield return SelectAll();
+            KeyboardShortCutManager.current.HandleAlignSelectingBricks(KeyboardShortcutItemT.Align_Top);
+            Job.Check(Parts.All(part => part.Position.y == -24), "both at the top brick's height: " + string.Join(" ", Parts.Select(part => part.Position)));
+            Job.Check(Parts[1].Position.x == 100, "only the height changed");
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Parts[0].Position.y == 0, "Ctrl+Z put the brick back: " + Parts[0].Position);
             Discard();
         }
     }
