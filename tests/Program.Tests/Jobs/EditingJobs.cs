@@ -126,15 +126,18 @@ namespace Program.Tests.Jobs
         [Fact]
         public void MoveByArrowKeys() => Run(nameof(MoveByArrow));
 
-        // Job 13: an arrow key moves the selected bricks by the grid step; Ctrl+Z puts them back.
+        // Job 13: an arrow key moves the selected bricks by the grid's step, a coarser grid (the grid buttons' setting) by its
+        // step; Ctrl+Z puts them back.
         static IEnumerator MoveByArrow()
         {
             yield return SelectAll();
             Vector3 before = Parts[0].Position;
             yield return Key(KeyCode.LeftArrow);
             Vector3 moved = Parts[0].Position - before;
-            Job.Say("moved " + moved);
-            Job.Check(moved.magnitude > 0, "the arrow key moved the brick");
+            Job.Check(moved.magnitude == Preferences.Instance.BelleMexConfig.GridType.UnitValueXZ(), "the arrow key moved the brick by the grid's step: " + moved);
+            Preferences.Instance.BelleMexConfig.GridType = GridType.Coarse;
+            yield return Key(KeyCode.LeftArrow);
+            Job.Check((Parts[0].Position - before - moved).magnitude == GridType.Coarse.UnitValueXZ(), "then by the coarse grid's step: " + (Parts[0].Position - before - moved));
             yield return Key(KeyCode.Z, EventModifiers.Control);
             Job.Check(Parts[0].Position == before, "Ctrl+Z put it back");
             Discard();
@@ -266,6 +269,21 @@ namespace Program.Tests.Jobs
             Job.Check(Parts[1].Position.x == 100, "only the height changed");
             yield return Key(KeyCode.Z, EventModifiers.Control);
             Job.Check(Parts[0].Position.y == 0, "Ctrl+Z put the brick back: " + Parts[0].Position);
+            Discard();
+        }
+    
+        [Fact]
+        public void HideTool() => Run(nameof(HideByClick));
+
+        // Job 16: with the hide tool (L) a click on a brick hides it; Ctrl+Z shows it again.
+        static IEnumerator HideByClick()
+        {
+            yield return Key(KeyCode.L);
+            yield return PointAt(1);
+            ClickViewport();
+            Job.Check(Parts[1].IsHided && !Parts[0].IsHided, "the clicked brick is hidden");
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(!Parts[1].IsHided, "Ctrl+Z showed it");
             Discard();
         }
     }
