@@ -1,4 +1,6 @@
 using System.Collections;
+using System.IO;
+using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -284,6 +286,30 @@ namespace Program.Tests.Jobs
             Job.Check(Parts[1].IsHided && !Parts[0].IsHided, "the clicked brick is hidden");
             yield return Key(KeyCode.Z, EventModifiers.Control);
             Job.Check(!Parts[1].IsHided, "Ctrl+Z showed it");
+            Discard();
+        }
+    
+        [Fact]
+        public void RotateByArrowKeys() => Job.Run(typeof(EditingJobs), nameof(RotateByArrow), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks),
+            // The user chose in the preferences that the arrow keys rotate.
+            prepare: dir => {
+                string prefs = Path.Combine(dir, "persistent", "PlayerPrefs.json");
+                var values = JObject.Parse(File.ReadAllText(prefs));
+                values["BelleMexConfig_Json"] = "{\"KeySetForArrow\": 1}";
+                File.WriteAllText(prefs, values.ToString());
+            }).Dispose();
+
+        // Job 13: with the arrow keys set to rotate, the right arrow turns the selected bricks a quarter turn about the vertical
+        // axis; Ctrl+Z turns them back.
+        static IEnumerator RotateByArrow()
+        {
+            yield return SelectAll();
+            Matrix4x4 before = Parts[0].TransformMatrix;
+            yield return Key(KeyCode.RightArrow);
+            Matrix4x4 turned = Parts[0].TransformMatrix;
+            Job.Check(Mathf.Abs(turned.m00) < 1e-4f && Mathf.Abs(Mathf.Abs(turned.m02) - 1f) < 1e-4f && Mathf.Abs(turned.m11 - 1f) < 1e-4f, "a quarter turn about the vertical: " + turned);
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Parts[0].TransformMatrix == before, "Ctrl+Z turned it back");
             Discard();
         }
     }
