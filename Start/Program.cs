@@ -81,7 +81,8 @@ static class Program
             typeof(StepList_SearchBox),
             typeof(CollaborationManager),
             typeof(InstructionModeUIManager),
-        }, "UI Root", "Viewports", "ToolBar", "Ground", "BrickInfo", "StepListButtons"));
+            typeof(StablityTestResultIndicator),
+        }, "UI Root", "Viewports", "ToolBar", "Ground", "BrickInfo", "StepListButtons", "BuildingPalettePanel"));
         SceneManager.Register(2, "InstructionMaker", () => Scene(new Type[] {
             typeof(InstructionMakerMonoInstaller),
         }, new Type[] {

@@ -105,7 +105,7 @@ namespace Program.Tests.Jobs
             return null;
         }
 
-        // An LDraw library in the data folder with the parts named, each a 20x24x20 box (LDraw units), and their LDD mapping.
+        // An LDraw library in the data folder with the parts named, each a 20x24x20 box (LDraw units), its index and their LDD mapping.
         public static void Parts(string dir, params string[] names)
         {
             string ldraw = Path.Combine(dir, "Data", "ldraw");
