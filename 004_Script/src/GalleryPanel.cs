@@ -12,8 +12,20 @@ public class GalleryPanel : MonoBehaviour
         current = this;
     }
 
+    // The gallery shows the insert palette's parts that match the search keyword.
+    void Start()
+    {
+        if (BuildingPalettePanel_Insert.Current != null) BuildingPalettePanel_Insert.Current.onSearchKeywordChanged += HandleSearchKeywordChanged;
+    }
+
+    void HandleSearchKeywordChanged()
+    {
+        BuildingPalettePanel_Insert.Current.BrickPaletteInstance.updateCachedSearchResult(BuildingPalettePanel_Insert.Current.SearchKeyword);
+    }
+
     void OnDestroy()
     {
+        if (BuildingPalettePanel_Insert.Current != null) BuildingPalettePanel_Insert.Current.onSearchKeywordChanged -= HandleSearchKeywordChanged;
         if (current == this) current = null;
     }
 

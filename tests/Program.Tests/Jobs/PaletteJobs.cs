@@ -1,0 +1,56 @@
+using System.Collections;
+using System.IO;
+using System.Linq;
+using Xunit;
+using Zenject;
+
+namespace Program.Tests.Jobs
+{
+    // The palette and colour jobs (22-31) from the start.
+    public class PaletteJobs
+    {
+        // Two bricks of one catalogue category: the part definitions and the category definitions the program reads.
+        static void Catalogue(string dir)
+        {
+            Job.Parts(dir, "3001.dat", "3002.dat");
+            File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioPartDefinition2.txt"), new[] { "header",
+                "3001\t3001\t3001\t3001\t3001.dat\t3001\tBrick 2 x 4\to\t5\t1\t0\tfalse\t\tfalse\t1\t1",
+                "3002\t3002\t3002\t3002\t3002.dat\t3002\tBrick 2 x 3\to\t5\t1\t0\tfalse\t\tfalse\t1\t1" });
+            File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioCategoryDefinition.txt"), new[] { "header",
+                "Brick\tBrick\tBrick\t\t5\t0\t1\t1\t0\t1\t1",
+                "Bricks\tBrick\tBrick\tBricks\t5\t1\t2\t1\t1\t2\t2" });
+        }
+
+        static T Scene<T>() => UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
+
+        // The parts the building palette lists, by file name.
+        static string[] Listed() => BuildingPalettePanel_Insert.Current.BrickPaletteInstance.Buckets
+            .SelectMany(b => b.CachedBucketItemList).Select(i => i.ModelFileName).Distinct().ToArray();
+
+        static string[] Categories() => BuildingPalette_Category.current.flowlayout.GetComponentsInChildren<BuildingPalette_CategoryItem>()
+            .Select(c => c.Text).ToArray();
+
+        [Fact]
+        public void SearchListsTheMatchingParts()
+        {
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(Search), new[] { "model.ldr" }, prepare: Catalogue, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "3001.dat,3002.dat", "3002.dat", "" }, job.Said.Take(3));
+        }
+
+        static IEnumerator Search()
+        {
+            yield return Job.Until(() => Categories().Length > 0);
+            Job.Say(string.Join(",", Listed().OrderBy(n => n)));
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0);
+            UnityEngine.Input.PressKey(UnityEngine.KeyCode.F, UnityEngine.EventModifiers.Control);
+            yield return Job.Until(() => UICamera.selectedObject?.GetComponent<UIInput>() != null);
+            UIInput input = UICamera.selectedObject.GetComponent<UIInput>();
+            input.value = "2 x 3";
+            yield return Job.Until(() => Categories().Any(c => c.Contains("( 1 results )")));
+            Job.Say(string.Join(",", Listed()));
+            input.value = "no such part";
+            yield return Job.Until(() => Categories().Length == 0);
+            Job.Say(string.Join(",", Listed()));
+        }
+    }
+}
