@@ -23,6 +23,14 @@ namespace Program.Tests.Jobs
 
         static T Scene<T>() => UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
 
+        // The changed model is saved as the user would before quitting (no question about unsaved changes then).
+        static object Saved()
+        {
+            Job.Dialog(Path.Combine(Directory.GetCurrentDirectory(), "saved.io"));
+            Job.Menu("Save As...");
+            return Job.Until(() => File.Exists("saved.io") && !Job.Loaded.IsModified);
+        }
+
         // The parts the building palette lists, by file name.
         static string[] Listed() => BuildingPalettePanel_Insert.Current.BrickPaletteInstance.Buckets
             .SelectMany(b => b.CachedBucketItemList).Select(i => i.ModelFileName).Distinct().ToArray();
@@ -51,6 +59,35 @@ namespace Program.Tests.Jobs
             input.value = "no such part";
             yield return Job.Until(() => Categories().Length == 0);
             Job.Say(string.Join(",", Listed()));
+        }
+
+        [Fact]
+        public void RecentlyUsedPartsListsThePastedPartFirst()
+        {
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(Recent), new[] { "model.ldr" }, prepare: dir => {
+                Catalogue(dir);
+                Directory.CreateDirectory(Path.Combine(dir, "persistent", "Buckets"));
+                File.WriteAllLines(Path.Combine(dir, "persistent", "Buckets", "Recent"), new[] { "~-Recent", "0 3002.dat", "2 4" });
+            }, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal("3001.dat 1,3001.dat 4,3002.dat 4", job.Said.Last());
+        }
+
+        static IEnumerator Recent()
+        {
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0);
+            UnityEngine.Input.PressKey(UnityEngine.KeyCode.A, UnityEngine.EventModifiers.Control);
+            yield return Job.Until(() => SelectionManager.Instance.SelectingCount == 2);
+            Job.Menu("Copy");
+            Job.Menu("Paste");
+            yield return Job.Until(() => PaletteDataBase.Instance.Recent.AllBucketItemList.Count == 3);
+            Job.Menu("Hide Recently Used Parts");
+            yield return Job.Until(() => Script.UI_Script.RecentWidget.RecentWidget.Current == null);
+            Job.Menu("Show Recently Used Parts");
+            yield return Job.Until(() => Script.UI_Script.RecentWidget.RecentWidget.Current != null);
+            var cells = Script.UI_Script.RecentWidget.RecentWidget.Current.GetComponentsInChildren<BrickTexture_Recent>();
+            yield return Job.Until(() => cells.Length > 0 && cells[0].BucketItem != null);
+            Job.Say(string.Join(",", cells.Where(c => c.BucketItem != null).Select(c => c.BucketItem.ModelFileName + " " + c.BucketItem.ColorCode)));
+            yield return Saved();
         }
     }
 }
