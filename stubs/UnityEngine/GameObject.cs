@@ -65,7 +65,9 @@ namespace UnityEngine
         {
             Component.s_Constructing = this;
             try {
-                var c = (Component)Activator.CreateInstance(type, true);
+                // As the engine does, a component whose class has only constructors with parameters is made without one.
+                var c = (Component)(type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type));
                 c.m_GameObject = this;
                 m_Components.Add(c);
                 return c;

@@ -123,7 +123,8 @@ namespace UnityEngine
 
         internal virtual Object CloneObject()
         {
-            var copy = (Object)Activator.CreateInstance(GetType(), true);
+            var copy = (Object)(GetType().GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(GetType(), true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(GetType()));
             SerializedData.CopyFields(this, copy, null);
             return copy;
         }

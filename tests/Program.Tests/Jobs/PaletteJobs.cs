@@ -19,6 +19,10 @@ namespace Program.Tests.Jobs
             File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioCategoryDefinition.txt"), new[] { "header",
                 "Brick\tBrick\tBrick\t\t5\t0\t1\t1\t0\t1\t1",
                 "Bricks\tBrick\tBrick\tBricks\t5\t1\t2\t1\t1\t2\t2" });
+            // Black and white (the default colour) beside blue and red.
+            File.AppendAllLines(Path.Combine(dir, "Data", "data", "StudioColorDefinition.txt"), new[] {
+                "0\t11\t0\t26\tBlack\tBlack\tBlack\tBlack\t05131D\t1\tSolid Colors\t3\tfalse",
+                "15\t1\t15\t1\tWhite\tWhite\tWhite\tWhite\tFFFFFF\t1\tSolid Colors\t4\tfalse" });
         }
 
         static T Scene<T>() => UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
@@ -87,6 +91,35 @@ namespace Program.Tests.Jobs
             var cells = Script.UI_Script.RecentWidget.RecentWidget.Current.GetComponentsInChildren<BrickTexture_Recent>();
             yield return Job.Until(() => cells.Length > 0 && cells[0].BucketItem != null);
             Job.Say(string.Join(",", cells.Where(c => c.BucketItem != null).Select(c => c.BucketItem.ModelFileName + " " + c.BucketItem.ColorCode)));
+            yield return Saved();
+        }
+
+        // The colours of the model's parts, in file order.
+        static string Colours() => string.Join(",", Job.Loaded.ActiveModel.SubLDrawPartsList.Select(p => p.ColorCode));
+
+        // The colour tiles a section of the colour palette shows.
+        static ColorTile[] Tiles<T>() where T : UnityEngine.Component =>
+            UnityEngine.Object.FindObjectOfType<T>().transform.Find("Container/Grid").GetComponentsInChildren<ColorTile>();
+
+        [Fact]
+        public void ColourTileRecoloursTheSelectedPartsUndoably()
+        {
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(ChangeColour), new[] { "model.ldr" }, prepare: Catalogue, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "4,1", "1,1", "4,1" }, job.Said);
+        }
+
+        static IEnumerator ChangeColour()
+        {
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0 && Tiles<ColorPalette_ContentColors>().Length == 2);
+            Job.Say(Colours());
+            UnityEngine.Input.PressKey(UnityEngine.KeyCode.A, UnityEngine.EventModifiers.Control);
+            yield return Job.Until(() => SelectionManager.Instance.SelectingCount == 2);
+            Job.Click(Tiles<ColorPalette_ContentColors>().First(t => t.LDrawColorCode == 1).transform.Find("Tile").gameObject);
+            yield return Job.Until(() => Colours() == "1,1");
+            Job.Say(Colours());
+            Job.Menu("Undo");
+            yield return Job.Until(() => Colours() == "4,1");
+            Job.Say(Colours());
             yield return Saved();
         }
     }
