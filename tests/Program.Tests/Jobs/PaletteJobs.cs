@@ -122,5 +122,30 @@ namespace Program.Tests.Jobs
             Job.Say(Colours());
             yield return Saved();
         }
+
+        [Fact]
+        public void FavouriteColoursAreAddedRemovedAndKept()
+        {
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(Favourites), new[] { "model.ldr" }, prepare: Catalogue, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "4", "4,1", "1" }, job.Said);
+            Assert.Contains("\"ColorPalette\": \"1\"", File.ReadAllText(job.PathOf("persistent/PlayerPrefs.json")));
+        }
+
+        static IEnumerator Favourites()
+        {
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0 && Tiles<ColorPalette_ContentColors>().Length == 2);
+            foreach (int colour in new[] { 4, 1 }) {
+                // The model's colour becomes the current colour, which the add tile makes a favourite.
+                Job.Click(Tiles<ColorPalette_ContentColors>().First(t => t.LDrawColorCode == colour).transform.Find("Tile").gameObject);
+                yield return Job.Until(() => CP_ColorIndicator.Current.CurrentColorCode == colour);
+                Job.Click(UnityEngine.Object.FindObjectOfType<ColorPalette_MyFavoriteColors>().transform.Find("Container/Grid").GetComponent<UIGrid>().GetChildList().First(t => t.GetComponent<ColorTile>() == null).gameObject);
+                yield return Job.Until(() => Tiles<ColorPalette_MyFavoriteColors>().Length > 0 && Tiles<ColorPalette_MyFavoriteColors>().Last().LDrawColorCode == colour);
+                Job.Say(string.Join(",", Tiles<ColorPalette_MyFavoriteColors>().Select(t => t.LDrawColorCode)));
+            }
+            // Delete from the favourite tile's menu.
+            UICamera.Notify(Tiles<ColorPalette_MyFavoriteColors>().First().gameObject, "OnSelectMenuItem", null);
+            yield return Job.Until(() => Tiles<ColorPalette_MyFavoriteColors>().Length == 1);
+            Job.Say(string.Join(",", Tiles<ColorPalette_MyFavoriteColors>().Select(t => t.LDrawColorCode)));
+        }
     }
 }
