@@ -80,7 +80,7 @@ static class Program
             typeof(StepList_SearchBox),
             typeof(CollaborationManager),
             typeof(InstructionModeUIManager),
-        }, "UI Root", "Viewports", "BuildingPalette", "ColorPalette"));
+        }, "UI Root", "Viewports", "BuildingPalette", "ColorPalette", "ColorFinder"));
         SceneManager.Register(2, "InstructionMaker", () => Scene(new Type[] {
             typeof(InstructionMakerMonoInstaller),
         }, new Type[] {

@@ -42,6 +42,13 @@ public class ColorFinder : MonoBehaviour
         return current;
     }
 
+    // The finder of scene 1 is there from the start, hidden until the current colour is clicked.
+    void Awake()
+    {
+        current = this;
+        IsHide = true;
+    }
+
     void Start()
     {
         if (colorPaletteScrollView != null) colorPaletteScrollView.onColorSelected += tile => onColorSelected?.Invoke(tile);

@@ -147,5 +147,40 @@ namespace Program.Tests.Jobs
             yield return Job.Until(() => Tiles<ColorPalette_MyFavoriteColors>().Length == 1);
             Job.Say(string.Join(",", Tiles<ColorPalette_MyFavoriteColors>().Select(t => t.LDrawColorCode)));
         }
+
+        // The colour finder's shown tiles, by colour name.
+        static string[] Found() => ColorFinder.current.transform.Find("ScrollView/ColorTilesScrollViewParent").GetComponentsInChildren<ColorTile>()
+            .Select(t => ColorLibrary.Instance.GetStudioColorForLDrawCode(t.LDrawColorCode).ColorName).ToArray();
+
+        static void Find(string text)
+        {
+            UnityEngine.GameObject filter = ColorFinder.current.eventListerner_CPFilter.gameObject;
+            filter.GetComponent<UILabel>().text = text;
+            UICamera.Notify(filter, "OnSubmit", null);
+        }
+
+        [Fact]
+        public void ColourFinderFindsAColourByNameAndMakesItCurrent()
+        {
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(FindColour), new[] { "model.ldr" }, prepare: Catalogue, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "Red", "4", "" }, job.Said);
+        }
+
+        static IEnumerator FindColour()
+        {
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0 && CP_ColorIndicator.Current != null);
+            Job.Click(CP_ColorIndicator.Current.gameObject);
+            yield return Job.Until(() => !ColorFinder.current.IsHide && Found().Length == 4);
+            Find("red");
+            yield return Job.Until(() => Found().Length == 1);
+            Job.Say(string.Join(",", Found()));
+            UICamera.selectedObject = ColorFinder.current.transform.Find("ScrollView/ColorTilesScrollViewParent").GetComponentInChildren<ColorTile>().gameObject;
+            yield return Job.Until(() => ColorFinder.current.IsHide);
+            Job.Say(BelleMex.Instance.CurrentLDrawColor.LDrawColorCode);
+            Job.Click(CP_ColorIndicator.Current.gameObject);
+            Find("no such colour");
+            yield return Job.Until(() => !ColorFinder.current.IsHide && Found().Length == 0);
+            Job.Say(string.Join(",", Found()));
+        }
     }
 }
