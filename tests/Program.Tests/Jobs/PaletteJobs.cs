@@ -19,6 +19,9 @@ namespace Program.Tests.Jobs
             File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioCategoryDefinition.txt"), new[] { "header",
                 "Brick\tBrick\tBrick\t\t5\t0\t1\t1\t0\t1\t1",
                 "Bricks\tBrick\tBrick\tBricks\t5\t1\t2\t1\t1\t2\t2" });
+            // The library's index of those parts, so the model's parts are the catalogue's.
+            foreach (string lod in new[] { "0", "1", "2" })
+                File.WriteAllLines(Path.Combine(dir, "Data", "ldraw", $"cachedLibraryPath_{lod}.txt"), new[] { "3001.dat\tparts/3001.dat\tParts", "3002.dat\tparts/3002.dat\tParts" });
             // Black and white (the default colour) beside blue and red.
             File.AppendAllLines(Path.Combine(dir, "Data", "data", "StudioColorDefinition.txt"), new[] {
                 "0\t11\t0\t26\tBlack\tBlack\tBlack\tBlack\t05131D\t1\tSolid Colors\t3\tfalse",
@@ -181,6 +184,35 @@ namespace Program.Tests.Jobs
             Find("no such colour");
             yield return Job.Until(() => !ColorFinder.current.IsHide && Found().Length == 0);
             Job.Say(string.Join(",", Found()));
+        }
+
+        [Fact]
+        public void CheapestColourRecoloursTheSelectedParts()
+        {
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(Cheapest), new[] { "model.ldr" }, prepare: dir => {
+                Catalogue(dir);
+                // The price data of brick 3001: red (BrickLink colour 5) at 0.20, blue (7) at 0.05.
+                Directory.CreateDirectory(Path.Combine(dir, "persistent", "BLBrickMetaInfo"));
+                string price(double p) => $"{{\"NewSold\": {p}, \"NewStock\": {p}, \"UsedSold\": {p}, \"UsedStock\": {p}, \"Currency\": \"USD\", \"LastUpdatedTime\": \"{System.DateTime.Now:o}\"}}";
+                File.WriteAllText(Path.Combine(dir, "persistent", "BLBrickMetaInfo", "BLBrickMetaInfo.dat"),
+                    $"{{\"3001\": {{\"AvailableColors\": [{{\"ColorId\": 5, \"PriceInfo\": {price(0.20)}}}, {{\"ColorId\": 7, \"PriceInfo\": {price(0.05)}}}], \"LastUpdatedTime\": \"{System.DateTime.Now:o}\"}}}}");
+            }, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "4,1", "1,1" }, job.Said);
+        }
+
+        static IEnumerator Cheapest()
+        {
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0 && CP_ColorIndicator.Current != null);
+            Job.Say(Colours());
+            UnityEngine.Input.PressKey(UnityEngine.KeyCode.A, UnityEngine.EventModifiers.Control);
+            yield return Job.Until(() => SelectionManager.Instance.SelectingCount == 2);
+            Job.Click(CP_ColorIndicator.Current.gameObject);
+            ColorTile cheapest = ColorFinder.current.cheapestColor.GetComponentInChildren<ColorTile>();
+            yield return Job.Until(() => !ColorFinder.current.IsHide && cheapest.LDrawColorCode == 1);
+            Job.Click(ColorFinder.current.cheapestColor.GetComponentInChildren<SBButton>().gameObject);
+            yield return Job.Until(() => Colours() == "1,1");
+            Job.Say(Colours());
+            yield return Saved();
         }
     }
 }
