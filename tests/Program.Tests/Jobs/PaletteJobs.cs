@@ -214,5 +214,34 @@ namespace Program.Tests.Jobs
             Job.Say(Colours());
             yield return Saved();
         }
+
+        [Fact]
+        public void CustomColourIsFoundAndGivenToParts()
+        {
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(CustomColour), new[] { "model.ldr" }, prepare: dir => {
+                Catalogue(dir);
+                // A colour of the user's custom-colour folder (its codes count from 500000).
+                Directory.CreateDirectory(Path.Combine(dir, "persistent", "CustomColors"));
+                File.WriteAllLines(Path.Combine(dir, "persistent", "CustomColors", "CustomColorDefinition.txt"), new[] { "header",
+                    "1\t\t1\t\tMy Teal\tMy Teal\tMy Teal\tMy Teal\t008080\t1\tSolid Colors\t5\to" });
+            }, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "My Teal", "500001,500001" }, job.Said);
+        }
+
+        static IEnumerator CustomColour()
+        {
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0 && CP_ColorIndicator.Current != null);
+            UnityEngine.Input.PressKey(UnityEngine.KeyCode.A, UnityEngine.EventModifiers.Control);
+            yield return Job.Until(() => SelectionManager.Instance.SelectingCount == 2);
+            Job.Click(CP_ColorIndicator.Current.gameObject);
+            yield return Job.Until(() => !ColorFinder.current.IsHide && Found().Length > 0);
+            Find("teal");
+            yield return Job.Until(() => Found().Length == 1);
+            Job.Say(string.Join(",", Found()));
+            UICamera.selectedObject = ColorFinder.current.transform.Find("ScrollView/ColorTilesScrollViewParent").GetComponentInChildren<ColorTile>().gameObject;
+            yield return Job.Until(() => Colours() == "500001,500001");
+            Job.Say(Colours());
+            yield return Saved();
+        }
     }
 }
