@@ -243,5 +243,37 @@ namespace Program.Tests.Jobs
             Job.Say(Colours());
             yield return Saved();
         }
+
+        // Picks an entry of the building palette's palette list.
+        static void PickPalette(string entry)
+        {
+            BuildingPalette_DropDown dropDown = UnityEngine.Object.FindObjectOfType<BuildingPalette_DropDown>();
+            Job.Click(dropDown.gameObject);
+            Job.Click(UnityEngine.Object.FindObjectsOfType<SBMenuItem>().First(i => i.OriginalText == entry).gameObject);
+        }
+
+        [Fact]
+        public void NewPaletteIsCreatedUnderAFreeNameAndWritten()
+        {
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(NewPalette), new[] { "model.ldr" }, prepare: Catalogue, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "main is already used.", "Castle" }, job.Said);
+            Assert.StartsWith("~", File.ReadAllText(job.PathOf("persistent/Buckets/Folders/Castle")));
+        }
+
+        static IEnumerator NewPalette()
+        {
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0 && UnityEngine.Object.FindObjectOfType<BuildingPalette_DropDown>() != null);
+            PickPalette("+ Add Palette...");
+            CreateNewPaletteWindow window = null;
+            yield return Job.Until(() => (window = UnityEngine.Object.FindObjectOfType<CreateNewPaletteWindow>()) != null && window.inputText.isSelected);
+            UnityEngine.GameObject okay = window.transform.Find("Panel/Okay").gameObject;
+            window.inputText.value = "main";
+            Job.Click(okay);
+            Job.Say(window.transform.Find("Panel/ErrorMsg").GetComponent<UILabel>().text);
+            window.inputText.value = "Castle";
+            Job.Click(okay);
+            yield return Job.Until(() => !window);
+            Job.Say(UnityEngine.Object.FindObjectOfType<BuildingPalette_DropDown>().m_Label.text);
+        }
     }
 }
