@@ -275,5 +275,29 @@ namespace Program.Tests.Jobs
             yield return Job.Until(() => !window);
             Job.Say(UnityEngine.Object.FindObjectOfType<BuildingPalette_DropDown>().m_Label.text);
         }
+
+        [Fact]
+        public void FavouriteColourKeyRecoloursTheSelectedParts()
+        {
+            // Red is the first favourite and key 1 the user's shortcut for it (beside Ctrl+A), as the preferences keep them.
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(FavouriteKey), new[] { "model.ldr" }, prepare: dir => {
+                Catalogue(dir);
+                File.WriteAllText(Path.Combine(dir, "persistent", "PlayerPrefs.json"), @"{""Script.Preference.UnityAnalyticsPreferences"": ""{\""HasDisplayedOptInDialog\"": true}"",
+                    ""ColorPalette"": ""4"", ""KeyboardShortcutPref_v2"": ""{\""UpdateDate\"": 1, \""KeyStringToShortcutItemDic\"": {\""alpha1\"": \""FavoriteColor_1\"", \""ctrl+a\"": \""SelectAllBricks\""}}""}");
+            }, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "4,1", "4,4" }, job.Said);
+        }
+
+        static IEnumerator FavouriteKey()
+        {
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0);
+            Job.Say(Colours());
+            UnityEngine.Input.PressKey(UnityEngine.KeyCode.A, UnityEngine.EventModifiers.Control);
+            yield return Job.Until(() => SelectionManager.Instance.SelectingCount == 2);
+            UnityEngine.Input.PressKey(UnityEngine.KeyCode.Alpha1);
+            yield return Job.Until(() => Colours() == "4,4");
+            Job.Say(Colours());
+            yield return Saved();
+        }
     }
 }
