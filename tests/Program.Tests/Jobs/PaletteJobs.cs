@@ -1,6 +1,7 @@
 using System.Collections;
 using System.IO;
 using System.Linq;
+using UnityEngine.UIElements;
 using Xunit;
 using Zenject;
 
@@ -298,6 +299,52 @@ namespace Program.Tests.Jobs
             yield return Job.Until(() => Colours() == "4,4");
             Job.Say(Colours());
             yield return Saved();
+        }
+
+        static T Ui<T>(string name, string within = null) where T : VisualElement =>
+            UnityEngine.Object.FindObjectsOfType<Script.UI_Script.Toolkit.ViewRoot>().Select(r => r.RootVisualElement)
+                .Where(r => within == null || r.Q<VisualElement>(within) != null).Select(r => r.Q<T>(name)).FirstOrDefault(e => e != null);
+
+        static void Press(VisualElement element)
+        {
+            using var click = ClickEvent.GetPooled();
+            click.target = element;
+            element.SendEvent(click);
+        }
+
+        [Fact]
+        public void MyCollectionPaletteHoldsTheSignedInUsersParts()
+        {
+            // The online service's stand-in on a port of the test's own, with ann's collection: three red 3001 bricks.
+            string folder = Directory.CreateTempSubdirectory("online").FullName;
+            File.WriteAllText(Path.Combine(folder, "users.json"), @"[{""UserNumber"": 7, ""Username"": ""ann"", ""Password"": ""pw"",
+                ""Collection"": [{""ItemNumber"": ""3001"", ""ColorId"": 5, ""Quantity"": 3}]}]");
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using (var service = OnlineService.Service.Start(port, folder)) {
+                using Job job = Job.Run(typeof(PaletteJobs), nameof(MyCollection), prepare: dir => {
+                    Catalogue(dir);
+                    File.WriteAllText(Path.Combine(dir, "persistent", "ExternalEndPointsMap.json"),
+                        $@"{{""EndPoints"": [{{""OriginalUri"": ""http://127.0.0.1:5080"", ""RedirectUri"": ""{service.BaseUrl.TrimEnd('/')}""}}]}}");
+                });
+                Assert.Equal(new[] { "My Collection Parts: 3001.dat 4 x3" }, job.Said);
+            }
+            Directory.Delete(folder, true);
+        }
+
+        static IEnumerator MyCollection()
+        {
+            yield return Job.Until(() => Ui<Button>("SignInButton", "HomeScreen_HomeTab") != null);
+            Press(Ui<Button>("SignInButton", "HomeScreen_HomeTab"));
+            yield return Job.Until(() => Ui<TextField>("UsernameInput") != null);
+            Ui<TextField>("UsernameInput").value = "ann";
+            Ui<TextField>("PasswordInput").value = "pw";
+            Press(Ui<Button>("SignInButton", "UsernameInput"));
+            yield return Job.Until(() => PaletteDataBase.Instance.MyCollection?.RootBucket.AllBucketItemList.Count > 0);
+            var palette = PaletteDataBase.Instance.MyCollection;
+            Job.Say(palette.Name + ": " + string.Join(",", palette.RootBucket.AllBucketItemList.Select(i => $"{i.ModelFileName} {i.ColorCode} x{i.qty}")));
         }
     }
 }
