@@ -75,7 +75,7 @@ namespace Program.Tests.Jobs
             using Job job = Job.Run(typeof(PaletteJobs), nameof(Recent), new[] { "model.ldr" }, prepare: dir => {
                 Catalogue(dir);
                 Directory.CreateDirectory(Path.Combine(dir, "persistent", "Buckets"));
-                File.WriteAllLines(Path.Combine(dir, "persistent", "Buckets", "Recent"), new[] { "~-Recent", "0 3002.dat", "2 4" });
+                File.WriteAllLines(Path.Combine(dir, "persistent", "Buckets", "Recent"), new[] { "~Recent", "0 3002.dat", "2 4" });
             }, files: ("model.ldr", Job.TwoBricks));
             Assert.Equal("3001.dat 1,3001.dat 4,3002.dat 4", job.Said.Last());
         }
@@ -345,6 +345,27 @@ namespace Program.Tests.Jobs
             yield return Job.Until(() => PaletteDataBase.Instance.MyCollection?.RootBucket.AllBucketItemList.Count > 0);
             var palette = PaletteDataBase.Instance.MyCollection;
             Job.Say(palette.Name + ": " + string.Join(",", palette.RootBucket.AllBucketItemList.Select(i => $"{i.ModelFileName} {i.ColorCode} x{i.qty}")));
+        }
+
+        [Fact]
+        public void ContestPaletteIsListedAndShowsItsParts()
+        {
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(ContestPalette), new[] { "model.ldr" }, prepare: dir => {
+                Catalogue(dir);
+                // A contest palette as the contest-info update leaves it in the data folder: brick 3001 in red.
+                Directory.CreateDirectory(Path.Combine(dir, "persistent", "ContestPalettes"));
+                File.WriteAllLines(Path.Combine(dir, "persistent", "ContestPalettes", "Castle Contest"), new[] { "~Castle Contest", "0 3001.dat", "2 4" });
+            }, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "Castle Contest True: 3001.dat" }, job.Said);
+        }
+
+        static IEnumerator ContestPalette()
+        {
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0 && UnityEngine.Object.FindObjectOfType<BuildingPalette_DropDown>() != null);
+            PickPalette("Castle Contest");
+            yield return Job.Until(() => BuildingPalettePanel_Insert.Current.BrickPaletteInstance.Name == "Castle Contest" && Listed().Length > 0);
+            BrickPalette palette = BuildingPalettePanel_Insert.Current.BrickPaletteInstance;
+            Job.Say($"{palette.Name} {palette.IsAContestPalette}: {string.Join(",", Listed())}");
         }
     }
 }
