@@ -82,7 +82,7 @@ static class Program
             typeof(CollaborationManager),
             typeof(InstructionModeUIManager),
             typeof(StablityTestResultIndicator),
-        }, "UI Root", "Viewports", "ToolBar", "Ground", "BrickInfo", "StepListButtons", "BuildingPalettePanel"));
+        }, "UI Root", "Viewports", "ToolBar", "Ground", "BrickInfo", "StepListButtons", "BuildingPalette", "ColorPalette", "ColorFinder"));
         SceneManager.Register(2, "InstructionMaker", () => Scene(new Type[] {
             typeof(InstructionMakerMonoInstaller),
         }, new Type[] {

@@ -116,7 +116,8 @@ namespace Program.Tests.Jobs
             // Studio, BrickLink, LDraw and LDD ids, names, RGB, alpha, category, order, ignored.
             File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioColorDefinition.txt"), new[] { "header",
                 "1\t7\t1\t23\tBlue\tBlue\tBlue\tBr. Blue\t0055BF\t1\tSolid Colors\t1\tfalse",
-                "4\t5\t4\t21\tRed\tRed\tRed\tBr. Red\tC91A09\t1\tSolid Colors\t2\tfalse" });
+                "4\t5\t4\t21\tRed\tRed\tRed\tBr. Red\tC91A09\t1\tSolid Colors\t2\tfalse",
+                "15\t1\t15\t1\tWhite\tWhite\tWhite\tWhite\tFFFFFF\t1\tSolid Colors\t3\tfalse" });
             // The library's index, as LDrawPathLibrary reads it for each level of detail: name, path, kind.
             // The index of the render level starts with the kind of model, and those of the first level of detail have no kind.
             for (int lod = 0; lod < 3; lod++) {
