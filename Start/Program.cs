@@ -80,6 +80,7 @@ static class Program
             typeof(StepList_SearchBox),
             typeof(CollaborationManager),
             typeof(InstructionModeUIManager),
+            typeof(ToolBar_Instruction),
         }, "UI Root", "Viewports"));
         SceneManager.Register(2, "InstructionMaker", () => Scene(new Type[] {
             typeof(InstructionMakerMonoInstaller),
@@ -91,7 +92,15 @@ static class Program
         }, new Type[] {
             typeof(Ins_MenuHandler),
             typeof(MouseCursorManager),
-        }, "UI Root"));
+            typeof(FileBrowserHelper),
+            typeof(Ins_GameWorldForStepEditor),
+            typeof(Ins_GameWorldForRenderStepPreview),
+            typeof(Ins_KeyboardShortCutManager),
+            typeof(Ins_MainMenu_Toolbar),
+            typeof(Script.InstructionMaker.StepEditor.Ins_StepEditor_StepCardList),
+            typeof(Ins_PageDesign_Navigator),
+            typeof(Ins_PageDesign_Properties),
+        }, "UI Root", "InstructionMaker"));
 
         using var interrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, Close);
         using var terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, Close);

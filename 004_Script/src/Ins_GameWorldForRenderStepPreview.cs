@@ -1141,7 +1141,7 @@ public class Ins_GameWorldForRenderStepPreview : MonoBehaviour
             process.Start();
 
         }
-        else
+        else if (Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor)
         {
             Ins_GameWorldForRenderStepPreview.SwitchToThisWindow(Ins_GameWorldForRenderStepPreview.GetActiveWindow(), true);
         }

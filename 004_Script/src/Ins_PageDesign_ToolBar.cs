@@ -128,9 +128,9 @@ public class Ins_PageDesign_ToolBar : MonoBehaviour
                 }
             }
 
-            // Any format other than "pdf" is exported as PNG. Both paths cap the size at the
-            // maximum for the current paper size; an ExportSize of 4000 with a maximum of 3000
-            // renders at 3000.
+            // Any format other than "pdf" is exported as PNG. Both paths cap the size multiplier at
+            // the maximum for the current paper size; a multiplier of 8 with a maximum of 4 renders
+            // at 4.
             if (exportConfig.ExportFormat.Equals("pdf")){
                 StartCoroutine(_renderTextureWorldExtension.RenderInsPagesAsPdf_CO(
                     path,

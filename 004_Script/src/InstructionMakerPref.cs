@@ -37,16 +37,24 @@ public class InstructionMakerPref : KeyValuePreferences
     public bool ExportFormatIsTransBg { get; set; }
 
     /// <summary>
-    /// The longest side in pixels an exported page may have.
+    /// The largest size multiplier at which an exported page of the loaded file's paper (rendered
+    /// at twice the multiplier) stays within MaxExportSize pixels on its longest side; at least 1.
     /// </summary>
-    public int MaxExportSizeForCurrentPaperSize => MaxExportSize;
+    public int MaxExportSizeForCurrentPaperSize
+    {
+        get
+        {
+            var paper = Script.Services.LoadedFileService.Instance.LoadedFile?.InsData?.PageSetupData.GetPaperSize(Ins_StyleHelper.LengthUnitT.Pixels);
+            return paper == null ? 1 : Math.Max(1, (int)(MaxExportSize / (2 * Math.Max(paper.Value.x, paper.Value.y))));
+        }
+    }
 
     public InstructionMakerPref()
         : base("InstructionMaker")
     {
         m_stepEditorPartListSortBy = GetPlayerPrefInt(InstructionMakerPrefType.StepEditorPartListSortBy.ToString(), 0);
         ExportFormat = GetPlayerPrefString(InstructionMakerPrefType.ExportFormat.ToString(), "png");
-        ExportSize = GetPlayerPrefInt(InstructionMakerPrefType.ExportSize.ToString(), 2000);
+        ExportSize = GetPlayerPrefInt(InstructionMakerPrefType.ExportSize.ToString(), 1);
         ExportFormatIsTransBg = GetPlayerPrefBool(InstructionMakerPrefType.ExportFormatIsTransBg.ToString(), false);
     }
 

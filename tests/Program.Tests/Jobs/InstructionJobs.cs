@@ -1,0 +1,124 @@
+using System;
+using System.Collections;
+using System.IO;
+using PdfSharp.Pdf.IO;
+using StbImageSharp;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Program.Tests.Jobs
+{
+    // The instruction maker's jobs (44-49) from the start, on a model of one step (one page).
+    public class InstructionJobs
+    {
+        [Fact]
+        public void EnterAndExitTheInstructionMaker()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(EnterAndExit), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks));
+            Assert.Contains("instruction maker on model.ldr", job.Said);
+            Assert.Contains("building screen on model.ldr, 2 parts", job.Said);
+        }
+
+        static IEnumerator EnterAndExit()
+        {
+            // The tool bar takes clicks once the loading progress box has gone.
+            yield return Job.Until(() => ProgressBox.current == null);
+            Job.Click(Object.FindObjectOfType<ToolBar_Instruction>().gameObject);
+            yield return Job.Until(() => SceneManager.GetActiveScene().buildIndex == 2 && Ins_StepEditor.Current?.CurrentStep != null);
+            Job.Say("instruction maker on " + Path.GetFileName(Job.Loaded.FilePath) + (Ins_StepEditor.Current.ActiveModel == Job.Loaded.SubModels[0] ? "" : " (other model)"));
+            Ins_MenuHandler.Current.handleMenuSelection("Exit Instruction Maker");
+            yield return Job.Until(() => SceneManager.GetActiveScene().buildIndex == 1 && MenuHandler.Current != null && !GameWorld.Current.IsOnOpenOrLoadingModel);
+            Job.Say($"building screen on {Path.GetFileName(Job.Loaded.FilePath)}, {GameWorld.Current.LDrawPartToDrawableElementDic.Count} parts");
+        }
+
+        [Fact]
+        public void ExportWritesAPngPerPageAtTheSizeAsked()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(ExportPng), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks));
+            ImageResult page = ImageResult.FromMemory(File.ReadAllBytes(job.PathOf("pages/1_2x.png")));
+            Assert.Equal(Directory.GetFiles(job.PathOf("pages")).Length, int.Parse(job.Said[0]));
+            Assert.Equal(job.Said[1], $"{page.Width}x{page.Height}");
+        }
+
+        [Fact]
+        public void ExportWritesAPdfOfOnePagePerPage()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(ExportPdf), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks));
+            using var pdf = PdfReader.Open(job.PathOf("instruction.pdf"), PdfDocumentOpenMode.Import);
+            Assert.Equal(int.Parse(job.Said[0]), pdf.PageCount);
+        }
+
+        [Fact]
+        public void ExportWithTheDialogCancelledWritesNothing()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(ExportCancelled), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks));
+            Assert.Empty(Directory.GetFiles(job.PathOf("pages")));
+            Assert.Contains("still in page design", job.Said);
+        }
+
+        // Enters the instruction maker (tool bar) and its page design (mode tab); says the number of pages.
+        static IEnumerator PageDesign()
+        {
+            yield return Job.Until(() => ProgressBox.current == null);
+            Job.Click(Object.FindObjectOfType<ToolBar_Instruction>().gameObject);
+            yield return Job.Until(() => Ins_MainMenu.Current != null);
+            Object.FindObjectOfType<SBTabControl>().SetActiveTab(1);
+            yield return Job.Until(() => Ins_PageDesign_PageCardList.Current?.GetTotalNumPages() > 0);
+            Job.Say(Ins_PageDesign_PageCardList.Current.GetTotalNumPages());
+        }
+
+        // The export dialog from the page design's tool bar, in the format and size given; the file dialog answers path.
+        static IEnumerator Export(string format, string size, string path)
+        {
+            for (IEnumerator enter = PageDesign(); enter.MoveNext();) yield return enter.Current;
+            Directory.CreateDirectory("pages");
+            // No path: the dialog is cancelled.
+            if (path == null) Environment.SetEnvironmentVariable("FILE_DIALOG_PATHS", null);
+            else Job.Dialog(path);
+            Job.Click(Object.FindObjectOfType<Ins_PageDesign_ToolBar>().transform.Find("Export").gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_ExportDialog>() != null);
+            yield return null;
+            var dialog = Object.FindObjectOfType<Ins_ExportDialog>();
+            Job.Click((format == "pdf" ? dialog.m_Button_Pdf : dialog.m_Button_Png).gameObject);
+            dialog.m_Input_Size.value = size;
+            Job.Click(dialog.m_Button_Export.gameObject);
+        }
+
+        // Quits, not saving the instruction data the maker added to the model.
+        static IEnumerator Quit()
+        {
+            Application.Quit();
+            yield return Job.Until(() => Object.FindObjectOfType<SaveNoCancelMessageDialog>() != null);
+            yield return null;
+            Job.Answer<SaveNoCancelMessageDialog>("Don't Save");
+        }
+
+        static IEnumerator ExportPng()
+        {
+            for (IEnumerator export = Export("png", "2", Path.GetFullPath("pages")); export.MoveNext();) yield return export.Current;
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_ExportingSuccessWindow>() != null);
+            // A page is rendered at twice the size multiplier of the paper's size in pixels.
+            Vector2 paper = Job.Loaded.InsData.PageSetupData.GetPaperSize(Ins_StyleHelper.LengthUnitT.Pixels);
+            Job.Say($"{(int)(paper.x * 4)}x{(int)(paper.y * 4)}");
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
+        static IEnumerator ExportPdf()
+        {
+            for (IEnumerator export = Export("pdf", "1", Path.GetFullPath("instruction.pdf")); export.MoveNext();) yield return export.Current;
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_ExportingSuccessWindow>() != null);
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
+        static IEnumerator ExportCancelled()
+        {
+            for (IEnumerator export = Export("png", "1", null); export.MoveNext();) yield return export.Current;
+            for (int frame = 0; frame < 10; frame++) yield return null;
+            Job.Check(Object.FindObjectOfType<Ins_ExportDialog>() == null && !Ins_RenderTextureWorldExtension.IsOnRendering, "the dialog closed and nothing renders");
+            if (InstructionModeUIManager.Current.Mode == InstructionModeUIManager.ModeT.PageDesign) Job.Say("still in page design");
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+    }
+}
