@@ -58,6 +58,70 @@ namespace Program.Tests.Jobs
             Assert.Contains("still in page design", job.Said);
         }
 
+        [Fact]
+        public void PageSetupTurnsThePagesToPortrait()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(PageSetup), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "1", "landscape 842x595", "portrait 595x842" }, job.Said);
+        }
+
+        static IEnumerator PageSetup()
+        {
+            for (IEnumerator enter = PageDesign(); enter.MoveNext();) yield return enter.Current;
+            yield return Job.Until(() => Ins_PageDesign_PageView.Current?.PageItem.PageSize.x > 0);
+            Vector2 size = Ins_PageDesign_PageView.Current.PageItem.PageSize;
+            Job.Say($"{(Job.Loaded.InsData.PageSetupData.IsPortrait ? "portrait" : "landscape")} {size.x}x{size.y}");
+            Job.Click(Object.FindObjectOfType<Ins_PageDesign_ToolBar>().transform.Find("PageSetup").gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_PageSetupDialog>() != null);
+            yield return null;
+            Transform panel = Object.FindObjectOfType<Ins_PageSetupDialog>().transform.Find("Panel");
+            Job.Click(panel.Find("Container/CustomSize/Switch").gameObject);
+            Job.Click(panel.Find("Apply").gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_PageSetupDialog>() == null);
+            yield return null;
+            size = Ins_PageDesign_PageView.Current.PageItem.PageSize;
+            Job.Say($"{(Job.Loaded.InsData.PageSetupData.IsPortrait ? "portrait" : "landscape")} {size.x}x{size.y}");
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
+        [Fact]
+        public void ExportSettingsAreKeptInThePreferencesForTheNextExport()
+        {
+            string prefs;
+            using (Job first = Job.Run(typeof(InstructionJobs), nameof(PreferencesThenExportPdf), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks))) {
+                Assert.Contains("preferences closed", first.Said);
+                prefs = File.ReadAllText(first.PathOf("persistent/PlayerPrefs.json"));
+            }
+            using Job next = Job.Run(typeof(InstructionJobs), nameof(ExportDialogShows), new[] { "model.ldr" }, quits: true,
+                prepare: dir => File.WriteAllText(Path.Combine(dir, "persistent/PlayerPrefs.json"), prefs), files: ("model.ldr", Job.TwoBricks));
+            Assert.Contains("pdf checked, size 2", next.Said);
+        }
+
+        static IEnumerator PreferencesThenExportPdf()
+        {
+            for (IEnumerator enter = PageDesign(); enter.MoveNext();) yield return enter.Current;
+            Ins_MenuHandler.Current.handleMenuSelection("Preferences");
+            yield return Job.Until(() => Ins_PreferencesWindow.Current != null);
+            Job.Click(Ins_PreferencesWindow.Current.transform.Find("Contents/Okay").gameObject);
+            yield return Job.Until(() => Ins_PreferencesWindow.Current == null);
+            Job.Say("preferences closed");
+            for (IEnumerator export = Export("pdf", "2", Path.GetFullPath("instruction.pdf"), false); export.MoveNext();) yield return export.Current;
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_ExportingSuccessWindow>() != null);
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
+        static IEnumerator ExportDialogShows()
+        {
+            for (IEnumerator enter = PageDesign(); enter.MoveNext();) yield return enter.Current;
+            Job.Click(Object.FindObjectOfType<Ins_PageDesign_ToolBar>().transform.Find("Export").gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_ExportDialog>() != null);
+            yield return null;
+            var dialog = Object.FindObjectOfType<Ins_ExportDialog>();
+            Job.Say($"{(dialog.m_Button_Pdf.IsChecked ? "pdf" : "png")} checked, size {dialog.m_Input_Size.value}");
+            Job.Click(dialog.m_Button_Cancel.gameObject);
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
         // Enters the instruction maker (tool bar) and its page design (mode tab); says the number of pages.
         static IEnumerator PageDesign()
         {
@@ -70,9 +134,9 @@ namespace Program.Tests.Jobs
         }
 
         // The export dialog from the page design's tool bar, in the format and size given; the file dialog answers path.
-        static IEnumerator Export(string format, string size, string path)
+        static IEnumerator Export(string format, string size, string path, bool enter = true)
         {
-            for (IEnumerator enter = PageDesign(); enter.MoveNext();) yield return enter.Current;
+            for (IEnumerator design = enter ? PageDesign() : null; design?.MoveNext() == true;) yield return design.Current;
             Directory.CreateDirectory("pages");
             // No path: the dialog is cancelled.
             if (path == null) Environment.SetEnvironmentVariable("FILE_DIALOG_PATHS", null);
