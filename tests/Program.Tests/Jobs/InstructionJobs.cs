@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using PdfSharp.Pdf.IO;
 using StbImageSharp;
 using UnityEngine;
@@ -31,6 +32,68 @@ namespace Program.Tests.Jobs
             Ins_MenuHandler.Current.handleMenuSelection("Exit Instruction Maker");
             yield return Job.Until(() => SceneManager.GetActiveScene().buildIndex == 1 && MenuHandler.Current != null && !GameWorld.Current.IsOnOpenOrLoadingModel);
             Job.Say($"building screen on {Path.GetFileName(Job.Loaded.FilePath)}, {GameWorld.Current.LDrawPartToDrawableElementDic.Count} parts");
+        }
+
+        const string TwoSteps = "0 Two steps\n0 Name: steps.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 1 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n";
+
+        [Fact]
+        public void TheStepEditorMovesAStepBeforeTheOneBefore()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(MoveStep), new[] { "steps.ldr" }, quits: true, files: ("steps.ldr", TwoSteps));
+            Assert.Equal(new[] { "step 1 of 4,1", "step 2 of 4,1", "step 1 of 1,4" }, job.Said);
+        }
+
+        // The current step's place and the colours of the steps' parts, in order.
+        static void SayStep()
+        {
+            LDrawStep step = Ins_StepEditor.Current.CurrentStep;
+            Job.Say($"step {step.ParentModel.Steps.IndexOf(step) + 1} of {string.Join(",", step.ParentModel.Steps.Select(s => string.Concat(s.SubParts.Select(p => p.ColorCode))))}");
+        }
+
+        // D shows the next step, Ctrl+A moves the step shown one place forward.
+        static IEnumerator MoveStep()
+        {
+            yield return Job.Until(() => ProgressBox.current == null);
+            Job.Click(Object.FindObjectOfType<ToolBar_Instruction>().gameObject);
+            yield return Job.Until(() => Ins_StepEditor.Current?.CurrentStep != null && Ins_KeyboardShortCutManager.current != null);
+            SayStep();
+            Input.PressKey(KeyCode.D);
+            yield return Job.Until(() => Ins_StepEditor.Current.CurrentStep.ParentModel.Steps.IndexOf(Ins_StepEditor.Current.CurrentStep) == 1);
+            SayStep();
+            Input.PressKey(KeyCode.A, EventModifiers.Control);
+            yield return Job.Until(() => Ins_StepEditor.Current.CurrentStep.ParentModel.Steps.IndexOf(Ins_StepEditor.Current.CurrentStep) == 0);
+            SayStep();
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
+        [Fact]
+        public void PageDesignAddsMovesAndOrdersTextsOnThePage()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(Texts), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "1", "texts 2, the second in front", "the second behind, moved to 0.25" }, job.Said);
+        }
+
+        // Two texts from the main tool bar on the page's slot; the second, selected, goes to the back and is dragged.
+        static IEnumerator Texts()
+        {
+            for (IEnumerator enter = PageDesign(); enter.MoveNext();) yield return enter.Current;
+            yield return Job.Until(() => Ins_PageDesign_PageView.Current?.CurrentPageMeta != null);
+            var toolbar = Object.FindObjectOfType<Ins_MainMenu_Toolbar>();
+            Job.Click(toolbar.m_Text.gameObject);
+            yield return null;
+            Job.Click(toolbar.m_Text.gameObject);
+            yield return Job.Until(() => Object.FindObjectsOfType<Ins_PageDesign_TextItem>().Length == 2);
+            var texts = Job.Loaded.InsData.PageDataList[0].SlotDataList[0].ContentDataList.OfType<Ins_TextItemData>().ToList();
+            Job.Say($"texts {texts.Count}, the second {(texts[1].Depth > texts[0].Depth ? "in front" : "behind")}");
+            yield return null;
+            Ins_MenuHandler.Current.handleMenuSelection("Send to Back");
+            var second = Object.FindObjectsOfType<Ins_PageDesign_TextItem>().First(t => t.ItemMeta.ItemData == texts[1]);
+            UICamera.Notify(second.m_Rect.gameObject, "OnDragStart", null);
+            second.m_Rect.transform.localPosition += new Vector3(second.m_MainWidget.width / 4f, 0);
+            UICamera.Notify(second.m_Rect.gameObject, "OnDragEnd", null);
+            yield return null;
+            Job.Say($"the second {(texts[1].Depth > texts[0].Depth ? "in front" : "behind")}, moved to {texts[1].ContentRect.x - texts[0].ContentRect.x}");
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
         }
 
         [Fact]
