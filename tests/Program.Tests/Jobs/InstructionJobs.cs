@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 
 namespace Program.Tests.Jobs
 {
-    // The instruction maker's jobs (44-49) from the start, on a model of one step (one page).
+    // The instruction maker's jobs (44-49) from the start, on a model of one step (one page) or of two steps.
     public class InstructionJobs
     {
         [Fact]
@@ -67,32 +67,36 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
-        public void PageDesignAddsMovesAndOrdersTextsOnThePage()
+        public void PageDesignAddsOrdersAndMovesATextAndAnImageOnThePage()
         {
-            using Job job = Job.Run(typeof(InstructionJobs), nameof(Texts), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks));
-            Assert.Equal(new[] { "1", "texts 2, the second in front", "the second behind, moved to 0.25" }, job.Said);
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(TextAndImage), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "1", "a text and a 4x2 image in front", "the image behind, moved by 0.25" }, job.Said);
         }
 
-        // Two texts from the main tool bar on the page's slot; the second, selected, goes to the back and is dragged.
-        static IEnumerator Texts()
+        // A text and an image from the main tool bar on the page's slot; the image, selected, goes to the back and is dragged.
+        static IEnumerator TextAndImage()
         {
             for (IEnumerator enter = PageDesign(); enter.MoveNext();) yield return enter.Current;
             yield return Job.Until(() => Ins_PageDesign_PageView.Current?.CurrentPageMeta != null);
+            File.WriteAllBytes("picture.png", new Texture2D(4, 2).EncodeToPNG());
+            Job.Dialog(Path.GetFullPath("picture.png"));
             var toolbar = Object.FindObjectOfType<Ins_MainMenu_Toolbar>();
             Job.Click(toolbar.m_Text.gameObject);
             yield return null;
-            Job.Click(toolbar.m_Text.gameObject);
-            yield return Job.Until(() => Object.FindObjectsOfType<Ins_PageDesign_TextItem>().Length == 2);
-            var texts = Job.Loaded.InsData.PageDataList[0].SlotDataList[0].ContentDataList.OfType<Ins_TextItemData>().ToList();
-            Job.Say($"texts {texts.Count}, the second {(texts[1].Depth > texts[0].Depth ? "in front" : "behind")}");
-            yield return null;
+            Job.Click(toolbar.m_Image.gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_PageDesign_ImageItem>()?.m_Texture.mainTexture != null);
+            var contents = Job.Loaded.InsData.PageDataList[0].SlotDataList[0].ContentDataList;
+            var text = contents.OfType<Ins_TextItemData>().Single();
+            var image = contents.OfType<Ins_ImageItemData>().Single();
+            var item = Object.FindObjectOfType<Ins_PageDesign_ImageItem>();
+            Job.Say($"a text and a {item.m_Texture.mainTexture.width}x{item.m_Texture.mainTexture.height} image {(image.Depth > text.Depth ? "in front" : "behind")}");
             Ins_MenuHandler.Current.handleMenuSelection("Send to Back");
-            var second = Object.FindObjectsOfType<Ins_PageDesign_TextItem>().First(t => t.ItemMeta.ItemData == texts[1]);
-            UICamera.Notify(second.m_Rect.gameObject, "OnDragStart", null);
-            second.m_Rect.transform.localPosition += new Vector3(second.m_MainWidget.width / 4f, 0);
-            UICamera.Notify(second.m_Rect.gameObject, "OnDragEnd", null);
+            float x = image.ContentRect.x;
+            UICamera.Notify(item.m_Rect.gameObject, "OnDragStart", null);
+            item.m_Rect.transform.localPosition += new Vector3(item.m_MainWidget.width / 4f, 0);
+            UICamera.Notify(item.m_Rect.gameObject, "OnDragEnd", null);
             yield return null;
-            Job.Say($"the second {(texts[1].Depth > texts[0].Depth ? "in front" : "behind")}, moved to {texts[1].ContentRect.x - texts[0].ContentRect.x}");
+            Job.Say($"the image {(image.Depth > text.Depth ? "in front" : "behind")}, moved by {image.ContentRect.x - x}");
             for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
         }
 
