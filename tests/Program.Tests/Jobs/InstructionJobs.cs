@@ -1,0 +1,255 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using PdfSharp.Pdf.IO;
+using StbImageSharp;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Program.Tests.Jobs
+{
+    // The instruction maker's jobs (44-49) from the start, on a model of one step (one page) or of two steps.
+    public class InstructionJobs
+    {
+        [Fact]
+        public void EnterAndExitTheInstructionMaker()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(EnterAndExit), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks));
+            Assert.Contains("instruction maker on model.ldr", job.Said);
+            Assert.Contains("building screen on model.ldr, 2 parts", job.Said);
+        }
+
+        static IEnumerator EnterAndExit()
+        {
+            // The tool bar takes clicks once the loading progress box has gone.
+            yield return Job.Until(() => ProgressBox.current == null);
+            Job.Click(Object.FindObjectOfType<ToolBar_Instruction>().gameObject);
+            yield return Job.Until(() => SceneManager.GetActiveScene().buildIndex == 2 && Ins_StepEditor.Current?.CurrentStep != null);
+            Job.Say("instruction maker on " + Path.GetFileName(Job.Loaded.FilePath) + (Ins_StepEditor.Current.ActiveModel == Job.Loaded.SubModels[0] ? "" : " (other model)"));
+            Ins_MenuHandler.Current.handleMenuSelection("Exit Instruction Maker");
+            yield return Job.Until(() => SceneManager.GetActiveScene().buildIndex == 1 && MenuHandler.Current != null && !GameWorld.Current.IsOnOpenOrLoadingModel);
+            Job.Say($"building screen on {Path.GetFileName(Job.Loaded.FilePath)}, {GameWorld.Current.LDrawPartToDrawableElementDic.Count} parts");
+        }
+
+        const string TwoSteps = "0 Two steps\n0 Name: steps.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 1 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n";
+
+        [Fact]
+        public void TheStepEditorMovesAStepBeforeTheOneBefore()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(MoveStep), new[] { "steps.ldr" }, quits: true, files: ("steps.ldr", TwoSteps));
+            Assert.Equal(new[] { "step 1 of 4,1", "step 2 of 4,1", "step 1 of 1,4" }, job.Said);
+        }
+
+        // The current step's place and the colours of the steps' parts, in order.
+        static void SayStep()
+        {
+            LDrawStep step = Ins_StepEditor.Current.CurrentStep;
+            Job.Say($"step {step.ParentModel.Steps.IndexOf(step) + 1} of {string.Join(",", step.ParentModel.Steps.Select(s => string.Concat(s.SubParts.Select(p => p.ColorCode))))}");
+        }
+
+        // D shows the next step, Ctrl+A moves the step shown one place forward.
+        static IEnumerator MoveStep()
+        {
+            yield return Job.Until(() => ProgressBox.current == null);
+            Job.Click(Object.FindObjectOfType<ToolBar_Instruction>().gameObject);
+            yield return Job.Until(() => Ins_StepEditor.Current?.CurrentStep != null && Ins_KeyboardShortCutManager.current != null);
+            SayStep();
+            Input.PressKey(KeyCode.D);
+            yield return Job.Until(() => Ins_StepEditor.Current.CurrentStep.ParentModel.Steps.IndexOf(Ins_StepEditor.Current.CurrentStep) == 1);
+            SayStep();
+            Input.PressKey(KeyCode.A, EventModifiers.Control);
+            yield return Job.Until(() => Ins_StepEditor.Current.CurrentStep.ParentModel.Steps.IndexOf(Ins_StepEditor.Current.CurrentStep) == 0);
+            SayStep();
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
+        [Fact]
+        public void PageDesignAddsOrdersAndMovesATextAndAnImageOnThePage()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(TextAndImage), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "1", "a text and a 4x2 image in front", "the image behind, moved by 0.25" }, job.Said);
+        }
+
+        // A text and an image from the main tool bar on the page's slot; the image, selected, goes to the back and is dragged.
+        static IEnumerator TextAndImage()
+        {
+            for (IEnumerator enter = PageDesign(); enter.MoveNext();) yield return enter.Current;
+            yield return Job.Until(() => Ins_PageDesign_PageView.Current?.CurrentPageMeta != null);
+            File.WriteAllBytes("picture.png", new Texture2D(4, 2).EncodeToPNG());
+            Job.Dialog(Path.GetFullPath("picture.png"));
+            var toolbar = Object.FindObjectOfType<Ins_MainMenu_Toolbar>();
+            Job.Click(toolbar.m_Text.gameObject);
+            yield return null;
+            Job.Click(toolbar.m_Image.gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_PageDesign_ImageItem>()?.m_Texture.mainTexture != null);
+            var contents = Job.Loaded.InsData.PageDataList[0].SlotDataList[0].ContentDataList;
+            var text = contents.OfType<Ins_TextItemData>().Single();
+            var image = contents.OfType<Ins_ImageItemData>().Single();
+            var item = Object.FindObjectOfType<Ins_PageDesign_ImageItem>();
+            Job.Say($"a text and a {item.m_Texture.mainTexture.width}x{item.m_Texture.mainTexture.height} image {(image.Depth > text.Depth ? "in front" : "behind")}");
+            Ins_MenuHandler.Current.handleMenuSelection("Send to Back");
+            float x = image.ContentRect.x;
+            UICamera.Notify(item.m_Rect.gameObject, "OnDragStart", null);
+            item.m_Rect.transform.localPosition += new Vector3(item.m_MainWidget.width / 4f, 0);
+            UICamera.Notify(item.m_Rect.gameObject, "OnDragEnd", null);
+            yield return null;
+            Job.Say($"the image {(image.Depth > text.Depth ? "in front" : "behind")}, moved by {image.ContentRect.x - x}");
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
+        [Fact]
+        public void ExportWritesAPngPerPageAtTheSizeAsked()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(ExportPng), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks));
+            ImageResult page = ImageResult.FromMemory(File.ReadAllBytes(job.PathOf("pages/1_2x.png")));
+            Assert.Equal(Directory.GetFiles(job.PathOf("pages")).Length, int.Parse(job.Said[0]));
+            Assert.Equal(job.Said[1], $"{page.Width}x{page.Height}");
+        }
+
+        [Fact]
+        public void ExportWritesAPdfOfOnePagePerPage()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(ExportPdf), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks));
+            using var pdf = PdfReader.Open(job.PathOf("instruction.pdf"), PdfDocumentOpenMode.Import);
+            Assert.Equal(int.Parse(job.Said[0]), pdf.PageCount);
+        }
+
+        [Fact]
+        public void ExportWithTheDialogCancelledWritesNothing()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(ExportCancelled), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks));
+            Assert.Empty(Directory.GetFiles(job.PathOf("pages")));
+            Assert.Contains("still in page design", job.Said);
+        }
+
+        [Fact]
+        public void PageSetupTurnsThePagesToPortrait()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(PageSetup), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "1", "landscape 842x595", "portrait 595x842" }, job.Said);
+        }
+
+        static IEnumerator PageSetup()
+        {
+            for (IEnumerator enter = PageDesign(); enter.MoveNext();) yield return enter.Current;
+            yield return Job.Until(() => Ins_PageDesign_PageView.Current?.PageItem.PageSize.x > 0);
+            Vector2 size = Ins_PageDesign_PageView.Current.PageItem.PageSize;
+            Job.Say($"{(Job.Loaded.InsData.PageSetupData.IsPortrait ? "portrait" : "landscape")} {size.x}x{size.y}");
+            Job.Click(Object.FindObjectOfType<Ins_PageDesign_ToolBar>().transform.Find("PageSetup").gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_PageSetupDialog>() != null);
+            yield return null;
+            Transform panel = Object.FindObjectOfType<Ins_PageSetupDialog>().transform.Find("Panel");
+            Job.Click(panel.Find("Container/CustomSize/Switch").gameObject);
+            Job.Click(panel.Find("Apply").gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_PageSetupDialog>() == null);
+            yield return null;
+            size = Ins_PageDesign_PageView.Current.PageItem.PageSize;
+            Job.Say($"{(Job.Loaded.InsData.PageSetupData.IsPortrait ? "portrait" : "landscape")} {size.x}x{size.y}");
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
+        [Fact]
+        public void ExportSettingsAreKeptInThePreferencesForTheNextExport()
+        {
+            string prefs;
+            using (Job first = Job.Run(typeof(InstructionJobs), nameof(PreferencesThenExportPdf), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks))) {
+                Assert.Contains("preferences closed", first.Said);
+                prefs = File.ReadAllText(first.PathOf("persistent/PlayerPrefs.json"));
+            }
+            using Job next = Job.Run(typeof(InstructionJobs), nameof(ExportDialogShows), new[] { "model.ldr" }, quits: true,
+                prepare: dir => File.WriteAllText(Path.Combine(dir, "persistent/PlayerPrefs.json"), prefs), files: ("model.ldr", Job.TwoBricks));
+            Assert.Contains("pdf checked, size 2", next.Said);
+        }
+
+        static IEnumerator PreferencesThenExportPdf()
+        {
+            for (IEnumerator enter = PageDesign(); enter.MoveNext();) yield return enter.Current;
+            Ins_MenuHandler.Current.handleMenuSelection("Preferences");
+            yield return Job.Until(() => Ins_PreferencesWindow.Current != null);
+            Job.Click(Ins_PreferencesWindow.Current.transform.Find("Contents/Okay").gameObject);
+            yield return Job.Until(() => Ins_PreferencesWindow.Current == null);
+            Job.Say("preferences closed");
+            for (IEnumerator export = Export("pdf", "2", Path.GetFullPath("instruction.pdf"), false); export.MoveNext();) yield return export.Current;
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_ExportingSuccessWindow>() != null);
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
+        static IEnumerator ExportDialogShows()
+        {
+            for (IEnumerator enter = PageDesign(); enter.MoveNext();) yield return enter.Current;
+            Job.Click(Object.FindObjectOfType<Ins_PageDesign_ToolBar>().transform.Find("Export").gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_ExportDialog>() != null);
+            yield return null;
+            var dialog = Object.FindObjectOfType<Ins_ExportDialog>();
+            Job.Say($"{(dialog.m_Button_Pdf.IsChecked ? "pdf" : "png")} checked, size {dialog.m_Input_Size.value}");
+            Job.Click(dialog.m_Button_Cancel.gameObject);
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
+        // Enters the instruction maker (tool bar) and its page design (mode tab); says the number of pages.
+        static IEnumerator PageDesign()
+        {
+            yield return Job.Until(() => ProgressBox.current == null);
+            Job.Click(Object.FindObjectOfType<ToolBar_Instruction>().gameObject);
+            yield return Job.Until(() => Ins_MainMenu.Current != null);
+            Object.FindObjectOfType<SBTabControl>().SetActiveTab(1);
+            yield return Job.Until(() => Ins_PageDesign_PageCardList.Current?.GetTotalNumPages() > 0);
+            Job.Say(Ins_PageDesign_PageCardList.Current.GetTotalNumPages());
+        }
+
+        // The export dialog from the page design's tool bar, in the format and size given; the file dialog answers path.
+        static IEnumerator Export(string format, string size, string path, bool enter = true)
+        {
+            for (IEnumerator design = enter ? PageDesign() : null; design?.MoveNext() == true;) yield return design.Current;
+            Directory.CreateDirectory("pages");
+            // No path: the dialog is cancelled.
+            if (path == null) Environment.SetEnvironmentVariable("FILE_DIALOG_PATHS", null);
+            else Job.Dialog(path);
+            Job.Click(Object.FindObjectOfType<Ins_PageDesign_ToolBar>().transform.Find("Export").gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_ExportDialog>() != null);
+            yield return null;
+            var dialog = Object.FindObjectOfType<Ins_ExportDialog>();
+            Job.Click((format == "pdf" ? dialog.m_Button_Pdf : dialog.m_Button_Png).gameObject);
+            dialog.m_Input_Size.value = size;
+            Job.Click(dialog.m_Button_Export.gameObject);
+        }
+
+        // Quits, not saving the instruction data the maker added to the model.
+        static IEnumerator Quit()
+        {
+            Application.Quit();
+            yield return Job.Until(() => Object.FindObjectOfType<SaveNoCancelMessageDialog>() != null);
+            yield return null;
+            Job.Answer<SaveNoCancelMessageDialog>("Don't Save");
+        }
+
+        static IEnumerator ExportPng()
+        {
+            for (IEnumerator export = Export("png", "2", Path.GetFullPath("pages")); export.MoveNext();) yield return export.Current;
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_ExportingSuccessWindow>() != null);
+            // A page is rendered at twice the size multiplier of the paper's size in pixels.
+            Vector2 paper = Job.Loaded.InsData.PageSetupData.GetPaperSize(Ins_StyleHelper.LengthUnitT.Pixels);
+            Job.Say($"{(int)(paper.x * 4)}x{(int)(paper.y * 4)}");
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
+        static IEnumerator ExportPdf()
+        {
+            for (IEnumerator export = Export("pdf", "1", Path.GetFullPath("instruction.pdf")); export.MoveNext();) yield return export.Current;
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_ExportingSuccessWindow>() != null);
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
+        static IEnumerator ExportCancelled()
+        {
+            for (IEnumerator export = Export("png", "1", null); export.MoveNext();) yield return export.Current;
+            for (int frame = 0; frame < 10; frame++) yield return null;
+            Job.Check(Object.FindObjectOfType<Ins_ExportDialog>() == null && !Ins_RenderTextureWorldExtension.IsOnRendering, "the dialog closed and nothing renders");
+            if (InstructionModeUIManager.Current.Mode == InstructionModeUIManager.ModeT.PageDesign) Job.Say("still in page design");
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+    }
+}
