@@ -55,7 +55,7 @@ namespace Program.Tests.Jobs
         {
             yield return Job.Until(() => ProgressBox.current == null);
             Job.Click(Object.FindObjectOfType<ToolBar_Instruction>().gameObject);
-            yield return Job.Until(() => Ins_StepEditor.Current?.CurrentStep != null && Ins_KeyboardShortCutManager.current != null);
+            yield return Job.Until(() => Ins_StepEditor.Current?.CurrentStep != null && Ins_KeyboardShortCutManager.current != null && Drawn());
             SayStep();
             Input.PressKey(KeyCode.D);
             yield return Job.Until(() => Ins_StepEditor.Current.CurrentStep.ParentModel.Steps.IndexOf(Ins_StepEditor.Current.CurrentStep) == 1);
@@ -189,12 +189,15 @@ namespace Program.Tests.Jobs
             for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
         }
 
+        // The maker reloads the parts on entering: its preview has drawn them and the progress box, which holds the clicks, has gone.
+        static bool Drawn() => Ins_GameWorldForRenderStepPreview.Current?.LDrawPartToDrawableElementDic.Count > 0 && ProgressBox.current == null;
+
         // Enters the instruction maker (tool bar) and its page design (mode tab); says the number of pages.
         static IEnumerator PageDesign()
         {
             yield return Job.Until(() => ProgressBox.current == null);
             Job.Click(Object.FindObjectOfType<ToolBar_Instruction>().gameObject);
-            yield return Job.Until(() => Ins_MainMenu.Current != null);
+            yield return Job.Until(() => Ins_MainMenu.Current != null && Drawn());
             Object.FindObjectOfType<SBTabControl>().SetActiveTab(1);
             yield return Job.Until(() => Ins_PageDesign_PageCardList.Current?.GetTotalNumPages() > 0);
             Job.Say(Ins_PageDesign_PageCardList.Current.GetTotalNumPages());
