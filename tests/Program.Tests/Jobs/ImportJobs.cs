@@ -129,9 +129,9 @@ namespace Program.Tests.Jobs
         [Fact]
         public void PartDesignerStartsAndTheCustomPartItMadeIsListed()
         {
-            using var sets = new Sets(true);
+            using var sets = Sets(true);
             using Job job = Job.Run(typeof(ImportJobs), nameof(PartDesigner), new[] { "model.ldr" }, dir => {
-                sets.Prepare(dir);
+                Prepare(sets)(dir);
                 PartDesignerInstalled(dir);
             }, files: ("model.ldr", Job.TwoBricks));
             Assert.True(job.Log.Contains("PartDesigner: started"), job.Log);
@@ -184,40 +184,20 @@ namespace Program.Tests.Jobs
             Job.Say($"parts {Job.Loaded.ActiveModel.Steps.Sum(step => step.SubParts.Count)} window {window != null}");
         }
 
-        // The online service's stand-in on a port of the test's own, holding set 1234-1: two red 2x4 bricks and one part (99999)
-        // with no 3D model whose alternate is the 2x4 brick. The program reaches it through the endpoint redirect of its data folder.
-        sealed class Sets : IDisposable
-        {
-            readonly string _folder = Directory.CreateTempSubdirectory("online").FullName;
-            readonly OnlineService.Service _service;
+        // The online service's stand-in holding set 1234-1: two red 2x4 bricks and one part (99999) with no 3D model whose
+        // alternate is the 2x4 brick.
+        static OnlineStandIn Sets(bool withMissingPart) => new OnlineStandIn(folder => {
+            File.WriteAllText(Path.Combine(folder, "sets.json"), @"[{""SetNumber"": ""1234-1"", ""SetName"": ""Red bricks"", ""ReleaseYear"": 2020, ""Inventory"": [
+                {""ItemNumber"": ""3001"", ""ColorId"": 5, ""Quantity"": 2}" + (withMissingPart ? @", {""ItemNumber"": ""99999"", ""ColorId"": 5, ""Quantity"": 1}" : "") + "]}]");
+            File.WriteAllText(Path.Combine(folder, "items.json"), @"[{""ItemNumber"": ""3001"", ""Name"": ""Brick 2 x 4""},
+                {""ItemNumber"": ""99999"", ""Name"": ""Brick 2 x 4 Odd"", ""Related"": {""PartOutToAlternate"": [""3001""]}}]");
+        });
 
-            public Sets(bool withMissingPart)
-            {
-                File.WriteAllText(Path.Combine(_folder, "sets.json"), @"[{""SetNumber"": ""1234-1"", ""SetName"": ""Red bricks"", ""ReleaseYear"": 2020, ""Inventory"": [
-                    {""ItemNumber"": ""3001"", ""ColorId"": 5, ""Quantity"": 2}" + (withMissingPart ? @", {""ItemNumber"": ""99999"", ""ColorId"": 5, ""Quantity"": 1}" : "") + "]}]");
-                File.WriteAllText(Path.Combine(_folder, "items.json"), @"[{""ItemNumber"": ""3001"", ""Name"": ""Brick 2 x 4""},
-                    {""ItemNumber"": ""99999"", ""Name"": ""Brick 2 x 4 Odd"", ""Related"": {""PartOutToAlternate"": [""3001""]}}]");
-                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                _service = OnlineService.Service.Start(port, _folder);
-            }
-
-            // The redirect, and the catalogue's 2x4 brick as the LDraw part 3001.
-            public void Prepare(string dir)
-            {
-                File.WriteAllText(Path.Combine(dir, "persistent", "ExternalEndPointsMap.json"),
-                    $@"{{""EndPoints"": [{{""OriginalUri"": ""http://127.0.0.1:5080"", ""RedirectUri"": ""{_service.BaseUrl.TrimEnd('/')}""}}]}}");
-                File.WriteAllText(Path.Combine(dir, "Data", "data", "StudioPartDefinition2.txt"), "header\n3001\t3001\t3001\t3001\t3001\t3001\tBrick 2 x 4\to\t5\t0\t0\n");
-            }
-
-            public void Dispose()
-            {
-                _service.Dispose();
-                Directory.Delete(_folder, true);
-            }
-        }
+        // The redirect to the stand-in, and the catalogue's 2x4 brick as the LDraw part 3001.
+        static Action<string> Prepare(OnlineStandIn sets) => dir => {
+            sets.Prepare(dir);
+            File.WriteAllText(Path.Combine(dir, "Data", "data", "StudioPartDefinition2.txt"), "header\n3001\t3001\t3001\t3001\t3001\t3001\tBrick 2 x 4\to\t5\t0\t0\n");
+        };
 
         static System.Collections.Generic.IEnumerable<string> RedBricks() => Job.Loaded.ActiveModel.Steps.SelectMany(step => step.SubParts)
             .Where(part => part.ColorCode == 4).Select(part => part.PartName);
@@ -236,8 +216,8 @@ namespace Program.Tests.Jobs
         [Fact]
         public void AnOfficialSetIsImportedAsParts()
         {
-            using var sets = new Sets(false);
-            using Job job = Job.Run(typeof(ImportJobs), nameof(SetAsParts), new[] { "model.ldr" }, sets.Prepare, files: ("model.ldr", Job.TwoBricks));
+            using var sets = Sets(false);
+            using Job job = Job.Run(typeof(ImportJobs), nameof(SetAsParts), new[] { "model.ldr" }, Prepare(sets), files: ("model.ldr", Job.TwoBricks));
             // The model's red brick and the set's two.
             Assert.Equal(new[] { "3001.dat", "3001.dat", "3001.dat" }, job.Said);
         }
@@ -263,8 +243,8 @@ namespace Program.Tests.Jobs
         [Fact]
         public void ASetsPartWithNoShapeIsReplacedByItsAlternate()
         {
-            using var sets = new Sets(true);
-            using Job job = Job.Run(typeof(ImportJobs), nameof(SetWithMissingPart), new[] { "model.ldr" }, sets.Prepare, files: ("model.ldr", Job.TwoBricks));
+            using var sets = Sets(true);
+            using Job job = Job.Run(typeof(ImportJobs), nameof(SetWithMissingPart), new[] { "model.ldr" }, Prepare(sets), files: ("model.ldr", Job.TwoBricks));
             Assert.Equal(new[] { "99999 => 3001 True", "3001.dat", "3001.dat", "3001.dat", "3001.dat" }, job.Said);
         }
 

@@ -41,9 +41,10 @@ namespace Program.Tests.Jobs
 
         // Runs the step (type.method) on a program started with the given files (name -> text, written into Dir) and command
         // line; prepare may write more into Dir first. The program is asked to quit after the step unless it quit itself.
-        // A step atStart begins with the first frame (scene 0) instead of on the building screen.
+        // A step atStart begins with the first frame (scene 0) instead of on the building screen. With no step, the program is
+        // asked to quit once it has written a line starting with until.
         public static Job Run(Type type, string step, string[] args = null, Action<string> prepare = null, bool quits = false, bool atStart = false,
-            params (string name, string text)[] files)
+            string until = "loaded: ", params (string name, string text)[] files)
         {
             var job = new Job { Dir = Directory.CreateTempSubdirectory("job").FullName };
             // The analytics consent was answered on an earlier run; the licence notice is answered by StartupHook.
@@ -73,8 +74,8 @@ namespace Program.Tests.Jobs
             start.BeginOutputReadLine();
             start.BeginErrorReadLine();
             try {
-                string end = job.WaitFor(lines, log, step == null ? "loaded: " : "job: ", "job: done", "job: failed");
-                Assert.True(end.StartsWith("job: done") || end.StartsWith("loaded: "), end + "\n" + log);
+                string end = step == null ? job.WaitFor(lines, log, until) : job.WaitFor(lines, log, "job: done", "job: failed");
+                Assert.False(end.StartsWith("job: failed"), end + "\n" + log);
                 if (!quits) Assert.Equal(0, kill(start.Id, SIGTERM));
                 Assert.True(start.WaitForExit(30000), "the start did not quit\n" + log);
                 Assert.Equal(0, start.ExitCode);
@@ -93,13 +94,13 @@ namespace Program.Tests.Jobs
         }
 
         // Lines the step said are kept; the first line starting with one of ends is returned, within two minutes of start-up.
-        string WaitFor(BlockingCollection<string> lines, StringBuilder log, string say, params string[] ends)
+        string WaitFor(BlockingCollection<string> lines, StringBuilder log, params string[] ends)
         {
             var clock = Stopwatch.StartNew();
             while (lines.TryTake(out string line, TimeSpan.FromSeconds(Math.Max(0, 120 - clock.Elapsed.TotalSeconds)))) {
                 log.AppendLine(line);
                 if (line.StartsWith("job: say ")) Said.Add(line.Substring(9));
-                if (ends.Any(line.StartsWith) || line.StartsWith(say) && say == "loaded: ") return line;
+                if (ends.Any(line.StartsWith)) return line;
             }
             Assert.Fail($"no end within two minutes; the start wrote:\n{log}");
             return null;

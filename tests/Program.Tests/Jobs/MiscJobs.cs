@@ -86,31 +86,21 @@ namespace Program.Tests.Jobs
         [Fact]
         public void StartUpUpdatesFromTheServer()
         {
-            string server = Directory.CreateTempSubdirectory("online").FullName;
-            Directory.CreateDirectory(Path.Combine(server, "Studio", "NewParts"));
-            File.WriteAllText(Path.Combine(server, "Studio", "versionInfo.txt"), "Patches\n0 2.25.3\n0 2.26.0\n");
-            File.WriteAllText(Path.Combine(server, "Studio", "NewParts", "history.txt"), "5\tupdate5.zip\n");
-            using (var zip = new Ionic.Zip.ZipFile()) {
+            using var online = new OnlineStandIn(server => {
+                Directory.CreateDirectory(Path.Combine(server, "Studio", "NewParts"));
+                File.WriteAllText(Path.Combine(server, "Studio", "versionInfo.txt"), "Patches\n0 2.25.3\n0 2.26.0\n");
+                File.WriteAllText(Path.Combine(server, "Studio", "NewParts", "history.txt"), "5\tupdate5.zip\n");
+                using var zip = new Ionic.Zip.ZipFile();
                 zip.AddEntry("parts/3003.dat", "0 Box 3003.dat\n0 Name: 3003.dat\n4 16 -10 0 -10 10 0 -10 10 0 10 -10 0 10\n");
                 zip.Save(Path.Combine(server, "Studio", "NewParts", "update5.zip"));
-            }
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            using OnlineService.Service service = OnlineService.Service.Start(port, server);
-            try {
-                using Job job = Job.Run(typeof(MiscJobs), nameof(Updates), new[] { "new.ldr" }, atStart: true, prepare: dir => {
-                    File.WriteAllText(Path.Combine(dir, "Data", "TestServer2.txt"), service.BaseUrl + "Studio/versionInfo.txt");
-                    File.WriteAllText(Path.Combine(dir, "Data", "version.txt"), "Version\n2.25.3\n");
-                },
-                    files: ("new.ldr", "0 New\n0 Name: new.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3003.dat\n"));
-                Assert.True(File.Exists(job.PathOf("persistent/NewPartsUpdates/5/parts/3003.dat")), job.Log);
-                Assert.Equal(new[] { "Studio 2.26.0 has been released.", "3003.dat found" }, job.Said);
-            }
-            finally {
-                Directory.Delete(server, true);
-            }
+            });
+            using Job job = Job.Run(typeof(MiscJobs), nameof(Updates), new[] { "new.ldr" }, atStart: true, prepare: dir => {
+                File.WriteAllText(Path.Combine(dir, "Data", "TestServer2.txt"), online.Url + "Studio/versionInfo.txt");
+                File.WriteAllText(Path.Combine(dir, "Data", "version.txt"), "Version\n2.25.3\n");
+            },
+                files: ("new.ldr", "0 New\n0 Name: new.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3003.dat\n"));
+            Assert.True(File.Exists(job.PathOf("persistent/NewPartsUpdates/5/parts/3003.dat")), job.Log);
+            Assert.Equal(new[] { "Studio 2.26.0 has been released.", "3003.dat found" }, job.Said);
         }
 
         static IEnumerator Updates()

@@ -315,23 +315,14 @@ namespace Program.Tests.Jobs
         [Fact]
         public void MyCollectionPaletteHoldsTheSignedInUsersParts()
         {
-            // The online service's stand-in on a port of the test's own, with ann's collection: three red 3001 bricks.
-            string folder = Directory.CreateTempSubdirectory("online").FullName;
-            File.WriteAllText(Path.Combine(folder, "users.json"), @"[{""UserNumber"": 7, ""Username"": ""ann"", ""Password"": ""pw"",
-                ""Collection"": [{""ItemNumber"": ""3001"", ""ColorId"": 5, ""Quantity"": 3}]}]");
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            using (var service = OnlineService.Service.Start(port, folder)) {
-                using Job job = Job.Run(typeof(PaletteJobs), nameof(MyCollection), prepare: dir => {
-                    Catalogue(dir);
-                    File.WriteAllText(Path.Combine(dir, "persistent", "ExternalEndPointsMap.json"),
-                        $@"{{""EndPoints"": [{{""OriginalUri"": ""http://127.0.0.1:5080"", ""RedirectUri"": ""{service.BaseUrl.TrimEnd('/')}""}}]}}");
-                });
-                Assert.Equal(new[] { "My Collection Parts: 3001.dat 4 x3" }, job.Said);
-            }
-            Directory.Delete(folder, true);
+            // The online service's stand-in with ann's collection: three red 3001 bricks.
+            using var online = new OnlineStandIn(folder => File.WriteAllText(Path.Combine(folder, "users.json"), @"[{""UserNumber"": 7, ""Username"": ""ann"", ""Password"": ""pw"",
+                ""Collection"": [{""ItemNumber"": ""3001"", ""ColorId"": 5, ""Quantity"": 3}]}]"));
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(MyCollection), prepare: dir => {
+                Catalogue(dir);
+                online.Prepare(dir);
+            });
+            Assert.Equal(new[] { "My Collection Parts: 3001.dat 4 x3" }, job.Said);
         }
 
         static IEnumerator MyCollection()

@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using Ionic.Zip;
 using Newtonsoft.Json.Linq;
 using Program.Tests.Jobs;
@@ -23,54 +21,28 @@ namespace Program.Tests.Online
     // the test's own: the program reaches it through the endpoint redirects of its data folder (ExternalEndPointsMap.json).
     public class OnlineJobs
     {
-        // The stand-in with two users and three gallery models; ann (pw) made "Blue truck" and likes it.
-        sealed class Online : IDisposable
+        // The stand-in's state: two users and three gallery models; ann (pw) made "Blue truck" and likes it.
+        static void Seed(string folder)
         {
-            public readonly string Folder = Directory.CreateTempSubdirectory("online").FullName;
-            public readonly string Url;
-            readonly OnlineService.Service _service;
-
-            public Online()
-            {
-                File.WriteAllText(Path.Combine(Folder, "users.json"), @"[
-                    {""UserNumber"": 7, ""Username"": ""ann"", ""Password"": ""pw"", ""Liked"": [3]},
-                    {""UserNumber"": 8, ""Username"": ""bob"", ""Password"": ""x"", ""Liked"": [2, 3]}]");
-                File.WriteAllText(Path.Combine(Folder, "models.json"), @"[
-                    {""ModelId"": 1, ""ModelName"": ""Red car"", ""UserNumber"": 8, ""Category"": ""Vehicle"", ""CreationDate"": ""2026-01-01T00:00:00Z"", ""File"": ""car.io""},
-                    {""ModelId"": 2, ""ModelName"": ""Space ship"", ""UserNumber"": 8, ""Category"": ""Space"", ""StaffPick"": true, ""CreationDate"": ""2026-02-01T00:00:00Z""},
-                    {""ModelId"": 3, ""ModelName"": ""Blue truck"", ""UserNumber"": 7, ""Category"": ""Vehicle"", ""CreationDate"": ""2026-03-01T00:00:00Z""}]");
-                using (var zip = new ZipFile()) {
-                    zip.AddEntry("model.ldr", Job.TwoBricks);
-                    zip.Save(Path.Combine(Folder, "car.io"));
-                }
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                _service = OnlineService.Service.Start(port, Folder);
-                Url = _service.BaseUrl;
-            }
-
-            // Into the program's data folder: the redirect of the shipped address to this stand-in.
-            public void Prepare(string dir) => File.WriteAllText(Path.Combine(dir, "persistent", "ExternalEndPointsMap.json"),
-                $@"{{""EndPoints"": [{{""OriginalUri"": ""http://127.0.0.1:5080"", ""RedirectUri"": ""{Url.TrimEnd('/')}""}}]}}");
-
-            public JArray Read(string name) => JArray.Parse(File.ReadAllText(Path.Combine(Folder, name)));
-
-            public void Dispose()
-            {
-                _service.Dispose();
-                Directory.Delete(Folder, true);
-            }
+            File.WriteAllText(Path.Combine(folder, "users.json"), @"[
+                {""UserNumber"": 7, ""Username"": ""ann"", ""Password"": ""pw"", ""Liked"": [3]},
+                {""UserNumber"": 8, ""Username"": ""bob"", ""Password"": ""x"", ""Liked"": [2, 3]}]");
+            File.WriteAllText(Path.Combine(folder, "models.json"), @"[
+                {""ModelId"": 1, ""ModelName"": ""Red car"", ""UserNumber"": 8, ""Category"": ""Vehicle"", ""CreationDate"": ""2026-01-01T00:00:00Z"", ""File"": ""car.io""},
+                {""ModelId"": 2, ""ModelName"": ""Space ship"", ""UserNumber"": 8, ""Category"": ""Space"", ""StaffPick"": true, ""CreationDate"": ""2026-02-01T00:00:00Z""},
+                {""ModelId"": 3, ""ModelName"": ""Blue truck"", ""UserNumber"": 7, ""Category"": ""Vehicle"", ""CreationDate"": ""2026-03-01T00:00:00Z""}]");
+            using var zip = new ZipFile();
+            zip.AddEntry("model.ldr", Job.TwoBricks);
+            zip.Save(Path.Combine(folder, "car.io"));
         }
 
-        static Job Run(Online online, string step, string[] args = null, Action<string> prepare = null, params (string, string)[] files) =>
+        static Job Run(OnlineStandIn online, string step, string[] args = null, Action<string> prepare = null, params (string, string)[] files) =>
             Job.Run(typeof(OnlineJobs), step, args, dir => { online.Prepare(dir); prepare?.Invoke(dir); }, files: files);
 
         [Fact]
         public void SignInShowsTheAccountNameSignsInAgainOnTheNextStartAndSignOutForgetsIt()
         {
-            using var online = new Online();
+            using var online = new OnlineStandIn(Seed);
             string prefs;
             using (Job first = Run(online, nameof(SignInAndStay))) {
                 Assert.Equal(new[] { "signed in: ann" }, first.Said);
@@ -84,7 +56,7 @@ namespace Program.Tests.Online
         [Fact]
         public void AWrongPasswordIsRefusedWithTheProgramsMessage()
         {
-            using var online = new Online();
+            using var online = new OnlineStandIn(Seed);
             using Job job = Run(online, nameof(WrongPassword));
             Assert.Equal(new[] { "refused: Incorrect username or password.", "user: none" }, job.Said);
         }
@@ -93,7 +65,7 @@ namespace Program.Tests.Online
         // Job 3 too: the recent file that no longer exists is not listed.
         public void TheHomeScreenListsARecentFileAndOpensItOnAClick()
         {
-            using var online = new Online();
+            using var online = new OnlineStandIn(Seed);
             using Job job = Run(online, nameof(OpenRecent), prepare: dir => File.WriteAllText(Path.Combine(dir, "persistent", "PlayerPrefs.json"),
                     @"{""Script.Preference.UnityAnalyticsPreferences"": ""{\""HasDisplayedOptInDialog\"": true}"", ""RecentlyOpenedModels2"": """
                     + Path.Combine(dir, "gone.ldr") + "," + Path.Combine(dir, "model.ldr") + @"""}"), files: ("model.ldr", Job.TwoBricks));
@@ -103,7 +75,7 @@ namespace Program.Tests.Online
         [Fact]
         public void TheGalleryListsTheServicesModelsInTheOrderAndFilterAsked()
         {
-            using var online = new Online();
+            using var online = new OnlineStandIn(Seed);
             using Job job = Run(online, nameof(BrowseGallery));
             Assert.Equal(new[] { "home staff picks: Space ship", "Staff Picks: Space ship", "newest: Blue truck,Space ship,Red car", "search car: Red car",
                 "Vehicle: Blue truck,Red car" }, job.Said);
@@ -112,7 +84,7 @@ namespace Program.Tests.Online
         [Fact]
         public void AGalleryModelIsLikedAndDownloadedAndOpens()
         {
-            using var online = new Online();
+            using var online = new OnlineStandIn(Seed);
             using Job job = Run(online, nameof(LikeAndOpen));
             Assert.Equal("details: Red car, 0 likes", job.Said[0]);
             Assert.Equal("liked: 1 likes", job.Said[1]);
@@ -124,7 +96,7 @@ namespace Program.Tests.Online
         [Fact]
         public void MyStudioAndMyLikesListTheSignedInUsersModels()
         {
-            using var online = new Online();
+            using var online = new OnlineStandIn(Seed);
             using Job job = Run(online, nameof(MyStudioAndMyLikes));
             Assert.Equal(new[] { "my studio: Blue truck", "my likes: Blue truck" }, job.Said);
         }
@@ -132,7 +104,7 @@ namespace Program.Tests.Online
         [Fact]
         public void UploadSendsTheLoadedModelWithItsTitleToMyStudio()
         {
-            using var online = new Online();
+            using var online = new OnlineStandIn(Seed);
             using Job job = Run(online, nameof(Upload), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks));
             JToken uploaded = online.Read("models.json").Single(m => (string)m["ModelName"] == "Two bricks on top");
             Assert.Equal(7, (int)uploaded["UserNumber"]);
