@@ -173,12 +173,8 @@ namespace Program.Tests.Jobs
         static IEnumerator ImportUnreachableSet()
         {
             yield return Job.Until(() => Job.Loaded.ActiveModel.Steps.Sum(step => step.SubParts.Count) == 2);
-            Job.Menu("Import LEGO Set");
-            yield return Job.Until(() => SetImportWindow.Current != null);
+            for (IEnumerator import = ImportSet(); import.MoveNext();) yield return import.Current;
             SetImportWindow window = SetImportWindow.Current;
-            window.SetNumber = "1234";
-            window.SeqNumber = "1";
-            Job.Click(window.transform.Find("Contents/ImportBtn").gameObject);
             float end = Time.realtimeSinceStartup + 5;
             yield return Job.Until(() => Time.realtimeSinceStartup > end);
             Job.Say($"parts {Job.Loaded.ActiveModel.Steps.Sum(step => step.SubParts.Count)} window {window != null}");

@@ -176,7 +176,7 @@ namespace Program.Tests.Jobs
             string step = Environment.GetEnvironmentVariable("JOB_STEP");
             // Once the job is done, the program is asked to quit: unsaved changes are not saved.
             if (s_Done) {
-                foreach (SaveNoCancelMessageDialog ask in Object.FindObjectsOfType<SaveNoCancelMessageDialog>()) Answer<SaveNoCancelMessageDialog>("Don't Save");
+                if (Object.FindObjectOfType<SaveNoCancelMessageDialog>() != null) Answer<SaveNoCancelMessageDialog>("Don't Save");
                 return;
             }
             // The building screen is ready once it has been so for ten frames: a file set by the loader thread is drawn in later frames.
