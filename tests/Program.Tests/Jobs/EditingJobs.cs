@@ -312,5 +312,27 @@ namespace Program.Tests.Jobs
             Job.Check(Parts[0].TransformMatrix == before, "Ctrl+Z turned it back");
             Discard();
         }
+
+        [Fact]
+        public void MirroredPaste() => Job.Run(typeof(EditingJobs), nameof(Mirror), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks),
+            // M is the user's key for Copy and Mirror (beside Ctrl+A, Ctrl+Z), as the preferences keep them.
+            prepare: dir => {
+                string prefs = Path.Combine(dir, "persistent", "PlayerPrefs.json");
+                var values = JObject.Parse(File.ReadAllText(prefs));
+                values["KeyboardShortcutPref_v2"] = "{\"UpdateDate\": 1, \"KeyStringToShortcutItemDic\": {\"m\": \"CopyNMirror\", \"ctrl+a\": \"SelectAllBricks\", \"ctrl+z\": \"Undo\"}}";
+                File.WriteAllText(prefs, values.ToString());
+            }).Dispose();
+
+        // Job 10: the Copy and Mirror key adds the mirror images of the selected bricks beside them, in their colours; Ctrl+Z takes them back.
+        static IEnumerator Mirror()
+        {
+            yield return SelectAll();
+            yield return Key(KeyCode.M);
+            Job.Check(Parts.Count == 4 && Parts.Skip(2).Select(part => part.ColorCode).SequenceEqual(new[] { 4, 1 }), "two mirrored copies: " + Parts.Count);
+            Job.Check(Parts.Skip(2).All(part => part.Position.x > 0) && Parts[2].Position.y == 0 && Parts[3].Position.y == -24, "beside the bricks, at their heights");
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Parts.Count == 2, "Ctrl+Z took the copies back: " + Parts.Count);
+            Discard();
+        }
     }
 }
