@@ -334,5 +334,31 @@ namespace Program.Tests.Jobs
             Job.Check(Parts.Count == 2, "Ctrl+Z took the copies back: " + Parts.Count);
             Discard();
         }
+
+        [Fact]
+        public void ReplaceBySuggestion() => Job.Run(typeof(EditingJobs), nameof(Replace), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks),
+            // Brick 3002 is in the catalogue as a variant of 3001 (its base item).
+            prepare: dir => {
+                Job.Parts(dir, "3002.dat");
+                File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioPartDefinition2.txt"), new[] { "header",
+                    "3001\t3001\t3001\t3001\t3001.dat\t3001\tBrick 2 x 4\to\t5\t1\t0\tfalse\t\tfalse\t1\t1",
+                    "3002\t3001\t3002\t3002\t3002.dat\t3002\tBrick 2 x 3\to\t5\t1\t0\tfalse\t\tfalse\t1\t1" });
+            }).Dispose();
+
+        // Job 17: with both bricks selected the replace palette suggests 3002; a click on it makes them 3002 bricks in their
+        // places and colours; Ctrl+Z brings the 3001s back.
+        static IEnumerator Replace()
+        {
+            List<Vector3> places = Parts.Select(part => part.Position).ToList();
+            yield return SelectAll();
+            BrickTexture_Replace suggestion = null;
+            yield return Job.Until(() => (suggestion = Object.FindObjectsOfType<BrickTexture_Replace>().FirstOrDefault(t => t.BucketItem?.ModelFileName == "3002.dat")) != null);
+            Job.Click(suggestion.gameObject);
+            Job.Check(Parts.All(part => part.PartName == "3002.dat"), "the bricks are 3002s: " + string.Join(",", Parts.Select(part => part.PartName)));
+            Job.Check(Parts.Select(part => part.ColorCode).SequenceEqual(new[] { 4, 1 }) && Parts.Select(part => part.Position).SequenceEqual(places), "in their colours and places");
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Parts.All(part => part.PartName == "3001.dat"), "Ctrl+Z brought the 3001s back");
+            Discard();
+        }
     }
 }
