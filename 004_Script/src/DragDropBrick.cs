@@ -21,7 +21,9 @@ public class DragDropBrick : MonoBehaviour
         Matrix4x4 transformMatrix = RepeatRotationMatrix ?? Matrix4x4.identity;
         Vector3 position = selection.PointingPosInWorld;
         transformMatrix.SetColumn(3, new Vector4(position.x, position.y, position.z, 1f));
-        mDraggingPart = new LDrawPart(BucketItem.ModelFileName) { ColorCode = BucketItem.ColorCode, TransformMatrix = transformMatrix };
+        // A tile that follows the current colour adds its part in the building palette's colour.
+        int colorCode = BucketItem.IsUsingCurrentColor ? BelleMex.Instance.BuildingPaletteColor.LDrawColorCode : BucketItem.ColorCode;
+        mDraggingPart = new LDrawPart(BucketItem.ModelFileName) { ColorCode = colorCode, TransformMatrix = transformMatrix };
         BelleMexWrapper.Instance.addBrick(mDraggingPart, false);
         selection.clearSelection();
         selection.addToSelection(mDraggingPart, false);

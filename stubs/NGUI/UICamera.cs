@@ -147,7 +147,15 @@ public class UICamera : MonoBehaviour
         if (mouse == mLastMouse) return;
         Vector2 delta = mouse - mLastMouse;
         mLastMouse = mouse;
-        if (!ignoreAllEvents) onMouseMove?.Invoke(delta);
+        if (ignoreAllEvents) return;
+        // The move is the mouse's, as NGUI's handlers read it.
+        int prevTouchID = currentTouchID;
+        MouseOrTouch prevTouch = currentTouch;
+        currentTouchID = -1;
+        currentTouch = mMouse;
+        onMouseMove?.Invoke(delta);
+        currentTouchID = prevTouchID;
+        currentTouch = prevTouch;
     }
 }
 

@@ -360,5 +360,26 @@ namespace Program.Tests.Jobs
             Job.Check(Parts.All(part => part.PartName == "3001.dat"), "Ctrl+Z brought the 3001s back");
             Discard();
         }
+
+        [Fact]
+        public void AddFromPalette() => Job.Run(typeof(EditingJobs), nameof(DragFromPalette), new[] { "model.ldr" }, prepare: PaletteJobs.Catalogue, files: ("model.ldr", Job.TwoBricks)).Dispose();
+
+        // Job 12: the building palette's 3002 tile dragged onto the blue brick in the viewport adds a 3002 brick there (the pointer
+        // moves it along), in the building palette's colour, to the step; Ctrl+Z takes it back.
+        static IEnumerator DragFromPalette()
+        {
+            DragDropBrick tile = null;
+            yield return Job.Until(() => (tile = Object.FindObjectsOfType<DragDropBrick>().FirstOrDefault(t => t.BucketItem?.ModelFileName == "3002.dat")) != null);
+            UICamera.Notify(tile.gameObject, "OnDragStart", null);
+            yield return PointAt(1);
+            UICamera.Notify(Viewport.gameObject, "OnDragOver", null);
+            UICamera.Notify(tile.gameObject, "OnDragEnd", null);
+            LDrawPart added = Job.Loaded.ActiveModel.Steps.Last().SubParts.OfType<LDrawPart>().LastOrDefault();
+            Job.Check(Parts.Count == 3 && added.PartName == "3002.dat" && added.ColorCode == BelleMex.Instance.BuildingPaletteColor.LDrawColorCode, "a 3002 brick added in the palette's colour");
+            Job.Check(added.Position.y == Parts[1].Position.y && added.Position != Vector3.zero, "where the pointer put it, beside the blue brick: " + added.Position);
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Parts.Count == 2, "Ctrl+Z took it back: " + Parts.Count);
+            Discard();
+        }
     }
 }

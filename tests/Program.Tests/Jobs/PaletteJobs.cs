@@ -11,7 +11,7 @@ namespace Program.Tests.Jobs
     public class PaletteJobs
     {
         // Two bricks of one catalogue category: the part definitions and the category definitions the program reads.
-        static void Catalogue(string dir)
+        internal static void Catalogue(string dir)
         {
             Job.Parts(dir, "3001.dat", "3002.dat");
             File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioPartDefinition2.txt"), new[] { "header",
