@@ -381,5 +381,42 @@ namespace Program.Tests.Jobs
             Job.Check(Parts.Count == 2, "Ctrl+Z took it back: " + Parts.Count);
             Discard();
         }
+
+        [Fact]
+        public void FlexibleAxle() => Job.Run(typeof(EditingJobs), nameof(Flex), new[] { "model.ldr" },
+            files: ("model.ldr", "0 Axle\n0 Name: model.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 1 100 0 0 1 0 0 0 1 0 0 0 1 flexaxle.dat\n"),
+            prepare: dir => {
+                // A soft axle: its end tips, two control points between them and the part its mesh is made into; the catalogue says
+                // it is flexible. F is the user's key for editing a flexible part (beside Ctrl+A).
+                Job.Parts(dir, "3001.dat", "softaxleendtip.dat", "flexaxle.dat", "flexaxlemesh.dat");
+                File.WriteAllText(Path.Combine(dir, "Data", "ldraw", "parts", "flexaxle.dat"), "0 Soft axle\n0 Name: flexaxle.dat\n0 FLEXIBLE_CONTROL_POINTS 20 0 -20 0 0 -40 0\n" +
+                    "1 16 0 0 0 1 0 0 0 1 0 0 0 1 softaxleendtip.dat\n1 16 0 -60 0 1 0 0 0 1 0 0 0 1 softaxleendtip.dat\n1 16 0 0 0 1 0 0 0 1 0 0 0 1 flexaxlemesh.dat\n");
+                File.WriteAllText(Path.Combine(dir, "Data", "ldraw", "parts", "flexaxlemesh.dat"), "0 Soft axle mesh\n0 Name: flexaxlemesh.dat\n0 GENERATED_MESH\n");
+                File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioPartDefinition2.txt"), new[] { "header",
+                    "3001\t3001\t3001\t3001\t3001.dat\t3001\tBrick 2 x 4\to\t5\t1\t0\tfalse\t\tfalse\t1\t1",
+                    "32199\t32199\t32199\t32199\tflexaxle.dat\t32199\tSoft Axle\to\t5\t1\t0\tfalse\tsoftaxle\tfalse\t1\t1" });
+                string prefs = Path.Combine(dir, "persistent", "PlayerPrefs.json");
+                var values = JObject.Parse(File.ReadAllText(prefs));
+                values["KeyboardShortcutPref_v2"] = "{\"UpdateDate\": 1, \"KeyStringToShortcutItemDic\": {\"f\": \"FlexModel\", \"ctrl+a\": \"SelectAllBricks\"}}";
+                File.WriteAllText(prefs, values.ToString());
+            }).Dispose();
+
+        // Job 18: F on the selected soft axle makes it a flexible part of its own, a copy of the library's axle kept in the file with its
+        // control points (the rope's masses); F again ends the editing. The file holds the axle's own model, which the part names.
+        static IEnumerator Flex()
+        {
+            yield return PointAt(1);
+            ClickViewport();
+            LDrawPart axle = Parts[1];
+            Job.Check(SelectionManager.Instance.SelectingList.SequenceEqual(new[] { axle }) && axle.Model.IsFlexibleBrick, "the axle selected");
+            yield return Key(KeyCode.F);
+            Job.Check(FlexibleBrickManager.Instance.ActiveFlexibleBrick == axle && Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.FlexibleElementTool, "F: the axle is being edited");
+            Job.Check(axle.Model.IsFlexedFlexibleBrick && axle.PartName == axle.Model.FileName && Job.Loaded.SubModels.Contains(axle.Model), "as a flexible part of its own in the file: " + axle.PartName);
+            Job.Check(axle.Model.ControlPointPositionForFlexiblePart.All(point => FlexibleBrickManager.Instance.activeMegaRope.masses.Any(mass => mass.pos == point)), "its rope runs through its control points");
+            yield return Key(KeyCode.F);
+            Job.Check(FlexibleBrickManager.Instance.ActiveFlexibleBrick == null && Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.Select, "F again ends the editing");
+            Job.Check(axle.Model.write().Contains("0 FLEXIBLE_CONTROL_POINTS 20 0 -20 0 0 -40 0") && Job.Loaded.ActiveModel.write().ToLower().Contains(axle.PartName.ToLower()), "the file keeps the axle's shape");
+            Discard();
+        }
     }
 }
