@@ -345,12 +345,13 @@ namespace Program.Tests.Jobs
                     "3002\t3001\t3002\t3002\t3002.dat\t3002\tBrick 2 x 3\to\t5\t1\t0\tfalse\t\tfalse\t1\t1" });
             }).Dispose();
 
-        // Job 17: with both bricks selected the replace palette suggests 3002; a click on it makes them 3002 bricks in their
-        // places and colours; Ctrl+Z brings the 3001s back.
+        // Job 17: with both bricks selected, the part panel's Replace All shows the replace palette, which suggests 3002; a click on
+        // it makes them 3002 bricks in their places and colours; Ctrl+Z brings the 3001s back.
         static IEnumerator Replace()
         {
             List<Vector3> places = Parts.Select(part => part.Position).ToList();
             yield return SelectAll();
+            Job.Click(Object.FindObjectOfType<BrickInfo_MultipleBricksSelection>().btnReplaceAll.gameObject);
             BrickTexture_Replace suggestion = null;
             yield return Job.Until(() => (suggestion = Object.FindObjectsOfType<BrickTexture_Replace>().FirstOrDefault(t => t.BucketItem?.ModelFileName == "3002.dat")) != null);
             Job.Click(suggestion.gameObject);
