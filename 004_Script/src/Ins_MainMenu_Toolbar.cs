@@ -6,6 +6,10 @@ public class Ins_MainMenu_Toolbar : MonoBehaviour
     public SBButton m_Redo;
     public SBButton m_Image;
     public SBButton m_Text;
+    public SBButton m_Arrow;
+    public SBButton m_BOM;
+    public SBButton m_SizeGuide;
+    public SBButton m_ColorGuide;
 
     void Start()
     {
@@ -13,6 +17,10 @@ public class Ins_MainMenu_Toolbar : MonoBehaviour
         EventDelegate.Add(m_Redo.onClick, HandleRedo);
         EventDelegate.Add(m_Image.onClick, HandleInsertImage);
         EventDelegate.Add(m_Text.onClick, HandleInsertText);
+        EventDelegate.Add(m_Arrow.onClick, () => Ins_PageDesign_PageView.Current.AddArrowToSelectingSlot());
+        EventDelegate.Add(m_BOM.onClick, () => Ins_PageDesign_PageView.Current.AddBOMToSelectingPage());
+        EventDelegate.Add(m_SizeGuide.onClick, () => Ins_PageDesign_PageView.Current.AddSizeGuideToSelectingPage());
+        EventDelegate.Add(m_ColorGuide.onClick, () => Ins_PageDesign_PageView.Current.AddColorGuideToSelectingPage());
     }
 
     /// <summary>

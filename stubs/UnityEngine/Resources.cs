@@ -14,6 +14,7 @@ namespace UnityEngine
             [typeof(TextAsset)] = TextAsset.LoadFile,
             [typeof(Texture2D)] = Texture2D.LoadFile,
             [typeof(Material)] = Material.LoadFile,
+            [typeof(Font)] = path => Resources.FindFile(path, ".ttf", ".otf") == null ? null : new Font(),
         };
 
         static readonly Dictionary<(string, Type), Object> s_Cache = new();

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using PdfSharp.Pdf.IO;
 using StbImageSharp;
 using UnityEngine;
@@ -98,6 +99,53 @@ namespace Program.Tests.Jobs
             yield return null;
             Job.Say($"the image {(image.Depth > text.Depth ? "in front" : "behind")}, moved by {image.ContentRect.x - x}");
             for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
+        [Fact]
+        public void PageDesignAddsAnArrowAPartsListAndSizeAndColourGuidesKeptInTheFile()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(GuidesAndPartsList), new[] { "tile.ldr" }, files: ("tile.ldr", OnATile), prepare: dir => {
+                Job.Parts(dir, "3069b.dat");
+                File.WriteAllText(Path.Combine(dir, "Data/ldraw/parts/3069b.dat"), "0 Tile 1 x 2\n0 Name: 3069b.dat\n4 16 -20 0 -10 20 0 -10 20 0 10 -20 0 10\n4 16 -20 8 -10 20 8 -10 20 8 10 -20 8 10\n");
+            });
+            Assert.Equal(new[] { "1", "Step, Arrow, BOM, SizeGuide, ColorGuide on the page", "saved" }, job.Said);
+            using var zip = Ionic.Zip.ZipFile.Read(job.PathOf("saved.io"));
+            var slot = XDocument.Load(zip["model.ins"].OpenReader()).Descendants().First(e => e.Elements("Arrow").Any());
+            Assert.Equal(new[] { "Arrow", "BOM", "SizeGuide", "ColorGuide" }, slot.Elements().Select(e => e.Name.LocalName).Intersect(new[] { "Arrow", "BOM", "SizeGuide", "ColorGuide" }));
+        }
+
+        const string OnATile = "0 On a tile\n0 Name: tile.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3069b.dat\n1 1 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n";
+
+        // From the main tool bar: an arrow, a parts list, and a size and a colour guide of the tile the dialogs list; then Save As.
+        static IEnumerator GuidesAndPartsList()
+        {
+            for (IEnumerator enter = PageDesign(); enter.MoveNext();) yield return enter.Current;
+            yield return Job.Until(() => Ins_PageDesign_PageView.Current?.CurrentPageMeta != null);
+            var toolbar = Object.FindObjectOfType<Ins_MainMenu_Toolbar>();
+            Job.Click(toolbar.m_Arrow.gameObject);
+            yield return null;
+            Job.Click(toolbar.m_BOM.gameObject);
+            yield return null;
+            Job.Click(toolbar.m_SizeGuide.gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_PageDesign_SizeGuideSelectionDialog>()?.m_Table.rowDataList.Count > 0);
+            var sizeGuide = Object.FindObjectOfType<Ins_PageDesign_SizeGuideSelectionDialog>();
+            Job.Click(sizeGuide.m_Table.GetComponentInChildren<SBTable_Row>().gameObject);
+            Job.Click(sizeGuide.m_ButtonCreate.gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_PageDesign_SizeGuideSelectionDialog>() == null);
+            Job.Click(toolbar.m_ColorGuide.gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_PageDesign_ColorGuideSelectionDialog>()?.m_Table.rowDataList.Count > 0);
+            var colorGuide = Object.FindObjectOfType<Ins_PageDesign_ColorGuideSelectionDialog>();
+            Job.Click(colorGuide.m_Table.GetComponentInChildren<SBTable_Row>().gameObject);
+            Job.Click(colorGuide.m_ButtonCreate.gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_PageDesign_ColorGuideSelectionDialog>() == null);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_PageDesign_ColorGuideItem>() != null && Object.FindObjectOfType<Ins_PageDesign_BOMItem>() != null);
+            yield return null;
+            var contents = Job.Loaded.InsData.PageDataList[0].SlotDataList[0].ContentDataList;
+            Job.Say(string.Join(", ", contents.Select(c => c.GetType().Name.Replace("Ins_", "").Replace("ItemData", ""))) + " on the page");
+            Job.Dialog(Path.GetFullPath("saved.io"));
+            Ins_MenuHandler.Current.handleMenuSelection("Save As");
+            yield return Job.Until(() => File.Exists("saved.io"));
+            Job.Say("saved");
         }
 
         [Fact]
