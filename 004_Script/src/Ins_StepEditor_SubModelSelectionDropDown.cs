@@ -62,6 +62,7 @@ public class Ins_StepEditor_SubModelSelectionDropDown : MonoBehaviour {
     /// main model.
     /// </summary>
     private void OnHandleActiveModelChanged() {
+        this.UpdateList();
         if (Ins_StepEditor.Current.ActiveModel == null) {
             Ins_StepEditor.Current.ActiveModel = Script.Services.LoadedFileService.Instance.LoadedFile.SubModels[0];
         }
@@ -79,6 +80,17 @@ public class Ins_StepEditor_SubModelSelectionDropDown : MonoBehaviour {
         }
     }
     /// <summary>
+    /// The list offers the main model and the file's other models by file name.
+    /// </summary>
+    private void UpdateList() {
+        var subItems = this.GetComponent<SBPopupListRoot>().subItems;
+        subItems.Clear();
+        subItems.Add("Main Model");
+        for (int i = 1; i < Script.Services.LoadedFileService.Instance.LoadedFile.SubModels.Count; i++) {
+            subItems.Add(Script.Services.LoadedFileService.Instance.LoadedFile.SubModels[i].FileName);
+        }
+    }
+    /// <summary>
     /// Records the current step before the model changes, so the link pushed afterwards can return
     /// to it.
     /// </summary>
@@ -92,6 +104,7 @@ public class Ins_StepEditor_SubModelSelectionDropDown : MonoBehaviour {
         this.GetComponent<SBPopupListRoot>().onSelectMenuItem += this.OnSelectMenuItem;
         EventDelegate.Add(Ins_StepEditor.onActiveModelChanged, OnHandleActiveModelChanged);
         EventDelegate.Add(Ins_StepEditor.onPreActiveModelChanged, OnHandlePreActiveModelChanged);
+        this.UpdateList();
 
     }
     private void OnDestroy() {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using PdfSharp.Pdf.IO;
+using Script.InstructionMaker.StepEditor;
 using StbImageSharp;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -64,6 +65,53 @@ namespace Program.Tests.Jobs
             Input.PressKey(KeyCode.A, EventModifiers.Control);
             yield return Job.Until(() => Ins_StepEditor.Current.CurrentStep.ParentModel.Steps.IndexOf(Ins_StepEditor.Current.CurrentStep) == 0);
             SayStep();
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
+        const string WithSubmodel = "0 FILE main.ldr\n0 Main\n0 Name: main.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 15 0 -24 0 1 0 0 0 1 0 0 0 1 sub.ldr\n0 STEP\n0 NOFILE\n" +
+            "0 FILE sub.ldr\n0 Sub\n0 Name: sub.ldr\n1 1 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 15 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n0 NOFILE\n";
+
+        [Fact]
+        public void TheStepEditorListsTheStepsPartsAndShowsASubmodelsSteps()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(PartListAndSubmodel), new[] { "main.mpd" }, quits: true, files: ("main.mpd", WithSubmodel));
+            Assert.Equal(new[] { "main.mpd step 1: 3001.dat 4, sub.ldr 15", "sub.ldr step 1: 3001.dat 1", "sub.ldr step 2: 3001.dat 15", "main.mpd step 1: 3001.dat 4, sub.ldr 15" }, job.Said);
+        }
+
+        // The model and step shown and the rows of the part list.
+        static void SayPartList()
+        {
+            LDrawStep step = Ins_StepEditor.Current.CurrentStep;
+            var rows = Object.FindObjectOfType<Ins_StepEditor_StepCardList>().GetComponentsInChildren<Ins_StepEditor_PartItem>().Select(r => r.PartItemMeta.Part);
+            Job.Say($"{step.ParentModel.FileName} step {step.ParentModel.Steps.IndexOf(step) + 1}: {string.Join(", ", rows.Select(p => p.PartName + " " + p.ColorCode))}");
+        }
+
+        // The submodel's row, pressed, shows its steps; D the next one; the drop-down goes back to the main model.
+        static IEnumerator PartListAndSubmodel()
+        {
+            yield return Job.Until(() => ProgressBox.current == null);
+            Job.Click(Object.FindObjectOfType<ToolBar_Instruction>().gameObject);
+            yield return Job.Until(() => Ins_StepEditor.Current?.CurrentStep != null && Ins_KeyboardShortCutManager.current != null && Drawn());
+            yield return null;
+            SayPartList();
+            var row = Object.FindObjectsOfType<Ins_StepEditor_PartItem>().Single(r => r.PartItemMeta.Part.PartName == "sub.ldr");
+            UICamera.Notify(row.gameObject, "OnPress", true);
+            UICamera.Notify(row.gameObject, "OnPress", false);
+            yield return Job.Until(() => row.transform.Find("ViewSteps").gameObject.activeSelf);
+            Job.Click(row.transform.Find("ViewSteps").gameObject);
+            yield return Job.Until(() => Ins_StepEditor.Current.ActiveModel != Job.Loaded.SubModels[0]);
+            yield return null;
+            SayPartList();
+            Input.PressKey(KeyCode.D);
+            yield return Job.Until(() => Ins_StepEditor.Current.CurrentStep.ParentModel.Steps.IndexOf(Ins_StepEditor.Current.CurrentStep) == 1);
+            yield return null;
+            SayPartList();
+            Job.Click(Object.FindObjectOfType<Ins_StepEditor_SubModelSelectionDropDown>().gameObject);
+            yield return null;
+            Job.Click(Object.FindObjectsOfType<SBMenuItem>().Single(i => i.OriginalText == "Main Model").gameObject);
+            yield return Job.Until(() => Ins_StepEditor.Current.ActiveModel == Job.Loaded.SubModels[0]);
+            yield return null;
+            SayPartList();
             for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
         }
 

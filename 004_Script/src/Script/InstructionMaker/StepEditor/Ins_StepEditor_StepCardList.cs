@@ -1,24 +1,61 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Script.InstructionMaker.StepEditor
 {
     /// <summary>
-    /// The step editor's list of steps. MoveSelectedBricks puts the selected parts of the step's model
-    /// into a step, before the given part or at its end.
+    /// The step editor's list of steps and the parts of the current step, one row each in the step's
+    /// order. MoveSelectedBricks puts the selected parts of the step's model into a step, before the
+    /// given part or at its end.
     /// </summary>
     public class Ins_StepEditor_StepCardList : MonoBehaviour
     {
         public static Ins_StepEditor_StepCardList Current;
+
+        [SerializeField] private GameObject _partItemPrefab;
+        [SerializeField] private GameObject _partList;
+
+        private readonly List<Ins_StepEditor_PartItemMeta> _partItemMetas = new List<Ins_StepEditor_PartItemMeta>();
 
         private void Awake()
         {
             Current = this;
         }
 
+        private void Start()
+        {
+            EventDelegate.Add(Ins_StepEditor.onCurrentStepChanged, UpdatePartList);
+            EventDelegate.Add(Ins_StepEditor.onCurrentStepModified, UpdatePartList);
+            UpdatePartList();
+        }
+
         private void OnDestroy()
         {
+            EventDelegate.Remove(Ins_StepEditor.onCurrentStepChanged, UpdatePartList);
+            EventDelegate.Remove(Ins_StepEditor.onCurrentStepModified, UpdatePartList);
             if (Current == this)
                 Current = null;
+        }
+
+        /// <summary>
+        /// The rows are made again; the old ones let go of their parts.
+        /// </summary>
+        private void UpdatePartList()
+        {
+            _partItemMetas.ForEach(meta => meta.Part = null);
+            _partItemMetas.Clear();
+            NGUITools.DestroyChildren(_partList.transform);
+            var step = Ins_StepEditor.Current != null ? Ins_StepEditor.Current.CurrentStep : null;
+            if (step == null)
+                return;
+            foreach (var part in step.SubParts)
+            {
+                var item = Instantiate(_partItemPrefab, _partList.transform).GetComponent<Ins_StepEditor_PartItem>();
+                var meta = new Ins_StepEditor_PartItemMeta { PartItem = item, Part = part };
+                item.PartItemMeta = meta;
+                item.IsSelected = part.IsSelected;
+                _partItemMetas.Add(meta);
+            }
         }
 
         public void MoveSelectedBricks(LDrawStep step, LDrawPart partToBeAddedNextTo)
