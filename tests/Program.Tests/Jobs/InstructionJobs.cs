@@ -68,14 +68,15 @@ namespace Program.Tests.Jobs
             for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
         }
 
-        const string WithSubmodel = "0 FILE main.ldr\n0 Main\n0 Name: main.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 15 0 -24 0 1 0 0 0 1 0 0 0 1 sub.ldr\n0 STEP\n0 NOFILE\n" +
+        const string WithSubmodel = "0 FILE main.ldr\n0 Main\n0 Name: main.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 15 0 -24 0 1 0 0 0 1 0 0 0 1 sub.ldr\n0 ROTSTEP 30 45 0 ABS\n0 NOFILE\n" +
             "0 FILE sub.ldr\n0 Sub\n0 Name: sub.ldr\n1 1 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 15 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n0 NOFILE\n";
 
         [Fact]
         public void TheStepEditorListsTheStepsPartsAndShowsASubmodelsSteps()
         {
             using Job job = Job.Run(typeof(InstructionJobs), nameof(PartListAndSubmodel), new[] { "main.mpd" }, quits: true, files: ("main.mpd", WithSubmodel));
-            Assert.Equal(new[] { "main.mpd step 1: 3001.dat 4, sub.ldr 15", "sub.ldr step 1: 3001.dat 1", "sub.ldr step 2: 3001.dat 15", "main.mpd step 1: 3001.dat 4, sub.ldr 15" }, job.Said);
+            Assert.Equal(new[] { "main.mpd step 1: 3001.dat 4, sub.ldr 15", "sub.ldr step 1: 3001.dat 1", "sub.ldr step 2: 3001.dat 15", "main.mpd step 1: 3001.dat 4, sub.ldr 15",
+                "pages of sub.ldr step 1, sub.ldr step 2, main.mpd step 1 seen at 30, 45" }, job.Said);
         }
 
         // The model and step shown and the rows of the part list.
@@ -112,6 +113,11 @@ namespace Program.Tests.Jobs
             yield return Job.Until(() => Ins_StepEditor.Current.ActiveModel == Job.Loaded.SubModels[0]);
             yield return null;
             SayPartList();
+            // The instruction's pages: the submodel's steps first; a step keeps the camera its ROTSTEP gives.
+            var steps = Job.Loaded.InsData.PageDataList.Select(page => page.SlotDataList[0].StepItemData).ToList();
+            var camera = steps.Last().CameraControlInfo;
+            Job.Say($"pages of {string.Join(", ", steps.Select(s => $"{s.SerializedStep.LDrawStep.ParentModel.FileName} step {s.SerializedStep.LDrawStep.ParentModel.Steps.IndexOf(s.SerializedStep.LDrawStep) + 1}"))}" +
+                $" seen at {Mathf.RoundToInt(-camera.fai * Mathf.Rad2Deg)}, {Mathf.RoundToInt(camera.theta * Mathf.Rad2Deg)}");
             for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
         }
 
