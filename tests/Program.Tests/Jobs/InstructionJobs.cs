@@ -2,7 +2,9 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using PdfSharp.Pdf.IO;
+using Script.InstructionMaker.StepEditor;
 using StbImageSharp;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -66,6 +68,59 @@ namespace Program.Tests.Jobs
             for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
         }
 
+        const string WithSubmodel = "0 FILE main.ldr\n0 Main\n0 Name: main.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 15 0 -24 0 1 0 0 0 1 0 0 0 1 sub.ldr\n0 ROTSTEP 30 45 0 ABS\n0 NOFILE\n" +
+            "0 FILE sub.ldr\n0 Sub\n0 Name: sub.ldr\n1 1 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 15 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n0 NOFILE\n";
+
+        [Fact]
+        public void TheStepEditorListsTheStepsPartsAndShowsASubmodelsSteps()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(PartListAndSubmodel), new[] { "main.mpd" }, quits: true, files: ("main.mpd", WithSubmodel));
+            Assert.Equal(new[] { "main.mpd step 1: 3001.dat 4, sub.ldr 15", "sub.ldr step 1: 3001.dat 1", "sub.ldr step 2: 3001.dat 15", "main.mpd step 1: 3001.dat 4, sub.ldr 15",
+                "pages of sub.ldr step 1, sub.ldr step 2, main.mpd step 1 seen at 30, 45" }, job.Said);
+        }
+
+        // The model and step shown and the rows of the part list.
+        static void SayPartList()
+        {
+            LDrawStep step = Ins_StepEditor.Current.CurrentStep;
+            var rows = Object.FindObjectOfType<Ins_StepEditor_StepCardList>().GetComponentsInChildren<Ins_StepEditor_PartItem>().Select(r => r.PartItemMeta.Part);
+            Job.Say($"{step.ParentModel.FileName} step {step.ParentModel.Steps.IndexOf(step) + 1}: {string.Join(", ", rows.Select(p => p.PartName + " " + p.ColorCode))}");
+        }
+
+        // The submodel's row, pressed, shows its steps; D the next one; the drop-down goes back to the main model.
+        static IEnumerator PartListAndSubmodel()
+        {
+            yield return Job.Until(() => ProgressBox.current == null);
+            Job.Click(Object.FindObjectOfType<ToolBar_Instruction>().gameObject);
+            yield return Job.Until(() => Ins_StepEditor.Current?.CurrentStep != null && Ins_KeyboardShortCutManager.current != null && Drawn());
+            yield return null;
+            SayPartList();
+            var row = Object.FindObjectsOfType<Ins_StepEditor_PartItem>().Single(r => r.PartItemMeta.Part.PartName == "sub.ldr");
+            UICamera.Notify(row.gameObject, "OnPress", true);
+            UICamera.Notify(row.gameObject, "OnPress", false);
+            yield return Job.Until(() => row.transform.Find("ViewSteps").gameObject.activeSelf);
+            Job.Click(row.transform.Find("ViewSteps").gameObject);
+            yield return Job.Until(() => Ins_StepEditor.Current.ActiveModel != Job.Loaded.SubModels[0]);
+            yield return null;
+            SayPartList();
+            Input.PressKey(KeyCode.D);
+            yield return Job.Until(() => Ins_StepEditor.Current.CurrentStep.ParentModel.Steps.IndexOf(Ins_StepEditor.Current.CurrentStep) == 1);
+            yield return null;
+            SayPartList();
+            Job.Click(Object.FindObjectOfType<Ins_StepEditor_SubModelSelectionDropDown>().gameObject);
+            yield return null;
+            Job.Click(Object.FindObjectsOfType<SBMenuItem>().Single(i => i.OriginalText == "Main Model").gameObject);
+            yield return Job.Until(() => Ins_StepEditor.Current.ActiveModel == Job.Loaded.SubModels[0]);
+            yield return null;
+            SayPartList();
+            // The instruction's pages: the submodel's steps first; a step keeps the camera its ROTSTEP gives.
+            var steps = Job.Loaded.InsData.PageDataList.Select(page => page.SlotDataList[0].StepItemData).ToList();
+            var camera = steps.Last().CameraControlInfo;
+            Job.Say($"pages of {string.Join(", ", steps.Select(s => $"{s.SerializedStep.LDrawStep.ParentModel.FileName} step {s.SerializedStep.LDrawStep.ParentModel.Steps.IndexOf(s.SerializedStep.LDrawStep) + 1}"))}" +
+                $" seen at {Mathf.RoundToInt(-camera.fai * Mathf.Rad2Deg)}, {Mathf.RoundToInt(camera.theta * Mathf.Rad2Deg)}");
+            for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
         [Fact]
         public void PageDesignAddsOrdersAndMovesATextAndAnImageOnThePage()
         {
@@ -98,6 +153,53 @@ namespace Program.Tests.Jobs
             yield return null;
             Job.Say($"the image {(image.Depth > text.Depth ? "in front" : "behind")}, moved by {image.ContentRect.x - x}");
             for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
+        }
+
+        [Fact]
+        public void PageDesignAddsAnArrowAPartsListAndSizeAndColourGuidesKeptInTheFile()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(GuidesAndPartsList), new[] { "tile.ldr" }, files: ("tile.ldr", OnATile), prepare: dir => {
+                Job.Parts(dir, "3069b.dat");
+                File.WriteAllText(Path.Combine(dir, "Data/ldraw/parts/3069b.dat"), "0 Tile 1 x 2\n0 Name: 3069b.dat\n4 16 -20 0 -10 20 0 -10 20 0 10 -20 0 10\n4 16 -20 8 -10 20 8 -10 20 8 10 -20 8 10\n");
+            });
+            Assert.Equal(new[] { "1", "Step, Arrow, BOM, SizeGuide, ColorGuide on the page", "saved" }, job.Said);
+            using var zip = Ionic.Zip.ZipFile.Read(job.PathOf("saved.io"));
+            var slot = XDocument.Load(zip["model.ins"].OpenReader()).Descendants().First(e => e.Elements("Arrow").Any());
+            Assert.Equal(new[] { "Arrow", "BOM", "SizeGuide", "ColorGuide" }, slot.Elements().Select(e => e.Name.LocalName).Intersect(new[] { "Arrow", "BOM", "SizeGuide", "ColorGuide" }));
+        }
+
+        const string OnATile = "0 On a tile\n0 Name: tile.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3069b.dat\n1 1 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n";
+
+        // From the main tool bar: an arrow, a parts list, and a size and a colour guide of the tile the dialogs list; then Save As.
+        static IEnumerator GuidesAndPartsList()
+        {
+            for (IEnumerator enter = PageDesign(); enter.MoveNext();) yield return enter.Current;
+            yield return Job.Until(() => Ins_PageDesign_PageView.Current?.CurrentPageMeta != null);
+            var toolbar = Object.FindObjectOfType<Ins_MainMenu_Toolbar>();
+            Job.Click(toolbar.m_Arrow.gameObject);
+            yield return null;
+            Job.Click(toolbar.m_BOM.gameObject);
+            yield return null;
+            Job.Click(toolbar.m_SizeGuide.gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_PageDesign_SizeGuideSelectionDialog>()?.m_Table.rowDataList.Count > 0);
+            var sizeGuide = Object.FindObjectOfType<Ins_PageDesign_SizeGuideSelectionDialog>();
+            Job.Click(sizeGuide.m_Table.GetComponentInChildren<SBTable_Row>().gameObject);
+            Job.Click(sizeGuide.m_ButtonCreate.gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_PageDesign_SizeGuideSelectionDialog>() == null);
+            Job.Click(toolbar.m_ColorGuide.gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_PageDesign_ColorGuideSelectionDialog>()?.m_Table.rowDataList.Count > 0);
+            var colorGuide = Object.FindObjectOfType<Ins_PageDesign_ColorGuideSelectionDialog>();
+            Job.Click(colorGuide.m_Table.GetComponentInChildren<SBTable_Row>().gameObject);
+            Job.Click(colorGuide.m_ButtonCreate.gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_PageDesign_ColorGuideSelectionDialog>() == null);
+            yield return Job.Until(() => Object.FindObjectOfType<Ins_PageDesign_ColorGuideItem>() != null && Object.FindObjectOfType<Ins_PageDesign_BOMItem>() != null);
+            yield return null;
+            var contents = Job.Loaded.InsData.PageDataList[0].SlotDataList[0].ContentDataList;
+            Job.Say(string.Join(", ", contents.Select(c => c.GetType().Name.Replace("Ins_", "").Replace("ItemData", ""))) + " on the page");
+            Job.Dialog(Path.GetFullPath("saved.io"));
+            Ins_MenuHandler.Current.handleMenuSelection("Save As");
+            yield return Job.Until(() => File.Exists("saved.io"));
+            Job.Say("saved");
         }
 
         [Fact]
