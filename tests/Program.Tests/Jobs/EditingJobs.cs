@@ -33,7 +33,7 @@ namespace Program.Tests.Jobs
         static Script.UI_Script.Viewport.Viewport Viewport => ViewportsManager.Instance.CurrentViewport;
 
         // The pointer moves over the viewport onto the part's middle, once the part is drawn; the step goes on a frame later.
-        static object PointAt(int index)
+        internal static object PointAt(int index)
         {
             int frame = -1;
             return Job.Until(() => {
@@ -47,7 +47,7 @@ namespace Program.Tests.Jobs
         }
 
         // A left click where the pointer is: press, release, click.
-        static void ClickViewport()
+        internal static void ClickViewport()
         {
             UICamera.Notify(Viewport.gameObject, "OnPress", true);
             UICamera.Notify(Viewport.gameObject, "OnPress", false);

@@ -128,6 +128,34 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
+        public void EyedropperPicksAPartsColourAndTheBucketPaintsWithIt()
+        {
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(PickAndPaint), new[] { "model.ldr" }, prepare: Catalogue,
+                files: ("model.ldr", "0 Two bricks\n0 Name: model.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 1 100 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n"));
+            Assert.Equal(new[] { "1", "1,1", "4,1" }, job.Said);
+        }
+
+        // Jobs 28 and 27, on a red and a blue brick side by side: the eyedropper's click on the blue one makes blue current; the paint
+        // bucket's click on the red one paints it blue.
+        static IEnumerator PickAndPaint()
+        {
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0 && EyeDropper.current != null && BelleMex.Instance.CurrentLDrawColor.LDrawColorCode != 1);
+            Job.Click(EyeDropper.current.gameObject);
+            yield return EditingJobs.PointAt(1);
+            EditingJobs.ClickViewport();
+            Job.Say(BelleMex.Instance.CurrentLDrawColor.LDrawColorCode);
+            Job.Click(PaintBucket.current.gameObject);
+            yield return EditingJobs.PointAt(0);
+            EditingJobs.ClickViewport();
+            yield return Job.Until(() => Colours() == "1,1");
+            Job.Say(Colours());
+            Job.Menu("Undo");
+            yield return Job.Until(() => Colours() == "4,1");
+            Job.Say(Colours());
+            yield return Saved();
+        }
+
+        [Fact]
         public void FavouriteColoursAreAddedRemovedAndKept()
         {
             using Job job = Job.Run(typeof(PaletteJobs), nameof(Favourites), new[] { "model.ldr" }, prepare: Catalogue, files: ("model.ldr", Job.TwoBricks));
