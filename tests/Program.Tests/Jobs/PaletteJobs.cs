@@ -306,6 +306,34 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
+        public void CustomPaletteIsDeletedWithItsFile()
+        {
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(DeletePalette), new[] { "model.ldr" }, prepare: dir => {
+                Catalogue(dir);
+                Directory.CreateDirectory(Path.Combine(dir, "persistent", "Buckets", "Folders"));
+                File.WriteAllLines(Path.Combine(dir, "persistent", "Buckets", "Folders", "Castle"), new[] { "~Castle", "0 3001.dat", "2 4" });
+            }, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "Castle", "" }, job.Said);
+            Assert.False(File.Exists(job.PathOf("persistent/Buckets/Folders/Castle")));
+        }
+
+        // Job 23: the palette list's Config window lists the user's palette; its delete button, answered Delete, removes it.
+        static IEnumerator DeletePalette()
+        {
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0 && UnityEngine.Object.FindObjectOfType<BuildingPalette_DropDown>() != null);
+            PickPalette("Config...");
+            BuildingPalette_Config config = null;
+            string[] listed() => config.GetComponentsInChildren<BuildingPalette_FolderItem>().Select(i => i.Text).ToArray();
+            yield return Job.Until(() => (config = UnityEngine.Object.FindObjectOfType<BuildingPalette_Config>()) != null && listed().Length > 0);
+            Job.Say(string.Join(",", listed()));
+            Job.Click(config.GetComponentInChildren<BuildingPalette_FolderItem>().DeleteGo);
+            yield return Job.Until(() => UnityEngine.Object.FindObjectOfType<DeleteCancelMessageDialog>() != null);
+            Job.Answer<DeleteCancelMessageDialog>("Delete");
+            yield return Job.Until(() => listed().Length == 0);
+            Job.Say(string.Join(",", listed()));
+        }
+
+        [Fact]
         public void FavouriteColourKeyRecoloursTheSelectedParts()
         {
             // Red is the first favourite and key 1 the user's shortcut for it (beside Ctrl+A), as the preferences keep them.
