@@ -49,6 +49,9 @@ public class StudioForAllMonoInstaller : MonoInstaller
     [Tooltip("StepList Filter Config scriptable object")]
     public Script.UI_Script.RightPanel.StepList.StepListFilterConfig stepListFilterConfigScriptableObject;
 
+    [Tooltip("BDP Config scriptable object")]
+    public Script.BDP.BDPConfig bdpConfig;
+
     [Tooltip("Settings object for StudioServerStatus API")]
     public StudioServerStatusAPISettings serverStatusAPISettings;
 
@@ -110,6 +113,7 @@ public class StudioForAllMonoInstaller : MonoInstaller
 
         Container.BindInterfacesAndSelfTo<Script.UI_Script.RightPanel.StepList.StepListFilterConfig>()
             .FromInstance(stepListFilterConfigScriptableObject).AsSingle();
+        Container.BindInstance(bdpConfig);
 
         Container.BindInterfacesAndSelfTo<MyCollectionPaletteService>().AsSingle().WithArguments(myCollectionPaletteLearnMoreURL.Path).NonLazy();
         Container.BindInterfacesAndSelfTo<FlexibleBrickManager>().AsSingle().NonLazy();

@@ -414,5 +414,35 @@ namespace Program.Tests.Jobs
             BrickPalette palette = BuildingPalettePanel_Insert.Current.BrickPaletteInstance;
             Job.Say($"{palette.Name} {palette.IsAContestPalette}: {string.Join(",", Listed())}");
         }
+
+        [Fact]
+        public void ContestCheckReportsThePartsOutsideTheContestPalette()
+        {
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(ContestCheck), new[] { "model.ldr" }, prepare: dir => {
+                Catalogue(dir);
+                // The contest palette of the contest settings (BDPConfig), brick 3001 in red, as the contest-info update leaves it.
+                Directory.CreateDirectory(Path.Combine(dir, "persistent", "ContestPalettes"));
+                File.WriteAllLines(Path.Combine(dir, "persistent", "ContestPalettes", "BDP"), new[] { "~BDP", "0 3001.dat", "2 4" });
+            }, files: ("model.ldr", "0 Two bricks\n0 Name: model.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 4 100 0 0 1 0 0 0 1 0 0 0 1 3002.dat\n"));
+            Assert.Equal(new[] { "The design includes 50% of invalid BDP parts. ", "BDP True" }, job.Said);
+        }
+
+        // Job 26: the tool bar's contest button finds brick 3002 outside the contest palette; checking the invalid parts switches the
+        // building palette to the contest's and turns on the step list's filter.
+        static IEnumerator ContestCheck()
+        {
+            ToolBar_Contest contest = null;
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0 && (contest = UnityEngine.Object.FindObjectOfType<ToolBar_Contest>()) != null);
+            Job.Click(contest.gameObject);
+            YesNoWindow question = null;
+            yield return Job.Until(() => (question = UnityEngine.Object.FindObjectOfType<YesNoWindow>()) != null);
+            Job.Say(question.transform.Find("Message").GetComponent<UILabel>().text.Split("\r\n")[0]);
+            Job.Answer<YesNoWindow>("Check invalid parts");
+            yield return Job.Until(() => UnityEngine.Object.FindObjectOfType<OkayWindow>() != null);
+            Job.Answer<OkayWindow>("Enable step list filter");
+            var filter = Scene<Script.UI_Script.RightPanel.StepList.StepListFilterConfig>();
+            yield return Job.Until(() => BuildingPalettePanel_Insert.Current.BrickPaletteInstance.Name == "BDP" && filter.IsOn);
+            Job.Say($"{BuildingPalettePanel_Insert.Current.BrickPaletteInstance.Name} {filter.WithinTheSelectedBuildingPalette}");
+        }
     }
 }
