@@ -415,6 +415,28 @@ namespace Program.Tests.Jobs
             Job.Say($"{palette.Name} {palette.IsAContestPalette}: {string.Join(",", Listed())}");
         }
 
+        // The contest-info update against the online service's stand-in: the palettes its contest list names are downloaded,
+        // a palette no longer listed is removed.
+        [Fact]
+        public void ContestUpdateKeepsTheListedPalettesOnly()
+        {
+            using var online = new OnlineStandIn(folder => {
+                Directory.CreateDirectory(Path.Combine(folder, "contest"));
+                File.WriteAllLines(Path.Combine(folder, "contest", "BDP"), new[] { "~BDP", "0 3001.dat", "2 4" });
+            });
+            string local = Directory.CreateTempSubdirectory("contest").FullName;
+            try {
+                File.WriteAllText(Path.Combine(local, "Old Contest"), "~Old Contest");
+                var network = new Script.Patcher.NetworkRepository(new Script.Supports.StudioPath.AppDirectory(local), null);
+                new ContestPaletteUpdater(online.Url + "contest/", local, network).UpdateContestPaletteAsync().GetAwaiter().GetResult();
+                Assert.Equal(new[] { "BDP" }, Directory.GetFiles(local).Select(Path.GetFileName));
+                Assert.StartsWith("~BDP", File.ReadAllText(Path.Combine(local, "BDP")));
+            }
+            finally {
+                Directory.Delete(local, true);
+            }
+        }
+
         [Fact]
         public void ContestCheckReportsThePartsOutsideTheContestPalette()
         {
