@@ -38,6 +38,7 @@ public class CollaborationClient
                 _socket.Close();
                 throw new TimeoutException();
             }
+            _socket.EndConnect(result);
 
             _clientHandler = new CollaborationClientHandler(_socket);
             _clientHandler.OnReceiveMsg = HandleReceivedMsg;

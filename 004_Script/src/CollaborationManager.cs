@@ -494,7 +494,6 @@ public class CollaborationManager : MonoBehaviour
 
         if (udpListeningThread != null && udpListeningThread.IsAlive)
         {
-            udpListeningThread.Abort();
             udpListeningThread = null;
         }
 
@@ -502,7 +501,6 @@ public class CollaborationManager : MonoBehaviour
 
         if (udpSendingThread != null && udpSendingThread.IsAlive)
         {
-            udpSendingThread.Abort();
             udpSendingThread = null;
         }
 
@@ -3658,10 +3656,18 @@ public class CollaborationManager : MonoBehaviour
 
     public void UdpListener()
     {
-        receivingUdpClient =
-            new UdpClient(portNumberReceiveUDP);
+        try
+        {
+            receivingUdpClient = new UdpClient(portNumberReceiveUDP);
+        }
+        catch (Exception err)
+        {
+            // Another program on this machine listens on the port already: no advertisements from here.
+            Debug.LogException(err);
+            return;
+        }
 
-        for (;;)
+        while (udpListeningThread == Thread.CurrentThread)
             try
             {
                 var anyIP = new IPEndPoint(IPAddress.Any, 0);
@@ -3735,7 +3741,6 @@ public class CollaborationManager : MonoBehaviour
         
         if (udpListeningThread != null && udpListeningThread.IsAlive)
         {
-            udpListeningThread.Abort();
             udpListeningThread = null;
         }
 
@@ -3743,7 +3748,6 @@ public class CollaborationManager : MonoBehaviour
 
         if (udpSendingThread != null && udpSendingThread.IsAlive)
         {
-            udpSendingThread.Abort();
             udpSendingThread = null;
         }
 

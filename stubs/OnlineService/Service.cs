@@ -21,6 +21,7 @@ namespace OnlineService
         readonly State _state;
         // Session id to the signed-in user's number; 0 for a session without a user.
         readonly Dictionary<string, int> _sessions = new Dictionary<string, int>();
+        readonly Relay _relay = new Relay();
 
         public string BaseUrl { get; }
 
@@ -138,6 +139,9 @@ namespace OnlineService
                 string file = Path.Combine(_state.Folder, Path.Combine(r.Path));
                 return File.Exists(file) ? new Reply { FilePath = file } : NotFound;
             }
+            // The Build Together relay (relay/<action>), where the external links point the program at it.
+            if (r.Path[0] == "relay" && r.Path.Length == 2)
+                return _relay.Answer(r.Path[1], r.Query, r.Body, r.Raw.RemoteEndPoint.Address.ToString()) is object answer ? Json(answer) : NotFound;
             switch (route)
             {
                 case "POST login":
