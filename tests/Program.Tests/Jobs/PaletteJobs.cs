@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
@@ -28,6 +29,13 @@ namespace Program.Tests.Jobs
                 "0\t11\t0\t26\tBlack\tBlack\tBlack\tBlack\t05131D\t1\tSolid Colors\t3\tfalse",
                 "15\t1\t15\t1\tWhite\tWhite\tWhite\tWhite\tFFFFFF\t1\tSolid Colors\t4\tfalse" });
         }
+
+        // The catalogue and a palette file (name, in persistent/folder) holding one part in red.
+        static Action<string> CatalogueAndPalette(string folder, string name, string part = "3001.dat") => dir => {
+            Catalogue(dir);
+            Directory.CreateDirectory(Path.Combine(dir, "persistent", folder));
+            File.WriteAllLines(Path.Combine(dir, "persistent", folder, name), new[] { "~" + name, "0 " + part, "2 4" });
+        };
 
         static T Scene<T>() => UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<T>();
 
@@ -72,11 +80,7 @@ namespace Program.Tests.Jobs
         [Fact]
         public void RecentlyUsedPartsListsThePastedPartFirst()
         {
-            using Job job = Job.Run(typeof(PaletteJobs), nameof(Recent), new[] { "model.ldr" }, prepare: dir => {
-                Catalogue(dir);
-                Directory.CreateDirectory(Path.Combine(dir, "persistent", "Buckets"));
-                File.WriteAllLines(Path.Combine(dir, "persistent", "Buckets", "Recent"), new[] { "~Recent", "0 3002.dat", "2 4" });
-            }, files: ("model.ldr", Job.TwoBricks));
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(Recent), new[] { "model.ldr" }, prepare: CatalogueAndPalette("Buckets", "Recent", "3002.dat"), files: ("model.ldr", Job.TwoBricks));
             Assert.Equal("3001.dat 1,3001.dat 4,3002.dat 4", job.Said.Last());
         }
 
@@ -123,6 +127,31 @@ namespace Program.Tests.Jobs
             Job.Say(Colours());
             Job.Menu("Undo");
             yield return Job.Until(() => Colours() == "4,1");
+            Job.Say(Colours());
+            yield return Saved();
+        }
+
+        [Fact]
+        public void EyedropperPicksAPartsColourAndTheBucketPaintsWithIt()
+        {
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(PickAndPaint), new[] { "model.ldr" }, prepare: Catalogue,
+                files: ("model.ldr", "0 Two bricks\n0 Name: model.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 1 100 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n"));
+            Assert.Equal(new[] { "1", "1,1" }, job.Said);
+        }
+
+        // Jobs 28 and 27, on a red and a blue brick side by side: the eyedropper's click on the blue one makes blue current; the paint
+        // bucket's click on the red one paints it blue.
+        static IEnumerator PickAndPaint()
+        {
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0 && EyeDropper.current != null && BelleMex.Instance.CurrentLDrawColor.LDrawColorCode != 1);
+            Job.Click(EyeDropper.current.gameObject);
+            yield return EditingJobs.PointAt(1);
+            EditingJobs.ClickViewport();
+            Job.Say(BelleMex.Instance.CurrentLDrawColor.LDrawColorCode);
+            Job.Click(PaintBucket.current.gameObject);
+            yield return EditingJobs.PointAt(0);
+            EditingJobs.ClickViewport();
+            yield return Job.Until(() => Colours() == "1,1");
             Job.Say(Colours());
             yield return Saved();
         }
@@ -278,6 +307,30 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
+        public void CustomPaletteIsDeletedWithItsFile()
+        {
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(DeletePalette), new[] { "model.ldr" }, prepare: CatalogueAndPalette("Buckets/Folders", "Castle"), files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "Castle", "" }, job.Said);
+            Assert.False(File.Exists(job.PathOf("persistent/Buckets/Folders/Castle")));
+        }
+
+        // Job 23: the palette list's Config window lists the user's palette; its delete button, answered Delete, removes it.
+        static IEnumerator DeletePalette()
+        {
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0 && UnityEngine.Object.FindObjectOfType<BuildingPalette_DropDown>() != null);
+            PickPalette("Config...");
+            BuildingPalette_Config config = null;
+            string[] listed() => config.GetComponentsInChildren<BuildingPalette_FolderItem>().Select(i => i.Text).ToArray();
+            yield return Job.Until(() => (config = UnityEngine.Object.FindObjectOfType<BuildingPalette_Config>()) != null && listed().Length > 0);
+            Job.Say(string.Join(",", listed()));
+            Job.Click(config.GetComponentInChildren<BuildingPalette_FolderItem>().DeleteGo);
+            yield return Job.Until(() => UnityEngine.Object.FindObjectOfType<DeleteCancelMessageDialog>() != null);
+            Job.Answer<DeleteCancelMessageDialog>("Delete");
+            yield return Job.Until(() => listed().Length == 0);
+            Job.Say(string.Join(",", listed()));
+        }
+
+        [Fact]
         public void FavouriteColourKeyRecoloursTheSelectedParts()
         {
             // Red is the first favourite and key 1 the user's shortcut for it (beside Ctrl+A), as the preferences keep them.
@@ -301,11 +354,11 @@ namespace Program.Tests.Jobs
             yield return Saved();
         }
 
-        static T Ui<T>(string name, string within = null) where T : VisualElement =>
+        internal static T Ui<T>(string name, string within = null) where T : VisualElement =>
             UnityEngine.Object.FindObjectsOfType<Script.UI_Script.Toolkit.ViewRoot>().Select(r => r.RootVisualElement)
                 .Where(r => within == null || r.Q<VisualElement>(within) != null).Select(r => r.Q<T>(name)).FirstOrDefault(e => e != null);
 
-        static void Press(VisualElement element)
+        internal static void Press(VisualElement element)
         {
             using var click = ClickEvent.GetPooled();
             click.target = element;
@@ -341,12 +394,9 @@ namespace Program.Tests.Jobs
         [Fact]
         public void ContestPaletteIsListedAndShowsItsParts()
         {
-            using Job job = Job.Run(typeof(PaletteJobs), nameof(ContestPalette), new[] { "model.ldr" }, prepare: dir => {
-                Catalogue(dir);
-                // A contest palette as the contest-info update leaves it in the data folder: brick 3001 in red.
-                Directory.CreateDirectory(Path.Combine(dir, "persistent", "ContestPalettes"));
-                File.WriteAllLines(Path.Combine(dir, "persistent", "ContestPalettes", "Castle Contest"), new[] { "~Castle Contest", "0 3001.dat", "2 4" });
-            }, files: ("model.ldr", Job.TwoBricks));
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(ContestPalette), new[] { "model.ldr" }, prepare:
+                // A contest palette as the contest-info update leaves it in the data folder.
+                CatalogueAndPalette("ContestPalettes", "Castle Contest"), files: ("model.ldr", Job.TwoBricks));
             Assert.Equal(new[] { "Castle Contest True: 3001.dat" }, job.Said);
         }
 
@@ -357,6 +407,55 @@ namespace Program.Tests.Jobs
             yield return Job.Until(() => BuildingPalettePanel_Insert.Current.BrickPaletteInstance.Name == "Castle Contest" && Listed().Length > 0);
             BrickPalette palette = BuildingPalettePanel_Insert.Current.BrickPaletteInstance;
             Job.Say($"{palette.Name} {palette.IsAContestPalette}: {string.Join(",", Listed())}");
+        }
+
+        // The contest-info update against the online service's stand-in: the palettes its contest list names are downloaded,
+        // a palette no longer listed is removed.
+        [Fact]
+        public void ContestUpdateKeepsTheListedPalettesOnly()
+        {
+            using var online = new OnlineStandIn(folder => {
+                Directory.CreateDirectory(Path.Combine(folder, "contest"));
+                File.WriteAllLines(Path.Combine(folder, "contest", "BDP"), new[] { "~BDP", "0 3001.dat", "2 4" });
+            });
+            string local = Directory.CreateTempSubdirectory("contest").FullName;
+            try {
+                File.WriteAllText(Path.Combine(local, "Old Contest"), "~Old Contest");
+                var network = new Script.Patcher.NetworkRepository(new Script.Supports.StudioPath.AppDirectory(local), null);
+                new ContestPaletteUpdater(online.Url + "contest/", local, network).UpdateContestPaletteAsync().GetAwaiter().GetResult();
+                Assert.Equal(new[] { "BDP" }, Directory.GetFiles(local).Select(Path.GetFileName));
+                Assert.StartsWith("~BDP", File.ReadAllText(Path.Combine(local, "BDP")));
+            }
+            finally {
+                Directory.Delete(local, true);
+            }
+        }
+
+        [Fact]
+        public void ContestCheckReportsThePartsOutsideTheContestPalette()
+        {
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(ContestCheck), new[] { "model.ldr" }, prepare:
+                // The contest palette that the contest settings (BDPConfig) name, as the contest-info update leaves it.
+                CatalogueAndPalette("ContestPalettes", "BDP"), files: ("model.ldr", "0 Two bricks\n0 Name: model.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 4 100 0 0 1 0 0 0 1 0 0 0 1 3002.dat\n"));
+            Assert.Equal(new[] { "The design includes 50% of invalid BDP parts. ", "BDP True" }, job.Said);
+        }
+
+        // Job 26: the tool bar's contest button finds brick 3002 outside the contest palette; checking the invalid parts switches the
+        // building palette to the contest's and turns on the step list's filter.
+        static IEnumerator ContestCheck()
+        {
+            ToolBar_Contest contest = null;
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0 && (contest = UnityEngine.Object.FindObjectOfType<ToolBar_Contest>()) != null);
+            Job.Click(contest.gameObject);
+            YesNoWindow question = null;
+            yield return Job.Until(() => (question = UnityEngine.Object.FindObjectOfType<YesNoWindow>()) != null);
+            Job.Say(question.transform.Find("Message").GetComponent<UILabel>().text.Split("\r\n")[0]);
+            Job.Answer<YesNoWindow>("Check invalid parts");
+            yield return Job.Until(() => UnityEngine.Object.FindObjectOfType<OkayWindow>() != null);
+            Job.Answer<OkayWindow>("Enable step list filter");
+            var filter = Scene<Script.UI_Script.RightPanel.StepList.StepListFilterConfig>();
+            yield return Job.Until(() => BuildingPalettePanel_Insert.Current.BrickPaletteInstance.Name == "BDP" && filter.IsOn);
+            Job.Say($"{BuildingPalettePanel_Insert.Current.BrickPaletteInstance.Name} {filter.WithinTheSelectedBuildingPalette}");
         }
     }
 }
