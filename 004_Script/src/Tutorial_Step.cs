@@ -30,6 +30,9 @@ public abstract class Tutorial_Step
 
     protected Tutorial_Step()
     {
+        // The building steps are done in the scene with the pointer and keys; the menu stays blocked.
+        KeyboardShortCutManager.current.IgnoreEvent = false;
+        ViewportsManager.Instance.CurrentViewport.ViewportBrickControl.IgnoreEvent = false;
         ConfigureInitialState();
     }
 

@@ -1,7 +1,9 @@
 using System.Collections;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.UIElements;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -115,6 +117,105 @@ namespace Program.Tests.Jobs
                 yield return Job.Until(() => Job.Ready(new[] { Path.GetFullPath("new.ldr") }));
             }
             foreach (LDrawPart part in Job.Loaded.ActiveModel.SubLDrawPartsList) Job.Say(part.PartName + (part.Model.isNullModel ? " missing" : " found"));
+        }
+
+        // 84: the home screen's tutorial banner starts the tutorial in a new model; the zoom step advances on the mouse wheel,
+        // the camera steps on Next, the selection step on a click on its brick, the rotation step on an arrow key; Next
+        // through the rest finishes it, which the preferences keep: the banner offers it no more.
+        [Fact]
+        public void TutorialStepsAdvanceAsTheirActionsAreDone()
+        {
+            using Job job = Job.Run(typeof(MiscJobs), nameof(Tutorial), prepare: dir => {
+                Job.Parts(dir, Tutorial_Step.AllParts);
+                // The user chose in the preferences that the arrow keys rotate, as the tutorial says they do.
+                string prefs = Path.Combine(dir, "persistent", "PlayerPrefs.json");
+                var values = JObject.Parse(File.ReadAllText(prefs));
+                values["BelleMexConfig_Json"] = "{\"KeySetForArrow\": 1}";
+                File.WriteAllText(prefs, values.ToString());
+            });
+            Assert.Equal(new[] { "Zoom in & out", "Camera Rotation", "Camera Panning", "Next, learn basic features while ",
+                "Click the Brick 1 x 2 to select.", "Using arrow keys, rotate ", "Select and drag the Brick 1 x 2", "finish", "closed, banner hidden" }, job.Said);
+            Assert.Contains(@"CompletedSnailTutorial\"":true", File.ReadAllText(job.PathOf("persistent/PlayerPrefs.json")));
+        }
+
+        static string Banner() => PaletteJobs.Ui<VisualElement>("HomeScreen_TutorialSection").style.display.value == DisplayStyle.None ? "hidden" : "shown";
+
+        static Tutorial_Mission Mission => Object.FindObjectOfType<Tutorial_Mission>();
+
+        // The mission shown after the one given, once it is up.
+        static object Next(Tutorial_Mission shown) => Job.Until(() => Mission != null && Mission != shown && Mission.m_Label_Desc.text != null);
+
+        static IEnumerator Tutorial()
+        {
+            yield return Job.Until(() => PaletteJobs.Ui<Button>("LaunchTutorialButton") != null);
+            PaletteJobs.Press(PaletteJobs.Ui<Button>("LaunchTutorialButton"));
+            yield return Job.Until(() => Object.FindObjectOfType<Tutorial_Start>() != null);
+            yield return null;
+            Job.Answer<Tutorial_Start>("Start");
+            yield return Next(null);
+            Job.Say(Mission.m_Label_Title.text);
+            var viewport = ViewportsManager.Instance.CurrentViewport;
+            Tutorial_Mission shown = Mission;
+            UICamera.Notify(viewport.gameObject, "OnScroll", 1f);
+            for (int step = 3; step <= 5; step++) {
+                yield return Next(shown);
+                Job.Say(step < 5 ? Mission.m_Label_Title.text : Mission.m_Label_Desc.text.Split('\n')[0]);
+                yield return null;
+                Job.Click((shown = Mission).m_Button_Next.gameObject);
+            }
+            yield return Next(shown);
+            Job.Say(Mission.m_Label_Desc.text);
+            shown = Mission;
+            LDrawPart brick = Job.Loaded.ActiveModel.SubLDrawPartsList.Single();
+            yield return Job.Until(() => GameWorld.Current.LDrawPartToDrawableElementDic.ContainsKey(brick));
+            Input.MovePointer(viewport.ViewportCameraRig.RaycastCamera.WorldToScreenPoint(GameWorld.Current.LDrawPartToDrawableElementDic[brick].meshCollider.bounds.center));
+            UICamera.Notify(viewport.gameObject, "OnHover", true);
+            yield return null;
+            UICamera.Notify(viewport.gameObject, "OnPress", true);
+            UICamera.Notify(viewport.gameObject, "OnPress", false);
+            UICamera.Notify(viewport.gameObject, "OnClick", null);
+            yield return Next(shown);
+            Job.Say(Mission.m_Label_Desc.text.Split('\n')[0]);
+            shown = Mission;
+            yield return null;
+            Input.PressKey(KeyCode.RightArrow);
+            yield return Next(shown);
+            Job.Say(Mission.m_Label_Desc.text.Split('\n')[0]);
+            // Next until the finish screen: a step not done asks for more clicks first.
+            while (Object.FindObjectOfType<Tutorial_Finish>() == null) {
+                if (Mission != null) Job.Click(Mission.m_Button_Next.gameObject);
+                yield return null;
+            }
+            Job.Say("finish");
+            Job.Answer<Tutorial_Finish>("Okay");
+            yield return Job.Until(() => !TutorialManager.IsOnTutorialMode && PaletteJobs.Ui<Button>("LaunchTutorialButton") != null);
+            Job.Say($"{(Job.Loaded == null ? "closed" : "open")}, banner {Banner()}");
+        }
+
+        // 84: Skip on the tutorial's first screen ends it: back on the home screen with the building screen's keys on again,
+        // the tutorial not recorded as done (the banner still offers it); the banner's dismiss records that it is not shown again.
+        [Fact]
+        public void SkippedTutorialEndsAndTheDismissedBannerStaysAway()
+        {
+            using Job job = Job.Run(typeof(MiscJobs), nameof(SkipTutorial));
+            Assert.Equal(new[] { "skipped: keys on, banner shown", "dismissed" }, job.Said);
+            string prefs = File.ReadAllText(job.PathOf("persistent/PlayerPrefs.json"));
+            Assert.Contains(@"ShowBanner\"":false", prefs);
+            Assert.DoesNotContain(@"CompletedSnailTutorial\"":true", prefs);
+        }
+
+        static IEnumerator SkipTutorial()
+        {
+            yield return Job.Until(() => PaletteJobs.Ui<Button>("LaunchTutorialButton") != null);
+            PaletteJobs.Press(PaletteJobs.Ui<Button>("LaunchTutorialButton"));
+            yield return Job.Until(() => Object.FindObjectOfType<Tutorial_Start>() != null);
+            yield return null;
+            Job.Answer<Tutorial_Start>("Skip");
+            yield return Job.Until(() => !TutorialManager.IsOnTutorialMode && PaletteJobs.Ui<Button>("LaunchTutorialButton") != null);
+            Job.Say($"skipped: keys {(KeyboardShortCutManager.current.IgnoreEvent ? "off" : "on")}, banner {Banner()}");
+            PaletteJobs.Press(PaletteJobs.Ui<Button>("DismissButton"));
+            yield return Job.Until(() => Banner() == "hidden");
+            Job.Say("dismissed");
         }
     }
 }

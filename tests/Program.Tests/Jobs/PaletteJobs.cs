@@ -301,11 +301,11 @@ namespace Program.Tests.Jobs
             yield return Saved();
         }
 
-        static T Ui<T>(string name, string within = null) where T : VisualElement =>
+        internal static T Ui<T>(string name, string within = null) where T : VisualElement =>
             UnityEngine.Object.FindObjectsOfType<Script.UI_Script.Toolkit.ViewRoot>().Select(r => r.RootVisualElement)
                 .Where(r => within == null || r.Q<VisualElement>(within) != null).Select(r => r.Q<T>(name)).FirstOrDefault(e => e != null);
 
-        static void Press(VisualElement element)
+        internal static void Press(VisualElement element)
         {
             using var click = ClickEvent.GetPooled();
             click.target = element;

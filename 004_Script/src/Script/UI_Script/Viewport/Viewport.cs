@@ -202,6 +202,13 @@ namespace Script.UI_Script.Viewport
             orbitControl.IsNeedToSetTransform = true;
         }
 
+        // NGUI sends the mouse wheel to the viewport under the pointer: forward zooms in.
+        private void OnScroll(float delta)
+        {
+            if (delta > 0f) zoomIn();
+            else if (delta < 0f) zoomOut();
+        }
+
         /// <summary>
         /// Called repeatedly while a model loads, through onLoadingModelBoundsUpdated. Each call
         /// nudges the target and zoom a little, so the view eases out as the bounds grow.
