@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Input reads no device: a key pressed through PressKey is down (with its modifiers held) for
-// one frame, in which OnGUI gets its KeyDown event; other keys and buttons are up, the pointer rests where MovePointer put it.
+// one frame, in which OnGUI gets its KeyDown event; a mouse button is down while HoldMouseButton holds it; other keys and buttons
+// are up, the pointer rests where MovePointer put it.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 
@@ -35,7 +36,10 @@ namespace UnityEngine
         public static bool GetKeyDown(string name) => false;
         public static bool GetKeyUp(KeyCode key) => false;
         public static bool GetKeyUp(string name) => false;
-        public static bool GetMouseButton(int button) => false;
+        static readonly HashSet<int> s_Buttons = new();
+        public static bool GetMouseButton(int button) => s_Buttons.Contains(button);
+        // Stand-in's entry point (no Unity member): the mouse button goes down, or up.
+        public static void HoldMouseButton(int button, bool down) { if (down) s_Buttons.Add(button); else s_Buttons.Remove(button); }
         public static bool GetMouseButtonDown(int button) => false;
         public static void ResetInputAxes() => s_Down.Clear();
 

@@ -120,7 +120,7 @@ namespace Program.Tests.Jobs
         }
 
         // 84: the home screen's tutorial banner starts the tutorial in a new model; the zoom step advances on the mouse wheel,
-        // the camera steps on Next, the selection step on a click on its brick, the rotation step on an arrow key; Next
+        // the camera rotation on a right-button drag, the panning and the introduction on Next, the selection step on a click on its brick, the rotation step on an arrow key; Next
         // through the rest finishes it, which the preferences keep: the banner offers it no more.
         [Fact]
         public void TutorialStepsAdvanceAsTheirActionsAreDone()
@@ -157,13 +157,21 @@ namespace Program.Tests.Jobs
             var viewport = ViewportsManager.Instance.CurrentViewport;
             Tutorial_Mission shown = Mission;
             UICamera.Notify(viewport.gameObject, "OnScroll", 1f);
-            for (int step = 3; step <= 5; step++) {
-                yield return Next(shown);
+            yield return Next(shown);
+            Job.Say(Mission.m_Label_Title.text);
+            shown = Mission;
+            // A drag with the right button held.
+            Input.HoldMouseButton(1, true);
+            yield return null;
+            Input.MovePointer(Input.mousePosition + new Vector3(40, 0, 0));
+            yield return Next(shown);
+            Input.HoldMouseButton(1, false);
+            for (int step = 4; step <= 5; step++) {
                 Job.Say(step < 5 ? Mission.m_Label_Title.text : Mission.m_Label_Desc.text.Split('\n')[0]);
                 yield return null;
                 Job.Click((shown = Mission).m_Button_Next.gameObject);
+                yield return Next(shown);
             }
-            yield return Next(shown);
             Job.Say(Mission.m_Label_Desc.text);
             shown = Mission;
             LDrawPart brick = Job.Loaded.ActiveModel.SubLDrawPartsList.Single();
@@ -181,9 +189,10 @@ namespace Program.Tests.Jobs
             Input.PressKey(KeyCode.RightArrow);
             yield return Next(shown);
             Job.Say(Mission.m_Label_Desc.text.Split('\n')[0]);
-            // Next until the finish screen: a step not done asks for more clicks first.
+            // Next until the finish screen, each time once the step's parts are drawn (the progress box gone): a step not
+            // done asks for more clicks first.
             while (Object.FindObjectOfType<Tutorial_Finish>() == null) {
-                if (Mission != null) Job.Click(Mission.m_Button_Next.gameObject);
+                if (Mission != null && ProgressBox.current == null && GameWorld.Current.waitingPartToAddList.Count == 0) Job.Click(Mission.m_Button_Next.gameObject);
                 yield return null;
             }
             Job.Say("finish");
