@@ -20,8 +20,9 @@ public class Tutorial_PrepareTutorial : MonoBehaviour
     private IEnumerator Start()
     {
         ProgressCircular.Show("Preparing...");
-        var models = Tutorial_Step.AllParts.Select(name => ModelLibrary.Instance.getModelForFileName(name)).ToList();
-        while (models.Any(model => model != null && !model.IsFullyLoaded))
+        // isModelLoaded starts loading a part not loaded yet; a part the library lacks is not waited for.
+        var names = Tutorial_Step.AllParts.Where(name => LDrawPathLibrary.Instance.getPartPath(name) != null).ToList();
+        while (names.Any(name => !ModelLibrary.Instance.isModelLoaded(name)))
             yield return null;
         ProgressCircular.Hide();
 

@@ -189,10 +189,10 @@ namespace Program.Tests.Jobs
             Input.PressKey(KeyCode.RightArrow);
             yield return Next(shown);
             Job.Say(Mission.m_Label_Desc.text.Split('\n')[0]);
-            // Next until the finish screen, each time once the step's parts are drawn (the progress box gone): a step not
-            // done asks for more clicks first.
+            // Next until the finish screen, a frame apart (the steps' parts were loaded before the tutorial began): a step
+            // not done asks for more clicks first.
             while (Object.FindObjectOfType<Tutorial_Finish>() == null) {
-                if (Mission != null && ProgressBox.current == null && GameWorld.Current.waitingPartToAddList.Count == 0) Job.Click(Mission.m_Button_Next.gameObject);
+                if (Mission != null) Job.Click(Mission.m_Button_Next.gameObject);
                 yield return null;
             }
             Job.Say("finish");
