@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Orbits the viewport camera around a target: dragging with the right button turns it, with the
-/// middle button pans it. The view itself is a CameraControlInfo, placed on this transform.
+/// middle button (or the left one with Space held) pans it. The view itself is a CameraControlInfo, placed on this transform.
 /// </summary>
 public class OrbitControl : MonoBehaviour
 {
@@ -129,7 +129,8 @@ public class OrbitControl : MonoBehaviour
         lastMousePosition = mousePosition;
 
         var rotating = isAllowRotation && Input.GetMouseButton(1);
-        var panning = Input.GetMouseButton(2);
+        // Space is the pan shortcut: a left drag with it held pans as the middle button does.
+        var panning = Input.GetMouseButton(2) || Input.GetKey(KeyCode.Space) && Input.GetMouseButton(0);
         IsOnControlOrbitControl = (rotating || panning) && delta != Vector2.zero;
         if (IsOnControlOrbitControl)
         {

@@ -120,8 +120,9 @@ namespace Program.Tests.Jobs
         }
 
         // 84: the home screen's tutorial banner starts the tutorial in a new model; the zoom step advances on the mouse wheel,
-        // the camera rotation on a right-button drag, the panning and the introduction on Next, the selection step on a click on its brick, the rotation step on an arrow key; Next
-        // through the rest finishes it, which the preferences keep: the banner offers it no more.
+        // the camera rotation on a right-button drag, the panning on a left drag with Space held, the introduction on Next,
+        // the selection step on a click on its brick, the rotation step on an arrow key; Next through the rest finishes it,
+        // which the preferences keep: the banner offers it no more.
         [Fact]
         public void TutorialStepsAdvanceAsTheirActionsAreDone()
         {
@@ -166,12 +167,19 @@ namespace Program.Tests.Jobs
             Input.MovePointer(Input.mousePosition + new Vector3(40, 0, 0));
             yield return Next(shown);
             Input.HoldMouseButton(1, false);
-            for (int step = 4; step <= 5; step++) {
-                Job.Say(step < 5 ? Mission.m_Label_Title.text : Mission.m_Label_Desc.text.Split('\n')[0]);
-                yield return null;
-                Job.Click((shown = Mission).m_Button_Next.gameObject);
-                yield return Next(shown);
-            }
+            Job.Say(Mission.m_Label_Title.text);
+            shown = Mission;
+            // A left drag with Space held.
+            Input.HoldMouseButton(0, true);
+            yield return null;
+            Input.MovePointer(Input.mousePosition + new Vector3(40, 0, 0));
+            Input.PressKey(KeyCode.Space);
+            yield return Next(shown);
+            Input.HoldMouseButton(0, false);
+            Job.Say(Mission.m_Label_Desc.text.Split('\n')[0]);
+            yield return null;
+            Job.Click((shown = Mission).m_Button_Next.gameObject);
+            yield return Next(shown);
             Job.Say(Mission.m_Label_Desc.text);
             shown = Mission;
             LDrawPart brick = Job.Loaded.ActiveModel.SubLDrawPartsList.Single();
