@@ -146,13 +146,19 @@ namespace Program.Tests.Jobs
         // The mission shown after the one given, once it is up.
         static object Next(Tutorial_Mission shown) => Job.Until(() => Mission != null && Mission != shown && Mission.m_Label_Desc.text != null);
 
-        static IEnumerator Tutorial()
+        // The banner's launch button, then the answer on the tutorial's first screen.
+        static IEnumerable Launch(string answer)
         {
             yield return Job.Until(() => PaletteJobs.Ui<Button>("LaunchTutorialButton") != null);
             PaletteJobs.Press(PaletteJobs.Ui<Button>("LaunchTutorialButton"));
             yield return Job.Until(() => Object.FindObjectOfType<Tutorial_Start>() != null);
             yield return null;
-            Job.Answer<Tutorial_Start>("Start");
+            Job.Answer<Tutorial_Start>(answer);
+        }
+
+        static IEnumerator Tutorial()
+        {
+            foreach (object wait in Launch("Start")) yield return wait;
             yield return Next(null);
             Job.Say(Mission.m_Label_Title.text);
             var viewport = ViewportsManager.Instance.CurrentViewport;
@@ -223,11 +229,7 @@ namespace Program.Tests.Jobs
 
         static IEnumerator SkipTutorial()
         {
-            yield return Job.Until(() => PaletteJobs.Ui<Button>("LaunchTutorialButton") != null);
-            PaletteJobs.Press(PaletteJobs.Ui<Button>("LaunchTutorialButton"));
-            yield return Job.Until(() => Object.FindObjectOfType<Tutorial_Start>() != null);
-            yield return null;
-            Job.Answer<Tutorial_Start>("Skip");
+            foreach (object wait in Launch("Skip")) yield return wait;
             yield return Job.Until(() => !TutorialManager.IsOnTutorialMode && PaletteJobs.Ui<Button>("LaunchTutorialButton") != null);
             Job.Say($"skipped: keys {(KeyboardShortCutManager.current.IgnoreEvent ? "off" : "on")}, banner {Banner()}");
             PaletteJobs.Press(PaletteJobs.Ui<Button>("DismissButton"));
