@@ -112,6 +112,7 @@ public class StudioMonoInstaller : MonoInstaller
         Container.BindInterfacesToIfNotBound<IStudioAnalyticsService, EventTrackingHelper>()?.AsSingle().NonLazy();
         Container.BindInterfacesAndSelfTo<PriviNexManager>().AsSingle().NonLazy();
         Container.BindInterfacesAndSelfTo<LocalRepository>().AsSingle().WithArguments(localVersionInfoPath).NonLazy();
+        Container.BindInterfacesAndSelfTo<BannerInfoManager>().AsSingle().WithArguments(cachedBannerInfoPath);
 
         Container.Bind<SubModelViewHistoryManager>().AsSingle().NonLazy();
 

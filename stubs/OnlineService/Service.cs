@@ -223,7 +223,7 @@ namespace OnlineService
                 {
                     if (r.User == null) return Unauthorized;
                     var items = r.User.Collection.Where(e => IsType(e.ItemType, r.Q("itemType"))).Select((e, i) => new {
-                        e.ItemNumber, SequenceNumber = i + 1, Color = e.ColorId, e.Quantity, InventoryItemID = i + 1,
+                        ItemNumber = Base(e.ItemNumber), SequenceNumber = Sequence(e.ItemNumber), Color = e.ColorId, e.Quantity, InventoryItemID = i + 1,
                     });
                     items = r.Q("sortType")?.Contains("Quantity") == true ? items.OrderBy(e => e.Quantity) : items.OrderBy(e => e.ItemNumber);
                     if (r.Q("sortOrder") != "Ascending") items = items.Reverse();
@@ -250,8 +250,8 @@ namespace OnlineService
                         }));
                 case "GET recommendations/most-wanted-sets":
                 {
-                    var wanted = _state.Sets.OrderByDescending(s => _state.Users.Count(u => u.Wanted.Any(e => e.ItemNumber == s.SetNumber)))
-                        .Select(s => new { ItemBasic = new { ItemNumber = s.SetNumber, ItemNumberFull = s.SetNumber, ItemName = s.SetName } });
+                    var wanted = _state.Sets.Where(s => s.Popular).OrderByDescending(s => _state.Users.Count(u => u.Wanted.Any(e => e.ItemNumber == s.SetNumber)))
+                        .Select(s => new { ItemBasic = new { ItemNumber = Base(s.SetNumber), ItemNumberFull = s.SetNumber, ItemName = s.SetName } });
                     return Json(Page(wanted, r.Int("page", 1), r.Int("pageSize", 20)));
                 }
                 case "POST relationships":
@@ -268,9 +268,10 @@ namespace OnlineService
                 case "POST wanted/search":
                 {
                     if (r.User == null) return Unauthorized;
-                    var types = r.Body?["ItemTypes"]?.Values<string>().ToList();
+                    // The client sends its item types as the numbers of its enum.
+                    var types = r.Body?["ItemTypes"]?.Select(t => t.Type == JTokenType.Integer ? s_ItemTypes[(int)t] : (string)t).ToList();
                     var items = r.User.Wanted.Where(e => types == null || types.Count == 0 || types.Any(t => IsType(e.ItemType, t)))
-                        .Select((e, i) => new { e.ItemNumber, ItemSequenceNumber = i + 1 });
+                        .Select(e => new { ItemNumber = Base(e.ItemNumber), ItemSequenceNumber = Sequence(e.ItemNumber) });
                     if (r.Q("sortOrder") == "Descending") items = items.Reverse();
                     return Json(new { WantedItems = Page(items, r.Int("page", 1), r.Int("pageSize", 20)) });
                 }
@@ -605,6 +606,12 @@ namespace OnlineService
         #endregion
 
         static IEnumerable<string> Requested(Request r) => (r.Body as JArray ?? new JArray()).Select(t => (string)t["ItemNumber"] ?? (string)t["Item"]?["ItemNumber"]);
+
+        static readonly string[] s_ItemTypes = { "PART", "SET", "MINIFIG", "Part", "Set", "Minifig", "Book", "Gear", "Catalog", "Instruction", "UnsortedLot", "OriginalBox" };
+
+        // A set's number is its base number and sequence (6467-1); other items have no sequence.
+        static string Base(string number) => Sequence(number) > 0 ? number.Substring(0, number.LastIndexOf('-')) : number;
+        static int Sequence(string number) => int.TryParse(number.Substring(number.LastIndexOf('-') + 1), out int n) && number.Contains('-') ? n : 0;
 
         static bool IsType(string type, string asked) => string.IsNullOrEmpty(asked) || string.Equals(type, asked, StringComparison.OrdinalIgnoreCase)
             || string.Equals(type?.Substring(0, 1), asked, StringComparison.OrdinalIgnoreCase);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using Ionic.Zip;
 using Newtonsoft.Json.Linq;
 using Program.Tests.Jobs;
@@ -17,7 +18,7 @@ using Object = UnityEngine.Object;
 
 namespace Program.Tests.Online
 {
-    // The online jobs (68-73) from the start, against the online service's stand-in (stubs/OnlineService) on a port of
+    // The online jobs (68-75) from the start, against the online service's stand-in (stubs/OnlineService) on a port of
     // the test's own: the program reaches it through the endpoint redirects of its data folder (ExternalEndPointsMap.json).
     public class OnlineJobs
     {
@@ -113,6 +114,51 @@ namespace Program.Tests.Online
             }
             string gallery = new HttpClient().GetStringAsync(online.Url + "models?page=1&pageSize=20&text=bricks").Result;
             Assert.Contains("Two bricks on top", gallery);
+        }
+
+        // 74: the sets tab lists the data folder's set list; Popular, My Collection and Wanted List hold the sets the service
+        // names for them; a search narrows the list; a set's details list its parts.
+        [Fact]
+        public void TheSetsTabListsFiltersAndSearchesTheSetsAndShowsASetsParts()
+        {
+            using var online = new OnlineStandIn(folder => {
+                File.WriteAllText(Path.Combine(folder, "users.json"), @"[{""UserNumber"": 7, ""Username"": ""ann"", ""Password"": ""pw"",
+                    ""Collection"": [{""ItemNumber"": ""6467-1"", ""ItemType"": ""Set""}], ""Wanted"": [{""ItemNumber"": ""375-2"", ""ItemType"": ""Set""}]}]");
+                File.WriteAllText(Path.Combine(folder, "sets.json"), @"[
+                    {""SetNumber"": ""6467-1"", ""SetName"": ""Bench"", ""ReleaseYear"": 1964, ""Inventory"": [{""ItemNumber"": ""3001"", ""ColorId"": 5, ""Quantity"": 2}]},
+                    {""SetNumber"": ""375-2"", ""SetName"": ""Castle"", ""ReleaseYear"": 1978, ""Inventory"": [{""ItemNumber"": ""3001"", ""ColorId"": 7, ""Quantity"": 4}]},
+                    {""SetNumber"": ""10305-1"", ""SetName"": ""Lion Knights' Castle"", ""ReleaseYear"": 2022, ""Popular"": true}]");
+                File.WriteAllText(Path.Combine(folder, "items.json"), @"[{""ItemNumber"": ""3001"", ""Name"": ""Brick 2 x 4""}]");
+            });
+            using Job job = Run(online, nameof(BrowseSets), prepare: dir => File.WriteAllLines(Path.Combine(dir, "Data", "data", "LEGOSetList.tsv"), new[] { "header",
+                "Castle\t10305-1\tLion Knights' Castle\t2022\t4514\t1\t", "Castle\t375-2\tCastle\t1978\t4\t1\t", "Town\t6467-1\tBench\t1964\t2\t1\t" }));
+            Assert.Equal(new[] { "all: Lion Knights' Castle,Castle,Bench", "Popular sets: Lion Knights' Castle", "My Collection: Bench", "Wanted List: Castle",
+                "search castle: Lion Knights' Castle,Castle", "details: Castle, 4 parts: Blue Brick 2 x 4" }, job.Said);
+        }
+
+        // 75: the home tab shows the featured items of the update server (the stand-in's Studio folder); one shown once opens
+        // its link and is dismissed on a click, and stays hidden on the next start.
+        [Fact]
+        public void FeaturedItemsAreShownAndADismissedOneStaysHidden()
+        {
+            using var online = new OnlineStandIn(folder => {
+                Directory.CreateDirectory(Path.Combine(folder, "Studio", "Featured"));
+                Directory.CreateDirectory(Path.Combine(folder, "Studio", "Banner"));
+                File.WriteAllText(Path.Combine(folder, "Studio", "Banner", "bannerInfo.txt"), "0 sale\n1 http://127.0.0.1/sale\n3 Shop now\n");
+                File.WriteAllText(Path.Combine(folder, "Studio", "Featured", "FeaturedItems.json"), @"{""FeaturedItems"": [
+                    {""Name"": ""contest1"", ""LabelText"": ""Contest"", ""LinkUrl"": ""http://127.0.0.1/contest"", ""ButtonText"": ""Join"", ""DisplayMode"": ""Default""},
+                    {""Name"": ""parts1"", ""LabelText"": ""New parts"", ""LinkUrl"": ""http://127.0.0.1/parts"", ""ButtonText"": ""See them"", ""DisplayMode"": ""Once""}]}");
+            });
+            Action<string> server = dir => File.WriteAllText(Path.Combine(dir, "Data", "TestServer2.txt"), online.Url + "Studio/versionInfo.txt");
+            string prefs;
+            using (Job first = Run(online, nameof(DismissFeatured), prepare: server)) {
+                Assert.Equal(new[] { "featured: Contest,New parts", "featured: Contest" }, first.Said);
+                Assert.Contains("Application.OpenURL: http://127.0.0.1/parts", first.Log);
+                Assert.Contains("0 sale\r\n1 http://127.0.0.1/sale", File.ReadAllText(first.PathOf("persistent/BannerInfo/bannerInfo.txt")));
+                prefs = File.ReadAllText(first.PathOf("persistent/PlayerPrefs.json"));
+            }
+            using Job next = Run(online, nameof(DismissFeatured), prepare: dir => { server(dir); File.WriteAllText(Path.Combine(dir, "persistent", "PlayerPrefs.json"), prefs); });
+            Assert.Equal("featured: Contest", next.Said[0]);
         }
 
         // In the program's process
@@ -262,6 +308,42 @@ namespace Program.Tests.Online
             Click(Find<Button>("MyLikedModelsTabButton"));
             yield return Job.Until(() => Names(Find<VisualElement>("MyLikedModelList")) != "");
             Job.Say("my likes: " + Names(Find<VisualElement>("MyLikedModelList")));
+        }
+
+        static IEnumerator BrowseSets()
+        {
+            foreach (object wait in Each(SignIn())) yield return wait;
+            Click(Find<Button>("LEGOSetsTabButton"));
+            VisualElement tab = null;
+            yield return Job.Until(() => (tab = Find<VisualElement>("HomeScreen_LEGOSetsTab")) != null && Names(tab) != "");
+            Job.Say("all: " + Names(tab));
+            // Each category once its list is shown (a list of one set, the sets the service names for it).
+            foreach (string category in new[] { "Popular sets", "My Collection", "Wanted List" }) {
+                Click(All<RadioButton>(tab.Q<GroupBox>("CategoryGroupBox")).First(b => b.text == category));
+                yield return Job.Until(() => All<Label>(tab, "NameLabel").Count() == 1);
+                Job.Say(category + ": " + Names(tab));
+            }
+            Click(All<RadioButton>(tab.Q<GroupBox>("CategoryGroupBox")).First(b => b.text == "All sets"));
+            tab.Q<TextField>("SearchField").value = "castle";
+            yield return Job.Until(() => All<Label>(tab, "NameLabel").Count() == 2);
+            Job.Say("search castle: " + Names(tab));
+            Click(All<VisualElement>(tab).First(e => e.Q<Label>("NameLabel")?.text == "Castle" && e.Q<Button>("ImageButton") != null).Q<Button>("ImageButton"));
+            var details = Find<VisualElement>("HomeScreen_LEGOSetDetailsTab");
+            yield return Job.Until(() => details.Q<Label>("ModelNameLabel").text == "Castle" && All<Label>(details, "ItemNameLabel").Any());
+            string parts = Regex.Replace(details.Q<Label>("PartCountLabel").text, "<[^>]*>", "");
+            Job.Say($"details: Castle, {parts.ToLowerInvariant()}: " + string.Join(",", All<Label>(details, "ItemNameLabel").Select(l => l.text)));
+        }
+
+        static IEnumerator DismissFeatured()
+        {
+            VisualElement featured = null;
+            yield return Job.Until(() => (featured = Find<VisualElement>("HomeScreen_FeaturedSection")) != null && Names(featured) != "");
+            Job.Say("featured: " + Names(featured));
+            var item = All<VisualElement>(featured).FirstOrDefault(e => e.Q<Label>("NameLabel")?.text == "New parts" && e.Q<Button>("ImageButton") != null);
+            if (item == null) yield break;
+            Click(item.Q<Button>("ImageButton"));
+            yield return Job.Until(() => !Names(featured).Contains("New parts"));
+            Job.Say("featured: " + Names(featured));
         }
 
         static IEnumerator Upload()

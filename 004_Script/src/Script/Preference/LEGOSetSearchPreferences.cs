@@ -42,7 +42,7 @@ namespace Script.Preference
 
     [CreateAssetMenu(fileName = "LEGOSetSearchPreferences", menuName = "Preferences/LEGOSetSearchPreferences")]
     public class LEGOSetSearchPreferences: ScriptableObject, 
-                                           ILEGOSetSearchPreferences
+                                           ILEGOSetSearchPreferences, IInitializable, IDisposable
     {
         private const string k_AssetSaveLocation = "Data/Preferences/LEGOSetSearchPreferences";
 

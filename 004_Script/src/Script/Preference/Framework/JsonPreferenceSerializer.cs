@@ -11,8 +11,8 @@ namespace Script.Preference.Framework
 
         public T Deserialize<T>(string value, in T currentValue)
         {
-            // Primitives and null currents are replaced outright; PopulateObject cannot fill them.
-            if (currentValue == null || typeof(T).IsPrimitive)
+            // Primitives, arrays and null currents are replaced outright; PopulateObject cannot fill them.
+            if (currentValue == null || typeof(T).IsPrimitive || typeof(T).IsArray)
             {
                 return JsonConvert.DeserializeObject<T>(value);
             }
