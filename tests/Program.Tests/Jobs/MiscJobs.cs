@@ -1,7 +1,9 @@
 using System.Collections;
 using System.IO;
 using System.Linq;
+using Script.UI_Script.Toolkit;
 using UnityEngine;
+using UnityEngine.UIElements;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -78,6 +80,27 @@ namespace Program.Tests.Jobs
                 && !string.IsNullOrEmpty((version = AboutDialog.current.transform.Find("Panel/Version").GetComponent<UILabel>()).text));
             Job.Say(version.text);
             Job.Click(AboutDialog.current.transform.Find("Panel/Recognition/Link_ldraw").gameObject);
+        }
+
+        // 78: the home screen's Help and Forum buttons open the program's help and forum addresses in the browser.
+        [Fact]
+        public void HomeScreenHelpAndForumOpenTheirPages()
+        {
+            using Job job = Job.Run(typeof(MiscJobs), nameof(HelpAndForum));
+            Assert.Equal(new[] { "Application.OpenURL: https://help.vendor.example/hc/en-us", "Application.OpenURL: https://forum.vendor.example/" },
+                job.Log.Split('\n').Where(l => l.StartsWith("Application.OpenURL: http")).Select(l => l.TrimEnd()));
+        }
+
+        static IEnumerator HelpAndForum()
+        {
+            ViewRoot root = null;
+            yield return Job.Until(() => (root = Object.FindObjectsOfType<ViewRoot>().FirstOrDefault(r => r.RootVisualElement.Q<Button>("HelpTabButton") != null)) != null);
+            foreach (string name in new[] { "HelpTabButton", "ForumTabButton" }) {
+                using var click = ClickEvent.GetPooled();
+                var button = root.RootVisualElement.Q<Button>(name);
+                click.target = button;
+                button.SendEvent(click);
+            }
         }
 
         // 82: at start the update server (the online service's stand-in) lists a newer version than the installed one, which
