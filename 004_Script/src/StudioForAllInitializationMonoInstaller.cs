@@ -1,5 +1,7 @@
 using System.Text;
 using Script.Patcher;
+using Script.Services;
+using Script.StudioZenject;
 using Studio.Common.Path;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -26,6 +28,8 @@ public class StudioForAllInitializationMonoInstaller : MonoInstaller
 
         // Binds interfaces only, so it is never resolved by its concrete type.
         Container.BindInterfacesTo<Script.ActivityTracking.General.ReportShowHomeScreenSettingOnce>().AsSingle();
+        // The critical notifications' images.
+        Container.BindInterfacesToIfNotBound<IWebCache<Texture2D>, WebTextureCache>()?.AsSingle();
     }
 
     private void Validate() {

@@ -27,6 +27,8 @@ public class UnityConfiguration : MonoBehaviour
 {
     private BLBrickMetaInfoManager           _brickMetaInfoManager;
     private IUnityAnalyticsConsentController.Factory _consentControllerFactory;
+    private ICriticalNotificationService     _criticalNotificationService;
+    private ICriticalNotificationController.Factory _criticalNotificationControllerFactory;
     private ContestPaletteUpdater            _contestPaletteUpdater;
     private string _currentDirectoryPath;
 
@@ -64,7 +66,9 @@ public class UnityConfiguration : MonoBehaviour
         ReplaceInfoUpdater replaceInfoUpdater,
         PartIdInfoManager partIdInfoManager,
         PatcherUpdateZipFile patcherUpdateZipFile,
-        IStudioPartRevisionInfoService studioPartRevisionInfoService)
+        IStudioPartRevisionInfoService studioPartRevisionInfoService,
+        ICriticalNotificationService criticalNotificationService,
+        ICriticalNotificationController.Factory criticalNotificationControllerFactory)
     {
         this._preferences                   = preferences;
         this._contestPaletteUpdater         = contestPaletteUpdater;
@@ -87,6 +91,8 @@ public class UnityConfiguration : MonoBehaviour
         this._partIdInfoManager             = partIdInfoManager;
         this._patcherUpdateZipFilePath      = patcherUpdateZipFile.Path;
         _studioPartRevisionInfoService = studioPartRevisionInfoService;
+        _criticalNotificationService = criticalNotificationService;
+        _criticalNotificationControllerFactory = criticalNotificationControllerFactory;
     }
 
     void Awake() {
@@ -107,6 +113,13 @@ public class UnityConfiguration : MonoBehaviour
         {
             var controller               = _consentControllerFactory.Create();
             await controller.WaitUntilClosed();
+        }
+
+        try {
+            await this.ShowCriticalNotificationsAsync();
+        }
+        catch (Exception e) {
+            Debug.LogException(e);
         }
 
         // Self-update and version checks are skipped in the editor, where there is no installed
@@ -458,6 +471,22 @@ public class UnityConfiguration : MonoBehaviour
         // Check version of parts and whether to update.
         if (newPartsUpdateInfos.Count != 0) {
             await this.UpdateNewsPartsAsync(newPartsUpdateInfos);
+        }
+    }
+
+    /// <summary>
+    /// The server's notices for this version, one popup after the other.
+    /// </summary>
+    private async UniTask ShowCriticalNotificationsAsync()
+    {
+        var notifications = await _criticalNotificationService.LoadCriticalNotificationsAsync();
+        for (int i = 0; i < notifications.Count; i++) {
+            var controller = _criticalNotificationControllerFactory.Create(new ICriticalNotificationController.InitializationData {
+                Notification = notifications[i], HasMoreNotifications = i < notifications.Count - 1,
+            });
+            var closed = new UniTaskCompletionSource();
+            controller.View.Closed += () => closed.TrySetResult();
+            await closed.Task;
         }
     }
 

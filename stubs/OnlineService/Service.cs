@@ -448,9 +448,9 @@ namespace OnlineService
                 case "GET blmembership/authorize":
                     return r.User == null ? Unauthorized : Json(new { IsMember = r.User.Member });
                 case "GET content/notifications/critical":
-                    return Json(new { Notifications = _state.Content["Notifications"] ?? new JArray() });
+                    return Json(new { Notifications = ForVersion(_state.Content["Notifications"], r.Q("appVersion")) });
                 case "GET content/notifications/feedback":
-                    return Json(new { FeedbackNotifications = _state.Content["FeedbackNotifications"] ?? new JArray() });
+                    return Json(new { FeedbackNotifications = ForVersion(_state.Content["FeedbackNotifications"], r.Q("appVersion")) });
                 case "GET content/external-links":
                     return Json(new { Links = _state.Content["Links"] ?? new JArray() });
                 case "GET content/featured-items":
@@ -536,6 +536,10 @@ namespace OnlineService
                 return Inventory(path[1], path[2]);
             return NotFound;
         }
+
+        // The notifications of a content list for the version asked: those naming no AppVersion, and those naming it.
+        static JArray ForVersion(JToken list, string version) =>
+            new JArray((list ?? new JArray()).Where(n => n["AppVersion"] == null || (string)n["AppVersion"] == version));
 
         Reply Inventory(string itemType, string itemNumber)
         {

@@ -25,6 +25,9 @@ namespace Script.StudioZenject
         [SerializeField, Expandable(false, "Data/Preferences", true, false, typeof(IAppearancePreferences))]
         private ScriptableObject _appearancePreferences;
 
+        [SerializeField, Expandable(false, "Data/Preferences", true, false, typeof(ICriticalNotificationPreferences))]
+        private ScriptableObject _criticalNotificationPreferences;
+
         /// <summary>
         /// Order matters: the reader, writer and serializer are bound before the installers for
         /// individual preference groups that may rely on them.
@@ -62,6 +65,7 @@ namespace Script.StudioZenject
             Container.Bind<PriviNexConfig>().AsSingle().NonLazy();
 
             AppearancePreferencesInstaller.Install(Container, (IAppearancePreferences)_appearancePreferences);
+            CriticalNotificationPreferencesInstaller.Install(Container, (ICriticalNotificationPreferences)_criticalNotificationPreferences);
             
             //We should bind the derived class Preferences, not IPreferences for older code
             //   to work correctly. Everthing injecting IPreferences should now be
