@@ -2,14 +2,16 @@ using Script.Services;
 using UnityEngine;
 
 /// <summary>
-/// The render image window; one is open at a time, and close or Escape ends it. AddToQueue puts the
-/// loaded model in the render queue with the render preferences as they stand.
+/// The render image window; one is open at a time, and close or Escape ends it; its render button puts
+/// the model in the render queue and closes it. AddToQueue puts the loaded model in the render queue
+/// with the render preferences as they stand.
 /// </summary>
 public class RenderImageWindow : MonoBehaviour
 {
     public static RenderImageWindow current;
 
     [SerializeField] UIEventListener eventListenerClose;
+    [SerializeField] UIEventListener eventListenerRender;
 
     public static RenderImageWindow Instantiate()
     {
@@ -29,6 +31,7 @@ public class RenderImageWindow : MonoBehaviour
     void Start()
     {
         if (eventListenerClose != null) eventListenerClose.onClick += obj => Close();
+        if (eventListenerRender != null) eventListenerRender.onClick += obj => { AddToQueue(); Close(); };
     }
 
     void OnKey(KeyCode key)

@@ -1,13 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using Cysharp.Threading.Tasks;
+using Script.Supports.StudioPath;
+using UnityEngine;
+using Zenject;
 
 /// <summary>
 /// The render queue: items still to render and items done, with the reasons the queue is paused
 /// (a file being loaded, the instruction maker being open). Bound as a single by
-/// RenderManagerInstaller with its two directories.
+/// RenderManagerInstaller with its two directories. Each frame it starts the first item to do when
+/// nothing renders and nothing pauses it.
 /// </summary>
-public class RenderManager
+public class RenderManager : ITickable
 {
     public delegate void VoidDelegate();
 
@@ -30,6 +36,8 @@ public class RenderManager
 
     public bool IsQueuePausedByFileLoad { get; set; }
     public bool IsQueuePausedByInsMode { get; set; }
+
+    private RenderQueueItem m_renderingItem;
 
     private bool m_isPaused;
     public bool IsPaused
@@ -103,6 +111,59 @@ public class RenderManager
     {
         if (!IsQueuePausedByFileLoad && !IsQueuePausedByInsMode)
             IsPaused = false;
+    }
+
+    public void Tick()
+    {
+        if (m_renderingItem != null || m_renderQueueToDo.Count == 0 || IsQueuePausedByFileLoad || IsQueuePausedByInsMode)
+            return;
+        IsPaused = false;
+        m_renderingItem = m_renderQueueToDo[0];
+        RenderAsync(m_renderingItem).Forget();
+    }
+
+    /// <summary>
+    /// The item's model is exported as COLLADA into a folder of its own in the queue's cache, beside
+    /// the renderer's settings; the photorealistic renderer's binary reads both and writes the image
+    /// there, which the item then holds. The item is done either way; once none is left to do, the
+    /// queue pauses and shows what it did.
+    /// </summary>
+    private async UniTaskVoid RenderAsync(RenderQueueItem item)
+    {
+        string folder = Path.Combine(RenderQueueCachedDataDirectory, Guid.NewGuid().ToString("N"));
+        string daeFilePath = Path.Combine(folder, "scene.dae");
+        string configFilePath = Path.Combine(folder, "config.json");
+        string imageFilePath = Path.Combine(folder, "image.png");
+        try
+        {
+            Directory.CreateDirectory(folder);
+            item.QueueItemStatus = RenderStatus.DataExportStarted;
+            var cameraInfo = new CameraInformation(ViewportsManager.Instance.CurrentViewport.ViewportCameraRig.RaycastCamera);
+            await BelleMex.Instance.ExportModelAsColladaForEyesightAsync(daeFilePath, item.LDrawFile, item.RenderInfo.config, cameraInfo, false);
+            File.WriteAllText(configFilePath, item.RenderInfo.config.ToString());
+            item.QueueItemStatus = RenderStatus.RenderStarted;
+            using (Process process = Process.Start(new ProcessStartInfo(PhotorealisticRendererBinary.Instance.Path) { ArgumentList = { daeFilePath, configFilePath, imageFilePath } }))
+                await process.WaitForExitAsync();
+            if (!File.Exists(imageFilePath))
+                throw new FileNotFoundException("The renderer wrote no image.", imageFilePath);
+            item.CachedTexture = new Texture2D(2, 2);
+            item.CachedTexture.LoadImage(File.ReadAllBytes(imageFilePath));
+            item.QueueItemStatus = RenderStatus.Finished;
+        }
+        catch (Exception e)
+        {
+            UnityEngine.Debug.LogException(e);
+            item.QueueItemStatus = RenderStatus.Canceled;
+        }
+        m_renderQueueToDo.Remove(item);
+        m_renderQueueDone.Add(item);
+        m_renderingItem = null;
+        if (m_renderQueueToDo.Count == 0)
+        {
+            IsPaused = true;
+            ShouldShowQueueDone = true;
+        }
+        onChangeQueueProgress?.Invoke();
     }
 
     /// <summary>

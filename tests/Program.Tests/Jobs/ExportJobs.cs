@@ -159,7 +159,11 @@ namespace Program.Tests.Jobs
         static void PovRay(string dir)
         {
             Mapping(dir);
-            string binary = Path.Combine(dir, "Data", "PovRay", @"win\bin\pvengine64.exe");
+            Renderer(Path.Combine(dir, "Data", "PovRay", @"win\bin\pvengine64.exe"));
+        }
+
+        static void Renderer(string binary)
+        {
             Directory.CreateDirectory(Path.GetDirectoryName(binary));
             string dotnet = System.Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
             File.WriteAllText(binary, $"#!/bin/sh\nunset DOTNET_STARTUP_HOOKS\nexec \"{dotnet}\" \"{Path.Combine(System.AppContext.BaseDirectory, "Renderer.dll")}\" \"$@\"\n");
@@ -182,6 +186,34 @@ namespace Program.Tests.Jobs
             Job.Check(RenderImageWindow.current != null, "the render window is shown");
             MenuHandler.Current.OnHandleRenderByPov(new PovConfig { filePath = Here("render.png"), ImageFormat = ".png", ImageWidth = 64, ImageHeight = 48 });
             yield return Job.Until(() => File.Exists("render.png") && BelleMex.Instance.povExportProcess.Count == 0);
+        }
+
+        [Fact]
+        public void PhotorealisticRenderHandsTheSceneToTheRendererAndTheQueueShowsItsImage()
+        {
+            // The user's key for Render, and the image size of the render preferences.
+            using Job job = Job.Run(typeof(ExportJobs), nameof(RenderPhotorealistic), new[] { "model.mpd" }, prepare: dir => {
+                Mapping(dir);
+                Renderer(Path.Combine(dir, "Data", "PhotoRealisticRenderer", "mac", "eyesight.app", "Contents", "MacOS", "eyesight"));
+                File.WriteAllText(Path.Combine(dir, "persistent", "PlayerPrefs.json"), @"{""Script.Preference.UnityAnalyticsPreferences"": ""{\""HasDisplayedOptInDialog\"": true}"",
+                    ""Render_ImageWidth"": 64, ""Render_ImageHeight"": 48, ""KeyboardShortcutPref_v2"": ""{\""UpdateDate\"": 1, \""KeyStringToShortcutItemDic\"": {\""f6\"": \""Render\""}}""}");
+            }, files: ("model.mpd", Model));
+            Assert.Equal(new[] { "Finished 64x48", "completed" }, job.Said);
+            string dae = File.ReadAllText(Directory.GetFiles(job.PathOf("persistent/RenderQueue"), "*.dae", SearchOption.AllDirectories).Single());
+            Assert.Equal(3, Regex.Matches(dae, @"<instance_geometry url=""#Part-3001_dot_dat""").Count);
+        }
+
+        static IEnumerator RenderPhotorealistic()
+        {
+            yield return MeshesBuilt();
+            UnityEngine.Input.PressKey(UnityEngine.KeyCode.F6);
+            yield return Job.Until(() => RenderImageWindow.current != null);
+            yield return null;
+            Job.Click(RenderImageWindow.current.transform.Find("Render").gameObject);
+            yield return Job.Until(() => RenderManager.Instance.m_renderQueueDone.Count == 1);
+            RenderQueueItem item = RenderManager.Instance.m_renderQueueDone[0];
+            Job.Say($"{item.QueueItemStatus} {item.CachedTexture.width}x{item.CachedTexture.height}");
+            if (Object.FindObjectOfType<ToolBar_Render>().m_QueueIcon_Completed.gameObject.activeSelf) Job.Say("completed");
         }
 
         [Fact]
