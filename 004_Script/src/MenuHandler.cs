@@ -360,16 +360,18 @@ public class MenuHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Sketchfab uploads have no client in this build; the model is exported as COLLADA, the
-    /// format the upload takes, into the Sketchfab data folder.
+    /// The model is exported as COLLADA, the format the upload takes, into the Sketchfab data
+    /// folder and uploaded from there.
     /// </summary>
     public void HandleExportToSketchFab(VoidDelegator callback = null)
     {
-        ColladaExportDialog.Instantiate().onSubmit = (export, config) =>
+        ColladaExportDialog.Instantiate().onSubmit = async (export, config) =>
         {
             if (!export) return;
-            config.filePath = Path.Combine(this._sketchfabManager.CachedDataPath, LoadedFile.ActiveModel.ModelNameWOExt + ".dae");
-            this._belleMex.ExportModelToLocalFileSystemAsCollada(config).Forget();
+            string modelName = LoadedFile.ActiveModel.ModelNameWOExt;
+            config.filePath = Path.Combine(this._sketchfabManager.CachedDataPath, modelName + ".dae");
+            await this._belleMex.ExportModelToLocalFileSystemAsCollada(config);
+            await this._sketchfabManager.UploadAsync(config.filePath, modelName);
         };
     }
 

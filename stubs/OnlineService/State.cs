@@ -19,6 +19,8 @@ namespace OnlineService
         public List<Entry> Collection { get; set; } = new List<Entry>();
         public List<Entry> Wanted { get; set; } = new List<Entry>();
         public List<JToken> WantedLists { get; set; } = new List<JToken>();
+        /// <summary>The user's Sketchfab API token, if any.</summary>
+        public string SketchfabToken { get; set; }
     }
 
     public class Model

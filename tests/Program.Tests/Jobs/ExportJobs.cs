@@ -216,6 +216,47 @@ namespace Program.Tests.Jobs
             if (Object.FindObjectOfType<ToolBar_Render>().m_QueueIcon_Completed.gameObject.activeSelf) Job.Say("completed");
         }
 
+        // The user's Sketchfab token in the preferences; the endpoint map sends the Sketchfab upload address to the stand-in.
+        static Job Sketchfab(OnlineStandIn online, string token) => Job.Run(typeof(ExportJobs), nameof(ExportToSketchfab), new[] { "model.mpd" }, files: ("model.mpd", Model), prepare: dir => {
+            Mapping(dir);
+            File.WriteAllText(Path.Combine(dir, "persistent", "ExternalEndPointsMap.json"),
+                $@"{{""EndPoints"": [{{""OriginalUri"": ""https://sketchfab.com/v3/models"", ""RedirectUri"": ""{online.Url}sketchfab/v3/models""}}]}}");
+            File.WriteAllText(Path.Combine(dir, "persistent", "PlayerPrefs.json"), $@"{{""Script.Preference.UnityAnalyticsPreferences"": ""{{\""HasDisplayedOptInDialog\"": true}}"", ""Sketchfab_ApiToken"": ""{token}""}}");
+        });
+
+        static IEnumerator ExportToSketchfab()
+        {
+            yield return MeshesBuilt();
+            Job.Menu("Export to Sketchfab");
+            yield return null;
+            Job.Answer<ColladaExportDialog>("Export");
+            yield return Job.Until(() => Object.FindObjectOfType<OkayWindow>() != null);
+            yield return null;
+            Job.Say(Object.FindObjectOfType<OkayWindow>().transform.Find("Message").GetComponent<UILabel>().text);
+        }
+
+        [Fact]
+        public void ExportToSketchfabUploadsTheModel()
+        {
+            using var online = new OnlineStandIn(folder => File.WriteAllText(Path.Combine(folder, "users.json"),
+                @"[{""UserNumber"": 1, ""Username"": ""ann"", ""Password"": ""pw"", ""SketchfabToken"": ""t0ken""}]"));
+            using Job job = Sketchfab(online, "t0ken");
+            Assert.Equal(new[] { "\"model\" was uploaded to Sketchfab." }, job.Said);
+            string dae = File.ReadAllText(Directory.GetFiles(Path.Combine(online.Folder, "sketchfab"), "model.dae", SearchOption.AllDirectories).Single());
+            Assert.Equal(3, Regex.Matches(dae, @"<instance_geometry url=""#Part-3001_dot_dat""").Count);
+        }
+
+        [Fact]
+        public void ExportToSketchfabSignedOutOrRefusedUploadsNothing()
+        {
+            using var online = new OnlineStandIn(folder => File.WriteAllText(Path.Combine(folder, "users.json"), "[]"));
+            using (Job job = Sketchfab(online, ""))
+                Assert.Equal(new[] { "Please sign in to Sketchfab to upload your model." }, job.Said);
+            using (Job job = Sketchfab(online, "t0ken"))
+                Assert.Equal(new[] { "Failed to upload the model to Sketchfab." }, job.Said);
+            Assert.False(Directory.Exists(Path.Combine(online.Folder, "sketchfab")));
+        }
+
         [Fact]
         public void AddToWantedListWithTheServiceUnreachableOffersARetry()
         {

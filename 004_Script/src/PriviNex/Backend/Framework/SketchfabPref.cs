@@ -1,13 +1,17 @@
-using UnityEngine;
-
 namespace PriviNex.Backend.Framework
 {
     /// <summary>
-    /// The Sketchfab export's preferences; it keeps no value of its own yet, so flushing only
-    /// writes the stored preferences out.
+    /// The Sketchfab export's preferences: the user's Sketchfab API token, empty while signed out.
     /// </summary>
-    public class SketchfabPref
+    public class SketchfabPref : KeyValuePreferences
     {
-        public void flush() => PlayerPrefs.Save();
+        public SketchfabPref() : base("Sketchfab")
+        {
+            ApiToken = GetPlayerPrefString("ApiToken", "");
+        }
+
+        public string ApiToken { get; set; }
+
+        public void flush() => SetPlayerPrefString("ApiToken", ApiToken);
     }
 }
