@@ -258,6 +258,53 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
+        public void ThumbnailAngleIsStoredForThePartAndTurnsItsNextThumbnail()
+        {
+            // The window previews the part in tan (19).
+            using Job job = Job.Run(typeof(ExportJobs), nameof(ThumbnailAngle), new[] { "model.mpd" }, files: ("model.mpd", Model), prepare: dir => {
+                Mapping(dir);
+                File.AppendAllLines(Path.Combine(dir, "Data", "data", "StudioColorDefinition.txt"), new[] { "19\t2\t19\t5\tTan\tTan\tTan\tBrick Yellow\tE4CD9E\t1\tSolid Colors\t4\tfalse" });
+            });
+            Assert.Equal(new[] { "0,0,0", "90,180,0" }, job.Said);
+            Assert.Contains("3001.dat\t90\t180\t0", File.ReadAllLines(job.PathOf("persistent/customRenderRotationInfo.txt")));
+        }
+
+        // The turn of the part in the last thumbnail rendered; a thumbnail of brick 3001 from the thumbnail generator.
+        static UnityEngine.Quaternion s_Turn;
+
+        static Cysharp.Threading.Tasks.UniTask<UnityEngine.Texture2D> Thumbnail()
+        {
+            UnityEngine.Camera.onPreCull = camera => s_Turn = UnityEngine.GameObject.Find("Part for texture for part")?.transform.rotation ?? s_Turn;
+            return Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<Script.Supports.IThumbnailGenerator>()
+                .GetOrGenerateThumbnail("3001.dat", 4, System.Threading.CancellationToken.None);
+        }
+
+        static string Turn() => string.Join(",", new[] { s_Turn.eulerAngles.x, s_Turn.eulerAngles.y, s_Turn.eulerAngles.z }.Select(a => (int)System.Math.Round(a) % 360));
+
+        static IEnumerator ThumbnailAngle()
+        {
+            yield return MeshesBuilt();
+            var thumbnail = Thumbnail();
+            yield return Job.Until(() => thumbnail.Status != Cysharp.Threading.Tasks.UniTaskStatus.Pending);
+            Job.Say(Turn());
+            var parts = PartIdInfoManager.Instance.GetCustomPreviewAngleListFromLDrawPartsList(Job.Loaded.ActiveModel.SubLDrawPartsList);
+            PartsThumbnailAngleSettingWindow window = PartsThumbnailAngleSettingWindow.Instantiate(parts, ModelLibrary.Instance);
+            window.onClickSave += () => PartIdInfoManager.Instance.SetCustomPreviewAngle(parts);
+            yield return null;
+            Job.Click(window.transform.Find("Tabs/Custom").gameObject);
+            UIInput x = window.transform.Find("Angle/X").GetComponent<UIInput>();
+            UICamera.selectedObject = x.gameObject;
+            x.value = "142.5";
+            UICamera.selectedObject = null;
+            Job.Click(window.transform.Find("Angle/FlipY").gameObject);
+            Job.Click(window.transform.Find("Save").gameObject);
+            yield return Job.Until(() => window == null);
+            thumbnail = Thumbnail();
+            yield return Job.Until(() => thumbnail.Status != Cysharp.Threading.Tasks.UniTaskStatus.Pending);
+            Job.Say(Turn());
+        }
+
+        [Fact]
         public void AddToWantedListWithTheServiceUnreachableOffersARetry()
         {
             using Job job = Export(nameof(AddToWantedList));
