@@ -33,7 +33,7 @@ namespace Program.Tests.Jobs
         static Script.UI_Script.Viewport.Viewport Viewport => ViewportsManager.Instance.CurrentViewport;
 
         // The pointer moves over the viewport onto the part's middle, once the part is drawn; the step goes on a frame later.
-        static object PointAt(int index)
+        internal static object PointAt(int index)
         {
             int frame = -1;
             return Job.Until(() => {
@@ -47,7 +47,7 @@ namespace Program.Tests.Jobs
         }
 
         // A left click where the pointer is: press, release, click.
-        static void ClickViewport()
+        internal static void ClickViewport()
         {
             UICamera.Notify(Viewport.gameObject, "OnPress", true);
             UICamera.Notify(Viewport.gameObject, "OnPress", false);
@@ -310,6 +310,113 @@ namespace Program.Tests.Jobs
             Job.Check(Mathf.Abs(turned.m00) < 1e-4f && Mathf.Abs(Mathf.Abs(turned.m02) - 1f) < 1e-4f && Mathf.Abs(turned.m11 - 1f) < 1e-4f, "a quarter turn about the vertical: " + turned);
             yield return Key(KeyCode.Z, EventModifiers.Control);
             Job.Check(Parts[0].TransformMatrix == before, "Ctrl+Z turned it back");
+            Discard();
+        }
+
+        [Fact]
+        public void MirroredPaste() => Job.Run(typeof(EditingJobs), nameof(Mirror), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks),
+            // M is the user's key for Copy and Mirror (beside Ctrl+A, Ctrl+Z), as the preferences keep them.
+            prepare: dir => {
+                string prefs = Path.Combine(dir, "persistent", "PlayerPrefs.json");
+                var values = JObject.Parse(File.ReadAllText(prefs));
+                values["KeyboardShortcutPref_v2"] = "{\"UpdateDate\": 1, \"KeyStringToShortcutItemDic\": {\"m\": \"CopyNMirror\", \"ctrl+a\": \"SelectAllBricks\", \"ctrl+z\": \"Undo\"}}";
+                File.WriteAllText(prefs, values.ToString());
+            }).Dispose();
+
+        // Job 10: the Copy and Mirror key adds the mirror images of the selected bricks beside them, in their colours; Ctrl+Z takes them back.
+        static IEnumerator Mirror()
+        {
+            yield return SelectAll();
+            yield return Key(KeyCode.M);
+            Job.Check(Parts.Count == 4 && Parts.Skip(2).Select(part => part.ColorCode).SequenceEqual(new[] { 4, 1 }), "two mirrored copies: " + Parts.Count);
+            Job.Check(Parts.Skip(2).All(part => part.Position.x > 0) && Parts[2].Position.y == 0 && Parts[3].Position.y == -24, "beside the bricks, at their heights");
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Parts.Count == 2, "Ctrl+Z took the copies back: " + Parts.Count);
+            Discard();
+        }
+
+        [Fact]
+        public void ReplaceBySuggestion() => Job.Run(typeof(EditingJobs), nameof(Replace), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks),
+            // Brick 3002 is in the catalogue as a variant of 3001 (its base item).
+            prepare: dir => {
+                Job.Parts(dir, "3002.dat");
+                File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioPartDefinition2.txt"), new[] { "header",
+                    "3001\t3001\t3001\t3001\t3001.dat\t3001\tBrick 2 x 4\to\t5\t1\t0\tfalse\t\tfalse\t1\t1",
+                    "3002\t3001\t3002\t3002\t3002.dat\t3002\tBrick 2 x 3\to\t5\t1\t0\tfalse\t\tfalse\t1\t1" });
+            }).Dispose();
+
+        // Job 17: with both bricks selected, the part panel's Replace All shows the replace palette, which suggests 3002; a click on
+        // it makes them 3002 bricks in their places and colours; Ctrl+Z brings the 3001s back.
+        static IEnumerator Replace()
+        {
+            List<Vector3> places = Parts.Select(part => part.Position).ToList();
+            yield return SelectAll();
+            Job.Click(Object.FindObjectOfType<BrickInfo_MultipleBricksSelection>().btnReplaceAll.gameObject);
+            BrickTexture_Replace suggestion = null;
+            yield return Job.Until(() => (suggestion = Object.FindObjectsOfType<BrickTexture_Replace>().FirstOrDefault(t => t.BucketItem?.ModelFileName == "3002.dat")) != null);
+            Job.Click(suggestion.gameObject);
+            Job.Check(Parts.All(part => part.PartName == "3002.dat"), "the bricks are 3002s: " + string.Join(",", Parts.Select(part => part.PartName)));
+            Job.Check(Parts.Select(part => part.ColorCode).SequenceEqual(new[] { 4, 1 }) && Parts.Select(part => part.Position).SequenceEqual(places), "in their colours and places");
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Parts.All(part => part.PartName == "3001.dat"), "Ctrl+Z brought the 3001s back");
+            Discard();
+        }
+
+        [Fact]
+        public void AddFromPalette() => Job.Run(typeof(EditingJobs), nameof(DragFromPalette), new[] { "model.ldr" }, prepare: PaletteJobs.Catalogue, files: ("model.ldr", Job.TwoBricks)).Dispose();
+
+        // Job 12: the building palette's 3002 tile dragged onto the blue brick in the viewport adds a 3002 brick there (the pointer
+        // moves it along), in the building palette's colour, to the step; Ctrl+Z takes it back.
+        static IEnumerator DragFromPalette()
+        {
+            DragDropBrick tile = null;
+            yield return Job.Until(() => (tile = Object.FindObjectsOfType<DragDropBrick>().FirstOrDefault(t => t.BucketItem?.ModelFileName == "3002.dat")) != null);
+            UICamera.Notify(tile.gameObject, "OnDragStart", null);
+            yield return PointAt(1);
+            UICamera.Notify(Viewport.gameObject, "OnDragOver", null);
+            UICamera.Notify(tile.gameObject, "OnDragEnd", null);
+            LDrawPart added = Job.Loaded.ActiveModel.Steps.Last().SubParts.OfType<LDrawPart>().LastOrDefault();
+            Job.Check(Parts.Count == 3 && added.PartName == "3002.dat" && added.ColorCode == BelleMex.Instance.BuildingPaletteColor.LDrawColorCode, "a 3002 brick added in the palette's colour");
+            Job.Check(added.Position.y == Parts[1].Position.y && added.Position != Vector3.zero, "where the pointer put it, beside the blue brick: " + added.Position);
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Parts.Count == 2, "Ctrl+Z took it back: " + Parts.Count);
+            Discard();
+        }
+
+        [Fact]
+        public void FlexibleAxle() => Job.Run(typeof(EditingJobs), nameof(Flex), new[] { "model.ldr" },
+            files: ("model.ldr", "0 Axle\n0 Name: model.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 1 100 0 0 1 0 0 0 1 0 0 0 1 flexaxle.dat\n"),
+            prepare: dir => {
+                // A soft axle: its end tips, two control points between them and the part its mesh is made into; the catalogue says
+                // it is flexible. F is the user's key for editing a flexible part (beside Ctrl+A).
+                Job.Parts(dir, "3001.dat", "softaxleendtip.dat", "flexaxle.dat", "flexaxlemesh.dat");
+                File.WriteAllText(Path.Combine(dir, "Data", "ldraw", "parts", "flexaxle.dat"), "0 Soft axle\n0 Name: flexaxle.dat\n0 FLEXIBLE_CONTROL_POINTS 20 0 -20 0 0 -40 0\n" +
+                    "1 16 0 0 0 1 0 0 0 1 0 0 0 1 softaxleendtip.dat\n1 16 0 -60 0 1 0 0 0 1 0 0 0 1 softaxleendtip.dat\n1 16 0 0 0 1 0 0 0 1 0 0 0 1 flexaxlemesh.dat\n");
+                File.WriteAllText(Path.Combine(dir, "Data", "ldraw", "parts", "flexaxlemesh.dat"), "0 Soft axle mesh\n0 Name: flexaxlemesh.dat\n0 GENERATED_MESH\n");
+                File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioPartDefinition2.txt"), new[] { "header",
+                    "3001\t3001\t3001\t3001\t3001.dat\t3001\tBrick 2 x 4\to\t5\t1\t0\tfalse\t\tfalse\t1\t1",
+                    "32199\t32199\t32199\t32199\tflexaxle.dat\t32199\tSoft Axle\to\t5\t1\t0\tfalse\tsoftaxle\tfalse\t1\t1" });
+                string prefs = Path.Combine(dir, "persistent", "PlayerPrefs.json");
+                var values = JObject.Parse(File.ReadAllText(prefs));
+                values["KeyboardShortcutPref_v2"] = "{\"UpdateDate\": 1, \"KeyStringToShortcutItemDic\": {\"f\": \"FlexModel\", \"ctrl+a\": \"SelectAllBricks\"}}";
+                File.WriteAllText(prefs, values.ToString());
+            }).Dispose();
+
+        // Job 18: F on the selected soft axle makes it a flexible part of its own, a copy of the library's axle kept in the file with its
+        // control points (the rope's masses); F again ends the editing. The file holds the axle's own model, which the part names.
+        static IEnumerator Flex()
+        {
+            yield return PointAt(1);
+            ClickViewport();
+            LDrawPart axle = Parts[1];
+            Job.Check(SelectionManager.Instance.SelectingList.SequenceEqual(new[] { axle }) && axle.Model.IsFlexibleBrick, "the axle selected");
+            yield return Key(KeyCode.F);
+            Job.Check(FlexibleBrickManager.Instance.ActiveFlexibleBrick == axle && Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.FlexibleElementTool, "F: the axle is being edited");
+            Job.Check(axle.Model.IsFlexedFlexibleBrick && axle.PartName == axle.Model.FileName && Job.Loaded.SubModels.Contains(axle.Model), "as a flexible part of its own in the file: " + axle.PartName);
+            Job.Check(axle.Model.ControlPointPositionForFlexiblePart.All(point => FlexibleBrickManager.Instance.activeMegaRope.masses.Any(mass => mass.pos == point)), "its rope runs through its control points");
+            yield return Key(KeyCode.F);
+            Job.Check(FlexibleBrickManager.Instance.ActiveFlexibleBrick == null && Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.Select, "F again ends the editing");
+            Job.Check(axle.Model.write().Contains("0 FLEXIBLE_CONTROL_POINTS 20 0 -20 0 0 -40 0") && Job.Loaded.ActiveModel.write().ToLower().Contains(axle.PartName.ToLower()), "the file keeps the axle's shape");
             Discard();
         }
     }
