@@ -261,12 +261,12 @@ namespace Program.Tests.Jobs
         public void ThumbnailAngleIsStoredForThePartAndTurnsItsNextThumbnail()
         {
             // The window previews the part in tan (19).
-            using Job job = Job.Run(typeof(ExportJobs), nameof(ThumbnailAngle), new[] { "model.mpd" }, files: ("model.mpd", Model), prepare: dir => {
-                Mapping(dir);
+            using Job job = Job.Run(typeof(ExportJobs), nameof(ThumbnailAngle), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks), prepare: dir => {
+                PaletteJobs.Catalogue(dir);
                 File.AppendAllLines(Path.Combine(dir, "Data", "data", "StudioColorDefinition.txt"), new[] { "19\t2\t19\t5\tTan\tTan\tTan\tBrick Yellow\tE4CD9E\t1\tSolid Colors\t4\tfalse" });
             });
             Assert.Equal(new[] { "0,0,0", "90,180,0" }, job.Said);
-            Assert.Contains("3001.dat\t90\t180\t0", File.ReadAllLines(job.PathOf("persistent/customRenderRotationInfo.txt")));
+            Assert.Equal(new[] { "3001.dat\t90\t180\t0" }, File.ReadAllLines(job.PathOf("persistent/customRenderRotationInfo.txt")));
         }
 
         // The turn of the part in the last thumbnail rendered; a thumbnail of brick 3001 from the thumbnail generator.
@@ -287,9 +287,14 @@ namespace Program.Tests.Jobs
             var thumbnail = Thumbnail();
             yield return Job.Until(() => thumbnail.Status != Cysharp.Threading.Tasks.UniTaskStatus.Pending);
             Job.Say(Turn());
-            var parts = PartIdInfoManager.Instance.GetCustomPreviewAngleListFromLDrawPartsList(Job.Loaded.ActiveModel.SubLDrawPartsList);
-            PartsThumbnailAngleSettingWindow window = PartsThumbnailAngleSettingWindow.Instantiate(parts, ModelLibrary.Instance);
-            window.onClickSave += () => PartIdInfoManager.Instance.SetCustomPreviewAngle(parts);
+            // The building palette's 3001 tile's menu (a right click): Thumbnail angle.
+            BrickTexture tile = null;
+            yield return Job.Until(() => (tile = Object.FindObjectsOfType<BrickTexture>().FirstOrDefault(t => t.BucketItem?.ModelFileName == "3001.dat")) != null);
+            UICamera.currentTouchID = -2;
+            Job.Click(tile.gameObject);
+            UICamera.currentTouchID = -100;
+            Job.Click(Object.FindObjectsOfType<SBMenuItem>().Single(i => i.OriginalText == "Thumbnail angle").gameObject);
+            PartsThumbnailAngleSettingWindow window = Object.FindObjectOfType<PartsThumbnailAngleSettingWindow>();
             yield return null;
             Job.Click(window.transform.Find("Tabs/Custom").gameObject);
             UIInput x = window.transform.Find("Angle/X").GetComponent<UIInput>();
