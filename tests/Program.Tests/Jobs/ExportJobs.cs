@@ -159,7 +159,11 @@ namespace Program.Tests.Jobs
         static void PovRay(string dir)
         {
             Mapping(dir);
-            string binary = Path.Combine(dir, "Data", "PovRay", @"win\bin\pvengine64.exe");
+            Renderer(Path.Combine(dir, "Data", "PovRay", @"win\bin\pvengine64.exe"));
+        }
+
+        static void Renderer(string binary)
+        {
             Directory.CreateDirectory(Path.GetDirectoryName(binary));
             string dotnet = System.Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
             File.WriteAllText(binary, $"#!/bin/sh\nunset DOTNET_STARTUP_HOOKS\nexec \"{dotnet}\" \"{Path.Combine(System.AppContext.BaseDirectory, "Renderer.dll")}\" \"$@\"\n");
@@ -182,6 +186,127 @@ namespace Program.Tests.Jobs
             Job.Check(RenderImageWindow.current != null, "the render window is shown");
             MenuHandler.Current.OnHandleRenderByPov(new PovConfig { filePath = Here("render.png"), ImageFormat = ".png", ImageWidth = 64, ImageHeight = 48 });
             yield return Job.Until(() => File.Exists("render.png") && BelleMex.Instance.povExportProcess.Count == 0);
+        }
+
+        [Fact]
+        public void PhotorealisticRenderHandsTheSceneToTheRendererAndTheQueueShowsItsImage()
+        {
+            // The user's key for Render, and the image size of the render preferences.
+            using Job job = Job.Run(typeof(ExportJobs), nameof(RenderPhotorealistic), new[] { "model.mpd" }, prepare: dir => {
+                Mapping(dir);
+                Renderer(Path.Combine(dir, "Data", "PhotoRealisticRenderer", "mac", "eyesight.app", "Contents", "MacOS", "eyesight"));
+                File.WriteAllText(Path.Combine(dir, "persistent", "PlayerPrefs.json"), @"{""Script.Preference.UnityAnalyticsPreferences"": ""{\""HasDisplayedOptInDialog\"": true}"",
+                    ""Render_ImageWidth"": 64, ""Render_ImageHeight"": 48, ""KeyboardShortcutPref_v2"": ""{\""UpdateDate\"": 1, \""KeyStringToShortcutItemDic\"": {\""f6\"": \""Render\""}}""}");
+            }, files: ("model.mpd", Model));
+            Assert.Equal(new[] { "Finished 64x48", "completed" }, job.Said);
+            string dae = File.ReadAllText(Directory.GetFiles(job.PathOf("persistent/RenderQueue"), "*.dae", SearchOption.AllDirectories).Single());
+            Assert.Equal(3, Regex.Matches(dae, @"<instance_geometry url=""#Part-3001_dot_dat""").Count);
+        }
+
+        static IEnumerator RenderPhotorealistic()
+        {
+            yield return MeshesBuilt();
+            UnityEngine.Input.PressKey(UnityEngine.KeyCode.F6);
+            yield return Job.Until(() => RenderImageWindow.current != null);
+            yield return null;
+            Job.Click(RenderImageWindow.current.transform.Find("Render").gameObject);
+            yield return Job.Until(() => RenderManager.Instance.m_renderQueueDone.Count == 1);
+            RenderQueueItem item = RenderManager.Instance.m_renderQueueDone[0];
+            Job.Say($"{item.QueueItemStatus} {item.CachedTexture.width}x{item.CachedTexture.height}");
+            if (Object.FindObjectOfType<ToolBar_Render>().m_QueueIcon_Completed.gameObject.activeSelf) Job.Say("completed");
+        }
+
+        // The user's Sketchfab token in the preferences; the endpoint map sends the Sketchfab upload address to the stand-in.
+        static Job Sketchfab(OnlineStandIn online, string token) => Job.Run(typeof(ExportJobs), nameof(ExportToSketchfab), new[] { "model.mpd" }, files: ("model.mpd", Model), prepare: dir => {
+            Mapping(dir);
+            File.WriteAllText(Path.Combine(dir, "persistent", "ExternalEndPointsMap.json"),
+                $@"{{""EndPoints"": [{{""OriginalUri"": ""https://sketchfab.com/v3/models"", ""RedirectUri"": ""{online.Url}sketchfab/v3/models""}}]}}");
+            File.WriteAllText(Path.Combine(dir, "persistent", "PlayerPrefs.json"), $@"{{""Script.Preference.UnityAnalyticsPreferences"": ""{{\""HasDisplayedOptInDialog\"": true}}"", ""Sketchfab_ApiToken"": ""{token}""}}");
+        });
+
+        static IEnumerator ExportToSketchfab()
+        {
+            yield return MeshesBuilt();
+            Job.Menu("Export to Sketchfab");
+            yield return null;
+            Job.Answer<ColladaExportDialog>("Export");
+            yield return Job.Until(() => Object.FindObjectOfType<OkayWindow>() != null);
+            yield return null;
+            Job.Say(Object.FindObjectOfType<OkayWindow>().transform.Find("Message").GetComponent<UILabel>().text);
+        }
+
+        [Fact]
+        public void ExportToSketchfabUploadsTheModel()
+        {
+            using var online = new OnlineStandIn(folder => File.WriteAllText(Path.Combine(folder, "users.json"),
+                @"[{""UserNumber"": 1, ""Username"": ""ann"", ""Password"": ""pw"", ""SketchfabToken"": ""t0ken""}]"));
+            using Job job = Sketchfab(online, "t0ken");
+            Assert.Equal(new[] { "\"model\" was uploaded to Sketchfab." }, job.Said);
+            string dae = File.ReadAllText(Directory.GetFiles(Path.Combine(online.Folder, "sketchfab"), "model.dae", SearchOption.AllDirectories).Single());
+            Assert.Equal(3, Regex.Matches(dae, @"<instance_geometry url=""#Part-3001_dot_dat""").Count);
+        }
+
+        [Fact]
+        public void ExportToSketchfabSignedOutOrRefusedUploadsNothing()
+        {
+            using var online = new OnlineStandIn(folder => File.WriteAllText(Path.Combine(folder, "users.json"), "[]"));
+            using (Job job = Sketchfab(online, ""))
+                Assert.Equal(new[] { "Please sign in to Sketchfab to upload your model." }, job.Said);
+            using (Job job = Sketchfab(online, "t0ken"))
+                Assert.Equal(new[] { "Failed to upload the model to Sketchfab." }, job.Said);
+            Assert.False(Directory.Exists(Path.Combine(online.Folder, "sketchfab")));
+        }
+
+        [Fact]
+        public void ThumbnailAngleIsStoredForThePartAndTurnsItsNextThumbnail()
+        {
+            // The window previews the part in tan (19).
+            using Job job = Job.Run(typeof(ExportJobs), nameof(ThumbnailAngle), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks), prepare: dir => {
+                PaletteJobs.Catalogue(dir);
+                File.AppendAllLines(Path.Combine(dir, "Data", "data", "StudioColorDefinition.txt"), new[] { "19\t2\t19\t5\tTan\tTan\tTan\tBrick Yellow\tE4CD9E\t1\tSolid Colors\t4\tfalse" });
+            });
+            Assert.Equal(new[] { "0,0,0", "90,180,0" }, job.Said);
+            Assert.Equal(new[] { "3001.dat\t90\t180\t0" }, File.ReadAllLines(job.PathOf("persistent/customRenderRotationInfo.txt")));
+        }
+
+        // The turn of the part in the last thumbnail rendered; a thumbnail of brick 3001 from the thumbnail generator.
+        static UnityEngine.Quaternion s_Turn;
+
+        static Cysharp.Threading.Tasks.UniTask<UnityEngine.Texture2D> Thumbnail()
+        {
+            UnityEngine.Camera.onPreCull = camera => s_Turn = UnityEngine.GameObject.Find("Part for texture for part")?.transform.rotation ?? s_Turn;
+            return Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<Script.Supports.IThumbnailGenerator>()
+                .GetOrGenerateThumbnail("3001.dat", 4, System.Threading.CancellationToken.None);
+        }
+
+        static string Turn() => string.Join(",", new[] { s_Turn.eulerAngles.x, s_Turn.eulerAngles.y, s_Turn.eulerAngles.z }.Select(a => (int)System.Math.Round(a) % 360));
+
+        static IEnumerator ThumbnailAngle()
+        {
+            yield return MeshesBuilt();
+            var thumbnail = Thumbnail();
+            yield return Job.Until(() => thumbnail.Status != Cysharp.Threading.Tasks.UniTaskStatus.Pending);
+            Job.Say(Turn());
+            // The building palette's 3001 tile's menu (a right click): Thumbnail angle.
+            BrickTexture tile = null;
+            yield return Job.Until(() => (tile = Object.FindObjectsOfType<BrickTexture>().FirstOrDefault(t => t.BucketItem?.ModelFileName == "3001.dat")) != null);
+            UICamera.currentTouchID = -2;
+            Job.Click(tile.gameObject);
+            UICamera.currentTouchID = -100;
+            Job.Click(Object.FindObjectsOfType<SBMenuItem>().Single(i => i.OriginalText == "Thumbnail angle").gameObject);
+            PartsThumbnailAngleSettingWindow window = Object.FindObjectOfType<PartsThumbnailAngleSettingWindow>();
+            yield return null;
+            Job.Click(window.transform.Find("Tabs/Custom").gameObject);
+            UIInput x = window.transform.Find("Angle/X").GetComponent<UIInput>();
+            UICamera.selectedObject = x.gameObject;
+            x.value = "142.5";
+            UICamera.selectedObject = null;
+            Job.Click(window.transform.Find("Angle/FlipY").gameObject);
+            Job.Click(window.transform.Find("Save").gameObject);
+            yield return Job.Until(() => window == null);
+            thumbnail = Thumbnail();
+            yield return Job.Until(() => thumbnail.Status != Cysharp.Threading.Tasks.UniTaskStatus.Pending);
+            Job.Say(Turn());
         }
 
         [Fact]
@@ -220,6 +345,35 @@ namespace Program.Tests.Jobs
             Job.Dialog(Here("out.csv"));
             Job.Menu("Export Parts List as CSV");
             yield return Job.Until(() => File.Exists("out.csv"));
+        }
+
+        [Fact]
+        public void PartInformationShowsThePriceInTheCurrencyChosenInThePreferences()
+        {
+            using Job job = Job.Run(typeof(ExportJobs), nameof(PriceInCurrency), new[] { "model.mpd" }, files: ("model.mpd", Model), prepare: dir => {
+                Mapping(dir);
+                // The currencies (id, code, name, rate to the dollar), euros chosen in the preferences (the older comma form), and
+                // the price data of red brick 3001 (BrickLink colour 5) in euros.
+                File.WriteAllText(Path.Combine(dir, "Data", "data", "currencyInfo.js"), "var currencyInfo = {\n" +
+                    "\"1\":{code:\"USD\",name:\"US Dollar\",exRate:\"1\"},\n\"2\":{code:\"EUR\",name:\"Euro\",exRate:\"0.5\"},\n};");
+                File.WriteAllText(Path.Combine(dir, "persistent", "PlayerPrefs.json"), @"{""Script.Preference.UnityAnalyticsPreferences"": ""{\""HasDisplayedOptInDialog\"": true}"",
+                    ""BelleMexConfig"": ""true,true,Medium,96,true,false,false,2,false""}");
+                string meta = $"{{\"AvailableColors\": [{{\"ColorId\": 5, \"PriceInfo\": {{\"NewSold\": 0.3, \"NewStock\": 0.3, \"UsedSold\": 0.3, \"UsedStock\": 0.3, " +
+                    $"\"Currency\": \"EUR\", \"LastUpdatedTime\": \"{System.DateTime.Now:o}\"}}}}], \"LastUpdatedTime\": \"{System.DateTime.Now:o}\"}}";
+                Directory.CreateDirectory(Path.Combine(dir, "persistent", "BLBrickMetaInfo"));
+                File.WriteAllText(Path.Combine(dir, "persistent", "BLBrickMetaInfo", "BLBrickMetaInfo.dat"), $"{{\"3001\": {meta}}}");
+                File.WriteAllText(Path.Combine(dir, "persistent", "BLBrickMetaInfo", "3001"), meta);
+            });
+            Assert.Contains("Price: 0.15 EUR", job.Said.Single());
+        }
+
+        static IEnumerator PriceInCurrency()
+        {
+            yield return PartsLoaded();
+            SelectionManager.Instance.addToSelection(Job.Loaded.ActiveModel.SubLDrawPartsList[0]);
+            UILabel name = Object.FindObjectOfType<BrickInfo_SingleBrickSelectionView>().labelBrickName;
+            yield return Job.Until(() => Regex.IsMatch(name.text, @"Price: \d"));
+            Job.Say(name.text);
         }
 
         [Fact]
