@@ -187,13 +187,13 @@ namespace Program.Tests.Jobs
                     int dot = step.LastIndexOf('.');
                     Type type = typeof(Job).Assembly.GetType(step.Substring(0, dot));
                     s_Step = (IEnumerator)type.GetMethod(step.Substring(dot + 1), BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null);
-                    s_Deadline = Time.realtimeSinceStartup + 30;
                     Console.WriteLine("job: begun " + step);
                 }
                 if (s_Step.Current is WaitUntil wait && wait.keepWaiting) {
                     if (Time.realtimeSinceStartup > s_Deadline) throw new TimeoutException("waited 30 s in vain");
                     return;
                 }
+                s_Deadline = Time.realtimeSinceStartup + 30;
                 if (s_Step.MoveNext()) return;
                 Console.WriteLine("job: done");
                 s_Done = true;
