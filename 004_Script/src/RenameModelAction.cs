@@ -22,12 +22,12 @@ public class RenameModelAction : UndoAction
     public override void undo()
     {
         this.setEditingPart();
-        BelleMexWrapper.Instance.renameModel(this.model, this.oldName);
+        BelleMexWrapper.Instance.renameModel(this.model, this.oldName, false);
     }
 
     public override void redo()
     {
         this.setEditingPart();
-        BelleMexWrapper.Instance.renameModel(this.model, this.newName);
+        BelleMexWrapper.Instance.renameModel(this.model, this.newName, false);
     }
 }

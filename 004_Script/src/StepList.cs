@@ -4,12 +4,19 @@ using UnityEngine;
 
 /// <summary>
 /// The step list of the right panel: which step new parts go to, and which steps the user selected,
-/// in the model being edited.
+/// in the model being edited. It holds a row for each step of that model, followed by a row for
+/// each of the step's parts; shown by step, the parts of later steps than the current one are put
+/// away.
 /// </summary>
 public class StepList : MonoBehaviour
 {
+    [SerializeField] private StepList_PartItem partItemPrefab;
+
     private readonly List<LDrawStep> selectedStepItemSet = new List<LDrawStep>();
     private LDrawStep currentStep;
+    // What the rows show: the model, then each step followed by its parts.
+    private readonly List<object> shownRows = new List<object>();
+    private (bool, LDrawStep) shownByStep;
 
     public static StepList current { get; private set; }
 
@@ -70,6 +77,135 @@ public class StepList : MonoBehaviour
         }
         selectionManager.clearSelection();
         selectionManager.AddToSelection(selectable);
+    }
+
+    /// <summary>
+    /// A click on a step's row makes it the current step and selects it alone; with Shift or
+    /// Ctrl/Cmd it is added to, or taken out of, the selected steps.
+    /// </summary>
+    public void HandleOnClickStep(LDrawStep step)
+    {
+        currentStep = step;
+        if (!(KeyboardShortCutManager.IsShift || KeyboardShortCutManager.IsCtrl || KeyboardShortCutManager.IsCommand))
+            selectedStepItemSet.Clear();
+        else if (selectedStepItemSet.Remove(step))
+            return;
+        selectedStepItemSet.Add(step);
+    }
+
+    /// <summary>
+    /// Moves the selected parts of the model being edited to the end of its step at the index, or
+    /// of a new last step when the index is past its steps.
+    /// </summary>
+    public void MoveSelectedPartsToStep(int index)
+    {
+        var model = EditingModel;
+        var parts = SelectionManager.Instance.SelectingList.FindAll(p => p.ParentStep != null && p.ParentStep.ParentModel == model);
+        if (model == null || parts.Count == 0)
+            return;
+        var step = index < model.Steps.Count ? model.Steps[index] : BelleMexWrapper.Instance.addEmptyStep();
+        var stepParts = step.SubParts;
+        stepParts.AddRange(parts.FindAll(p => p.ParentStep != step));
+        BelleMexWrapper.Instance.updateStepInfo(step, stepParts);
+    }
+
+    /// <summary>
+    /// Asks for a submodel's new name. An empty name is refused; a name that another model has is
+    /// told (NameDuplicationMessageDialog) and the submodel takes it with a number added.
+    /// </summary>
+    public void RenameSubModel(LDrawModel model)
+    {
+        var window = TextInputWindow.Instantiate("New name", "Rename Submodel", model.FileName);
+        window.textCheckerFailureMessageFormat = "The name is empty.";
+        window.textChecker = text => text.Trim().Length > 0;
+        window.onSubmit += text =>
+        {
+            text = text.Trim();
+            var file = LoadedFileService.Instance.LoadedFile;
+            if (text == model.FileName)
+                return;
+            if (text.ToLower() == model.FileName.ToLower() || file.IsNewSubModelFileName(text))
+            {
+                BelleMexWrapper.Instance.renameModel(model, text);
+                return;
+            }
+            var dialog = NameDuplicationMessageDialog.Instantiate();
+            dialog.Rename = file.NewSubModelName(text);
+            dialog.Text = $"\"{text}\" is already used. The submodel is named \"{dialog.Rename}\".";
+            dialog.onSubmit += name => BelleMexWrapper.Instance.renameModel(model, name);
+        };
+    }
+
+    private void LateUpdate()
+    {
+        var model = EditingModel;
+        bool isRebuilt = !IsShown(model);
+        if (isRebuilt)
+            BuildRows(model);
+        var byStep = Preferences.Instance.BelleMexConfig.IsShowByStep;
+        var state = (byStep, byStep ? CurrentStep : null);
+        if (model != null && (isRebuilt && byStep || state != shownByStep))
+            ShowByStep(model, byStep);
+        shownByStep = state;
+    }
+
+    private bool IsShown(LDrawModel model)
+    {
+        if (shownRows.Count == 0 || shownRows[0] != model)
+            return false;
+        int i = 1;
+        foreach (var step in model?.Steps ?? new List<LDrawStep>())
+        {
+            if (i >= shownRows.Count || shownRows[i++] != step)
+                return false;
+            foreach (var primitive in step.SubPrimitives)
+            {
+                if (primitive is LDrawPart && (i >= shownRows.Count || shownRows[i++] != primitive))
+                    return false;
+            }
+        }
+        return i == shownRows.Count;
+    }
+
+    private void BuildRows(LDrawModel model)
+    {
+        foreach (Transform row in transform)
+        {
+            if (row.GetComponent<StepList_StepItem>() != null || row.GetComponent<StepList_PartItem>() != null)
+                Destroy(row.gameObject);
+        }
+        shownRows.Clear();
+        shownRows.Add(model);
+        for (int i = 0; model != null && i < model.Steps.Count; i++)
+        {
+            var stepItem = new GameObject("Step " + (i + 1)).AddComponent<StepList_StepItem>();
+            stepItem.transform.SetParent(transform, false);
+            stepItem.Step = model.Steps[i];
+            shownRows.Add(stepItem.Step);
+            foreach (var part in stepItem.Step.SubParts)
+            {
+                var partItem = Instantiate(partItemPrefab, transform);
+                partItem.Part = part;
+                shownRows.Add(part);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Shown by step, the parts after the current step (the last one while none is chosen) are put
+    /// away; otherwise every part that is not hidden is shown.
+    /// </summary>
+    private void ShowByStep(LDrawModel model, bool byStep)
+    {
+        int last = byStep && CurrentStep != null ? model.Steps.IndexOf(CurrentStep) : model.Steps.Count - 1;
+        for (int i = 0; i < model.Steps.Count; i++)
+        {
+            foreach (var part in model.Steps[i].SubParts)
+            {
+                if (GameWorld.Current.LDrawPartToDrawableElementDic.TryGetValue(part, out var element) && element != null)
+                    element.gameObject.SetActive(!part.IsHided && i <= last);
+            }
+        }
     }
 
     private void Awake()

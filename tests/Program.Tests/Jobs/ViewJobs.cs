@@ -223,6 +223,68 @@ namespace Program.Tests.Jobs
             yield return Saved();
         }
 
+        // Two submodels, each placed once.
+        const string TwoSubmodels = "0 FILE model.ldr\n0 Name: model.ldr\n1 16 0 0 0 1 0 0 0 1 0 0 0 1 sub.ldr\n1 16 100 0 0 1 0 0 0 1 0 0 0 1 wall.ldr\n0 NOFILE\n"
+            + "0 FILE sub.ldr\n0 Name: sub.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n"
+            + "0 FILE wall.ldr\n0 Name: wall.ldr\n1 1 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n";
+
+        // The step list's row of a part, once it is listed.
+        static StepList_PartItem Row(LDrawPart part) => Object.FindObjectsOfType<StepList_PartItem>().FirstOrDefault(r => r.Part == part);
+
+        // A right click on the row, then a click on the entry of its menu at the path (an entry of a sub menu is found by name);
+        // the step goes through it with foreach.
+        static IEnumerable RowMenu(LDrawPart part, params string[] path)
+        {
+            yield return Job.Until(() => Row(part) != null);
+            UICamera.currentTouchID = -2;
+            Job.Click(Row(part).gameObject);
+            UICamera.currentTouchID = -100;
+            yield return null;
+            foreach (string entry in path) {
+                Job.Click(Object.FindObjectsOfType<SBMenuItem>().First(i => i.name == entry).gameObject);
+                yield return null;
+            }
+        }
+
+        static void Submit(string name)
+        {
+            var window = Object.FindObjectOfType<TextInputWindow>();
+            window.inputText.value = name;
+            Job.Click(window.transform.Find("Panel/Okay").gameObject);
+        }
+
+        [Fact]
+        public void ASubmodelIsRenamedFromItsStepListRow()
+        {
+            using Job job = Job.Run(typeof(ViewJobs), nameof(Rename), new[] { "model.ldr" }, files: ("model.ldr", TwoSubmodels));
+            string saved = File.ReadAllText(job.PathOf("out.ldr"));
+            Assert.Contains("0 FILE tower", saved);
+            Assert.Matches(@"\n1 16 [^\n]* tower\r?\n", saved);
+        }
+
+        static IEnumerator Rename()
+        {
+            yield return Idle();
+            LDrawPart sub = Job.Loaded.ActiveModel.SubLDrawPartsList[0];
+            foreach (object frame in RowMenu(sub, "Rename")) yield return frame;
+            Submit(" ");
+            yield return null;
+            Job.Check(Object.FindObjectOfType<TextInputWindow>() != null && sub.Model.FileName == "sub.ldr", "an empty name is refused");
+            Submit("wall.ldr");
+            yield return Job.Until(() => Object.FindObjectOfType<NameDuplicationMessageDialog>() != null);
+            Job.Click(Object.FindObjectOfType<NameDuplicationMessageDialog>().transform.Find("Panel/Okay").gameObject);
+            Job.Check(sub.Model.FileName.StartsWith("wall") && sub.Model.FileName != "wall.ldr", "a taken name gets a number: " + sub.Model.FileName);
+            Job.Menu("Undo");
+            Job.Check(sub.Model.FileName == "sub.ldr", "undone");
+            yield return Idle();
+            foreach (object frame in RowMenu(sub, "Rename")) yield return frame;
+            Submit("tower");
+            Job.Check(sub.Model.FileName == "tower", "renamed");
+            Job.Dialog(Path.Combine(Directory.GetCurrentDirectory(), "out.ldr"));
+            Job.Menu("Export As LDraw");
+            yield return Job.Until(() => File.Exists("out.ldr"));
+        }
+
         [Fact]
         public void ShowByStepFilterAndSearchFollowTheStepListButtons() => Go(nameof(StepListButtons), TwoSteps);
 
