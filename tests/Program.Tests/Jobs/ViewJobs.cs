@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -283,6 +284,76 @@ namespace Program.Tests.Jobs
             Job.Dialog(Path.Combine(Directory.GetCurrentDirectory(), "out.ldr"));
             Job.Menu("Export As LDraw");
             yield return Job.Until(() => File.Exists("out.ldr"));
+        }
+
+        static StepList_StepItem StepRow(LDrawStep step) => Object.FindObjectsOfType<StepList_StepItem>().FirstOrDefault(r => r.Step == step);
+
+        [Fact]
+        public void AStepDraggedOntoAnotherStepsRowTakesItsPlace() => Go(nameof(Reorder), TwoSteps);
+
+        static IEnumerator Reorder()
+        {
+            yield return Idle();
+            LDrawModel main = Job.Loaded.ActiveModel;
+            LDrawStep a = main.Steps[0], b = main.Steps[1];
+            yield return Job.Until(() => StepRow(b) != null);
+            Job.Click(StepRow(b).gameObject);
+            Job.Check(StepList.current.CurrentStep == b && StepList.current.SelectedStepItemSet.Single() == b, "the clicked step is chosen");
+            UICamera.Notify(StepRow(b).gameObject, "OnDragStart", null);
+            UICamera.Notify(StepRow(a).gameObject, "OnDrop", StepRow(b).gameObject);
+            UICamera.Notify(StepRow(b).gameObject, "OnDragEnd", null);
+            Job.Check(main.Steps[0] == b && main.Steps[1] == a, "the dragged step is first");
+        }
+
+        [Fact]
+        public void PartsMovedToAnotherStepFromTheirRowsMenu() => Go(nameof(MoveToStep), TwoSteps);
+
+        static IEnumerator MoveToStep()
+        {
+            yield return Idle();
+            LDrawModel main = Job.Loaded.ActiveModel;
+            LDrawStep a = main.Steps[0], b = main.Steps[1];
+            LDrawPart top = b.SubParts[0];
+            foreach (object frame in RowMenu(top, "MoveTo", "Step 1")) yield return frame;
+            Job.Check(top.ParentStep == a && a.SubParts.Count == 2 && b.SubParts.Count == 0, "the top brick is in step 1");
+            Job.Menu("Undo");
+            Job.Check(top.ParentStep == b && a.SubParts.Count == 1, "undone");
+            foreach (object frame in RowMenu(top, "MoveTo", "New Step")) yield return frame;
+            Job.Check(main.Steps.Count == 3 && top.ParentStep == main.Steps[2], "the top brick is in a new step");
+        }
+
+        [Fact]
+        public void ShownByStepThePartsFollowTheStepKeys() => Go(nameof(StepKeys), TwoSteps);
+
+        static IEnumerator StepKeys()
+        {
+            yield return Idle();
+            LDrawModel main = Job.Loaded.ActiveModel;
+            GameObject bottom = GameWorld.Current.LDrawPartToDrawableElementDic[main.Steps[0].SubParts[0]].gameObject;
+            GameObject top = GameWorld.Current.LDrawPartToDrawableElementDic[main.Steps[1].SubParts[0]].gameObject;
+            // The user gives the step commands keys on the shortcut page.
+            KeyboardShortCutManager keys = KeyboardShortCutManager.current;
+            keys.UpdateShortcut(new Dictionary<string, KeyboardShortcutItemT>(keys.KeyStringToShortcutItemDic) {
+                ["ctrl+k"] = KeyboardShortcutItemT.ToggleStepMode,
+                ["ctrl+pageup"] = KeyboardShortcutItemT.MoveToPrevStepInShowByStepMode,
+                ["ctrl+pagedown"] = KeyboardShortcutItemT.MoveToNextStepInShowByStepMode,
+            });
+            Input.PressKey(KeyCode.K, EventModifiers.Control);
+            yield return Job.Until(() => Preferences.Instance.BelleMexConfig.IsShowByStep);
+            Input.PressKey(KeyCode.PageUp, EventModifiers.Control);
+            yield return Job.Until(() => StepList.current.CurrentStep == main.Steps[0]);
+            yield return null;
+            Job.Check(bottom.activeSelf && !top.activeSelf, "step 1 shows the bottom brick only");
+            Input.PressKey(KeyCode.PageDown, EventModifiers.Control);
+            yield return Job.Until(() => StepList.current.CurrentStep == main.Steps[1]);
+            yield return null;
+            Job.Check(bottom.activeSelf && top.activeSelf, "step 2 shows both");
+            Input.PressKey(KeyCode.PageUp, EventModifiers.Control);
+            yield return Job.Until(() => !top.activeSelf);
+            Input.PressKey(KeyCode.K, EventModifiers.Control);
+            yield return Job.Until(() => !Preferences.Instance.BelleMexConfig.IsShowByStep);
+            yield return null;
+            Job.Check(top.activeSelf, "not shown by step, every part is shown");
         }
 
         [Fact]
