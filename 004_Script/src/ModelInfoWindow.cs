@@ -3,7 +3,8 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// Shows the active model's counts: parts, distinct parts (lots), submodels and steps. Its static
+/// Shows the active model's counts: parts, distinct parts (lots), submodels and steps, and the
+/// weight and price that the marketplace's data gives for its catalogue parts. Its static
 /// helpers flatten a model into parts and count them, for the exporters and lists as well.
 /// </summary>
 public class ModelInfoWindow : MonoBehaviour
@@ -25,8 +26,28 @@ public class ModelInfoWindow : MonoBehaviour
         LDrawModel model = Script.Services.LoadedFileService.Instance.LoadedFile.ActiveModel;
         List<LDrawPart> parts = partsoutModel(model);
         YesNoWindow.SetText(labelInfo, $"Parts: {parts.Count}\nLots: {calculateQtyOfPart(parts).Count}\n"
-            + $"Submodels: {model.Steps.SelectMany(step => step.SubParts).Count(part => part.Model.IsUserLevelSubModel)}\nSteps: {model.Steps.Count}");
+            + $"Submodels: {model.Steps.SelectMany(step => step.SubParts).Count(part => part.Model.IsUserLevelSubModel)}\nSteps: {model.Steps.Count}"
+            + Figures(parts));
         if (eventListenerClose != null) eventListenerClose.onClick += obj => Close();
+    }
+
+    /// <summary>
+    /// A part with no weight or price in the data adds nothing to the sum; the price is in the
+    /// default currency, as the part panel shows it.
+    /// </summary>
+    static string Figures(List<LDrawPart> parts)
+    {
+        double weight = 0, price = 0;
+        foreach (var (part, qty) in calculateQtyOfPart(parts))
+        {
+            if (!part.Model.IsBLItem) continue;
+            weight += BLBrickMetaInfoManager.Instance.GetWeightInfo(part.Model.ModelName) * qty;
+            double each = BLBrickMetaInfoManager.Instance.GetBLBrickPriceInfo(part.Model.ModelName,
+                ColorLibrary.Instance.GetBLColorIdFromLDrawId(part.ColorCode))?.GetPrice() ?? -1;
+            if (each > 0) price += each * qty;
+        }
+        CurrencyInfo currency = Preferences.Instance.BelleMexConfig.DefaultCurrency;
+        return $"\nWeight: {weight:0.##} g" + (currency != null ? $"\nPrice: {price * currency.exRate:0.###} {currency.code}" : "");
     }
 
     void OnKey(KeyCode key)

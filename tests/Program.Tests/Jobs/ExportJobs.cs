@@ -20,7 +20,7 @@ namespace Program.Tests.Jobs
         static string Here(string name) => Path.Combine(Directory.GetCurrentDirectory(), name);
 
         // The part mapping (studio, base, BrickLink no and key, LDraw, LDD, name, option, categories) for brick 3001.
-        static void Mapping(string dir) => File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioPartDefinition2.txt"),
+        internal static void Mapping(string dir) => File.WriteAllLines(Path.Combine(dir, "Data", "data", "StudioPartDefinition2.txt"),
             new[] { "header", "3001\t3001\t3001\t3001\t3001\t3001\tBrick 2 x 4\to\t5\t0\t0" });
 
         static Job Export(string step, string model = Model) =>

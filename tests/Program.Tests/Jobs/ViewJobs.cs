@@ -186,7 +186,18 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
-        public void ModelInfoCountsThePartsAndSteps() => Go(nameof(ModelInfo), TwoSteps);
+        public void ModelInfoCountsThePartsAndStepsAndSumsTheirWeightAndPrice()
+        {
+            // The catalogue's brick, the marketplace's figures for it in red (5) and blue (7) as the program keeps them, and the currency table.
+            string now = System.DateTime.Now.ToString("s");
+            string colours = $"[{{\"ColorId\": 5, \"PriceInfo\": {{\"NewSold\": 0.2, \"NewStock\": 0.2, \"UsedSold\": 0.2, \"UsedStock\": 0.2, \"Currency\": \"USD\", \"LastUpdatedTime\": \"{now}\"}}}},"
+                + $" {{\"ColorId\": 7, \"PriceInfo\": {{\"NewSold\": 0.3, \"NewStock\": 0.3, \"UsedSold\": 0.3, \"UsedStock\": 0.3, \"Currency\": \"USD\", \"LastUpdatedTime\": \"{now}\"}}}}]";
+            string metaInfo = $"{{\"AvailableColors\": {colours}, \"Weight\": \"2.5\", \"LastUpdatedTime\": \"{now}\"}}";
+            using Job job = Job.Run(typeof(ViewJobs), nameof(ModelInfo), new[] { "model.ldr" }, prepare: ExportJobs.Mapping, files: new[] { ("model.ldr", TwoSteps),
+                ("persistent/BLBrickMetaInfo/BLBrickMetaInfo.dat", $"{{\"3001\": {metaInfo}}}"), ("persistent/BLBrickMetaInfo/3001", metaInfo),
+                ("Data/data/currencyInfo.js", "var currencyInfo = {\n\"1\":{code:\"USD\",name:\"US Dollar\",exRate:\"1\"}\n};") });
+            Assert.Contains("job: done", job.Log);
+        }
 
         static IEnumerator ModelInfo()
         {
@@ -195,8 +206,13 @@ namespace Program.Tests.Jobs
             yield return Job.Until(() => ModelInfoWindow.current != null && ModelInfoWindow.current.GetComponentInChildren<UILabel>().text != "");
             string text = ModelInfoWindow.current.GetComponentInChildren<UILabel>().text;
             Job.Check(text.Contains("Parts: 2") && text.Contains("Lots: 2") && text.Contains("Steps: 2"), text);
+            Job.Check(text.Contains("Weight: 5 g") && text.Contains("Price: 0.5 USD"), text);
             Job.Click(ModelInfoWindow.current.GetComponentInChildren<UIEventListener>().gameObject);
             yield return Job.Until(() => Object.FindObjectOfType<ModelInfoWindow>() == null);
+            // The part panel gives the selected red brick's price.
+            Select(Job.Loaded.ActiveModel.Steps[0].SubParts[0]);
+            string brick = Object.FindObjectOfType<BrickInfo_SingleBrickSelectionView>().labelBrickName.text;
+            Job.Check(brick.Contains("Price: 0.2 USD"), brick);
         }
 
         // One submodel placed twice.
