@@ -383,7 +383,17 @@ public class BelleMexWrapper
 
     public void flipSteps(List<LDrawStep> stepList)
     {
-        _belleMex.flipSteps(stepList);
+        var steps = stepList.ToList();
+        _belleMex.flipSteps(steps);
+        // Flipping the same steps again puts them back.
+        Record(new PageDesignAction(() => _belleMex.flipSteps(steps), () => _belleMex.flipSteps(steps)));
+    }
+
+    public void changeStepIndex(LDrawStep step, int index)
+    {
+        int oldIndex = step.ParentModel.Steps.IndexOf(step);
+        _belleMex.changeStepIndex(step, index);
+        Record(new PageDesignAction(() => _belleMex.changeStepIndex(step, index), () => _belleMex.changeStepIndex(step, oldIndex)));
     }
 
     public void updateStepInfo(LDrawStep step, List<LDrawPart> partList, bool useUndo = true)
@@ -807,7 +817,8 @@ public class BelleMexWrapper
     #endregion
 
     /// <summary>
-    /// A page design change: redo and undo set the values of one side.
+    /// A change given by what redo and undo do: a page design change, which sets the values of one
+    /// side, or a change of the steps' order.
     /// </summary>
     private class PageDesignAction : UndoAction
     {

@@ -18,6 +18,6 @@ public class StepList_StepItem : MonoBehaviour
         var item = dropped != null ? dropped.GetComponent<StepList_StepItem>() : null;
         if (item == null || item == this || item.Step.ParentModel != Step.ParentModel)
             return;
-        BelleMex.Instance.changeStepIndex(item.Step, Step.ParentModel.Steps.IndexOf(Step));
+        BelleMexWrapper.Instance.changeStepIndex(item.Step, Step.ParentModel.Steps.IndexOf(Step));
     }
 }

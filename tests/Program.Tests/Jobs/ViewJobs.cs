@@ -175,6 +175,9 @@ namespace Program.Tests.Jobs
             StepList.current.SelectedStepItemSet.Add(b);
             Job.Menu("Flip Steps");
             Job.Check(main.Steps[0] == b && main.Steps[1] == a, "flipped");
+            Job.Menu("Undo");
+            Job.Check(main.Steps[0] == a, "the flip undone");
+            Job.Menu("Redo");
             Job.Menu("Merge Steps");
             Job.Check(main.Steps.Count == 1 && main.Steps[0].SubParts.Count == 2, "merged");
             Job.Menu("Add Step");
@@ -319,6 +322,8 @@ namespace Program.Tests.Jobs
             UICamera.Notify(StepRow(a).gameObject, "OnDrop", StepRow(b).gameObject);
             UICamera.Notify(StepRow(b).gameObject, "OnDragEnd", null);
             Job.Check(main.Steps[0] == b && main.Steps[1] == a, "the dragged step is first");
+            Job.Menu("Undo");
+            Job.Check(main.Steps[0] == a && main.Steps[1] == b, "undone");
         }
 
         [Fact]
