@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Script.Services;
 using UnityEngine;
@@ -5,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// The step list of the right panel: which step new parts go to, and which steps the user selected,
 /// in the model being edited. It holds a row for each step of that model, followed by a row for
-/// each of the step's parts; shown by step, the parts of later steps than the current one are put
+/// each of the step's parts that the search lists; shown by step, the parts of later steps than the current one are put
 /// away.
 /// </summary>
 public class StepList : MonoBehaviour
@@ -160,7 +161,7 @@ public class StepList : MonoBehaviour
                 return false;
             foreach (var primitive in step.SubPrimitives)
             {
-                if (primitive is LDrawPart && (i >= shownRows.Count || shownRows[i++] != primitive))
+                if (primitive is LDrawPart part && IsListed(part) && (i >= shownRows.Count || shownRows[i++] != part))
                     return false;
             }
         }
@@ -182,13 +183,25 @@ public class StepList : MonoBehaviour
             stepItem.transform.SetParent(transform, false);
             stepItem.Step = model.Steps[i];
             shownRows.Add(stepItem.Step);
-            foreach (var part in stepItem.Step.SubParts)
+            foreach (var part in stepItem.Step.SubParts.FindAll(IsListed))
             {
                 var partItem = Instantiate(partItemPrefab, transform);
                 partItem.Part = part;
                 shownRows.Add(part);
             }
         }
+    }
+
+    /// <summary>
+    /// A search lists the parts whose file name or description holds the keyword; a query ("=…")
+    /// leaves the list whole.
+    /// </summary>
+    private static bool IsListed(LDrawPart part)
+    {
+        var keyword = StepList_SearchBox.SearchKeyword;
+        return keyword == "" || keyword.StartsWith("=") || part.Model == null
+            || part.Model.FileName.IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0
+            || (part.Model.Description ?? "").IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0;
     }
 
     /// <summary>

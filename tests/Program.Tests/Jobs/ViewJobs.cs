@@ -399,6 +399,11 @@ namespace Program.Tests.Jobs
             search.value = "3001";
             UICamera.Notify(search.gameObject, "OnKey", KeyCode.Return);
             Job.Check(StepList_SearchBox.SearchKeyword == "3001", "searched");
+            yield return null;
+            Job.Check(Object.FindObjectsOfType<StepList_PartItem>().Length == 2, "both bricks listed");
+            StepList_SearchBox.Current.Search("3002");
+            yield return null;
+            Job.Check(Object.FindObjectsOfType<StepList_PartItem>().Length == 0, "no brick listed");
         }
 
         [Fact]
