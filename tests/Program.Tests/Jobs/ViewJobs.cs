@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -174,6 +175,9 @@ namespace Program.Tests.Jobs
             StepList.current.SelectedStepItemSet.Add(b);
             Job.Menu("Flip Steps");
             Job.Check(main.Steps[0] == b && main.Steps[1] == a, "flipped");
+            Job.Menu("Undo");
+            Job.Check(main.Steps[0] == a, "the flip undone");
+            Job.Menu("Redo");
             Job.Menu("Merge Steps");
             Job.Check(main.Steps.Count == 1 && main.Steps[0].SubParts.Count == 2, "merged");
             Job.Menu("Add Step");
@@ -185,7 +189,18 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
-        public void ModelInfoCountsThePartsAndSteps() => Go(nameof(ModelInfo), TwoSteps);
+        public void ModelInfoCountsThePartsAndStepsAndSumsTheirWeightAndPrice()
+        {
+            // The catalogue's brick, the marketplace's figures for it in red (5) and blue (7) as the program keeps them, and the currency table.
+            string now = System.DateTime.Now.ToString("s");
+            string colours = $"[{{\"ColorId\": 5, \"PriceInfo\": {{\"NewSold\": 0.2, \"NewStock\": 0.2, \"UsedSold\": 0.2, \"UsedStock\": 0.2, \"Currency\": \"USD\", \"LastUpdatedTime\": \"{now}\"}}}},"
+                + $" {{\"ColorId\": 7, \"PriceInfo\": {{\"NewSold\": 0.3, \"NewStock\": 0.3, \"UsedSold\": 0.3, \"UsedStock\": 0.3, \"Currency\": \"USD\", \"LastUpdatedTime\": \"{now}\"}}}}]";
+            string metaInfo = $"{{\"AvailableColors\": {colours}, \"Weight\": \"2.5\", \"LastUpdatedTime\": \"{now}\"}}";
+            using Job job = Job.Run(typeof(ViewJobs), nameof(ModelInfo), new[] { "model.ldr" }, prepare: ExportJobs.Mapping, files: new[] { ("model.ldr", TwoSteps),
+                ("persistent/BLBrickMetaInfo/BLBrickMetaInfo.dat", $"{{\"3001\": {metaInfo}}}"), ("persistent/BLBrickMetaInfo/3001", metaInfo),
+                ("Data/data/currencyInfo.js", "var currencyInfo = {\n\"1\":{code:\"USD\",name:\"US Dollar\",exRate:\"1\"}\n};") });
+            Assert.Contains("job: done", job.Log);
+        }
 
         static IEnumerator ModelInfo()
         {
@@ -194,8 +209,13 @@ namespace Program.Tests.Jobs
             yield return Job.Until(() => ModelInfoWindow.current != null && ModelInfoWindow.current.GetComponentInChildren<UILabel>().text != "");
             string text = ModelInfoWindow.current.GetComponentInChildren<UILabel>().text;
             Job.Check(text.Contains("Parts: 2") && text.Contains("Lots: 2") && text.Contains("Steps: 2"), text);
+            Job.Check(text.Contains("Weight: 5 g") && text.Contains("Price: 0.5 USD"), text);
             Job.Click(ModelInfoWindow.current.GetComponentInChildren<UIEventListener>().gameObject);
             yield return Job.Until(() => Object.FindObjectOfType<ModelInfoWindow>() == null);
+            // The part panel gives the selected red brick's price.
+            Select(Job.Loaded.ActiveModel.Steps[0].SubParts[0]);
+            string brick = Object.FindObjectOfType<BrickInfo_SingleBrickSelectionView>().labelBrickName.text;
+            Job.Check(brick.Contains("Price: 0.2 USD"), brick);
         }
 
         // One submodel placed twice.
@@ -223,6 +243,140 @@ namespace Program.Tests.Jobs
             yield return Saved();
         }
 
+        // Two submodels, each placed once.
+        const string TwoSubmodels = "0 FILE model.ldr\n0 Name: model.ldr\n1 16 0 0 0 1 0 0 0 1 0 0 0 1 sub.ldr\n1 16 100 0 0 1 0 0 0 1 0 0 0 1 wall.ldr\n0 NOFILE\n"
+            + "0 FILE sub.ldr\n0 Name: sub.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n"
+            + "0 FILE wall.ldr\n0 Name: wall.ldr\n1 1 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n";
+
+        // The step list's row of a part, once it is listed.
+        static StepList_PartItem Row(LDrawPart part) => Object.FindObjectsOfType<StepList_PartItem>().FirstOrDefault(r => r.Part == part);
+
+        // A right click on the row, then a click on the entry of its menu at the path (an entry of a sub menu is found by name);
+        // the step goes through it with foreach.
+        static IEnumerable RowMenu(LDrawPart part, params string[] path)
+        {
+            yield return Job.Until(() => Row(part) != null);
+            UICamera.currentTouchID = -2;
+            Job.Click(Row(part).gameObject);
+            UICamera.currentTouchID = -100;
+            yield return null;
+            foreach (string entry in path) {
+                Job.Click(Object.FindObjectsOfType<SBMenuItem>().First(i => i.name == entry).gameObject);
+                yield return null;
+            }
+        }
+
+        static void Submit(string name)
+        {
+            var window = Object.FindObjectOfType<TextInputWindow>();
+            window.inputText.value = name;
+            Job.Click(window.transform.Find("Panel/Okay").gameObject);
+        }
+
+        [Fact]
+        public void ASubmodelIsRenamedFromItsStepListRow()
+        {
+            using Job job = Job.Run(typeof(ViewJobs), nameof(Rename), new[] { "model.ldr" }, files: ("model.ldr", TwoSubmodels));
+            string saved = File.ReadAllText(job.PathOf("out.ldr"));
+            Assert.Contains("0 FILE tower", saved);
+            Assert.Matches(@"\n1 16 [^\n]* tower\r?\n", saved);
+        }
+
+        static IEnumerator Rename()
+        {
+            yield return Idle();
+            LDrawPart sub = Job.Loaded.ActiveModel.SubLDrawPartsList[0];
+            foreach (object frame in RowMenu(sub, "Rename")) yield return frame;
+            Submit(" ");
+            yield return null;
+            Job.Check(Object.FindObjectOfType<TextInputWindow>() != null && sub.Model.FileName == "sub.ldr", "an empty name is refused");
+            Submit("wall.ldr");
+            yield return Job.Until(() => Object.FindObjectOfType<NameDuplicationMessageDialog>() != null);
+            Job.Click(Object.FindObjectOfType<NameDuplicationMessageDialog>().transform.Find("Panel/Okay").gameObject);
+            Job.Check(sub.Model.FileName.StartsWith("wall") && sub.Model.FileName != "wall.ldr", "a taken name gets a number: " + sub.Model.FileName);
+            Job.Menu("Undo");
+            Job.Check(sub.Model.FileName == "sub.ldr", "undone");
+            yield return Idle();
+            foreach (object frame in RowMenu(sub, "Rename")) yield return frame;
+            Submit("tower");
+            Job.Check(sub.Model.FileName == "tower", "renamed");
+            Job.Dialog(Path.Combine(Directory.GetCurrentDirectory(), "out.ldr"));
+            Job.Menu("Export As LDraw");
+            yield return Job.Until(() => File.Exists("out.ldr"));
+        }
+
+        static StepList_StepItem StepRow(LDrawStep step) => Object.FindObjectsOfType<StepList_StepItem>().FirstOrDefault(r => r.Step == step);
+
+        [Fact]
+        public void AStepDraggedOntoAnotherStepsRowTakesItsPlace() => Go(nameof(Reorder), TwoSteps);
+
+        static IEnumerator Reorder()
+        {
+            yield return Idle();
+            LDrawModel main = Job.Loaded.ActiveModel;
+            LDrawStep a = main.Steps[0], b = main.Steps[1];
+            yield return Job.Until(() => StepRow(b) != null);
+            Job.Click(StepRow(b).gameObject);
+            Job.Check(StepList.current.CurrentStep == b && StepList.current.SelectedStepItemSet.Single() == b, "the clicked step is chosen");
+            UICamera.Notify(StepRow(b).gameObject, "OnDragStart", null);
+            UICamera.Notify(StepRow(a).gameObject, "OnDrop", StepRow(b).gameObject);
+            UICamera.Notify(StepRow(b).gameObject, "OnDragEnd", null);
+            Job.Check(main.Steps[0] == b && main.Steps[1] == a, "the dragged step is first");
+            Job.Menu("Undo");
+            Job.Check(main.Steps[0] == a && main.Steps[1] == b, "undone");
+        }
+
+        [Fact]
+        public void PartsMovedToAnotherStepFromTheirRowsMenu() => Go(nameof(MoveToStep), TwoSteps);
+
+        static IEnumerator MoveToStep()
+        {
+            yield return Idle();
+            LDrawModel main = Job.Loaded.ActiveModel;
+            LDrawStep a = main.Steps[0], b = main.Steps[1];
+            LDrawPart top = b.SubParts[0];
+            foreach (object frame in RowMenu(top, "MoveTo", "Step 1")) yield return frame;
+            Job.Check(top.ParentStep == a && a.SubParts.Count == 2 && b.SubParts.Count == 0, "the top brick is in step 1");
+            Job.Menu("Undo");
+            Job.Check(top.ParentStep == b && a.SubParts.Count == 1, "undone");
+            foreach (object frame in RowMenu(top, "MoveTo", "New Step")) yield return frame;
+            Job.Check(main.Steps.Count == 3 && top.ParentStep == main.Steps[2], "the top brick is in a new step");
+        }
+
+        [Fact]
+        public void ShownByStepThePartsFollowTheStepKeys() => Go(nameof(StepKeys), TwoSteps);
+
+        static IEnumerator StepKeys()
+        {
+            yield return Idle();
+            LDrawModel main = Job.Loaded.ActiveModel;
+            GameObject bottom = GameWorld.Current.LDrawPartToDrawableElementDic[main.Steps[0].SubParts[0]].gameObject;
+            GameObject top = GameWorld.Current.LDrawPartToDrawableElementDic[main.Steps[1].SubParts[0]].gameObject;
+            // The user gives the step commands keys on the shortcut page.
+            KeyboardShortCutManager keys = KeyboardShortCutManager.current;
+            keys.UpdateShortcut(new Dictionary<string, KeyboardShortcutItemT>(keys.KeyStringToShortcutItemDic) {
+                ["ctrl+k"] = KeyboardShortcutItemT.ToggleStepMode,
+                ["ctrl+pageup"] = KeyboardShortcutItemT.MoveToPrevStepInShowByStepMode,
+                ["ctrl+pagedown"] = KeyboardShortcutItemT.MoveToNextStepInShowByStepMode,
+            });
+            Input.PressKey(KeyCode.K, EventModifiers.Control);
+            yield return Job.Until(() => Preferences.Instance.BelleMexConfig.IsShowByStep);
+            Input.PressKey(KeyCode.PageUp, EventModifiers.Control);
+            yield return Job.Until(() => StepList.current.CurrentStep == main.Steps[0]);
+            yield return null;
+            Job.Check(bottom.activeSelf && !top.activeSelf, "step 1 shows the bottom brick only");
+            Input.PressKey(KeyCode.PageDown, EventModifiers.Control);
+            yield return Job.Until(() => StepList.current.CurrentStep == main.Steps[1]);
+            yield return null;
+            Job.Check(bottom.activeSelf && top.activeSelf, "step 2 shows both");
+            Input.PressKey(KeyCode.PageUp, EventModifiers.Control);
+            yield return Job.Until(() => !top.activeSelf);
+            Input.PressKey(KeyCode.K, EventModifiers.Control);
+            yield return Job.Until(() => !Preferences.Instance.BelleMexConfig.IsShowByStep);
+            yield return null;
+            Job.Check(top.activeSelf, "not shown by step, every part is shown");
+        }
+
         [Fact]
         public void ShowByStepFilterAndSearchFollowTheStepListButtons() => Go(nameof(StepListButtons), TwoSteps);
 
@@ -245,6 +399,11 @@ namespace Program.Tests.Jobs
             search.value = "3001";
             UICamera.Notify(search.gameObject, "OnKey", KeyCode.Return);
             Job.Check(StepList_SearchBox.SearchKeyword == "3001", "searched");
+            yield return null;
+            Job.Check(Object.FindObjectsOfType<StepList_PartItem>().Length == 2, "both bricks listed");
+            StepList_SearchBox.Current.Search("3002");
+            yield return null;
+            Job.Check(Object.FindObjectsOfType<StepList_PartItem>().Length == 0, "no brick listed");
         }
 
         [Fact]
