@@ -41,7 +41,8 @@ namespace UnityEngine
         public static string persistentDataPath => Folder("persistent");
         public static string temporaryCachePath => Folder("cache");
 
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        // Set only by a job test, for the moment it needs another host system.
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static bool isEditor => false;
         public static bool isFocused => true;
         public static int targetFrameRate { get; set; } = -1;

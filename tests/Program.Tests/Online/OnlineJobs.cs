@@ -162,9 +162,9 @@ namespace Program.Tests.Online
         }
 
         // 76: at start the service's critical notification for this version is shown (and closed with its confirm button);
-        // the one for another version is not. The service asks for the notifications of macOS or Windows only (SystemInfoService): on
-        // another system none load and the start goes on; seen to pass with the system answered as Windows.
-        [Fact(Skip = "the notifications are asked for macOS or Windows only")]
+        // the one for another version is not. The service asks for the notifications of macOS or Windows only (SystemInfoService):
+        // on a first start the step answers the consent with the host seen as Windows, so the lookup that follows asks for Windows' ones.
+        [Fact]
         public void AtStartTheNotificationForThisVersionIsShown()
         {
             using var online = new OnlineStandIn(folder => File.WriteAllText(Path.Combine(folder, "content.json"), @"{""Notifications"": [
@@ -173,6 +173,7 @@ namespace Program.Tests.Online
             using Job job = Job.Run(typeof(OnlineJobs), nameof(Notifications), atStart: true, prepare: dir => {
                 online.Prepare(dir);
                 File.WriteAllText(Path.Combine(dir, "Data", "version.txt"), "Version\n2.25.3\n");
+                File.WriteAllText(Path.Combine(dir, "persistent", "PlayerPrefs.json"), "{}");
             });
             Assert.Equal(new[] { "notification: Please update", "building screen" }, job.Said);
         }
@@ -364,12 +365,16 @@ namespace Program.Tests.Online
 
         static IEnumerator Notifications()
         {
+            yield return Job.Until(() => Find<Button>("DeclineButton") != null);
+            Application.platform = RuntimePlatform.WindowsPlayer;
+            Click(Find<Button>("DeclineButton"));
             Button confirm = null;
-            yield return Job.Until(() => (confirm = Find<Button>("ConfirmButton")) != null);
-            Job.Say("notification: " + Find<Label>("TitleLabel", "ConfirmButton").text);
+            yield return Job.Until(() => (confirm = Find<Button>("ConfirmButton", "DismissToggle")) != null);
+            Application.platform = RuntimePlatform.LinuxPlayer;
+            Job.Say("notification: " + Find<Label>("TitleLabel", "DismissToggle").text);
             Click(confirm);
-            yield return Job.Until(() => Find<Button>("ConfirmButton") != null || Job.Ready(new string[0]));
-            Job.Say(Find<Button>("ConfirmButton") != null ? "notification: " + Find<Label>("TitleLabel", "ConfirmButton").text : "building screen");
+            yield return Job.Until(() => Find<Button>("ConfirmButton", "DismissToggle") != null || Job.Ready(new string[0]));
+            Job.Say(Find<Button>("ConfirmButton", "DismissToggle") != null ? "notification: " + Find<Label>("TitleLabel", "DismissToggle").text : "building screen");
         }
 
         static IEnumerator Upload()
