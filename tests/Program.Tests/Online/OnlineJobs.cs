@@ -264,7 +264,8 @@ namespace Program.Tests.Online
             yield return Job.Until(() => (recent = Find<VisualElement>("HomeScreen_RecentSection")) != null && Names(recent) != "");
             Job.Say("recent: " + Names(recent));
             Click(recent.Q<Button>("ImageButton"));
-            yield return Job.Until(() => Job.Loaded?.FilePath != null);
+            // The loader thread names the file after the model just after it is set: the building screen waits for the load to end.
+            yield return Job.Until(() => Job.Loaded?.FilePath != null && Job.Ready(new string[0]));
             Job.Say($"loaded: {Job.Loaded.FilePath} {Job.Loaded.ActiveModel.SubLDrawPartsList.Count}");
             yield return Job.Until(() => Home == null);
             Job.Say("home screen: closed");
@@ -312,7 +313,8 @@ namespace Program.Tests.Online
             yield return Job.Until(() => details.Q<Label>("LikeCountLabel").text == "1 likes");
             Job.Say("liked: " + details.Q<Label>("LikeCountLabel").text);
             Click(details.Q<Button>("ImportButton"));
-            yield return Job.Until(() => Job.Loaded?.FilePath != null);
+            // The loader thread names the file after the model just after it is set: the building screen waits for the load to end.
+            yield return Job.Until(() => Job.Loaded?.FilePath != null && Job.Ready(new string[0]));
             Job.Say($"loaded: {Job.Loaded.FilePath} {Job.Loaded.ActiveModel.SubLDrawPartsList.Count}");
         }
 
