@@ -777,7 +777,7 @@ public partial class DrawableElement : MonoBehaviour
                 part.TransformChanged += OnUpdatePartTransform;
                 part.onHideChanged += OnUpdatePartHide;
                 if (part.Model != null) {
-                    if (part.Model.IsRenderedAsSubModel) {
+                    if (part.Model.IsRenderedAsSubModel || part.Model.IsFlexibleBrick) {
                         part.onModelModified += OnModelModified;
                     }
                     
@@ -940,6 +940,11 @@ public partial class DrawableElement : MonoBehaviour
         {
             return;
         }
+        // A flexible part that became its own copy is drawn as its pieces from now on.
+        if (this.model != model) {
+            this.model = model;
+            OnMeshModified();
+        }
         
         // The box-collider object is destroyed here. Its colliders are not returned to
         // ColliderCountManager on this path.
@@ -973,7 +978,7 @@ public partial class DrawableElement : MonoBehaviour
                                 isRenderAsSubModel = true;
                             }
                         }    
-                        if (isRenderAsSubModel) {
+                        if (isRenderAsSubModel || part.Model.IsFlexedFlexibleBrick) {
                             // New sub-parts are drawn with edges following the outline preference.
                             // Colour 16 takes the parent colour. Divided status is set when the
                             // model is not a user-level sub-model.

@@ -414,9 +414,28 @@ namespace Program.Tests.Jobs
             Job.Check(FlexibleBrickManager.Instance.ActiveFlexibleBrick == axle && Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.FlexibleElementTool, "F: the axle is being edited");
             Job.Check(axle.Model.IsFlexedFlexibleBrick && axle.PartName == axle.Model.FileName && Job.Loaded.SubModels.Contains(axle.Model), "as a flexible part of its own in the file: " + axle.PartName);
             Job.Check(axle.Model.ControlPointPositionForFlexiblePart.All(point => FlexibleBrickManager.Instance.activeMegaRope.masses.Any(mass => mass.pos == point)), "its rope runs through its control points");
+            // The axle is drawn as its pieces; the user presses on its generated mesh and drags the control point there sideways.
+            DrawableElement mesh = null;
+            yield return Job.Until(() => (mesh = GameWorld.Current.LDrawPartToDrawableElementDic[axle].GetComponentsInChildren<DrawableElement>().FirstOrDefault(e => e.LDrawPart == axle.Model.SubPartForFlexibleMesh && e.meshCollider.sharedMesh != null)) != null);
+            Vector3 at = Viewport.ViewportCameraRig.RaycastCamera.WorldToScreenPoint(mesh.meshCollider.bounds.center);
+            foreach (Vector3 to in new[] { at, at + Vector3.right })
+            {
+                Input.MovePointer(to);
+                yield return null;
+            }
+            UICamera.Notify(Viewport.gameObject, "OnPress", true);
+            UICamera.Notify(Viewport.gameObject, "OnDragStart", null);
+            Job.Check(SelectionManager.Instance.IsOnDraggingBrick && FlexibleBrickManager.Instance.DraggingMass != null && !FlexibleBrickManager.Instance.IsDraggingMassAEndNode, "a control point taken");
+            Input.MovePointer(at + new Vector3(60, 0, 0));
+            yield return null;
+            yield return null;
+            UICamera.Notify(Viewport.gameObject, "OnPress", false);
+            UICamera.Notify(Viewport.gameObject, "OnDragEnd", null);
+            Job.Say(string.Join(" ", axle.Model.ControlPointPositionForFlexiblePart));
             yield return Key(KeyCode.F);
             Job.Check(FlexibleBrickManager.Instance.ActiveFlexibleBrick == null && Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.Select, "F again ends the editing");
-            Job.Check(axle.Model.write().Contains("0 FLEXIBLE_CONTROL_POINTS 20 0 -20 0 0 -40 0") && Job.Loaded.ActiveModel.write().ToLower().Contains(axle.PartName.ToLower()), "the file keeps the axle's shape");
+            string saved = axle.Model.write();
+            Job.Check(saved.Contains("0 FLEXIBLE_CONTROL_POINTS 20 ") && !saved.Contains("0 FLEXIBLE_CONTROL_POINTS 20 0 -20 0 0 -40 0") && Job.Loaded.ActiveModel.write().ToLower().Contains(axle.PartName.ToLower()), "the file keeps the axle's new shape: " + saved);
             Discard();
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for the MegaFiers asset: MegaRope keeps the settings the studio sets, lays its masses on the part's ends and
-// links (or control points) and interpolates a Catmull-Rom curve through them; no physics runs, a dragged mass goes to its target.
+// links (or control points) and interpolates a Catmull-Rom curve through them; no physics runs, a dragged mass goes to its target;
+// a tube's mesh is built on the first frame and after each drag.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -114,7 +115,7 @@ public class MegaRope : MonoBehaviour
 				dragged = true;
 			}
 		}
-		if (!dragged)
+		if (!dragged && mesh != null)
 			return;
 		UpdateMassPos();
 		if (masspos != null)
