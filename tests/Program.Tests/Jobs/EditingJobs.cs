@@ -403,7 +403,8 @@ namespace Program.Tests.Jobs
             }).Dispose();
 
         // Job 18: F on the selected soft axle makes it a flexible part of its own, a copy of the library's axle kept in the file with its
-        // control points (the rope's masses); F again ends the editing. The file holds the axle's own model, which the part names.
+        // control points (the rope's masses); a drag on its mesh moves a control point and the mesh is made again; F again ends the
+        // editing. The file holds the axle's own model with the new control points, which the part names.
         static IEnumerator Flex()
         {
             yield return PointAt(1);
@@ -413,11 +414,13 @@ namespace Program.Tests.Jobs
             yield return Key(KeyCode.F);
             Job.Check(FlexibleBrickManager.Instance.ActiveFlexibleBrick == axle && Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.FlexibleElementTool, "F: the axle is being edited");
             Job.Check(axle.Model.IsFlexedFlexibleBrick && axle.PartName == axle.Model.FileName && Job.Loaded.SubModels.Contains(axle.Model), "as a flexible part of its own in the file: " + axle.PartName);
-            Job.Check(axle.Model.ControlPointPositionForFlexiblePart.All(point => FlexibleBrickManager.Instance.activeMegaRope.masses.Any(mass => mass.pos == point)), "its rope runs through its control points");
+            Job.Check(axle.Model.ControlPointPositionForFlexiblePart.All(point => FlexibleBrickManager.Instance.activeMegaRope.masses.Any(mass => mass.pos == point)) && FlexibleBrickManager.Instance.activeMegaRope.head != null && FlexibleBrickManager.Instance.activeMegaRope.tail != null,
+                "its rope runs through its control points between its end tips");
             // The axle is drawn as its pieces; the user presses on its generated mesh and drags the control point there sideways.
             DrawableElement mesh = null;
             yield return Job.Until(() => (mesh = GameWorld.Current.LDrawPartToDrawableElementDic[axle].GetComponentsInChildren<DrawableElement>().FirstOrDefault(e => e.LDrawPart == axle.Model.SubPartForFlexibleMesh && e.meshCollider.sharedMesh != null)) != null);
-            Vector3 at = Viewport.ViewportCameraRig.RaycastCamera.WorldToScreenPoint(mesh.meshCollider.bounds.center);
+            Bounds shape = mesh.meshCollider.bounds;
+            Vector3 at = Viewport.ViewportCameraRig.RaycastCamera.WorldToScreenPoint(shape.center);
             foreach (Vector3 to in new[] { at, at + Vector3.right })
             {
                 Input.MovePointer(to);
@@ -431,7 +434,7 @@ namespace Program.Tests.Jobs
             yield return null;
             UICamera.Notify(Viewport.gameObject, "OnPress", false);
             UICamera.Notify(Viewport.gameObject, "OnDragEnd", null);
-            Job.Say(string.Join(" ", axle.Model.ControlPointPositionForFlexiblePart));
+            Job.Check(mesh.meshCollider.bounds != shape, "its mesh follows");
             yield return Key(KeyCode.F);
             Job.Check(FlexibleBrickManager.Instance.ActiveFlexibleBrick == null && Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.Select, "F again ends the editing");
             string saved = axle.Model.write();
