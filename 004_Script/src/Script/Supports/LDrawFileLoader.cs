@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using Ionic.Zip;
+using Newtonsoft.Json;
 using Script.Services;
 using UnityEngine;
 
@@ -49,6 +50,7 @@ namespace Script.Supports
                 // The archive info, or the defaults when it had none.
                 ldrawFile.StudioFileInfo = content.StudioFileInfo;
                 ldrawFile.ThumbnailBytes = content.ThumbnailBytes;
+                ldrawFile.ReferenceImages.AddRange(content.ReferenceImages);
                 ProgressChanged?.Invoke("Done", 2, 2);
             }
             catch (Exception e)
@@ -71,11 +73,12 @@ namespace Script.Supports
             public StudioFileInfo StudioFileInfo;
             public byte[] ThumbnailBytes;
             public List<LDrawModel> CustomModels = new List<LDrawModel>();
+            public List<ReferenceImage> ReferenceImages = new List<ReferenceImage>();
         }
 
         /// <summary>
         /// The model lines of the file, or of the LDraw text a design file converts to. From an .io archive: the newest model entry, the file info,
-        /// the thumbnail and the custom parts stored with it.
+        /// the thumbnail, the reference images and the custom parts stored with it.
         /// </summary>
         public static FileContent Read(string path, IStudioFileInfoService studioFileInfoService)
         {
@@ -101,6 +104,14 @@ namespace Script.Supports
             var thumbnail = zip["thumbnail.png"];
             if (thumbnail != null)
                 content.ThumbnailBytes = ReadBytes(thumbnail);
+            // The reference images as the save lists them, each with its image bytes from ReferenceImages/.
+            var references = zip["referenceImages.json"];
+            if (references != null)
+                foreach (var image in JsonConvert.DeserializeObject<List<ReferenceImage>>(ReadText(references)))
+                {
+                    image.TextureData = ReadBytes(zip["ReferenceImages/" + image.ImageName]);
+                    content.ReferenceImages.Add(image);
+                }
             foreach (var entry in zip.Entries)
             {
                 string name = entry.FileName.Replace('\\', '/');
