@@ -141,7 +141,9 @@ static class Program
             asset.SetActive(true);
             return instance;
         }).Skip(1).ToList();
-        List<Component> objects = roots.Select(type => Make(new GameObject(type.Name), type, false)).ToList();
+        // The reference images' root is on the game world's object: its children are the drawn parts and the images.
+        List<Component> objects = new List<Component>();
+        foreach (Type type in roots) objects.Add(Make(type == typeof(ReferenceImageRoot) ? objects.OfType<GameWorld>().Single().gameObject : new GameObject(type.Name), type, false));
         SceneContext context = Context<SceneContext>(monoInstallers, assetInstallers);
         foreach (Component component in context.Installers.Concat(objects)) {
             Link(component, objects);

@@ -441,5 +441,56 @@ namespace Program.Tests.Jobs
             Job.Check(saved.Contains("0 FLEXIBLE_CONTROL_POINTS 20 ") && !saved.Contains("0 FLEXIBLE_CONTROL_POINTS 20 0 -20 0 0 -40 0") && Job.Loaded.ActiveModel.write().ToLower().Contains(axle.PartName.ToLower()), "the file keeps the axle's new shape: " + saved);
             Discard();
         }
+
+        // A 1x1 PNG, the image the reference shows.
+        const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==";
+
+        [Fact]
+        public void ReferenceImageIsKeptWithTheModel()
+        {
+            using Job job = Job.Run(typeof(EditingJobs), nameof(ImageWithTheModel), new[] { "model.io" }, prepare: dir => {
+                using var zip = new Ionic.Zip.ZipFile();
+                zip.AddEntry("model.ldr", Job.TwoBricks);
+                zip.AddEntry("ReferenceImages/plan.png", System.Convert.FromBase64String(Png));
+                zip.AddEntry("referenceImages.json", @"[{""ImageName"": ""plan.png"", ""InternalPosition"": {""x"": 100, ""y"": 0, ""z"": 0},
+                    ""InternalRotation"": {""x"": 0, ""y"": 0, ""z"": 0, ""w"": 1}, ""InternalScale"": {""x"": 40, ""y"": 40, ""z"": 1}, ""Opacity"": 0.5}]");
+                zip.Save(Path.Combine(dir, "model.io"));
+            });
+            using var saved = Ionic.Zip.ZipFile.Read(job.PathOf("saved.io"));
+            var image = (JObject)JArray.Parse(new StreamReader(saved["referenceImages.json"].OpenReader()).ReadToEnd()).Single();
+            Assert.True((bool)image["IsOverlay"] && (float)image["Opacity"] == 0.5f, image.ToString());
+            Assert.Equal(System.Convert.FromBase64String(Png), new BinaryReader(saved["ReferenceImages/plan.png"].OpenReader()).ReadBytes(1000));
+        }
+
+        // The viewport's context menu picks the item (the leaf first, then its top entry), as its list reports a choice.
+        static void ContextMenu(params string[] path) => Viewport.GetComponent<SBPopupListRoot>().HandleSelect(null,
+            path.Reverse().Select(text => { var item = new GameObject(text).AddComponent<SBMenuItem>(); item.OriginalText = text; return item; }).ToList());
+
+        // Job 21: the .io's reference image is shown; a click in the viewport selects it, the context menu overlays it, deletes it
+        // and Ctrl+Z brings it back; Save As writes it with its image.
+        static IEnumerator ImageWithTheModel()
+        {
+            yield return Job.Until(() => Object.FindObjectOfType<ReferenceImageView>() != null);
+            var view = Object.FindObjectOfType<ReferenceImageView>();
+            var image = view.ReferenceImage;
+            Job.Check(Job.Loaded.ReferenceImages.Single() == image && image.Texture.width == 1 && image.Opacity == 0.5f, "the file's image is shown");
+            // The plain selection mode: in the rotate mode a selected image gets the selectables' rotation tool, which this build does not hold.
+            Preferences.Instance.BelleMexConfig.SelectionMode = SelectionModeType.Default;
+            Input.MovePointer(Viewport.ViewportCameraRig.RaycastCamera.WorldToScreenPoint(view.GetComponent<BoxCollider>().bounds.center));
+            UICamera.Notify(Viewport.gameObject, "OnHover", true);
+            yield return null;
+            ClickViewport();
+            Job.Check(SelectionManager.Instance.SelectingListSelectables.SequenceEqual(new ISelectable[] { image }), "the click selected the image");
+            ContextMenu("Reference Image", "Overlay");
+            Job.Check(image.IsOverlay, "the context menu overlays it");
+            ContextMenu("Delete");
+            yield return null;
+            Job.Check(Job.Loaded.ReferenceImages.Count == 0 && Object.FindObjectOfType<ReferenceImageView>() == null, "Delete removed it");
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Job.Loaded.ReferenceImages.Single() == image && Object.FindObjectOfType<ReferenceImageView>() != null, "Ctrl+Z brought it back");
+            Job.Dialog(Path.GetFullPath("saved.io"));
+            Job.Menu("Save As...");
+            yield return Job.Until(() => File.Exists("saved.io"));
+        }
     }
 }
