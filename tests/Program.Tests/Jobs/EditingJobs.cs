@@ -458,7 +458,7 @@ namespace Program.Tests.Jobs
             });
             using var saved = Ionic.Zip.ZipFile.Read(job.PathOf("saved.io"));
             var image = (JObject)JArray.Parse(new StreamReader(saved["referenceImages.json"].OpenReader()).ReadToEnd()).Single();
-            Assert.True((bool)image["IsOverlay"] && (float)image["Opacity"] == 0.5f, image.ToString());
+            Assert.True((bool)image["IsOverlay"] && System.Math.Abs((float)image["Opacity"] - 0.25f) < 1e-4, image.ToString());
             Assert.Equal(System.Convert.FromBase64String(Png), new BinaryReader(saved["ReferenceImages/plan.png"].OpenReader()).ReadBytes(1000));
         }
 
@@ -466,8 +466,8 @@ namespace Program.Tests.Jobs
         static void ContextMenu(params string[] path) => Viewport.GetComponent<SBPopupListRoot>().HandleSelect(null,
             path.Reverse().Select(text => { var item = new GameObject(text).AddComponent<SBMenuItem>(); item.OriginalText = text; return item; }).ToList());
 
-        // Job 21: the .io's reference image is shown; a click in the viewport selects it, the context menu overlays it, deletes it
-        // and Ctrl+Z brings it back; Save As writes it with its image.
+        // Job 21: the .io's reference image is shown; a click in the viewport selects it, the panel takes its opacity, the context
+        // menu overlays it, deletes it and Ctrl+Z brings it back; Save As writes it with its image.
         static IEnumerator ImageWithTheModel()
         {
             yield return Job.Until(() => Object.FindObjectOfType<ReferenceImageView>() != null);
@@ -481,6 +481,15 @@ namespace Program.Tests.Jobs
             yield return null;
             ClickViewport();
             Job.Check(SelectionManager.Instance.SelectingListSelectables.SequenceEqual(new ISelectable[] { image }), "the click selected the image");
+            // The part information panel shows the image's view; the user types its opacity in percent.
+            yield return null;
+            Transform info = Object.FindObjectOfType<BrickInfo_ReferenceImageView>()?.transform;
+            Job.Check(info != null && info.Find("Name").GetComponent<UILabel>().text == "plan.png", "the panel shows the image");
+            UIInput opacity = info.Find("Opacity").GetComponent<UIInput>();
+            UICamera.selectedObject = opacity.gameObject;
+            opacity.value = "25";
+            UICamera.selectedObject = null;
+            Job.Check(Mathf.Approximately(image.Opacity, 0.25f), "the typed opacity: " + image.Opacity);
             ContextMenu("Reference Image", "Overlay");
             Job.Check(image.IsOverlay, "the context menu overlays it");
             ContextMenu("Delete");
