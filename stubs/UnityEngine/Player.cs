@@ -225,7 +225,7 @@ namespace UnityEngine
         internal static IEnumerable<Object> FindAll(Type type, bool includeInactive)
         {
             foreach (GameObject go in AllGameObjects().ToArray()) {
-                if (!includeInactive && !go.activeInHierarchy) continue;
+                if (!includeInactive && !go.activeInHierarchy || includeInactive && Prefab.IsAsset(go)) continue;
                 if (type.IsInstanceOfType(go)) yield return go;
                 foreach (Component c in go.Components(type)) yield return c;
             }

@@ -14,6 +14,9 @@ namespace UnityEngine
     {
         static GameObject s_Assets;
 
+        // An asset is no scene object: the search for a scene's objects passes it by.
+        internal static bool IsAsset(GameObject go) => s_Assets != null && go.transform.root == s_Assets.transform;
+
         [ModuleInitializer]
         internal static void Register() => Resources.FileLoaders[typeof(GameObject)] = Load;
 

@@ -458,7 +458,7 @@ namespace Program.Tests.Jobs
             });
             using var saved = Ionic.Zip.ZipFile.Read(job.PathOf("saved.io"));
             var image = (JObject)JArray.Parse(new StreamReader(saved["referenceImages.json"].OpenReader()).ReadToEnd()).Single();
-            Assert.True((bool)image["IsOverlay"] && System.Math.Abs((float)image["Opacity"] - 0.25f) < 1e-4, image.ToString());
+            Assert.True((bool)image["IsOverlay"] && (bool)image["IsLocked"] && System.Math.Abs((float)image["Opacity"] - 0.25f) < 1e-4, image.ToString());
             Assert.Equal(System.Convert.FromBase64String(Png), new BinaryReader(saved["ReferenceImages/plan.png"].OpenReader()).ReadBytes(1000));
         }
 
@@ -467,7 +467,7 @@ namespace Program.Tests.Jobs
             path.Reverse().Select(text => { var item = new GameObject(text).AddComponent<SBMenuItem>(); item.OriginalText = text; return item; }).ToList());
 
         // Job 21: the .io's reference image is shown; a click in the viewport selects it, the panel takes its opacity, the context
-        // menu overlays it, deletes it and Ctrl+Z brings it back; Save As writes it with its image.
+        // menu overlays it, deletes it (Ctrl+Z brings it back) and locks it; Save As writes it with its image.
         static IEnumerator ImageWithTheModel()
         {
             yield return Job.Until(() => Object.FindObjectOfType<ReferenceImageView>() != null);
@@ -497,6 +497,13 @@ namespace Program.Tests.Jobs
             Job.Check(Job.Loaded.ReferenceImages.Count == 0 && Object.FindObjectOfType<ReferenceImageView>() == null, "Delete removed it");
             yield return Key(KeyCode.Z, EventModifiers.Control);
             Job.Check(Job.Loaded.ReferenceImages.Single() == image && Object.FindObjectOfType<ReferenceImageView>() != null, "Ctrl+Z brought it back");
+            // Locked through the context menu, after the dialog that explains it.
+            ClickViewport();
+            ContextMenu("Reference Image", "Lock");
+            yield return Job.Until(() => Object.FindObjectOfType<LockReferenceImageDialog>() != null);
+            yield return null;
+            Job.Click(Object.FindObjectOfType<LockReferenceImageDialog>().transform.Find("Okay").gameObject);
+            Job.Check(image.IsLocked, "the dialog's Okay locked it");
             Job.Dialog(Path.GetFullPath("saved.io"));
             Job.Menu("Save As...");
             yield return Job.Until(() => File.Exists("saved.io"));
