@@ -441,8 +441,11 @@ public class MenuHandler : MonoBehaviour
     {
         if (IsLastSelectedObjectTextBox()) return;
         var parts = new List<LDrawPart>(SelectionManager.Instance.SelectingList);
+        var images = SelectionManager.Instance.SelectingListSelectables.OfType<ReferenceImage>().ToList();
         SelectionManager.Instance.clearSelection();
-        this._belleMexWrapper.removeBricks(parts);
+        // The selected reference images go in the same undo step, as the viewport's Delete takes them.
+        bool removedAnyBricks = this._belleMexWrapper.removeBricks(parts);
+        ReferenceImageService.Instance.RemoveReferenceImages(images, removedAnyBricks ? Script.UndoRedo.UndoType.SubAction : Script.UndoRedo.UndoType.NewAction);
     }
 
     /// <summary>

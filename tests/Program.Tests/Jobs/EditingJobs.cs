@@ -467,7 +467,7 @@ namespace Program.Tests.Jobs
             path.Reverse().Select(text => { var item = new GameObject(text).AddComponent<SBMenuItem>(); item.OriginalText = text; return item; }).ToList());
 
         // Job 21: the .io's reference image is shown; a click in the viewport selects it, the panel takes its opacity, the context
-        // menu overlays it, deletes it (Ctrl+Z brings it back) and locks it; Save As writes it with its image.
+        // menu overlays it, the Delete key removes it (Ctrl+Z brings it back), the context menu locks it; Save As writes it with its image.
         static IEnumerator ImageWithTheModel()
         {
             yield return Job.Until(() => Object.FindObjectOfType<ReferenceImageView>() != null);
@@ -492,9 +492,8 @@ namespace Program.Tests.Jobs
             Job.Check(Mathf.Approximately(image.Opacity, 0.25f), "the typed opacity: " + image.Opacity);
             ContextMenu("Reference Image", "Overlay");
             Job.Check(image.IsOverlay, "the context menu overlays it");
-            ContextMenu("Delete");
-            yield return null;
-            Job.Check(Job.Loaded.ReferenceImages.Count == 0 && Object.FindObjectOfType<ReferenceImageView>() == null, "Delete removed it");
+            yield return Key(KeyCode.Delete);
+            Job.Check(Job.Loaded.ReferenceImages.Count == 0 && Object.FindObjectOfType<ReferenceImageView>() == null, "the Delete key removed it");
             yield return Key(KeyCode.Z, EventModifiers.Control);
             Job.Check(Job.Loaded.ReferenceImages.Single() == image && Object.FindObjectOfType<ReferenceImageView>() != null, "Ctrl+Z brought it back");
             // Locked through the context menu, after the dialog that explains it.
