@@ -433,17 +433,12 @@ namespace OnlineService
             string auth = r.Raw.Headers["Authorization"];
             if (_state.Users.All(u => u.SketchfabToken == null || auth != "Token " + u.SketchfabToken))
                 return Json(new { detail = "Invalid token." }, 401);
-            using var body = new MemoryStream();
-            r.Raw.InputStream.CopyTo(body);
-            string boundary = "--" + Regex.Match(r.Raw.ContentType ?? "", "boundary=\"?([^\";]+)").Groups[1].Value;
-            // Latin-1 keeps each byte one character.
-            var fields = Encoding.Latin1.GetString(body.ToArray()).Split(boundary).Select(part => part.Split("\r\n\r\n", 2)).Where(p => p.Length == 2)
-                .ToDictionary(p => Regex.Match(p[0], "[; ]name=\"?([^\";\r\n]+)").Groups[1].Value, p => (head: p[0], text: p[1].Substring(0, p[1].Length - 2)));
-            if (!fields.TryGetValue("modelFile", out var file)) return Json(new { detail = "No model file." }, 400);
+            var (fileName, bytes) = ReadFormFile(r.Raw);
+            if (bytes == null) return Json(new { detail = "No model file." }, 400);
             string uid = Guid.NewGuid().ToString("N");
             string folder = Path.Combine(_state.Folder, "sketchfab", uid);
             Directory.CreateDirectory(folder);
-            File.WriteAllBytes(Path.Combine(folder, Path.GetFileName(Regex.Match(file.head, "filename=\"?([^\";\r\n]+)").Groups[1].Value)), Encoding.Latin1.GetBytes(file.text));
+            File.WriteAllBytes(Path.Combine(folder, Path.GetFileName(fileName)), bytes);
             return Json(new { uid }, 201);
         }
 
