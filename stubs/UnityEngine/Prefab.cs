@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: a prefab asset read from Resources/<path>.prefab (JSON: name, tag, components with their serialized values
+// Stand-in for the Unity engine: a prefab asset read from Resources/<path>.prefab (JSON: name, tag, layer (number or name), components with their serialized values
 // or, for an engine component, its properties, children); Instantiate clones it.
 using System;
 using System.Collections.Generic;
@@ -61,7 +61,7 @@ namespace UnityEngine
 
         static GameObject Build(JObject node, string name, Transform parent, List<(Component, JObject)> references)
         {
-            var go = new GameObject((string)node["name"] ?? name) { tag = (string)node["tag"] ?? "Untagged", layer = (int?)node["layer"] ?? 0 };
+            var go = new GameObject((string)node["name"] ?? name) { tag = (string)node["tag"] ?? "Untagged", layer = node["layer"]?.Type == JTokenType.String ? LayerMask.NameToLayer((string)node["layer"]) : (int?)node["layer"] ?? 0 };
             go.transform.SetParent(parent, false);
             foreach (JObject values in node["components"] ?? new JArray()) {
                 Type type = SerializedData.FindType((string)values["$type"]) ?? throw new ArgumentException($"Unknown component type {values["$type"]} in prefab {name}");
