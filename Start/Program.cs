@@ -82,6 +82,7 @@ static class Program
             typeof(CollaborationManager),
             typeof(InstructionModeUIManager),
             typeof(StablityTestResultIndicator),
+            typeof(ConnectToolInfoWorld),
         }, "UI Root", "Viewports", "ToolBar", "Ground", "BrickInfo", "StepListButtons", "BuildingPalette", "ColorPalette", "ColorFinder"));
         SceneManager.Register(2, "InstructionMaker", () => Scene(new Type[] {
             typeof(InstructionMakerMonoInstaller),

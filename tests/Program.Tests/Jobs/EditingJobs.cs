@@ -507,5 +507,63 @@ namespace Program.Tests.Jobs
             Job.Menu("Save As...");
             yield return Job.Until(() => File.Exists("saved.io"));
         }
+
+        [Fact]
+        public void ConnectTool() => Job.Run(typeof(EditingJobs), nameof(Connect), new[] { "model.ldr" },
+            files: ("model.ldr", "0 Two bricks\n0 Name: model.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 1 100 0 0 0.707107 -0.707107 0 0.707107 0.707107 0 0 0 1 3001.dat\n"),
+            // The library's connection points of the box: a stud on its top and a hole under it, each the middle point of a grid
+            // of 2x2 cells (stud and anti-stud of altitude 10), as a binary connectivity file gives them.
+            prepare: dir => {
+                Directory.CreateDirectory(Path.Combine(dir, "Data", "ldraw", "connectivity"));
+                using var file = new BinaryWriter(File.Create(Path.Combine(dir, "Data", "ldraw", "connectivity", "3001.conn")));
+                foreach (PhysicalT type in new[] { PhysicalT.Stud, PhysicalT.Hole }) {
+                    file.Write((short)type);
+                    file.Write((short)0);
+                    foreach (float value in new float[] { 1, 0, 0, 0, 1, 0, 0, 0, 1, -10, type == PhysicalT.Stud ? 0 : 24, 10 }) file.Write(value);
+                    file.Write((short)2);
+                    file.Write((short)2);
+                    for (int i = 0; i < 9; i++) {
+                        file.Write((short)(i == 4 ? 10 : 0));
+                        file.Write((short)(i == 4 ? 4 : 0));
+                    }
+                }
+            }).Dispose();
+
+        // The pointer moves over the viewport onto a point of the world; the step goes on two frames later.
+        static object PointAt(Vector3 point)
+        {
+            Input.MovePointer(Viewport.ViewportCameraRig.RaycastCamera.WorldToScreenPoint(point));
+            UICamera.Notify(Viewport.gameObject, "OnHover", true);
+            int frame = Time.frameCount + 2;
+            return Job.Until(() => Time.frameCount >= frame);
+        }
+
+        // Job 13: with the Connect tool (the tool bar's button) a click selects the tilted blue brick, a click near its hole picks
+        // that point, a click near the red brick's stud joins them: the blue brick is turned upright onto the red one, in one
+        // undo step.
+        static IEnumerator Connect()
+        {
+            GameObject button = ToolBar_SnapTool.Current.gameObject;
+            UICamera.Notify(button, "OnHover", true);
+            UICamera.Notify(button, "OnPress", true);
+            UICamera.Notify(button, "OnPress", false);
+            Job.Check(Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.ConnectTool && ToolBar_SnapTool.Current.IsToolOn, "the Connect tool is on");
+            Matrix4x4 before = Parts[1].TransformMatrix;
+            yield return PointAt(before.MultiplyPoint3x4(new Vector3(0, 20, 0)));
+            ClickViewport();
+            Job.Check(SelectionManager.Instance.SelectingList.SequenceEqual(new[] { Parts[1] }), "the click selected the blue brick");
+            yield return PointAt(before.MultiplyPoint3x4(new Vector3(0, 20, 0)));
+            ClickViewport();
+            Job.Check(ToolBar_SnapTool.Current.IsSecondClick && ToolBar_SnapTool.Current.FromConnectivity.Position == before.MultiplyPoint3x4(new Vector3(0, 24, 0)),
+                "its hole picked: " + ToolBar_SnapTool.Current.FromConnectivity?.Position);
+            yield return PointAt(new Vector3(0, 2, 0));
+            ClickViewport();
+            Matrix4x4 joined = Parts[1].TransformMatrix;
+            Job.Check((Parts[1].Position - new Vector3(0, -24, 0)).magnitude < 1e-3f && Mathf.Abs(joined.m00 - 1) < 1e-4f && Mathf.Abs(joined.m11 - 1) < 1e-4f && Parts[0].Position == Vector3.zero,
+                "the blue brick stands upright on the red one: " + joined);
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Parts[1].TransformMatrix == before && UndoRedoManager.Instance.IsEmpty_Undo, "one Ctrl+Z put it back: " + Parts[1].TransformMatrix);
+            Discard();
+        }
     }
 }
