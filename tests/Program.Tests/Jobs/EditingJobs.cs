@@ -507,5 +507,52 @@ namespace Program.Tests.Jobs
             Job.Menu("Save As...");
             yield return Job.Until(() => File.Exists("saved.io"));
         }
+
+        [Fact]
+        public void MoveTool() => Run(nameof(MoveBySlider));
+
+        // Job 13: the tool bar's Move, then a click on the blue brick shows the move gizmo; dragging its X slider moves the brick along X by
+        // whole steps of the chosen grid, the drag's end leaves one undo step (Ctrl+Z puts it back); typing in the gizmo's X field moves it there.
+        static IEnumerator MoveBySlider()
+        {
+            GameObject button = Object.FindObjectOfType<ToolBar_Move>().gameObject;
+            UICamera.Notify(button, "OnHover", true);
+            UICamera.Notify(button, "OnPress", true);
+            UICamera.Notify(button, "OnPress", false);
+            Job.Check(Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.Move, "the Move tool");
+            yield return PointAt(1);
+            ClickViewport();
+            Script.UI_Script.MoveTool.MoveTool tool = null;
+            yield return Job.Until(() => (tool = Object.FindObjectOfType<Script.UI_Script.MoveTool.MoveTool>()) != null);
+            yield return null;
+            // The pointer onto the X slider, pressed, dragged sideways over a few frames, released.
+            Vector3 before = Parts[1].Position;
+            Transform slider = Object.FindObjectsOfType<Transform>().Single(t => t.name == "Slider_X");
+            Vector3 at = Viewport.ViewportCameraRig.RaycastCamera.WorldToScreenPoint(slider.GetComponent<BoxCollider>().bounds.center);
+            Input.MovePointer(at);
+            yield return null;
+            UICamera.Notify(Viewport.gameObject, "OnPress", true);
+            UICamera.Notify(Viewport.gameObject, "OnDragStart", null);
+            Job.Check(Script.UI_Script.MoveTool.MoveTool.IsOnDragging, "the slider taken");
+            for (int i = 1; i <= 4; i++) {
+                Input.MovePointer(at + new Vector3(100 * i, 0, 0));
+                UICamera.Notify(Viewport.gameObject, "OnDrag", new Vector2(100, 0));
+                yield return null;
+            }
+            UICamera.Notify(Viewport.gameObject, "OnDragEnd", null);
+            UICamera.Notify(Viewport.gameObject, "OnPress", false);
+            Vector3 moved = Parts[1].Position - before;
+            int step = Preferences.Instance.BelleMexConfig.GridType.UnitValueXZ();
+            Job.Check(moved.x != 0 && moved.x % step == 0 && moved.y == 0 && moved.z == 0, "moved by whole grid steps along X: " + moved);
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Parts[1].Position == before && UndoRedoManager.Instance.IsEmpty_Undo, "one Ctrl+Z put it back: " + Parts[1].Position);
+            // The X field takes the gizmo's new place.
+            UIInput x = tool.transform.Find("Coordination/X").GetComponent<UIInput>();
+            UICamera.selectedObject = x.gameObject;
+            x.value = "40";
+            UICamera.selectedObject = null;
+            Job.Check(Parts[1].Position - before == new Vector3(40, 0, 0) && x.value == "40.0", "typed X moved it there: " + Parts[1].Position);
+            Discard();
+        }
     }
 }
