@@ -177,9 +177,12 @@ public class BelleMexWrapper
         var action = new TransformBricksAction(partList);
         _belleMex.rotateBricks(partList, axis, degree, center);
         action.UpdateToTransform(partList);
+        // A step without undo (a drag's) keeps the selection's initial transforms, from which the drag's end records it.
         if (useUndo)
+        {
             Record(action);
-        SelectionManager.Instance?.updateInitialTransform();
+            SelectionManager.Instance?.updateInitialTransform();
+        }
         Collaboration?.updateBricksTransform(partList);
     }
 

@@ -148,14 +148,17 @@ public class UICamera : MonoBehaviour
         Vector2 delta = mouse - mLastMouse;
         mLastMouse = mouse;
         if (ignoreAllEvents) return;
-        // The move is the mouse's, as NGUI's handlers read it.
+        // The move is the mouse's, seen by this camera, as NGUI's handlers read it.
         int prevTouchID = currentTouchID;
         MouseOrTouch prevTouch = currentTouch;
+        UICamera prevCurrent = current;
         currentTouchID = -1;
         currentTouch = mMouse;
+        current = this;
         onMouseMove?.Invoke(delta);
         currentTouchID = prevTouchID;
         currentTouch = prevTouch;
+        current = prevCurrent;
     }
 }
 

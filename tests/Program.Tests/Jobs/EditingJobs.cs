@@ -507,5 +507,45 @@ namespace Program.Tests.Jobs
             Job.Menu("Save As...");
             yield return Job.Until(() => File.Exists("saved.io"));
         }
+
+        [Fact]
+        public void HingeToolRotatesByTheRegionsStep() => Run(nameof(HingeDrag));
+
+        // Job 13: with the Hinge tool a click on the blue brick opens the rotation tool about its centre; a drag from the vertical
+        // axis' arrow by 37 degrees about the centre, ending over the ring of 5 degree steps, turns the brick 35 degrees about the
+        // vertical; the drag leaves one undo step, which Ctrl+Z takes back.
+        static IEnumerator HingeDrag()
+        {
+            GameObject hinge = Object.FindObjectOfType<ToolBar_Hinge>().gameObject;
+            UICamera.Notify(hinge, "OnHover", true);
+            UICamera.Notify(hinge, "OnPress", true);
+            UICamera.Notify(hinge, "OnPress", false);
+            Job.Check(Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.Hinge, "the Hinge tool");
+            yield return PointAt(1);
+            ClickViewport();
+            Script.UI_Script.RotationTool.RotationTool tool = null;
+            yield return Job.Until(() => (tool = Object.FindObjectOfType<Script.UI_Script.RotationTool.RotationTool>()) != null);
+            yield return null;
+            Matrix4x4 before = Parts[1].TransformMatrix;
+            Camera camera = Viewport.ViewportCameraRig.RaycastCamera;
+            Transform arrow = tool.rotate_TrList[0], region = arrow.parent.Find("DraggingRegionForRotation");
+            Input.MovePointer(camera.WorldToScreenPoint(arrow.Find("rotation_Drag/Mesh").GetComponent<Collider>().bounds.center));
+            yield return null;
+            UICamera.Notify(Viewport.gameObject, "OnPress", true);
+            UICamera.Notify(Viewport.gameObject, "OnDragStart", null);
+            yield return null;
+            Vector3 center = region.position, axis = region.up;
+            Vector3 to = center + Quaternion.AngleAxis(37, axis) * Vector3.ProjectOnPlane(arrow.position - center, axis) * 0.6f;
+            Input.MovePointer(camera.WorldToScreenPoint(to));
+            yield return null;
+            UICamera.Notify(Viewport.gameObject, "OnDrag", Vector2.one);
+            UICamera.Notify(Viewport.gameObject, "OnDragEnd", null);
+            UICamera.Notify(Viewport.gameObject, "OnPress", false);
+            (Parts[1].TransformMatrix.rotation * Quaternion.Inverse(before.rotation)).ToAngleAxis(out float angle, out Vector3 about);
+            Job.Check(Mathf.Abs(angle - 35) < 0.01f && Mathf.Abs(Mathf.Abs(about.y) - 1) < 1e-4f, "the brick turned 35 degrees about the vertical: " + angle + " " + about);
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(Quaternion.Angle(Parts[1].TransformMatrix.rotation, before.rotation) < 0.01f && UndoRedoManager.Instance.IsEmpty_Undo, "Ctrl+Z turned it back");
+            Discard();
+        }
     }
 }
