@@ -33,7 +33,7 @@ public class SelectionManager
 
     public List<LDrawPart> SelectingList => selectingList;
     public List<ISelectable> SelectingListSelectables => selectingListSelectables;
-    public int SelectingCount => selectingList.Count + selectingListSelectables.Count;
+    public int SelectingCount => selectingList.Count;
 
     /// <summary>
     /// The selection in model order: by step, then by place in the step.

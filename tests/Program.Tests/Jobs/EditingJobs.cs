@@ -402,17 +402,21 @@ namespace Program.Tests.Jobs
                 File.WriteAllText(prefs, values.ToString());
             }).Dispose();
 
-        // Job 18: F on the selected soft axle makes it a flexible part of its own, a copy of the library's axle kept in the file with its
-        // control points (the rope's masses); a drag on its mesh moves a control point and the mesh is made again; F again ends the
-        // editing. The file holds the axle's own model with the new control points, which the part names.
+        // Job 18: in the plain selection mode a click on the soft axle opens the action palette for flexible elements, whose button
+        // makes it a flexible part of its own, a copy of the library's axle kept in the file with its control points (the rope's
+        // masses); a drag on its mesh moves a control point and the mesh is made again; F (the FlexModel key) ends the editing. The file holds the axle's own model with the new control points, which the part names.
         static IEnumerator Flex()
         {
+            Preferences.Instance.BelleMexConfig.SelectionMode = SelectionModeType.Default;
             yield return PointAt(1);
             ClickViewport();
             LDrawPart axle = Parts[1];
             Job.Check(SelectionManager.Instance.SelectingList.SequenceEqual(new[] { axle }) && axle.Model.IsFlexibleBrick, "the axle selected");
-            yield return Key(KeyCode.F);
-            Job.Check(FlexibleBrickManager.Instance.ActiveFlexibleBrick == axle && Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.FlexibleElementTool, "F: the axle is being edited");
+            yield return null;
+            Transform button = Object.FindObjectOfType<Script.UI_Script.ActionPalette.ActionPaletteForAssemblyAndFlexibleElement>()?.transform.Find("FlexibleButton");
+            Job.Check(button != null && button.gameObject.activeSelf && !button.parent.Find("AssemblyButton").gameObject.activeSelf, "the action palette offers the flexible editing");
+            Job.Click(button.gameObject);
+            Job.Check(FlexibleBrickManager.Instance.ActiveFlexibleBrick == axle && Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.FlexibleElementTool, "its button: the axle is being edited");
             Job.Check(axle.Model.IsFlexedFlexibleBrick && axle.PartName == axle.Model.FileName && Job.Loaded.SubModels.Contains(axle.Model), "as a flexible part of its own in the file: " + axle.PartName);
             Job.Check(axle.Model.ControlPointPositionForFlexiblePart.All(point => FlexibleBrickManager.Instance.activeMegaRope.masses.Any(mass => mass.pos == point)) && FlexibleBrickManager.Instance.activeMegaRope.head != null && FlexibleBrickManager.Instance.activeMegaRope.tail != null,
                 "its rope runs through its control points between its end tips");
@@ -458,7 +462,7 @@ namespace Program.Tests.Jobs
             });
             using var saved = Ionic.Zip.ZipFile.Read(job.PathOf("saved.io"));
             var image = (JObject)JArray.Parse(new StreamReader(saved["referenceImages.json"].OpenReader()).ReadToEnd()).Single();
-            Assert.True((bool)image["IsOverlay"] && (bool)image["IsLocked"] && System.Math.Abs((float)image["Opacity"] - 0.25f) < 1e-4, image.ToString());
+            Assert.True((bool)image["IsOverlay"] && (bool)image["IsLocked"] && System.Math.Abs((float)image["Opacity"] - 0.25f) < 1e-4 && (float)image["InternalRotation"]["z"] != 0, image.ToString());
             Assert.Equal(System.Convert.FromBase64String(Png), new BinaryReader(saved["ReferenceImages/plan.png"].OpenReader()).ReadBytes(1000));
         }
 
@@ -466,21 +470,42 @@ namespace Program.Tests.Jobs
         static void ContextMenu(params string[] path) => Viewport.GetComponent<SBPopupListRoot>().HandleSelect(null,
             path.Reverse().Select(text => { var item = new GameObject(text).AddComponent<SBMenuItem>(); item.OriginalText = text; return item; }).ToList());
 
-        // Job 21: the .io's reference image is shown; a click in the viewport selects it, the panel takes its opacity, the context
-        // menu overlays it, the Delete key removes it (Ctrl+Z brings it back), the context menu locks it; Save As writes it with its image.
+        // Job 21: the .io's reference image is shown; a click in the viewport selects it, the rotation tool's arrow turns it (undone and
+        // redone), the panel takes its opacity, the context menu overlays it, the Delete key removes it (Ctrl+Z brings it back), the
+        // context menu locks it; Save As writes it with its image and turn.
         static IEnumerator ImageWithTheModel()
         {
             yield return Job.Until(() => Object.FindObjectOfType<ReferenceImageView>() != null);
             var view = Object.FindObjectOfType<ReferenceImageView>();
             var image = view.ReferenceImage;
             Job.Check(Job.Loaded.ReferenceImages.Single() == image && image.Texture.width == 1 && image.Opacity == 0.5f, "the file's image is shown");
-            // The plain selection mode: in the rotate mode a selected image gets the selectables' rotation tool, which this build does not hold.
-            Preferences.Instance.BelleMexConfig.SelectionMode = SelectionModeType.Default;
-            Input.MovePointer(Viewport.ViewportCameraRig.RaycastCamera.WorldToScreenPoint(view.GetComponent<BoxCollider>().bounds.center));
+            Camera camera = Viewport.ViewportCameraRig.RaycastCamera;
+            Vector3 center = camera.WorldToScreenPoint(view.GetComponent<BoxCollider>().bounds.center);
+            Input.MovePointer(center);
             UICamera.Notify(Viewport.gameObject, "OnHover", true);
             yield return null;
             ClickViewport();
             Job.Check(SelectionManager.Instance.SelectingListSelectables.SequenceEqual(new ISelectable[] { image }), "the click selected the image");
+            // In the rotate selection mode (the default) the image gets the rotation tool; a drag on its first (Z) arrow turns the
+            // image about Z; Ctrl+Z takes the turn back, Ctrl+Y does it again.
+            yield return null;
+            var tool = Object.FindObjectOfType<Script.UI_Script.RotationTool.RotationToolSelectable>();
+            Job.Check(tool != null && tool.TargetObject == image && tool.transform.childCount == 2, "the rotation tool on the image, with two arrows");
+            Vector3 arrow = camera.WorldToScreenPoint(tool.transform.GetChild(0).GetComponent<BoxCollider>().bounds.center);
+            Input.MovePointer(arrow);
+            UICamera.Notify(Viewport.gameObject, "OnPress", true);
+            UICamera.Notify(Viewport.gameObject, "OnDragStart", null);
+            Input.MovePointer(arrow + new Vector3(0, 40, 0));
+            UICamera.Notify(Viewport.gameObject, "OnDrag", new Vector2(0, 40));
+            UICamera.Notify(Viewport.gameObject, "OnDragEnd", null);
+            UICamera.Notify(Viewport.gameObject, "OnPress", false);
+            Quaternion turned = image.Rotation;
+            Job.Check(Quaternion.Angle(turned, Quaternion.identity) > 10 && Mathf.Abs(Vector3.Dot(turned * Vector3.forward, Vector3.forward)) > 0.999f, "the drag turned the image about Z: " + turned.eulerAngles);
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            Job.Check(image.Rotation == Quaternion.identity, "Ctrl+Z turned it back: " + image.Rotation.eulerAngles);
+            yield return Key(KeyCode.Y, EventModifiers.Control);
+            Job.Check(image.Rotation == turned, "Ctrl+Y turned it again");
+            Input.MovePointer(center);
             // The part information panel shows the image's view; the user types its opacity in percent.
             yield return null;
             Transform info = Object.FindObjectOfType<BrickInfo_ReferenceImageView>()?.transform;
@@ -496,8 +521,11 @@ namespace Program.Tests.Jobs
             Job.Check(Job.Loaded.ReferenceImages.Count == 0 && Object.FindObjectOfType<ReferenceImageView>() == null, "the Delete key removed it");
             yield return Key(KeyCode.Z, EventModifiers.Control);
             Job.Check(Job.Loaded.ReferenceImages.Single() == image && Object.FindObjectOfType<ReferenceImageView>() != null, "Ctrl+Z brought it back");
-            // Locked through the context menu, after the dialog that explains it.
+            // In the plain selection mode the click opens the image's action palette; locked through the context menu, after the dialog that explains it.
+            Preferences.Instance.BelleMexConfig.SelectionMode = SelectionModeType.Default;
             ClickViewport();
+            yield return null;
+            Job.Check(Object.FindObjectOfType<Script.UI_Script.ActionPalette.ActionPalette>() != null, "the image's action palette");
             ContextMenu("Reference Image", "Lock");
             yield return Job.Until(() => Object.FindObjectOfType<LockReferenceImageDialog>() != null);
             yield return null;
