@@ -521,11 +521,17 @@ namespace Program.Tests.Jobs
             Job.Check(Job.Loaded.ReferenceImages.Count == 0 && Object.FindObjectOfType<ReferenceImageView>() == null, "the Delete key removed it");
             yield return Key(KeyCode.Z, EventModifiers.Control);
             Job.Check(Job.Loaded.ReferenceImages.Single() == image && Object.FindObjectOfType<ReferenceImageView>() != null, "Ctrl+Z brought it back");
-            // In the plain selection mode the click opens the image's action palette; locked through the context menu, after the dialog that explains it.
+            // In the plain selection mode the click opens the image's action palette, whose rotate button (shown while the pointer is on
+            // its first button) puts the rotation tool on the image. Locked through the context menu, after the dialog that explains it.
             Preferences.Instance.BelleMexConfig.SelectionMode = SelectionModeType.Default;
             ClickViewport();
             yield return null;
-            Job.Check(Object.FindObjectOfType<Script.UI_Script.ActionPalette.ActionPalette>() != null, "the image's action palette");
+            Transform palette = Object.FindObjectOfType<Script.UI_Script.ActionPalette.ActionPalette>()?.transform;
+            Job.Check(palette != null, "the image's action palette");
+            UICamera.Notify(palette.Find("ManualMode").gameObject, "OnHover", true);
+            Job.Click(palette.Find("SubMenuButtons/RotateModeButton").gameObject);
+            Job.Check(Object.FindObjectOfType<Script.UI_Script.ActionPalette.ActionPalette>() == null && Object.FindObjectOfType<Script.UI_Script.RotationTool.RotationToolSelectable>()?.TargetObject == image,
+                "its rotate button: the rotation tool on the image");
             ContextMenu("Reference Image", "Lock");
             yield return Job.Until(() => Object.FindObjectOfType<LockReferenceImageDialog>() != null);
             yield return null;
