@@ -17,11 +17,15 @@ namespace Program.Tests.Jobs
         public OnlineStandIn(Action<string> seed)
         {
             seed(Folder);
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _service = OnlineService.Service.Start(port, Folder);
+            // A free port, asked again when another process took it between the probe and the start.
+            for (int attempt = 1; _service == null; attempt++) {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                try { _service = OnlineService.Service.Start(port, Folder); }
+                catch (HttpListenerException) when (attempt < 5) { }
+            }
             Url = _service.BaseUrl;
         }
 
