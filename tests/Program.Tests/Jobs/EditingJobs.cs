@@ -462,7 +462,8 @@ namespace Program.Tests.Jobs
             });
             using var saved = Ionic.Zip.ZipFile.Read(job.PathOf("saved.io"));
             var image = (JObject)JArray.Parse(new StreamReader(saved["referenceImages.json"].OpenReader()).ReadToEnd()).Single();
-            Assert.True((bool)image["IsOverlay"] && (bool)image["IsLocked"] && System.Math.Abs((float)image["Opacity"] - 0.25f) < 1e-4 && (float)image["InternalRotation"]["z"] != 0, image.ToString());
+            Assert.True((bool)image["IsOverlay"] && (bool)image["IsLocked"] && System.Math.Abs((float)image["Opacity"] - 0.25f) < 1e-4 && (float)image["InternalRotation"]["z"] != 0
+                && (float)image["InternalPosition"]["x"] == 150, image.ToString());
             Assert.Equal(System.Convert.FromBase64String(Png), new BinaryReader(saved["ReferenceImages/plan.png"].OpenReader()).ReadBytes(1000));
         }
 
@@ -472,7 +473,7 @@ namespace Program.Tests.Jobs
 
         // Job 21: the .io's reference image is shown; a click in the viewport selects it, the rotation tool's arrow turns it (undone and
         // redone), the panel takes its opacity, the context menu overlays it, the Delete key removes it (Ctrl+Z brings it back), the
-        // context menu locks it; Save As writes it with its image and turn.
+        // palette's move tool moves it, the context menu locks it; Save As writes it with its image, turn and place.
         static IEnumerator ImageWithTheModel()
         {
             yield return Job.Until(() => Object.FindObjectOfType<ReferenceImageView>() != null);
@@ -532,6 +533,18 @@ namespace Program.Tests.Jobs
             Job.Click(palette.Find("SubMenuButtons/RotateModeButton").gameObject);
             Job.Check(Object.FindObjectOfType<Script.UI_Script.ActionPalette.ActionPalette>() == null && Object.FindObjectOfType<Script.UI_Script.RotationTool.RotationToolSelectable>()?.TargetObject == image,
                 "its rotate button: the rotation tool on the image");
+            // Its slide button gives the move tool, whose X field moves the image.
+            ClickViewport();
+            yield return null;
+            palette = Object.FindObjectOfType<Script.UI_Script.ActionPalette.ActionPalette>().transform;
+            UICamera.Notify(palette.Find("ManualMode").gameObject, "OnHover", true);
+            Job.Click(palette.Find("SubMenuButtons/SlideModeButton").gameObject);
+            yield return null;
+            UIInput x = Object.FindObjectOfType<Script.UI_Script.MoveTool.MoveTool>().transform.Find("Coordination/X").GetComponent<UIInput>();
+            UICamera.selectedObject = x.gameObject;
+            x.value = "150";
+            UICamera.selectedObject = null;
+            Job.Check(image.Position.x == 150, "the move tool's X field moved it: " + image.Position);
             ContextMenu("Reference Image", "Lock");
             yield return Job.Until(() => Object.FindObjectOfType<LockReferenceImageDialog>() != null);
             yield return null;
