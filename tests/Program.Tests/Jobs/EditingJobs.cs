@@ -54,6 +54,14 @@ namespace Program.Tests.Jobs
             UICamera.Notify(Viewport.gameObject, "OnClick", null);
         }
 
+        // A tool bar button pressed as the pointer does it: over it, down, up.
+        static void PressButton(GameObject button)
+        {
+            UICamera.Notify(button, "OnHover", true);
+            UICamera.Notify(button, "OnPress", true);
+            UICamera.Notify(button, "OnPress", false);
+        }
+
         static object SelectAll() => Key(KeyCode.A, EventModifiers.Control);
 
         [Fact]
@@ -590,10 +598,7 @@ namespace Program.Tests.Jobs
         // undo step.
         static IEnumerator Connect()
         {
-            GameObject button = ToolBar_SnapTool.Current.gameObject;
-            UICamera.Notify(button, "OnHover", true);
-            UICamera.Notify(button, "OnPress", true);
-            UICamera.Notify(button, "OnPress", false);
+            PressButton(ToolBar_SnapTool.Current.gameObject);
             Job.Check(Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.ConnectTool && ToolBar_SnapTool.Current.IsToolOn, "the Connect tool is on");
             Matrix4x4 before = Parts[1].TransformMatrix;
             yield return PointAt(before.MultiplyPoint3x4(new Vector3(0, 20, 0)));
@@ -620,10 +625,7 @@ namespace Program.Tests.Jobs
         // whole steps of the chosen grid, the drag's end leaves one undo step (Ctrl+Z puts it back); typing in the gizmo's X field moves it there.
         static IEnumerator MoveBySlider()
         {
-            GameObject button = Object.FindObjectOfType<ToolBar_Move>().gameObject;
-            UICamera.Notify(button, "OnHover", true);
-            UICamera.Notify(button, "OnPress", true);
-            UICamera.Notify(button, "OnPress", false);
+            PressButton(Object.FindObjectOfType<ToolBar_Move>().gameObject);
             Job.Check(Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.Move, "the Move tool");
             yield return PointAt(1);
             ClickViewport();
@@ -668,10 +670,7 @@ namespace Program.Tests.Jobs
         // vertical; the drag leaves one undo step, which Ctrl+Z takes back.
         static IEnumerator HingeDrag()
         {
-            GameObject hinge = Object.FindObjectOfType<ToolBar_Hinge>().gameObject;
-            UICamera.Notify(hinge, "OnHover", true);
-            UICamera.Notify(hinge, "OnPress", true);
-            UICamera.Notify(hinge, "OnPress", false);
+            PressButton(Object.FindObjectOfType<ToolBar_Hinge>().gameObject);
             Job.Check(Preferences.Instance.BelleMexConfig.ToolMode == ToolModeT.Hinge, "the Hinge tool");
             yield return PointAt(1);
             ClickViewport();
