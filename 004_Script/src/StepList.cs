@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
 using Script.Services;
+using Script.UI_Script.RightPanel.StepList;
 using UnityEngine;
+using Zenject;
 
 /// <summary>
 /// The step list of the right panel: which step new parts go to, and which steps the user selected,
 /// in the model being edited. It holds a row for each step of that model, followed by a row for
-/// each of the step's parts that the search lists; shown by step, the parts of later steps than the current one are put
-/// away.
+/// each of the step's parts that the search lists, then a row for each of the open file's reference
+/// images; shown by step, the parts of later steps than the current one are put away.
 /// </summary>
 public class StepList : MonoBehaviour
 {
@@ -15,9 +17,12 @@ public class StepList : MonoBehaviour
 
     private readonly List<LDrawStep> selectedStepItemSet = new List<LDrawStep>();
     private LDrawStep currentStep;
-    // What the rows show: the model, then each step followed by its parts.
+    // What the rows show: the model, then each step followed by its parts, then the reference images.
     private readonly List<object> shownRows = new List<object>();
     private (bool, LDrawStep) shownByStep;
+    private readonly List<StepList_ReferenceImageItemMeta> referenceImageMetas = new List<StepList_ReferenceImageItemMeta>();
+    private IReferenceImageService referenceImageService;
+    private StepList_ReferenceImageItem_Factory referenceImageItemFactory;
 
     public static StepList current { get; private set; }
 
@@ -148,6 +153,11 @@ public class StepList : MonoBehaviour
         if (model != null && (isRebuilt && byStep || state != shownByStep))
             ShowByStep(model, byStep);
         shownByStep = state;
+        foreach (var meta in referenceImageMetas)
+        {
+            if (meta.IsNeedUpdateState)
+                meta.UpdateState();
+        }
     }
 
     private bool IsShown(LDrawModel model)
@@ -165,6 +175,11 @@ public class StepList : MonoBehaviour
                     return false;
             }
         }
+        foreach (var image in referenceImageService.GetLoadedFileReferenceImages())
+        {
+            if (i >= shownRows.Count || shownRows[i++] != image)
+                return false;
+        }
         return i == shownRows.Count;
     }
 
@@ -172,7 +187,7 @@ public class StepList : MonoBehaviour
     {
         foreach (Transform row in transform)
         {
-            if (row.GetComponent<StepList_StepItem>() != null || row.GetComponent<StepList_PartItem>() != null)
+            if (row.GetComponent<StepList_StepItem>() != null || row.GetComponent<StepList_PartItem>() != null || row.GetComponent<StepList_ReferenceImageItem>() != null)
                 Destroy(row.gameObject);
         }
         shownRows.Clear();
@@ -189,6 +204,14 @@ public class StepList : MonoBehaviour
                 partItem.Part = part;
                 shownRows.Add(part);
             }
+        }
+        referenceImageMetas.Clear();
+        foreach (var image in referenceImageService.GetLoadedFileReferenceImages())
+        {
+            var imageItem = referenceImageItemFactory.Create(transform);
+            imageItem.ReferenceImageItemMeta = new StepList_ReferenceImageItemMeta(image);
+            referenceImageMetas.Add(imageItem.ReferenceImageItemMeta);
+            shownRows.Add(image);
         }
     }
 
@@ -224,6 +247,13 @@ public class StepList : MonoBehaviour
     private void Awake()
     {
         current = this;
+    }
+
+    [Inject]
+    public void Init(IReferenceImageService referenceImageService, StepList_ReferenceImageItem_Factory referenceImageItemFactory)
+    {
+        this.referenceImageService = referenceImageService;
+        this.referenceImageItemFactory = referenceImageItemFactory;
     }
 
     private void OnDestroy()

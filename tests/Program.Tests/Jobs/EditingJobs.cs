@@ -452,19 +452,23 @@ namespace Program.Tests.Jobs
         [Fact]
         public void ReferenceImageIsKeptWithTheModel()
         {
-            using Job job = Job.Run(typeof(EditingJobs), nameof(ImageWithTheModel), new[] { "model.io" }, prepare: dir => {
-                using var zip = new Ionic.Zip.ZipFile();
-                zip.AddEntry("model.ldr", Job.TwoBricks);
-                zip.AddEntry("ReferenceImages/plan.png", System.Convert.FromBase64String(Png));
-                zip.AddEntry("referenceImages.json", @"[{""ImageName"": ""plan.png"", ""InternalPosition"": {""x"": 100, ""y"": 0, ""z"": 0},
-                    ""InternalRotation"": {""x"": 0, ""y"": 0, ""z"": 0, ""w"": 1}, ""InternalScale"": {""x"": 40, ""y"": 40, ""z"": 1}, ""Opacity"": 0.5}]");
-                zip.Save(Path.Combine(dir, "model.io"));
-            });
+            using Job job = Job.Run(typeof(EditingJobs), nameof(ImageWithTheModel), new[] { "model.io" }, prepare: ModelWithImage);
             using var saved = Ionic.Zip.ZipFile.Read(job.PathOf("saved.io"));
             var image = (JObject)JArray.Parse(new StreamReader(saved["referenceImages.json"].OpenReader()).ReadToEnd()).Single();
             Assert.True((bool)image["IsOverlay"] && (bool)image["IsLocked"] && System.Math.Abs((float)image["Opacity"] - 0.25f) < 1e-4 && (float)image["InternalRotation"]["z"] != 0
                 && (float)image["InternalPosition"]["x"] == 150, image.ToString());
             Assert.Equal(System.Convert.FromBase64String(Png), new BinaryReader(saved["ReferenceImages/plan.png"].OpenReader()).ReadBytes(1000));
+        }
+
+        // model.io: the two bricks and a reference image, plan.png, half opaque, 100 LDU along X.
+        static void ModelWithImage(string dir)
+        {
+            using var zip = new Ionic.Zip.ZipFile();
+            zip.AddEntry("model.ldr", Job.TwoBricks);
+            zip.AddEntry("ReferenceImages/plan.png", System.Convert.FromBase64String(Png));
+            zip.AddEntry("referenceImages.json", @"[{""ImageName"": ""plan.png"", ""InternalPosition"": {""x"": 100, ""y"": 0, ""z"": 0},
+                ""InternalRotation"": {""x"": 0, ""y"": 0, ""z"": 0, ""w"": 1}, ""InternalScale"": {""x"": 40, ""y"": 40, ""z"": 1}, ""Opacity"": 0.5}]");
+            zip.Save(Path.Combine(dir, "model.io"));
         }
 
         // The viewport's context menu picks the item (the leaf first, then its top entry), as its list reports a choice.
@@ -697,6 +701,39 @@ namespace Program.Tests.Jobs
             Job.Check(Mathf.Abs(angle - 35) < 0.01f && Mathf.Abs(Mathf.Abs(about.y) - 1) < 1e-4f, "the brick turned 35 degrees about the vertical: " + angle + " " + about);
             yield return Key(KeyCode.Z, EventModifiers.Control);
             Job.Check(Quaternion.Angle(Parts[1].TransformMatrix.rotation, before.rotation) < 0.01f && UndoRedoManager.Instance.IsEmpty_Undo, "Ctrl+Z turned it back");
+            Discard();
+        }
+
+        [Fact]
+        public void ReferenceImageRowInTheStepList() => Job.Run(typeof(EditingJobs), nameof(ImageRow), new[] { "model.io" }, prepare: ModelWithImage).Dispose();
+
+        // Job 21: the step list has a row for the .io's reference image, with its name; a click on the row selects the image, the row's
+        // hide button (shown while the pointer is on the row) hides it, its trash button removes it from the model (its view and row go),
+        // Ctrl+Z brings it back with its row, and the row's right-click menu shows it again.
+        static IEnumerator ImageRow()
+        {
+            StepList_ReferenceImageItem row = null;
+            yield return Job.Until(() => (row = Object.FindObjectOfType<StepList_ReferenceImageItem>()) != null && row.transform.Find("Title").GetComponent<UILabel>().text == "plan.png");
+            var image = row.ReferenceImage;
+            Job.Check(Job.Loaded.ReferenceImages.Single() == image, "the row is the file's image");
+            Job.Click(row.gameObject);
+            Job.Check(SelectionManager.Instance.SelectingListSelectables.SequenceEqual(new ISelectable[] { image }), "the click on the row selected the image");
+            UICamera.Notify(row.gameObject, "OnHover", true);
+            Job.Click(row.transform.Find("Hide").gameObject);
+            yield return null;
+            Job.Check(image.IsHidden && !Object.FindObjectOfType<ReferenceImageView>().GetComponent<BoxCollider>().enabled, "the hide button hid it");
+            Job.Click(row.transform.Find("Trash").gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<StepList_ReferenceImageItem>() == null);
+            Job.Check(Job.Loaded.ReferenceImages.Count == 0 && Object.FindObjectOfType<ReferenceImageView>() == null, "the trash button removed it");
+            yield return Key(KeyCode.Z, EventModifiers.Control);
+            yield return Job.Until(() => Object.FindObjectOfType<StepList_ReferenceImageItem>()?.ReferenceImage == image);
+            Job.Check(Job.Loaded.ReferenceImages.Single() == image, "Ctrl+Z brought it back with its row");
+            UICamera.currentTouchID = -2;
+            Job.Click(Object.FindObjectOfType<StepList_ReferenceImageItem>().gameObject);
+            UICamera.currentTouchID = -100;
+            yield return null;
+            Job.Click(Object.FindObjectsOfType<SBMenuItem>().First(i => i.name == "Show").gameObject);
+            Job.Check(!image.IsHidden, "the menu's Show showed it");
             Discard();
         }
     }
