@@ -62,6 +62,20 @@ namespace Program.Tests.Jobs
             UICamera.Notify(button, "OnPress", false);
         }
 
+        // A drag in the viewport as NGUI gives it: the press, then the drag's start; at its end, the drag's end before the release
+        // (a gizmo that sees the release first drops the drag).
+        static void BeginViewportDrag()
+        {
+            UICamera.Notify(Viewport.gameObject, "OnPress", true);
+            UICamera.Notify(Viewport.gameObject, "OnDragStart", null);
+        }
+
+        static void EndViewportDrag()
+        {
+            UICamera.Notify(Viewport.gameObject, "OnDragEnd", null);
+            UICamera.Notify(Viewport.gameObject, "OnPress", false);
+        }
+
         static object SelectAll() => Key(KeyCode.A, EventModifiers.Control);
 
         [Fact]
@@ -438,8 +452,7 @@ namespace Program.Tests.Jobs
                 Input.MovePointer(to);
                 yield return null;
             }
-            UICamera.Notify(Viewport.gameObject, "OnPress", true);
-            UICamera.Notify(Viewport.gameObject, "OnDragStart", null);
+            BeginViewportDrag();
             Job.Check(SelectionManager.Instance.IsOnDraggingBrick && FlexibleBrickManager.Instance.DraggingMass != null && !FlexibleBrickManager.Instance.IsDraggingMassAEndNode, "a control point taken");
             Input.MovePointer(at + new Vector3(60, 0, 0));
             yield return null;
@@ -506,12 +519,10 @@ namespace Program.Tests.Jobs
             Job.Check(tool != null && tool.TargetObject == image && tool.transform.childCount == 2, "the rotation tool on the image, with two arrows");
             Vector3 arrow = camera.WorldToScreenPoint(tool.transform.GetChild(0).GetComponent<BoxCollider>().bounds.center);
             Input.MovePointer(arrow);
-            UICamera.Notify(Viewport.gameObject, "OnPress", true);
-            UICamera.Notify(Viewport.gameObject, "OnDragStart", null);
+            BeginViewportDrag();
             Input.MovePointer(arrow + new Vector3(0, 40, 0));
             UICamera.Notify(Viewport.gameObject, "OnDrag", new Vector2(0, 40));
-            UICamera.Notify(Viewport.gameObject, "OnDragEnd", null);
-            UICamera.Notify(Viewport.gameObject, "OnPress", false);
+            EndViewportDrag();
             Quaternion turned = image.Rotation;
             Job.Check(Quaternion.Angle(turned, Quaternion.identity) > 10 && Mathf.Abs(Vector3.Dot(turned * Vector3.forward, Vector3.forward)) > 0.999f, "the drag turned the image about Z: " + turned.eulerAngles);
             yield return Key(KeyCode.Z, EventModifiers.Control);
@@ -524,9 +535,7 @@ namespace Program.Tests.Jobs
             Transform info = Object.FindObjectOfType<BrickInfo_ReferenceImageView>()?.transform;
             Job.Check(info != null && info.Find("Name").GetComponent<UILabel>().text == "plan.png", "the panel shows the image");
             UIInput opacity = info.Find("Opacity").GetComponent<UIInput>();
-            UICamera.selectedObject = opacity.gameObject;
-            opacity.value = "25";
-            UICamera.selectedObject = null;
+            Job.Type(opacity, "25");
             Job.Check(Mathf.Approximately(image.Opacity, 0.25f), "the typed opacity: " + image.Opacity);
             ContextMenu("Reference Image", "Overlay");
             Job.Check(image.IsOverlay, "the context menu overlays it");
@@ -553,9 +562,7 @@ namespace Program.Tests.Jobs
             Job.Click(palette.Find("SubMenuButtons/SlideModeButton").gameObject);
             yield return null;
             UIInput x = Object.FindObjectOfType<Script.UI_Script.MoveTool.MoveTool>().transform.Find("Coordination/X").GetComponent<UIInput>();
-            UICamera.selectedObject = x.gameObject;
-            x.value = "150";
-            UICamera.selectedObject = null;
+            Job.Type(x, "150");
             Job.Check(image.Position.x == 150, "the move tool's X field moved it: " + image.Position);
             ContextMenu("Reference Image", "Lock");
             yield return Job.Until(() => Object.FindObjectOfType<LockReferenceImageDialog>() != null);
@@ -642,16 +649,14 @@ namespace Program.Tests.Jobs
             Vector3 at = Viewport.ViewportCameraRig.RaycastCamera.WorldToScreenPoint(slider.GetComponent<BoxCollider>().bounds.center);
             Input.MovePointer(at);
             yield return null;
-            UICamera.Notify(Viewport.gameObject, "OnPress", true);
-            UICamera.Notify(Viewport.gameObject, "OnDragStart", null);
+            BeginViewportDrag();
             Job.Check(Script.UI_Script.MoveTool.MoveTool.IsOnDragging, "the slider taken");
             for (int i = 1; i <= 4; i++) {
                 Input.MovePointer(at + new Vector3(100 * i, 0, 0));
                 UICamera.Notify(Viewport.gameObject, "OnDrag", new Vector2(100, 0));
                 yield return null;
             }
-            UICamera.Notify(Viewport.gameObject, "OnDragEnd", null);
-            UICamera.Notify(Viewport.gameObject, "OnPress", false);
+            EndViewportDrag();
             Vector3 moved = Parts[1].Position - before;
             int step = Preferences.Instance.BelleMexConfig.GridType.UnitValueXZ();
             Job.Check(moved.x != 0 && moved.x % step == 0 && moved.y == 0 && moved.z == 0, "moved by whole grid steps along X: " + moved);
@@ -659,9 +664,7 @@ namespace Program.Tests.Jobs
             Job.Check(Parts[1].Position == before && UndoRedoManager.Instance.IsEmpty_Undo, "one Ctrl+Z put it back: " + Parts[1].Position);
             // The X field takes the gizmo's new place.
             UIInput x = tool.transform.Find("Coordination/X").GetComponent<UIInput>();
-            UICamera.selectedObject = x.gameObject;
-            x.value = "40";
-            UICamera.selectedObject = null;
+            Job.Type(x, "40");
             Job.Check(Parts[1].Position - before == new Vector3(40, 0, 0) && x.value == "40.0", "typed X moved it there: " + Parts[1].Position);
             Discard();
         }
@@ -686,16 +689,14 @@ namespace Program.Tests.Jobs
             Transform arrow = tool.rotate_TrList[0], region = arrow.parent.Find("DraggingRegionForRotation");
             Input.MovePointer(camera.WorldToScreenPoint(arrow.Find("rotation_Drag/Mesh").GetComponent<Collider>().bounds.center));
             yield return null;
-            UICamera.Notify(Viewport.gameObject, "OnPress", true);
-            UICamera.Notify(Viewport.gameObject, "OnDragStart", null);
+            BeginViewportDrag();
             yield return null;
             Vector3 center = region.position, axis = region.up;
             Vector3 to = center + Quaternion.AngleAxis(37, axis) * Vector3.ProjectOnPlane(arrow.position - center, axis) * 0.6f;
             Input.MovePointer(camera.WorldToScreenPoint(to));
             yield return null;
             UICamera.Notify(Viewport.gameObject, "OnDrag", Vector2.one);
-            UICamera.Notify(Viewport.gameObject, "OnDragEnd", null);
-            UICamera.Notify(Viewport.gameObject, "OnPress", false);
+            EndViewportDrag();
             (Parts[1].TransformMatrix.rotation * Quaternion.Inverse(before.rotation)).ToAngleAxis(out float angle, out Vector3 about);
             Job.Check(Mathf.Abs(angle - 35) < 0.01f && Mathf.Abs(Mathf.Abs(about.y) - 1) < 1e-4f, "the brick turned 35 degrees about the vertical: " + angle + " " + about);
             yield return Key(KeyCode.Z, EventModifiers.Control);

@@ -298,9 +298,7 @@ namespace Program.Tests.Jobs
             yield return null;
             Job.Click(window.transform.Find("Tabs/Custom").gameObject);
             UIInput x = window.transform.Find("Angle/X").GetComponent<UIInput>();
-            UICamera.selectedObject = x.gameObject;
-            x.value = "142.5";
-            UICamera.selectedObject = null;
+            Job.Type(x, "142.5");
             Job.Click(window.transform.Find("Angle/FlipY").gameObject);
             Job.Click(window.transform.Find("Save").gameObject);
             yield return Job.Until(() => window == null);

@@ -156,6 +156,14 @@ namespace Program.Tests.Jobs
 
         public static void Click(GameObject button) => UICamera.Notify(button, "OnClick", null);
 
+        // Text typed into an input field: the field selected, its value set, then left.
+        public static void Type(UIInput input, string text)
+        {
+            UICamera.selectedObject = input.gameObject;
+            input.value = text;
+            UICamera.selectedObject = null;
+        }
+
         // The visible button of a shown dialog of type T whose label reads text.
         public static void Answer<T>(string text) where T : Component
         {
