@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -48,25 +47,42 @@ namespace Program.Tests.Jobs
             yield break;
         }
 
-        // 80: a command given a free key on the shortcut page runs on that key, and the map is saved on quit; a taken key
-        // and an empty key are refused.
+        // 80: on the Preferences window's shortcut page, a key that another command holds is refused; a free key given to Hide
+        // Ground and applied by Okay runs it, the old key no longer does, and the map is saved on quit.
         [Fact]
         public void ShortcutGivenANewKeyRunsOnIt()
         {
             using Job job = Job.Run(typeof(PreferenceJobs), nameof(NewKey), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks));
-            Assert.Contains("ctrl+k\\\":\\\"Preferences", File.ReadAllText(job.PathOf("persistent/PlayerPrefs.json")));
+            Assert.Equal(new[] { "ctrl+b", "ctrl+k", "hidden False", "hidden True" }, job.Said);
+            Assert.Contains("ctrl+k\\\":\\\"HideGround", File.ReadAllText(job.PathOf("persistent/PlayerPrefs.json")));
         }
 
         static IEnumerator NewKey()
         {
             yield return Job.Until(() => ProgressBox.current == null);
-            KeyboardShortCutManager keys = KeyboardShortCutManager.current;
-            Job.Check(!keys.CheckIsValid(KeyboardShortcutItemT.Preferences, "ctrl+b"), "a taken key is refused");
-            Job.Check(!keys.CheckIsValid(KeyboardShortcutItemT.Preferences, ""), "an empty key is refused");
-            Job.Check(keys.CheckIsValid(KeyboardShortcutItemT.Preferences, "ctrl+k"), "a free key is allowed");
-            keys.UpdateShortcut(new Dictionary<string, KeyboardShortcutItemT>(keys.KeyStringToShortcutItemDic) { ["ctrl+k"] = KeyboardShortcutItemT.Preferences });
-            Input.PressKey(KeyCode.K, EventModifiers.Control);
-            yield return Job.Until(() => Object.FindObjectOfType<PreferencesWindow>() != null);
+            Job.Menu("Preferences");
+            PreferencesWindow window = null;
+            yield return Job.Until(() => (window = Object.FindObjectOfType<PreferencesWindow>()) != null
+                && window.transform.Find("Contents/Okay").GetComponent<UIButton>().onClick.Count > 0);
+            Job.Click(window.transform.Find("Contents/Tabs/Shortcuts").gameObject);
+            Transform item = null;
+            yield return Job.Until(() => (item = window.transform.Find("Contents/Shortcuts/Scroll View/flowLayout/HideGround")) != null);
+            UILabel key = item.Find("key").GetComponent<UILabel>();
+            foreach (var (code, modifiers) in new[] { (KeyCode.B, EventModifiers.None), (KeyCode.K, EventModifiers.Control) }) {
+                Job.Click(item.gameObject);
+                Input.PressKey(code, modifiers);
+                yield return Job.Until(() => !item.GetComponent<SBButton>().IsChecked);
+                Job.Say(key.text);
+            }
+            Job.Click(window.transform.Find("Contents/Okay").gameObject);
+            yield return Job.Until(() => window == null);
+            var ground = ProjectContext.Instance.Container.Resolve<Script.Preference.IBasePlatePreferences>().IsHidden;
+            foreach (KeyCode code in new[] { KeyCode.B, KeyCode.K }) {
+                Input.PressKey(code, EventModifiers.Control);
+                int frame = Time.frameCount + 2;
+                yield return Job.Until(() => Time.frameCount >= frame);
+                Job.Say("hidden " + ground.Value);
+            }
         }
 
         // 81: on the first start the consent dialog asks before the building screen; the answer is stored, analytics follows it,
