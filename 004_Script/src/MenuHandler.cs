@@ -842,11 +842,11 @@ public class MenuHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// A signed-in user starts listening for the sessions hosted on the local network.
+    /// A signed-in user gets the Build Together window, to host, join or leave a session.
     /// </summary>
     public void HandleBuildTogether(VoidDelegator callback = null)
     {
-        this._loginDialogService.DoLoggedInAction(() => CollaborationManager.current.setUpUDPListener());
+        this._loginDialogService.DoLoggedInAction(() => BuildTogetherWindow.Instantiate());
     }
 
     /// <summary>
