@@ -76,7 +76,8 @@ namespace Program.Tests.Jobs
         {
             using Job job = Job.Run(typeof(InstructionJobs), nameof(PartListAndSubmodel), new[] { "main.mpd" }, quits: true, files: ("main.mpd", WithSubmodel));
             Assert.Equal(new[] { "main.mpd step 1: 3001.dat 4, sub.ldr 15", "sub.ldr step 1: 3001.dat 1", "sub.ldr step 2: 3001.dat 15", "main.mpd step 1: 3001.dat 4, sub.ldr 15",
-                "pages of sub.ldr step 1, sub.ldr step 2, main.mpd step 1 seen at 30, 45" }, job.Said);
+                "pages of sub.ldr step 1, sub.ldr step 2, main.mpd step 1 seen at 30, 45", "main.mpd step 1: sub.ldr 15, 3001.dat 4" }, job.Said);
+            Assert.Contains("\"InstructionMaker_StepEditorPartListSortBy\": 4", File.ReadAllText(job.PathOf("persistent/PlayerPrefs.json")));
         }
 
         // The model and step shown and the rows of the part list.
@@ -87,7 +88,8 @@ namespace Program.Tests.Jobs
             Job.Say($"{step.ParentModel.FileName} step {step.ParentModel.Steps.IndexOf(step) + 1}: {string.Join(", ", rows.Select(p => p.PartName + " " + p.ColorCode))}");
         }
 
-        // The submodel's row, pressed, shows its steps; D the next one; the drop-down goes back to the main model.
+        // The submodel's row, pressed, shows its steps; D the next one; the drop-down goes back to the main model;
+        // the sort-by drop-down puts the larger part first.
         static IEnumerator PartListAndSubmodel()
         {
             yield return Job.Until(() => ProgressBox.current == null);
@@ -118,6 +120,11 @@ namespace Program.Tests.Jobs
             var camera = steps.Last().CameraControlInfo;
             Job.Say($"pages of {string.Join(", ", steps.Select(s => $"{s.SerializedStep.LDrawStep.ParentModel.FileName} step {s.SerializedStep.LDrawStep.ParentModel.Steps.IndexOf(s.SerializedStep.LDrawStep) + 1}"))}" +
                 $" seen at {Mathf.RoundToInt(-camera.fai * Mathf.Rad2Deg)}, {Mathf.RoundToInt(camera.theta * Mathf.Rad2Deg)}");
+            Job.Click(Object.FindObjectOfType<Ins_StepEditor_PartList_SortByDropDown>().gameObject);
+            yield return null;
+            Job.Click(Object.FindObjectsOfType<SBMenuItem>().Single(i => i.OriginalText == "Part, Size Desc.").gameObject);
+            yield return null;
+            SayPartList();
             for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
         }
 
@@ -228,28 +235,47 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
-        public void PageSetupTurnsThePagesToPortrait()
+        public void PageSetupChoosesAPaperSizeAndTurnsThePagesToPortrait()
         {
             using Job job = Job.Run(typeof(InstructionJobs), nameof(PageSetup), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks));
-            Assert.Equal(new[] { "1", "landscape 842x595", "portrait 595x842" }, job.Said);
+            Assert.Equal(new[] { "1", "A4 landscape 842x595", "A4 ticked", "A4 landscape 842x595", "A4 ticked", "A5 portrait 420x595" }, job.Said);
         }
 
-        static IEnumerator PageSetup()
+        static void SayPage()
         {
-            for (IEnumerator enter = PageDesign(); enter.MoveNext();) yield return enter.Current;
-            yield return Job.Until(() => Ins_PageDesign_PageView.Current?.PageItem.PageSize.x > 0);
             Vector2 size = Ins_PageDesign_PageView.Current.PageItem.PageSize;
-            Job.Say($"{(Job.Loaded.InsData.PageSetupData.IsPortrait ? "portrait" : "landscape")} {size.x}x{size.y}");
+            var setup = Job.Loaded.InsData.PageSetupData;
+            Job.Say($"{setup.PaperType} {(setup.IsPortrait ? "portrait" : "landscape")} {Mathf.RoundToInt(size.x)}x{Mathf.RoundToInt(size.y)}");
+        }
+
+        // The page setup from the page design's tool bar: the paper chosen from its list, the orientation switched once, applied.
+        static IEnumerator SetUpPage(string paper, bool turn)
+        {
             Job.Click(Object.FindObjectOfType<Ins_PageDesign_ToolBar>().transform.Find("PageSetup").gameObject);
             yield return Job.Until(() => Object.FindObjectOfType<Ins_PageSetupDialog>() != null);
             yield return null;
             Transform panel = Object.FindObjectOfType<Ins_PageSetupDialog>().transform.Find("Panel");
-            Job.Click(panel.Find("Container/CustomSize/Switch").gameObject);
+            Job.Click(panel.Find("PaperSize").gameObject);
+            yield return null;
+            var items = Object.FindObjectsOfType<SBMenuItem_Style8>();
+            Job.Say(string.Join(", ", items.Where(i => i.transform.Find("icon").gameObject.activeSelf).Select(i => i.name)) + " ticked");
+            Job.Click(items.Single(i => i.name == paper).gameObject);
+            if (turn) Job.Click(panel.Find("Container/CustomSize/Switch").gameObject);
             Job.Click(panel.Find("Apply").gameObject);
             yield return Job.Until(() => Object.FindObjectOfType<Ins_PageSetupDialog>() == null);
             yield return null;
-            size = Ins_PageDesign_PageView.Current.PageItem.PageSize;
-            Job.Say($"{(Job.Loaded.InsData.PageSetupData.IsPortrait ? "portrait" : "landscape")} {size.x}x{size.y}");
+        }
+
+        // The paper already set, chosen again, changes nothing; A5 turned to portrait is applied to the page.
+        static IEnumerator PageSetup()
+        {
+            for (IEnumerator enter = PageDesign(); enter.MoveNext();) yield return enter.Current;
+            yield return Job.Until(() => Ins_PageDesign_PageView.Current?.PageItem.PageSize.x > 0);
+            SayPage();
+            for (IEnumerator setup = SetUpPage("A4", false); setup.MoveNext();) yield return setup.Current;
+            SayPage();
+            for (IEnumerator setup = SetUpPage("A5", true); setup.MoveNext();) yield return setup.Current;
+            SayPage();
             for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
         }
 
@@ -300,7 +326,7 @@ namespace Program.Tests.Jobs
             yield return Job.Until(() => ProgressBox.current == null);
             Job.Click(Object.FindObjectOfType<ToolBar_Instruction>().gameObject);
             yield return Job.Until(() => Ins_MainMenu.Current != null && Drawn());
-            Object.FindObjectOfType<SBTabControl>().SetActiveTab(1);
+            Job.Click(Ins_MainMenu.Current.transform.Find("ModeTabs/PageDesign").gameObject);
             yield return Job.Until(() => Ins_PageDesign_PageCardList.Current?.GetTotalNumPages() > 0);
             Job.Say(Ins_PageDesign_PageCardList.Current.GetTotalNumPages());
         }
@@ -354,6 +380,8 @@ namespace Program.Tests.Jobs
             for (int frame = 0; frame < 10; frame++) yield return null;
             Job.Check(Object.FindObjectOfType<Ins_ExportDialog>() == null && !Ins_RenderTextureWorldExtension.IsOnRendering, "the dialog closed and nothing renders");
             if (InstructionModeUIManager.Current.Mode == InstructionModeUIManager.ModeT.PageDesign) Job.Say("still in page design");
+            Job.Click(Ins_MainMenu.Current.transform.Find("ModeTabs/StepEditor").gameObject);
+            yield return Job.Until(() => InstructionModeUIManager.Current.Mode == InstructionModeUIManager.ModeT.StepEditor);
             for (IEnumerator quit = Quit(); quit.MoveNext();) yield return quit.Current;
         }
     }

@@ -1,12 +1,14 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Script.InstructionMaker.StepEditor
 {
     /// <summary>
-    /// The step editor's list of steps and the parts of the current step, one row each in the step's
-    /// order. MoveSelectedBricks puts the selected parts of the step's model into a step, before the
-    /// given part or at its end.
+    /// The step editor's list of steps and the parts of the current step, one row each in the order
+    /// the preferences keep for it (the step's order or one of the parts list's orders).
+    /// MoveSelectedBricks puts the selected parts of the step's model into a step, before the given
+    /// part or at its end.
     /// </summary>
     public class Ins_StepEditor_StepCardList : MonoBehaviour
     {
@@ -26,6 +28,7 @@ namespace Script.InstructionMaker.StepEditor
         {
             EventDelegate.Add(Ins_StepEditor.onCurrentStepChanged, UpdatePartList);
             EventDelegate.Add(Ins_StepEditor.onCurrentStepModified, UpdatePartList);
+            Preferences.Instance.InstructionMakerPref.onStepEditorPartListSortBy += UpdatePartList;
             UpdatePartList();
         }
 
@@ -33,6 +36,7 @@ namespace Script.InstructionMaker.StepEditor
         {
             EventDelegate.Remove(Ins_StepEditor.onCurrentStepChanged, UpdatePartList);
             EventDelegate.Remove(Ins_StepEditor.onCurrentStepModified, UpdatePartList);
+            Preferences.Instance.InstructionMakerPref.onStepEditorPartListSortBy -= UpdatePartList;
             if (Current == this)
                 Current = null;
         }
@@ -48,7 +52,7 @@ namespace Script.InstructionMaker.StepEditor
             var step = Ins_StepEditor.Current != null ? Ins_StepEditor.Current.CurrentStep : null;
             if (step == null)
                 return;
-            foreach (var part in step.SubParts)
+            foreach (var part in Sorted(step.SubParts))
             {
                 var item = Instantiate(_partItemPrefab, _partList.transform).GetComponent<Ins_StepEditor_PartItem>();
                 var meta = new Ins_StepEditor_PartItemMeta { PartItem = item, Part = part };
@@ -57,6 +61,35 @@ namespace Script.InstructionMaker.StepEditor
                 _partItemMetas.Add(meta);
             }
         }
+
+        /// <summary>
+        /// The parts list's orders: by colour or by part category (parts with catalogue info first),
+        /// then by size, ascending or descending.
+        /// </summary>
+        private static IEnumerable<LDrawPart> Sorted(List<LDrawPart> parts)
+        {
+            switch ((SortByT)Preferences.Instance.InstructionMakerPref.StepEditorPartListSortBy)
+            {
+                case SortByT.ColorSizeAsc:
+                    return ByColor(parts).ThenBy(Size);
+                case SortByT.ColorSizeDesc:
+                    return ByColor(parts).ThenByDescending(Size);
+                case SortByT.PartSizeAsc:
+                    return ByPart(parts).ThenBy(Size);
+                case SortByT.PartSizeDesc:
+                    return ByPart(parts).ThenByDescending(Size);
+                default:
+                    return parts;
+            }
+        }
+
+        private static IOrderedEnumerable<LDrawPart> ByColor(List<LDrawPart> parts) => parts.OrderBy(p => p.LDrawColor.CategoryIndex)
+            .ThenBy(p => p.LDrawColor.ColorGroupIndex).ThenBy(p => p.LDrawColor.Brightness).ThenBy(p => p.ColorCode);
+
+        private static IOrderedEnumerable<LDrawPart> ByPart(List<LDrawPart> parts) => parts.OrderBy(p => p.Model.PartInfo == null)
+            .ThenBy(p => p.Model.PartInfo != null ? p.Model.PartInfo.blCategoryIndex : 0);
+
+        private static float Size(LDrawPart part) => part.Model.Bounds.size.magnitude;
 
         public void MoveSelectedBricks(LDrawStep step, LDrawPart partToBeAddedNextTo)
         {
