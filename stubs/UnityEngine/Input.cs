@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: Input reads no device: a key pressed through PressKey is down (with its modifiers held) for
-// one frame, in which OnGUI gets its KeyDown event; a mouse button is down while HoldMouseButton holds it; other keys and buttons
-// are up, the pointer rests where MovePointer put it.
+// one frame, in which OnGUI gets its KeyDown event, and comes up in the frame after; a mouse button is down while
+// HoldMouseButton holds it; other keys and buttons are up, the pointer rests where MovePointer put it.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 
@@ -23,6 +23,8 @@ namespace UnityEngine
     {
         static readonly ConcurrentQueue<Event> s_Pressed = new();
         static readonly HashSet<KeyCode> s_Down = new();
+        static readonly HashSet<KeyCode> s_Held = new();
+        static readonly HashSet<KeyCode> s_Up = new();
 
         public static Vector3 mousePosition { get; private set; }
 
@@ -34,7 +36,7 @@ namespace UnityEngine
         public static bool GetKey(string name) => false;
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
         public static bool GetKeyDown(string name) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
+        public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
         public static bool GetKeyUp(string name) => false;
         static readonly HashSet<int> s_Buttons = new();
         public static bool GetMouseButton(int button) => s_Buttons.Contains(button);
@@ -47,16 +49,22 @@ namespace UnityEngine
         public static void PressKey(KeyCode key, EventModifiers modifiers = EventModifiers.None) =>
             s_Pressed.Enqueue(new Event { type = EventType.KeyDown, keyCode = key, modifiers = modifiers });
 
-        // Called by the frame loop: at the start of a frame the next pressed key goes down, and comes up at its end.
+        // Called by the frame loop: at the start of a frame the next pressed key goes down; the keys that went down in the last
+        // frame and not again come up.
         internal static Event BeginFrame()
         {
             s_Down.Clear();
+            s_Up.Clear();
+            s_Up.UnionWith(s_Held);
+            s_Held.Clear();
             if (!s_Pressed.TryDequeue(out Event e)) return null;
             s_Down.Add(e.keyCode);
             if (e.shift) s_Down.Add(KeyCode.LeftShift);
             if (e.control) s_Down.Add(KeyCode.LeftControl);
             if (e.alt) s_Down.Add(KeyCode.LeftAlt);
             if (e.command) s_Down.Add(KeyCode.LeftCommand);
+            s_Held.UnionWith(s_Down);
+            s_Up.ExceptWith(s_Down);
             return e;
         }
     }

@@ -55,7 +55,7 @@ namespace Program.Tests.Jobs
         }
 
         // A tool bar button pressed as the pointer does it: over it, down, up.
-        static void PressButton(GameObject button)
+        internal static void PressButton(GameObject button)
         {
             UICamera.Notify(button, "OnHover", true);
             UICamera.Notify(button, "OnPress", true);
@@ -191,13 +191,17 @@ namespace Program.Tests.Jobs
         [Fact]
         public void InvertSelection() => Run(nameof(Invert));
 
-        // Job 15: Shift+Ctrl+V selects the bricks not selected: all of them from none, none from all.
+        // Job 15: the tool bar's invert button, then Shift+Ctrl+V, select the bricks not selected: all of them from none, none
+        // from all. Shift is let go after the key, so a click then selects (the hand tool, held by Shift, would pan).
         static IEnumerator Invert()
         {
-            yield return Key(KeyCode.V, EventModifiers.Control | EventModifiers.Shift);
+            Job.Click(Object.FindObjectOfType<Toolbar_Select_InvertSelection>().gameObject);
             Job.Check(SelectionManager.Instance.SelectingCount == 2, "both bricks selected: " + SelectionManager.Instance.SelectingCount);
             yield return Key(KeyCode.V, EventModifiers.Control | EventModifiers.Shift);
             Job.Check(SelectionManager.Instance.SelectingCount == 0, "none selected: " + SelectionManager.Instance.SelectingCount);
+            yield return PointAt(0);
+            ClickViewport();
+            Job.Check(SelectionManager.Instance.SelectingCount == 1, "the click selected a brick: " + Preferences.Instance.BelleMexConfig.ToolMode);
         }
 
         [Fact]
@@ -221,15 +225,18 @@ namespace Program.Tests.Jobs
         [Fact]
         public void SelectByColour() => Job.Run(typeof(EditingJobs), nameof(ClickSelectsByMode), new[] { "model.ldr" }, files: ("model.ldr", ThreeBricks)).Dispose();
 
-        // Job 15: a click on a brick selects it; after Shift+V (the next selection mode, by colour) the click selects both red bricks.
+        // Job 15: a click on a brick selects it; once "By Color" is picked from the select tool's drop-down, the click selects both
+        // red bricks.
         static IEnumerator ClickSelectsByMode()
         {
             Preferences.Instance.BelleMexConfig.SelectionMode = SelectionModeType.Default;
             yield return PointAt(0);
             ClickViewport();
             Job.Check(SelectionManager.Instance.SelectingList.SequenceEqual(new[] { Parts[0] }), "the click selected the red brick: " + SelectionManager.Instance.SelectingCount);
-            yield return Key(KeyCode.V, EventModifiers.Shift);
-            Job.Check(Preferences.Instance.BelleMexConfig.SelectionMode == SelectionModeType.Color, "Shift+V: by colour");
+            Job.Click(Object.FindObjectOfType<ToolBar_Select_DropDownButton>().gameObject);
+            yield return null;
+            Job.Click(Object.FindObjectOfType<ToolBar_SelectPopUpList>().transform.Find("ByColor").gameObject);
+            Job.Check(Preferences.Instance.BelleMexConfig.SelectionMode == SelectionModeType.Color, "the drop-down's By Color: " + Preferences.Instance.BelleMexConfig.SelectionMode);
             yield return PointAt(2);
             ClickViewport();
             Job.Check(SelectionManager.Instance.SelectingList.OrderBy(Parts.IndexOf).SequenceEqual(new[] { Parts[0], Parts[2] }), "the click selected both red bricks: " + SelectionManager.Instance.SelectingCount);
