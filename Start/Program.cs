@@ -76,14 +76,13 @@ static class Program
             typeof(FileBrowserHelper),
             typeof(KeyboardShortCutManager),
             typeof(RenderTextureWorld),
-            typeof(Tabbar),
             typeof(StepList),
             typeof(StepList_SearchBox),
             typeof(CollaborationManager),
             typeof(InstructionModeUIManager),
             typeof(StablityTestResultIndicator),
             typeof(ConnectToolInfoWorld),
-        }, "UI Root", "Viewports", "ToolBar", "Ground", "BrickInfo", "StepListButtons", "BuildingPalette", "ColorPalette", "ColorFinder"));
+        }, "UI Root", "Viewports", "Tabbar", "ToolBar", "Ground", "BrickInfo", "StepListButtons", "BuildingPalette", "ColorPalette", "ColorFinder"));
         SceneManager.Register(2, "InstructionMaker", () => Scene(new Type[] {
             typeof(InstructionMakerMonoInstaller),
         }, new Type[] {

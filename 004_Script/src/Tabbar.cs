@@ -5,11 +5,14 @@ using UnityEngine;
 
 /// <summary>
 /// The tab bar over the viewports: a tab for each open file. Clicking a tab brings its file to the
-/// front; closing the last tab leaves no file loaded.
+/// front; closing the last tab leaves no file loaded. Its arrows bring the previous or next open
+/// file to the front and are disabled where there is none.
 /// </summary>
 public class Tabbar : MonoBehaviour
 {
     [SerializeField] private Tabbar_TabItem _tabItemPrefab;
+    [SerializeField] private TabBar_PrevTab _prevTab;
+    [SerializeField] private TabBar_NextTab _nextTab;
 
     public static Tabbar Current { get; private set; }
 
@@ -22,6 +25,7 @@ public class Tabbar : MonoBehaviour
     }
 
     private SynchronizationContext _mainThread;
+    private bool _isNeedUpdateArrows;
 
     private void HandleFileChanged()
     {
@@ -31,6 +35,7 @@ public class Tabbar : MonoBehaviour
             _mainThread.Post(_ => HandleFileChanged(), null);
             return;
         }
+        _isNeedUpdateArrows = true;
         var file = LoadedFileService.Instance.LoadedFile;
         if (file == null || OpenedTabMap.ContainsKey(file) || _tabItemPrefab == null)
             return;
@@ -49,6 +54,7 @@ public class Tabbar : MonoBehaviour
 
     private void HandleTabClose(LDrawFile file)
     {
+        _isNeedUpdateArrows = true;
         OpenedTabMap.Remove(file);
         var openedFiles = TabbarManager.Instance.OpenedLDrawFileList;
         openedFiles.Remove(file);
@@ -64,12 +70,34 @@ public class Tabbar : MonoBehaviour
         BelleMex.Instance.OnCloseAll();
     }
 
+    private static void OpenNeighbour(int offset)
+    {
+        var openedFiles = TabbarManager.Instance.OpenedLDrawFileList;
+        int index = openedFiles.IndexOf(LoadedFileService.Instance.LoadedFile) + offset;
+        if (index >= 0 && index < openedFiles.Count)
+            BelleMex.Instance.openModelByLDrawFile(openedFiles[index]);
+    }
+
     private void Awake()
     {
         Current = this;
+        _prevTab.onClicked += () => OpenNeighbour(-1);
+        _nextTab.onClicked += () => OpenNeighbour(1);
         _mainThread = SynchronizationContext.Current;
         LoadedFileService.Instance.FileChanged += HandleFileChanged;
         HandleFileChanged();
+    }
+
+    // The arrows look up their parts in Start, so their state is set in Update.
+    private void Update()
+    {
+        if (!_isNeedUpdateArrows)
+            return;
+        _isNeedUpdateArrows = false;
+        var openedFiles = TabbarManager.Instance.OpenedLDrawFileList;
+        int index = openedFiles.IndexOf(LoadedFileService.Instance.LoadedFile);
+        _prevTab.SetState(index > 0 ? SBButtonColor.State.Normal : SBButtonColor.State.Disabled, false);
+        _nextTab.SetState(index >= 0 && index < openedFiles.Count - 1 ? SBButtonColor.State.Normal : SBButtonColor.State.Disabled, false);
     }
 
     private void OnDestroy()

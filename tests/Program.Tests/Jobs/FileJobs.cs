@@ -112,22 +112,29 @@ namespace Program.Tests.Jobs
         public void TabsSwitchAndAModifiedOneAsksBeforeClosing()
         {
             using Job job = Run(nameof(Tabs), ("one.ldr", Blue3001));
-            Assert.Equal(new[] { "one.ldr", "model.ldr", "model.ldr" }, job.Said);
+            Assert.Equal(new[] { "one.ldr", "model.ldr", "one.ldr", "one.ldr" }, job.Said);
         }
 
+        // The tab bar's next arrow can be clicked (its collider is on) where a tab follows the loaded file's.
+        static bool NextEnabled => Tabbar.Current.transform.Find("NextTab").GetComponent<BoxCollider>().enabled;
+
+        // Job 5: the tab bar's arrows bring the previous and the next file to the front; a modified file's tab asks before closing.
         static IEnumerator Tabs()
         {
             Job.Dialog(Here("one.ldr"));
             Job.Menu("Open...");
-            yield return Job.Until(() => Job.Loaded.FilePath == Here("one.ldr") && !GameWorld.Current.IsOnOpenOrLoadingModel && Tabbar.Current.OpenedTabMap.ContainsKey(Job.Loaded));
+            yield return Job.Until(() => Job.Loaded.FilePath == Here("one.ldr") && !GameWorld.Current.IsOnOpenOrLoadingModel && !NextEnabled);
             int tabs = Tabbar.Current.OpenedTabMap.Count;
             Job.Say(Path.GetFileName(Job.Loaded.FilePath));
             LDrawFile one = Job.Loaded, model = Tabbar.Current.OpenedTabMap.Keys.First(f => f.FilePath == Here("model.ldr"));
-            Tabbar.Current.OpenedTabMap[model].OnClick();
-            yield return Job.Until(() => Job.Loaded == model && !GameWorld.Current.IsOnOpenOrLoadingModel);
+            EditingJobs.PressButton(Tabbar.Current.transform.Find("PrevTab").gameObject);
+            yield return Job.Until(() => Job.Loaded == model && !GameWorld.Current.IsOnOpenOrLoadingModel && NextEnabled);
             Job.Say(Path.GetFileName(Job.Loaded.FilePath));
-            one.IsModified = true;
-            Job.Click(Tabbar.Current.OpenedTabMap[one].transform.Find("Close").gameObject);
+            EditingJobs.PressButton(Tabbar.Current.transform.Find("NextTab").gameObject);
+            yield return Job.Until(() => Job.Loaded == one && !GameWorld.Current.IsOnOpenOrLoadingModel && !NextEnabled);
+            Job.Say(Path.GetFileName(Job.Loaded.FilePath));
+            model.IsModified = true;
+            Job.Click(Tabbar.Current.OpenedTabMap[model].transform.Find("Close").gameObject);
             yield return null;
             Job.Answer<SaveNoCancelMessageDialog>("Don't Save");
             yield return Job.Until(() => Tabbar.Current.OpenedTabMap.Count == tabs - 1);
