@@ -3,8 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// An entry of an SBPopUpList. A click on an enabled entry with no sub entries is reported to the
-/// list; an entry with sub entries opens them as its own list, whose clicks it reports through
-/// onClickItem. The shown text is the "name" label child.
+/// list; an entry with sub entries, or with a sub list prefab of its own entries, opens them as its
+/// own list, whose clicks it reports through onClickItem. The shown text is the "name" label child.
 /// </summary>
 public class SBMenuItem : MonoBehaviour
 {
@@ -57,7 +57,7 @@ public class SBMenuItem : MonoBehaviour
     protected virtual void OnClick()
     {
         if (mIsDisable) return;
-        if (subItems.Count > 0)
+        if (subItems.Count > 0 || subListPrefab != null)
         {
             if (mSubList == null) OpenSubList();
             return;
@@ -67,7 +67,7 @@ public class SBMenuItem : MonoBehaviour
 
     protected virtual void OnHover(bool isOver)
     {
-        if (isOver && !mIsDisable && subItems.Count > 0 && mSubList == null) OpenSubList();
+        if (isOver && !mIsDisable && (subItems.Count > 0 || subListPrefab != null) && mSubList == null) OpenSubList();
     }
 
     /// <summary>

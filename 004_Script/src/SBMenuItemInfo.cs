@@ -2,6 +2,7 @@
 /// One entry of a submenu that an SBMenuItem builds when it opens. Value tells command entries
 /// ("New Palette...") apart from entries named by the user; it is empty for the latter.
 /// </summary>
+[System.Serializable]
 public class SBMenuItemInfo
 {
     public string Text;

@@ -78,6 +78,9 @@ namespace Program.Tests.Jobs
 
         static object SelectAll() => Key(KeyCode.A, EventModifiers.Control);
 
+        // A right click in the viewport where the pointer is, then the entries of its menu at the path.
+        static IEnumerable ViewportMenu(params string[] path) => ViewJobs.ContextMenu(Viewport.gameObject, path);
+
         [Fact]
         public void DeleteUndoRedo() => Run(nameof(DeleteThenUndoAndRedo));
 
@@ -98,7 +101,8 @@ namespace Program.Tests.Jobs
         [Fact]
         public void EditWithNothingSelectedChangesNothing() => Run(nameof(EditWithNothingSelected));
 
-        // The harmless mistake: Delete, Copy then Paste, Hide and Align with nothing selected leave the model and the undo history as they were.
+        // The harmless mistake: Delete, Copy then Paste and Hide with nothing selected leave the model and the undo history as they were;
+        // so do the viewport menu's Copy, Paste, Cut, Delete, Hide, Align and Submodel (it offers none of them: the menu stays open).
         static IEnumerator EditWithNothingSelected()
         {
             string before = Job.Loaded.ActiveModel.ToString();
@@ -108,7 +112,8 @@ namespace Program.Tests.Jobs
             yield return Key(KeyCode.V, EventModifiers.Control);
             Job.Check(UndoRedoManager.Instance.IsEmpty_Undo, "no undo step after Copy, Paste");
             yield return Key(KeyCode.L, EventModifiers.Control);
-            KeyboardShortCutManager.current.HandleAlignSelectingBricks(KeyboardShortcutItemT.Align_Top);
+            foreach (object frame in ViewportMenu("Copy", "Paste", "Cut", "Delete", "Hide", "Align", "SubModel")) yield return frame;
+            Job.Check(Viewport.GetComponent<SBPopupListRoot>().isOpen, "the menu offered none of them");
             Job.Check(Parts.Count == 2 && Parts.All(part => !part.IsHided), "the bricks stay: " + Parts.Count);
             Job.Check(UndoRedoManager.Instance.IsEmpty_Undo, "no undo step");
         }
@@ -133,7 +138,7 @@ namespace Program.Tests.Jobs
         [Fact]
         public void HideAndShow() => Run(nameof(HideShow));
 
-        // Job 16: Ctrl+L hides the selected bricks, Ctrl+Z shows them again, Shift+Ctrl+L shows all.
+        // Job 16: Ctrl+L hides the selected bricks, Ctrl+Z shows them again, the viewport menu's Hide hides them, Shift+Ctrl+L shows all.
         static IEnumerator HideShow()
         {
             yield return SelectAll();
@@ -141,7 +146,8 @@ namespace Program.Tests.Jobs
             Job.Check(Parts.All(part => part.IsHided), "Ctrl+L hid the bricks");
             yield return Key(KeyCode.Z, EventModifiers.Control);
             Job.Check(Parts.All(part => !part.IsHided), "Ctrl+Z showed them");
-            yield return Key(KeyCode.L, EventModifiers.Control);
+            foreach (object frame in ViewportMenu("Hide")) yield return frame;
+            Job.Check(Parts.All(part => part.IsHided), "the menu's Hide hid them");
             yield return Key(KeyCode.L, EventModifiers.Control | EventModifiers.Shift);
             Job.Check(Parts.All(part => !part.IsHided), "Shift+Ctrl+L showed all");
             Discard();
@@ -283,12 +289,13 @@ namespace Program.Tests.Jobs
         public void AlignTop() => Job.Run(typeof(EditingJobs), nameof(Align), new[] { "model.ldr" },
             files: ("model.ldr", "0 Two bricks\n0 Name: model.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 1 100 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n")).Dispose();
 
-        // Job 14: the viewport menu's Align > Top (KeyboardShortCutManager.HandleAlignSelectingBricks) brings the selected bricks to
+        // Job 14: the viewport menu's Align > Top (a right click on a selected brick keeps the selection) brings the selected bricks to
         // the same height, the top one's; Ctrl+Z puts them back.
         static IEnumerator Align()
         {
             yield return SelectAll();
-            KeyboardShortCutManager.current.HandleAlignSelectingBricks(KeyboardShortcutItemT.Align_Top);
+            yield return PointAt(0);
+            foreach (object frame in ViewportMenu("Align", "Top")) yield return frame;
             Job.Check(Parts.All(part => part.Position.y == -24), "both at the top brick's height: " + string.Join(" ", Parts.Select(part => part.Position)));
             Job.Check(Parts[1].Position.x == 100, "only the height changed");
             yield return Key(KeyCode.Z, EventModifiers.Control);
@@ -492,10 +499,6 @@ namespace Program.Tests.Jobs
             zip.Save(Path.Combine(dir, "model.io"));
         }
 
-        // The viewport's context menu picks the item (the leaf first, then its top entry), as its list reports a choice.
-        static void ContextMenu(params string[] path) => Viewport.GetComponent<SBPopupListRoot>().HandleSelect(null,
-            path.Reverse().Select(text => { var item = new GameObject(text).AddComponent<SBMenuItem>(); item.OriginalText = text; return item; }).ToList());
-
         // Job 21: the .io's reference image is shown; a click in the viewport selects it, the rotation tool's arrow turns it (undone and
         // redone), the panel takes its opacity, the context menu overlays it, the Delete key removes it (Ctrl+Z brings it back), the
         // palette's move tool moves it, the context menu locks it; Save As writes it with its image, turn and place.
@@ -537,7 +540,7 @@ namespace Program.Tests.Jobs
             UIInput opacity = info.Find("Opacity").GetComponent<UIInput>();
             Job.Type(opacity, "25");
             Job.Check(Mathf.Approximately(image.Opacity, 0.25f), "the typed opacity: " + image.Opacity);
-            ContextMenu("Reference Image", "Overlay");
+            foreach (object frame in ViewportMenu("ReferenceImage", "Overlay")) yield return frame;
             Job.Check(image.IsOverlay, "the context menu overlays it");
             yield return Key(KeyCode.Delete);
             Job.Check(Job.Loaded.ReferenceImages.Count == 0 && Object.FindObjectOfType<ReferenceImageView>() == null, "the Delete key removed it");
@@ -564,7 +567,7 @@ namespace Program.Tests.Jobs
             UIInput x = Object.FindObjectOfType<Script.UI_Script.MoveTool.MoveTool>().transform.Find("Coordination/X").GetComponent<UIInput>();
             Job.Type(x, "150");
             Job.Check(image.Position.x == 150, "the move tool's X field moved it: " + image.Position);
-            ContextMenu("Reference Image", "Lock");
+            foreach (object frame in ViewportMenu("ReferenceImage", "Lock")) yield return frame;
             yield return Job.Until(() => Object.FindObjectOfType<LockReferenceImageDialog>() != null);
             yield return null;
             Job.Click(Object.FindObjectOfType<LockReferenceImageDialog>().transform.Find("Okay").gameObject);
@@ -728,11 +731,7 @@ namespace Program.Tests.Jobs
             yield return Key(KeyCode.Z, EventModifiers.Control);
             yield return Job.Until(() => Object.FindObjectOfType<StepList_ReferenceImageItem>()?.ReferenceImage == image);
             Job.Check(Job.Loaded.ReferenceImages.Single() == image, "Ctrl+Z brought it back with its row");
-            UICamera.currentTouchID = -2;
-            Job.Click(Object.FindObjectOfType<StepList_ReferenceImageItem>().gameObject);
-            UICamera.currentTouchID = -100;
-            yield return null;
-            Job.Click(Object.FindObjectsOfType<SBMenuItem>().First(i => i.name == "Show").gameObject);
+            foreach (object frame in ViewJobs.ContextMenu(Object.FindObjectOfType<StepList_ReferenceImageItem>().gameObject, "Show")) yield return frame;
             Job.Check(!image.IsHidden, "the menu's Show showed it");
             Discard();
         }

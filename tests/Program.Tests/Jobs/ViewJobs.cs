@@ -130,7 +130,7 @@ namespace Program.Tests.Jobs
             yield return Idle();
             LDrawModel main = Job.Loaded.ActiveModel;
             Select(main.SubLDrawPartsList.ToArray());
-            Input.PressKey(KeyCode.G, EventModifiers.Control);
+            foreach (object frame in ContextMenu(ViewportsManager.Instance.CurrentViewport.gameObject, "SubModel", "Create")) yield return frame;
             yield return Job.Until(() => main.SubLDrawPartsList.Count == 1);
             LDrawPart sub = main.SubLDrawPartsList[0];
             Job.Check(sub.Model.IsUserLevelSubModel && sub.Model.SubLDrawPartsList.Count == 2, "the submodel holds both bricks");
@@ -251,19 +251,25 @@ namespace Program.Tests.Jobs
         // The step list's row of a part, once it is listed.
         static StepList_PartItem Row(LDrawPart part) => Object.FindObjectsOfType<StepList_PartItem>().FirstOrDefault(r => r.Part == part);
 
-        // A right click on the row, then a click on the entry of its menu at the path (an entry of a sub menu is found by name);
-        // the step goes through it with foreach.
-        static IEnumerable RowMenu(LDrawPart part, params string[] path)
+        // A right click on the object, then a click on each entry of its menu at the path (an entry of a sub menu is found by
+        // name), a frame apart; the step goes through it with foreach.
+        internal static IEnumerable ContextMenu(GameObject on, params string[] path)
         {
-            yield return Job.Until(() => Row(part) != null);
             UICamera.currentTouchID = -2;
-            Job.Click(Row(part).gameObject);
+            Job.Click(on);
             UICamera.currentTouchID = -100;
             yield return null;
             foreach (string entry in path) {
                 Job.Click(Object.FindObjectsOfType<SBMenuItem>().First(i => i.name == entry).gameObject);
                 yield return null;
             }
+        }
+
+        // The menu of the row, once it is listed.
+        static IEnumerable RowMenu(LDrawPart part, params string[] path)
+        {
+            yield return Job.Until(() => Row(part) != null);
+            foreach (object frame in ContextMenu(Row(part).gameObject, path)) yield return frame;
         }
 
         static void Submit(string name)
