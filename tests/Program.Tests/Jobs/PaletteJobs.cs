@@ -275,10 +275,12 @@ namespace Program.Tests.Jobs
         }
 
         // Picks an entry of the building palette's palette list.
-        static void PickPalette(string entry)
+        static void PickPalette(string entry) => Pick(UnityEngine.Object.FindObjectOfType<BuildingPalette_DropDown>().gameObject, entry);
+
+        // Picks an entry of the pop-up list that a click on root opens.
+        internal static void Pick(UnityEngine.GameObject root, string entry)
         {
-            BuildingPalette_DropDown dropDown = UnityEngine.Object.FindObjectOfType<BuildingPalette_DropDown>();
-            Job.Click(dropDown.gameObject);
+            Job.Click(root);
             Job.Click(UnityEngine.Object.FindObjectsOfType<SBMenuItem>().First(i => i.OriginalText == entry).gameObject);
         }
 
@@ -307,15 +309,20 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
-        public void CustomPaletteIsDeletedWithItsFile()
+        public void WantedListsBecomePalettesAndAPaletteIsDeletedWithItsFile()
         {
-            using Job job = Job.Run(typeof(PaletteJobs), nameof(DeletePalette), new[] { "model.ldr" }, prepare: CatalogueAndPalette("Buckets/Folders", "Castle"), files: ("model.ldr", Job.TwoBricks));
-            Assert.Equal(new[] { "Castle", "" }, job.Said);
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(ConfigPalettes), new[] { "model.ldr" }, prepare: dir => {
+                CatalogueAndPalette("Buckets/Folders", "Castle")(dir);
+                // A wanted list of three red bricks 3001 (BrickLink colour 5), as the marketplace exports it.
+                File.WriteAllText(Path.Combine(dir, "wanted.xml"), "<INVENTORY><ITEM><ITEMTYPE>P</ITEMTYPE><ITEMID>3001</ITEMID><COLOR>5</COLOR><MINQTY>3</MINQTY></ITEM></INVENTORY>");
+            }, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "Castle", "wanted True: 3001.dat 4 x3", "wanted1 False: 3001.dat 4 x0", "wanted,wanted1" }, job.Said);
             Assert.False(File.Exists(job.PathOf("persistent/Buckets/Folders/Castle")));
         }
 
-        // Job 23: the palette list's Config window lists the user's palette; its delete button, answered Delete, removes it.
-        static IEnumerator DeletePalette()
+        // Job 23: the palette list's Config window lists the user's palette; its Add menu imports the wanted list with and without
+        // quantities as palettes; the palette's delete button, answered Delete, removes it.
+        static IEnumerator ConfigPalettes()
         {
             yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0 && UnityEngine.Object.FindObjectOfType<BuildingPalette_DropDown>() != null);
             PickPalette("Config...");
@@ -323,10 +330,17 @@ namespace Program.Tests.Jobs
             string[] listed() => config.GetComponentsInChildren<BuildingPalette_FolderItem>().Select(i => i.Text).ToArray();
             yield return Job.Until(() => (config = UnityEngine.Object.FindObjectOfType<BuildingPalette_Config>()) != null && listed().Length > 0);
             Job.Say(string.Join(",", listed()));
-            Job.Click(config.GetComponentInChildren<BuildingPalette_FolderItem>().DeleteGo);
+            foreach ((string entry, string palette) in new[] { ("Import a wanted list xml w/ quantity", "wanted"), ("Import a wanted list xml w/o quantity", "wanted1") }) {
+                Job.Dialog(Path.Combine(Directory.GetCurrentDirectory(), "wanted.xml"));
+                Pick(config.m_popupListRoot.gameObject, entry);
+                yield return Job.Until(() => listed().Contains(palette));
+                Bucket bucket = PaletteDataBase.Instance.Palettes.First(p => p.Name == palette).RootBucket;
+                Job.Say($"{palette} {bucket.IsUsingBrickCounting}: " + string.Join(",", bucket.AllBucketItemList.Select(i => $"{i.ModelFileName} {i.ColorCode} x{i.qty}")));
+            }
+            Job.Click(config.GetComponentsInChildren<BuildingPalette_FolderItem>().First(i => i.Text == "Castle").DeleteGo);
             yield return Job.Until(() => UnityEngine.Object.FindObjectOfType<DeleteCancelMessageDialog>() != null);
             Job.Answer<DeleteCancelMessageDialog>("Delete");
-            yield return Job.Until(() => listed().Length == 0);
+            yield return Job.Until(() => !listed().Contains("Castle"));
             Job.Say(string.Join(",", listed()));
         }
 
