@@ -178,6 +178,11 @@ public class Preference_General : MonoBehaviour
             currency_DropDownMenu_Tr.Find("name").GetComponent<UILabel>().text = currency.name;
         }
 
+        foreach (CurrencyInfo currencyInfo in BLCurrencyInfoManager.Instacne.getCurrencyInfos())
+        {
+            currency_DropDownMenu_Tr.GetComponent<SBPopupListRoot>().subItems.Add(currencyInfo.name);
+        }
+
         updatePriceGuideOption();
         updateBaseplateOption();
 

@@ -350,24 +350,33 @@ namespace Program.Tests.Jobs
         {
             using Job job = Job.Run(typeof(ExportJobs), nameof(PriceInCurrency), new[] { "model.mpd" }, files: ("model.mpd", Model), prepare: dir => {
                 Mapping(dir);
-                // The currencies (id, code, name, rate to the dollar), euros chosen in the preferences (the older comma form), and
-                // the price data of red brick 3001 (BrickLink colour 5) in euros.
+                // The user's currency table (id, code, name, rate to the dollar) and the price data of red brick 3001 (BrickLink
+                // colour 5) in euros.
                 File.WriteAllText(Path.Combine(dir, "Data", "data", "currencyInfo.js"), "var currencyInfo = {\n" +
                     "\"1\":{code:\"USD\",name:\"US Dollar\",exRate:\"1\"},\n\"2\":{code:\"EUR\",name:\"Euro\",exRate:\"0.5\"},\n};");
-                File.WriteAllText(Path.Combine(dir, "persistent", "PlayerPrefs.json"), @"{""Script.Preference.UnityAnalyticsPreferences"": ""{\""HasDisplayedOptInDialog\"": true}"",
-                    ""BelleMexConfig"": ""true,true,Medium,96,true,false,false,2,false""}");
                 string meta = $"{{\"AvailableColors\": [{{\"ColorId\": 5, \"PriceInfo\": {{\"NewSold\": 0.3, \"NewStock\": 0.3, \"UsedSold\": 0.3, \"UsedStock\": 0.3, " +
                     $"\"Currency\": \"EUR\", \"LastUpdatedTime\": \"{System.DateTime.Now:o}\"}}}}], \"LastUpdatedTime\": \"{System.DateTime.Now:o}\"}}";
                 Directory.CreateDirectory(Path.Combine(dir, "persistent", "BLBrickMetaInfo"));
                 File.WriteAllText(Path.Combine(dir, "persistent", "BLBrickMetaInfo", "BLBrickMetaInfo.dat"), $"{{\"3001\": {meta}}}");
                 File.WriteAllText(Path.Combine(dir, "persistent", "BLBrickMetaInfo", "3001"), meta);
             });
-            Assert.Contains("Price: 0.15 EUR", job.Said.Single());
+            Assert.Equal("Euro,US Dollar: Euro", job.Said[0]);
+            Assert.Contains("Price: 0.15 EUR", job.Said[1]);
         }
 
+        // Euros chosen from the currency drop-down of the preferences' General page.
         static IEnumerator PriceInCurrency()
         {
             yield return PartsLoaded();
+            Job.Menu("Preferences");
+            PreferencesWindow window = null;
+            yield return Job.Until(() => (window = Object.FindObjectOfType<PreferencesWindow>()) != null
+                && window.transform.Find("Contents/Okay").GetComponent<UIButton>().onClick.Count > 0);
+            UnityEngine.Transform currency = window.transform.Find("Contents/General/Scroll View/flowLayout/Currency/PanelforDropDownMenu/DropDownMenuForCurrency");
+            PaletteJobs.Pick(currency.gameObject, "Euro");
+            Job.Say(string.Join(",", currency.GetComponent<SBPopupListRoot>().subItems) + ": " + currency.Find("name").GetComponent<UILabel>().text);
+            Job.Click(window.transform.Find("Contents/Okay").gameObject);
+            yield return Job.Until(() => window == null);
             SelectionManager.Instance.addToSelection(Job.Loaded.ActiveModel.SubLDrawPartsList[0]);
             UILabel name = Object.FindObjectOfType<BrickInfo_SingleBrickSelectionView>().labelBrickName;
             yield return Job.Until(() => Regex.IsMatch(name.text, @"Price: \d"));
