@@ -117,7 +117,7 @@ namespace Program.Tests.Online
         }
 
         // 74: the sets tab lists the data folder's set list; Popular, My Collection and Wanted List hold the sets the service
-        // names for them; a search narrows the list; a set's details list its parts.
+        // names for them; a search narrows the list; a set's details list all its part rows.
         [Fact]
         public void TheSetsTabListsFiltersAndSearchesTheSetsAndShowsASetsParts()
         {
@@ -126,14 +126,15 @@ namespace Program.Tests.Online
                     ""Collection"": [{""ItemNumber"": ""6467-1"", ""ItemType"": ""Set""}], ""Wanted"": [{""ItemNumber"": ""375-2"", ""ItemType"": ""Set""}]}]");
                 File.WriteAllText(Path.Combine(folder, "sets.json"), @"[
                     {""SetNumber"": ""6467-1"", ""SetName"": ""Bench"", ""ReleaseYear"": 1964, ""Inventory"": [{""ItemNumber"": ""3001"", ""ColorId"": 5, ""Quantity"": 2}]},
-                    {""SetNumber"": ""375-2"", ""SetName"": ""Castle"", ""ReleaseYear"": 1978, ""Inventory"": [{""ItemNumber"": ""3001"", ""ColorId"": 7, ""Quantity"": 4}]},
+                    {""SetNumber"": ""375-2"", ""SetName"": ""Castle"", ""ReleaseYear"": 1978, ""Inventory"": [{""ItemNumber"": ""3001"", ""ColorId"": 7, ""Quantity"": 4},
+                        {""ItemNumber"": ""3001"", ""ColorId"": 5, ""Quantity"": 2}, {""ItemNumber"": ""3001"", ""ColorId"": 1, ""Quantity"": 1}]},
                     {""SetNumber"": ""10305-1"", ""SetName"": ""Lion Knights' Castle"", ""ReleaseYear"": 2022, ""Popular"": true}]");
                 File.WriteAllText(Path.Combine(folder, "items.json"), @"[{""ItemNumber"": ""3001"", ""Name"": ""Brick 2 x 4""}]");
             });
             using Job job = Run(online, nameof(BrowseSets), prepare: dir => File.WriteAllLines(Path.Combine(dir, "Data", "data", "LEGOSetList.tsv"), new[] { "header",
                 "Castle\t10305-1\tLion Knights' Castle\t2022\t4514\t1\t", "Castle\t375-2\tCastle\t1978\t4\t1\t", "Town\t6467-1\tBench\t1964\t2\t1\t" }));
             Assert.Equal(new[] { "all: Lion Knights' Castle,Castle,Bench", "Popular sets: Lion Knights' Castle", "My Collection: Bench", "Wanted List: Castle",
-                "search castle: Lion Knights' Castle,Castle", "details: Castle, 4 parts: Blue Brick 2 x 4" }, job.Said);
+                "search castle: Lion Knights' Castle,Castle", "details: Castle, 7 parts: Blue Brick 2 x 4,Red Brick 2 x 4,White Brick 2 x 4" }, job.Said);
         }
 
         // 75: the home tab shows the featured items of the update server (the stand-in's Studio folder); one shown once opens
