@@ -1216,7 +1216,10 @@ public class BelleMex : bl.IInitializable, bl.ILateDisposable, Script.Services.I
                     // restore renamed model name
                     for (int i = 1; i < renamedModels.Count; ++i)
                     {
-                        renameModel(renamedModels[i], oldFileNameByNewFileName[renamedModels[i].FileName]);
+                        if (oldFileNameByNewFileName.TryGetValue(renamedModels[i].FileName, out string oldFileName))
+                        {
+                            renameModel(renamedModels[i], oldFileName);
+                        }
                     }
                 }
                 else

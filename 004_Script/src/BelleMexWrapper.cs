@@ -416,10 +416,12 @@ public class BelleMexWrapper
     {
         if (partList == null || partList.Count == 0)
             return;
+        var action = new CreateSubmodelAction(partList);
         var newPart = _belleMex.CreateSubmodel(partList, out var emptySteps);
         if (newPart == null)
             return;
-        Record(new AddBricksAction(newPart));
+        action.updateCreatedSubmodel(newPart, emptySteps);
+        Record(action);
         Collaboration?.createSubModel(newPart, partList);
         if (emptySteps != null && emptySteps.Count > 0)
             _belleMex.removeSteps(emptySteps);

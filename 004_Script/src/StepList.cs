@@ -8,8 +8,9 @@ using Zenject;
 /// <summary>
 /// The step list of the right panel: which step new parts go to, and which steps the user selected,
 /// in the model being edited. It holds a row for each step of that model, followed by a row for
-/// each of the step's parts that the search lists, then a row for each of the open file's reference
-/// images; shown by step, the parts of later steps than the current one are put away.
+/// each of the step's parts that the filter and the search list, then a row for each of the open
+/// file's reference images; shown by step, the parts of later steps than the current one are put
+/// away.
 /// </summary>
 public class StepList : MonoBehaviour
 {
@@ -23,6 +24,7 @@ public class StepList : MonoBehaviour
     private readonly List<StepList_ReferenceImageItemMeta> referenceImageMetas = new List<StepList_ReferenceImageItemMeta>();
     private IReferenceImageService referenceImageService;
     private StepList_ReferenceImageItem_Factory referenceImageItemFactory;
+    private StepListFilterConfig filterConfig;
 
     public static StepList current { get; private set; }
 
@@ -216,16 +218,41 @@ public class StepList : MonoBehaviour
     }
 
     /// <summary>
-    /// A search lists the parts whose file name or description holds the keyword; a query ("=…")
-    /// leaves the list whole.
+    /// With the filter on, the parts that pass it are listed. A search lists the parts whose file
+    /// name or description holds the keyword; a query lists the parts that fail its check
+    /// ("=warning()" the catalogue's, "=!CurrentBuildingPalette()" the active palette's), another
+    /// query leaves the list whole.
     /// </summary>
-    private static bool IsListed(LDrawPart part)
+    private bool IsListed(LDrawPart part)
     {
         var keyword = StepList_SearchBox.SearchKeyword;
-        return keyword == "" || keyword.StartsWith("=") || part.Model == null
+        if (part.Model == null)
+            return true;
+        if (filterConfig.IsOn && !(filterConfig.WithinTheSelectedBuildingPalette ? IsInActivePalette(part) : IsAvailableInCatalogue(part)))
+            return false;
+        if (keyword == "=warning()")
+            return !IsAvailableInCatalogue(part);
+        if (keyword == "=!CurrentBuildingPalette()")
+            return !IsInActivePalette(part);
+        return keyword == "" || keyword.StartsWith("=")
             || part.Model.FileName.IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0
             || (part.Model.Description ?? "").IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0;
     }
+
+    /// <summary>
+    /// As the colour palette's filter reads it: the active palette holds the part in its colour; a
+    /// user-level submodel always passes.
+    /// </summary>
+    private static bool IsInActivePalette(LDrawPart part) =>
+        part.Model.IsUserLevelSubModel || PaletteDataBase.Instance.ActiveBuildingPalette.Contains(part);
+
+    /// <summary>
+    /// As the colour palette's filter reads it: the meta info knows the part in its colour; a
+    /// user-level submodel always passes.
+    /// </summary>
+    private static bool IsAvailableInCatalogue(LDrawPart part) =>
+        part.Model.IsUserLevelSubModel || (part.Model.IsBLItem && BLBrickMetaInfoManager.Instance.GetMetaInfo(part.Model.ModelName) != null
+        && BLBrickMetaInfoManager.Instance.GetColorInfo(part.Model.ModelName, ColorLibrary.Instance.GetBLColorIdFromLDrawId(part.ColorCode)) != null);
 
     /// <summary>
     /// Shown by step, the parts after the current step (the last one while none is chosen) are put
@@ -250,10 +277,11 @@ public class StepList : MonoBehaviour
     }
 
     [Inject]
-    public void Init(IReferenceImageService referenceImageService, StepList_ReferenceImageItem_Factory referenceImageItemFactory)
+    public void Init(IReferenceImageService referenceImageService, StepList_ReferenceImageItem_Factory referenceImageItemFactory, StepListFilterConfig filterConfig)
     {
         this.referenceImageService = referenceImageService;
         this.referenceImageItemFactory = referenceImageItemFactory;
+        this.filterConfig = filterConfig;
     }
 
     private void OnDestroy()

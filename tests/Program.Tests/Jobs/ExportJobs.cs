@@ -61,6 +61,26 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
+        public void ExportAsMpdKeepsTheSubmodelsNamesAndListsTheFile()
+        {
+            // Beside top.ldr, a submodel named without .ldr, which the export names so for its own file.
+            using Job job = Export(nameof(ExportMpd), "0 FILE model.mpd\n0 Name: model.mpd\n1 16 0 0 0 1 0 0 0 1 0 0 0 1 top.ldr\n1 16 40 0 0 1 0 0 0 1 0 0 0 1 wall\n0 NOFILE\n"
+                + "0 FILE top.ldr\n0 Name: top.ldr\n1 1 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n0 FILE wall\n0 Name: wall\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n");
+            Assert.Equal(new[] { "top.ldr, wall in out.mpd" }, job.Said);
+            Assert.Single(Placements(File.ReadAllText(job.PathOf("wall.ldr"))));
+        }
+
+        static IEnumerator ExportMpd()
+        {
+            yield return PartsLoaded();
+            Job.Dialog(Here("out.mpd"));
+            Job.Menu("Export As LDraw");
+            yield return Job.Until(() => File.Exists("out.mpd"));
+            Job.Say(string.Join(", ", Job.Loaded.SubModels.Skip(1).Select(m => m.FileName).OrderBy(n => n)) + " in "
+                + Path.GetFileName(Preferences.Instance.RecentlyOpenedModels.RecentlyOpenedModelPathList.Last()));
+        }
+
+        [Fact]
         public void AnExportWhoseDialogIsCancelledWritesNothing()
         {
             using Job job = Export(nameof(ExportCancelled));

@@ -31,7 +31,7 @@ namespace Program.Tests.Jobs
         }
 
         // The catalogue and a palette file (name, in persistent/folder) holding one part in red.
-        static Action<string> CatalogueAndPalette(string folder, string name, string part = "3001.dat") => dir => {
+        internal static Action<string> CatalogueAndPalette(string folder, string name, string part = "3001.dat") => dir => {
             Catalogue(dir);
             Directory.CreateDirectory(Path.Combine(dir, "persistent", folder));
             File.WriteAllLines(Path.Combine(dir, "persistent", folder, name), new[] { "~" + name, "0 " + part, "2 4" });
@@ -275,7 +275,7 @@ namespace Program.Tests.Jobs
         }
 
         // Picks an entry of the building palette's palette list.
-        static void PickPalette(string entry)
+        internal static void PickPalette(string entry)
         {
             BuildingPalette_DropDown dropDown = UnityEngine.Object.FindObjectOfType<BuildingPalette_DropDown>();
             Job.Click(dropDown.gameObject);

@@ -159,6 +159,32 @@ namespace Program.Tests.Jobs
             yield return Saved();
         }
 
+        // The red brick in step 1, the blue and the white one in step 2.
+        const string ThreeBricks = "0 Three bricks\n0 Name: model.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 1 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n"
+            + "1 15 40 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n";
+
+        [Fact]
+        public void CreatingASubmodelIsUndoneAndRedoneWhole() => Go(nameof(SubmodelUndo), ThreeBricks);
+
+        static IEnumerator SubmodelUndo()
+        {
+            yield return Idle();
+            LDrawModel main = Job.Loaded.ActiveModel;
+            LDrawPart red = main.Steps[0].SubParts[0], white = main.Steps[1].SubParts[1];
+            Matrix4x4 place = white.TransformMatrix;
+            Select(red, white);
+            Input.PressKey(KeyCode.G, EventModifiers.Control);
+            yield return Job.Until(() => main.Steps[0].SubParts[0].Model.IsUserLevelSubModel);
+            LDrawPart sub = main.Steps[0].SubParts[0];
+            Job.Menu("Undo");
+            Job.Check(main.Steps[0].SubParts.SequenceEqual(new[] { red }) && main.Steps[1].SubParts.IndexOf(white) == 1 && white.TransformMatrix == place,
+                "the parts are back in their steps and places");
+            Job.Check(Job.Loaded.SubModels.Count == 1, "the submodel is gone");
+            Job.Menu("Redo");
+            Job.Check(main.Steps[0].SubParts.SequenceEqual(new[] { sub }) && main.Steps[1].SubParts.Count == 1 && sub.Model.SubLDrawPartsList.Count == 2
+                && Job.Loaded.SubModels.Contains(sub.Model), "made again");
+        }
+
         [Fact]
         public void StepsAreAddedMergedFlippedAndRemoved() => Go(nameof(Steps), TwoSteps);
 
@@ -386,15 +412,6 @@ namespace Program.Tests.Jobs
             var showByStep = Object.FindObjectOfType<StepList_ShowByStep>();
             Job.Click(showByStep.gameObject);
             Job.Check(Preferences.Instance.BelleMexConfig.IsShowByStep && showByStep.GetComponent<SBButtonColor>().IsChecked, "shown by step");
-            SBButton filter = Object.FindObjectOfType<StepList_Filter>().GetComponent<SBButton>();
-            bool on = filter.IsChecked;
-            Job.Click(filter.gameObject);
-            yield return Job.Until(() => Object.FindObjectOfType<StepListFilterConfigDialog>() != null);
-            Job.Click(Object.FindObjectOfType<StepListFilterConfigDialog>().transform.Find("OnOff/On").gameObject);
-            yield return null;
-            Job.Click(Object.FindObjectOfType<OverlayShadowPanel>().transform.Find("Shadow").gameObject);
-            yield return Job.Until(() => Object.FindObjectOfType<StepListFilterConfigDialog>() == null);
-            Job.Check(filter.IsChecked == !on, "the filter turned");
             UIInput search = StepList_SearchBox.Current.GetComponentInChildren<UIInput>();
             search.value = "3001";
             UICamera.Notify(search.gameObject, "OnKey", KeyCode.Return);
@@ -404,6 +421,39 @@ namespace Program.Tests.Jobs
             StepList_SearchBox.Current.Search("3002");
             yield return null;
             Job.Check(Object.FindObjectsOfType<StepList_PartItem>().Length == 0, "no brick listed");
+            StepList_SearchBox.Current.Search("");
+            SBButton filter = Object.FindObjectOfType<StepList_Filter>().GetComponent<SBButton>();
+            Job.Click(filter.gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<StepListFilterConfigDialog>() != null);
+            Job.Click(Object.FindObjectOfType<StepListFilterConfigDialog>().transform.Find("OnOff/On").gameObject);
+            yield return null;
+            Job.Click(Object.FindObjectOfType<OverlayShadowPanel>().transform.Find("Shadow").gameObject);
+            yield return Job.Until(() => Object.FindObjectOfType<StepListFilterConfigDialog>() == null);
+            Job.Check(filter.IsChecked, "the filter on");
+            yield return null;
+            Job.Check(Object.FindObjectsOfType<StepList_PartItem>().Length == 0, "the filter lists no brick that the catalogue does not know");
+        }
+
+        [Fact]
+        public void TheQueryKeyListsOnlyThePartOutsideThePalette() => Job.Run(typeof(ViewJobs), nameof(PaletteQuery), new[] { "model.ldr" },
+            prepare: PaletteJobs.CatalogueAndPalette("Buckets/Folders", "Castle"),
+            files: ("model.ldr", "0 Two bricks\n0 Name: model.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 4 100 0 0 1 0 0 0 1 0 0 0 1 3002.dat\n")).Dispose();
+
+        // The Castle palette holds the red 3001 and not 3002: the user gives the query of parts outside the palette a key.
+        static IEnumerator PaletteQuery()
+        {
+            yield return Idle();
+            LDrawPart outside = Job.Loaded.ActiveModel.SubLDrawPartsList[1];
+            PaletteJobs.PickPalette("Castle");
+            yield return Job.Until(() => PaletteDataBase.Instance.ActiveBuildingPalette.Name == "Castle");
+            KeyboardShortCutManager keys = KeyboardShortCutManager.current;
+            keys.UpdateShortcut(new Dictionary<string, KeyboardShortcutItemT>(keys.KeyStringToShortcutItemDic) {
+                ["ctrl+k"] = KeyboardShortcutItemT.ShowIssuedItemOnly_UnavailablePart,
+            });
+            Input.PressKey(KeyCode.K, EventModifiers.Control);
+            yield return Job.Until(() => StepList_SearchBox.SearchKeyword != "");
+            yield return null;
+            Job.Check(Object.FindObjectsOfType<StepList_PartItem>().Select(r => r.Part).SequenceEqual(new[] { outside }), "only 3002 listed");
         }
 
         [Fact]
