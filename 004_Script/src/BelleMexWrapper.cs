@@ -480,6 +480,7 @@ public class BelleMexWrapper
     {
         var action = useUndo ? new PartsOutSubModelAction(part, preserveSteps) : null;
         var steps = _belleMex.partsOutSubmodel(part, preserveSteps, true, recursivePartsout);
+        action?.updatePartsOutedStep(steps);
         if (action != null)
             Record(action);
         Collaboration?.partsOutSubModel(part, steps, preserveSteps, recursivePartsout, action);
@@ -493,6 +494,7 @@ public class BelleMexWrapper
         foreach (var part in parts)
         {
             var steps = _belleMex.partsOutSubmodel(part, preserveSteps, false, recursivePartsout);
+            action?.updatePartsOutedStep(part, steps);
             Collaboration?.partsOutSubModel(part, steps, preserveSteps, recursivePartsout, action);
         }
         SelectionManager.Instance.clearSelection();

@@ -13,18 +13,19 @@ namespace Program.Tests.Jobs
     // The Preferences jobs (79-81) from the start.
     public class PreferenceJobs
     {
-        // 79: a checkbox of the window's General page, confirmed, is saved on quit and read back on the next start.
+        // 79: a checkbox and the Expand all drop-down of the window's General page, confirmed, are saved on quit and read back on
+        // the next start.
         [Fact]
         public void PreferenceChangedInTheWindowHoldsOnTheNextStart()
         {
             string prefs;
             using (Job job = Job.Run(typeof(PreferenceJobs), nameof(ToggleBrickInserting), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks))) {
-                Assert.Equal(new[] { "False", "True" }, job.Said);
+                Assert.Equal(new[] { "False", "True", "Collapse all", "Expand all" }, job.Said);
                 prefs = File.ReadAllText(job.PathOf("persistent/PlayerPrefs.json"));
             }
             using Job next = Job.Run(typeof(PreferenceJobs), nameof(SayBrickInserting), new[] { "model.ldr" },
                 prepare: dir => File.WriteAllText(Path.Combine(dir, "persistent/PlayerPrefs.json"), prefs), files: ("model.ldr", Job.TwoBricks));
-            Assert.Equal(new[] { "True" }, next.Said);
+            Assert.Equal(new[] { "True", "True", "Expand all" }, next.Said);
         }
 
         static IEnumerator ToggleBrickInserting()
@@ -37,6 +38,10 @@ namespace Program.Tests.Jobs
             Job.Say(Preferences.Instance.BelleMexConfig.IsRepeatToInsertingBrick);
             Job.Click(window.transform.Find("Contents/General/Scroll View/flowLayout/Brick Inserting/CheckBox").gameObject);
             Job.Say(Preferences.Instance.BelleMexConfig.IsRepeatToInsertingBrick);
+            UILabel expandAll = window.transform.Find("Contents/General/ExpandAll/name").GetComponent<UILabel>();
+            Job.Say(expandAll.text);
+            PaletteJobs.Pick(expandAll.transform.parent.gameObject, "Expand all");
+            Job.Say(expandAll.text);
             Job.Click(window.transform.Find("Contents/Okay").gameObject);
             yield return Job.Until(() => window == null);
         }
@@ -44,7 +49,12 @@ namespace Program.Tests.Jobs
         static IEnumerator SayBrickInserting()
         {
             Job.Say(Preferences.Instance.BelleMexConfig.IsRepeatToInsertingBrick);
-            yield break;
+            Job.Say(Preferences.Instance.BelleMexConfig.ExpandAll);
+            yield return Job.Until(() => ProgressBox.current == null);
+            Job.Menu("Preferences");
+            Transform expandAll = null;
+            yield return Job.Until(() => (expandAll = Object.FindObjectOfType<PreferencesWindow>()?.transform.Find("Contents/General/ExpandAll/name")) != null);
+            Job.Say(expandAll.GetComponent<UILabel>().text);
         }
 
         // 80: on the Preferences window's shortcut page, a key that another command holds is refused; a free key given to Hide

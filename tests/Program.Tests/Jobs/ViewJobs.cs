@@ -156,6 +156,12 @@ namespace Program.Tests.Jobs
             Select(main.SubLDrawPartsList[0]);
             Input.PressKey(KeyCode.U, EventModifiers.Control);
             yield return Job.Until(() => main.SubLDrawPartsList.Count == 2);
+            // Undo gives back the submodel alone, redo releases it again.
+            Input.PressKey(KeyCode.Z, EventModifiers.Control);
+            yield return Job.Until(() => main.SubLDrawPartsList.Count != 2);
+            Job.Check(main.SubLDrawPartsList.Count == 1 && main.SubLDrawPartsList[0].Model.IsUserLevelSubModel, "undone: " + main.SubLDrawPartsList.Count);
+            Input.PressKey(KeyCode.Y, EventModifiers.Control);
+            yield return Job.Until(() => main.SubLDrawPartsList.Count == 2 && !main.SubLDrawPartsList.Any(p => p.Model.IsUserLevelSubModel));
             yield return Saved();
         }
 
