@@ -314,8 +314,8 @@ namespace Program.Tests.Online
             yield return Job.Until(() => details.Q<Label>("LikeCountLabel").text == "1 likes");
             Job.Say("liked: " + details.Q<Label>("LikeCountLabel").text);
             Click(details.Q<Button>("ImportButton"));
-            // The loader thread names the file after the model just after it is set: the building screen waits for the load to end.
-            yield return Job.Until(() => Job.Loaded?.FilePath != null && Job.Ready(new string[0]));
+            // The loader thread sets the cached file first and names it after the model on its next line: wait for the name.
+            yield return Job.Until(() => Job.Ready(new[] { "Red car" }));
             Job.Say($"loaded: {Job.Loaded.FilePath} {Job.Loaded.ActiveModel.SubLDrawPartsList.Count}");
         }
 
