@@ -1227,6 +1227,17 @@ public class ActionPalette : MonoBehaviour
                     collisionPreventerTranslation.dragEnd();
                 }
             }
+            else if (mHittedTransform == draggingRegionForRotation_Tr ||
+                mHittedTransform == draggingRegionForRotation5_Tr ||
+                mHittedTransform == draggingRegionForRotation45_Tr)
+            {
+                OnDragEndCurrentDegreePoint();
+
+                if (Preferences.Instance.BelleMexConfig.UseCollisionCheck)
+                {
+                    collisionPreventerRotation.dragEnd();
+                }
+            }
             mIsOnDrag = false;
             return true;
         }
