@@ -94,7 +94,7 @@ public class Axle : Connectivity
         length = float.Parse(items[index + 3]) * 25.0f;
         IsGrabbing = int.Parse(items[index + 4]) == 1 ? true : false;
         IsRequireGrabbing = int.Parse(items[index + 5]) == 1 ? true : false;
-        if (SubType == (int)AxleT.Axle || SubType == (int)AxleT.RoundHole)
+        if (SubType == (int)AxleT.Axle || SubType == (int)AxleT.AxleSocket || SubType == (int)AxleT.RoundHole)
             IsCrossType = true;
         else
             IsCrossType = false;
