@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Script.Services;
 using UnityEngine;
 
@@ -113,7 +114,7 @@ public class BLCurrencyInfoManager
 
             start = end + "exRate:".Length;
             end = line.IndexOf("}");
-            var exRate = float.Parse(line.Substring(start, end - start - 1).Replace("\"", ""));
+            var exRate = float.Parse(line.Substring(start, end - start - 1).Replace("\"", ""), CultureInfo.InvariantCulture);
 
             var info = new CurrencyInfo();
             info.id = id;
