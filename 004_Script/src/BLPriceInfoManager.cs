@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -14,7 +15,7 @@ public class PriceInfo
 
 public class BLPriceInfoManager
 {
-    Dictionary<string, PriceInfo> priceInfoDic;
+    Dictionary<string, PriceInfo> priceInfoDic = new Dictionary<string, PriceInfo>();
 
     public PriceInfo getPriceInfo(string blItemNo, int colorId)
     {
@@ -86,10 +87,10 @@ public class BLPriceInfoManager
             var info = new PriceInfo();
             info.blItemNo = itemNo;
             info.colorId = int.Parse(colorId);
-            info.price_100 = float.Parse(p100);
-            info.price_500 = float.Parse(p500);
-            info.price_1000 = float.Parse(p1000);
-            info.price_10000 = float.Parse(p10000);
+            info.price_100 = float.Parse(p100, CultureInfo.InvariantCulture);
+            info.price_500 = float.Parse(p500, CultureInfo.InvariantCulture);
+            info.price_1000 = float.Parse(p1000, CultureInfo.InvariantCulture);
+            info.price_10000 = float.Parse(p10000, CultureInfo.InvariantCulture);
             // Stored under the key read from the file, not one rebuilt from itemNo and colorId; a
             // duplicate key throws.
             priceInfoDic.Add(temp, info);
