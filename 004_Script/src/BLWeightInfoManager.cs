@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -50,7 +51,7 @@ public class BLWeightInfoManager
             var weight = 0.0f;
             try
             {
-                weight = float.Parse(line.Substring(start, end - start).Replace("\"", ""));
+                weight = float.Parse(line.Substring(start, end - start).Replace("\"", ""), CultureInfo.InvariantCulture);
             }
             catch
             {
