@@ -40,9 +40,11 @@ public class BrickInfo_AssemblySelectionView : MonoBehaviour {
 		
 		EventDelegate.Add(buttonSearchCompatibles.onClick, () =>
 		{
-			// Uses the first selected part's model name; needs SearchBox.Current and a non-empty
-			// selection.
-			SearchBox.Current.Search("=compatible(\"" + SelectionManager.Instance.SelectingList[0].Model.ModelName + "\")");
+			// Uses the first selected part's model name; needs a non-empty selection.
+			if ( SearchBox.Current != null )
+			{
+				SearchBox.Current.Search("=compatible(\"" + SelectionManager.Instance.SelectingList[0].Model.ModelName + "\")");
+			}
 		});
 		
 		EventDelegate.Add(btnMirroredCopy.onClick, () =>
