@@ -65,8 +65,9 @@ public class BrickInfo_StandbyView : MonoBehaviour
         // The exit button appears when a submodel or assembly is being edited, or when the active
         // model is not the main one at index 0.
         if (SubModelEditingManager.Instance.IsEditingSubmodelOrAssembly ||
-            LoadedFileService.Instance.LoadedFile.ActiveModel !=
-            LoadedFileService.Instance.LoadedFile.SubModels[0])
+            (LoadedFileService.Instance.LoadedFile.SubModels.Count > 0 &&
+             LoadedFileService.Instance.LoadedFile.ActiveModel !=
+             LoadedFileService.Instance.LoadedFile.SubModels[0]))
         {
             btnExitEditing.gameObject.SetActive(true);
 
