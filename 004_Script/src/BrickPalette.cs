@@ -60,7 +60,7 @@ public class BrickPalette
         if (mode == BuildingPaletteMode.Shape)
         {
             // The check is by reference, while removal matches by name.
-            if (_favoriteBucketList_xp.Contains(bucket)) return;
+            if (FavoriteCategories_XP.Contains(bucket)) return;
             _favoriteBucketList_xp.Add(bucket);
             // Shape and Brick favourites are stored in preferences by (Index, SubIndex). Colour
             // favourites are stored by colour code.
@@ -69,17 +69,17 @@ public class BrickPalette
         }
         else if (mode == BuildingPaletteMode.Brick)
         {
-            if (_favoriteBucketList_bl.Contains(bucket)) return;
+            if (FavoriteCategories_BL.Contains(bucket)) return;
             _favoriteBucketList_bl.Add(bucket);
             if (IsTheMasterPalette)
                 Preferences.Instance.BucketLibrary_FavoriteConfig.AddToFavorite_BL(bucket.Index, bucket.SubIndex);
         }
         else
         {
-            if (m_favoriteBucketList_color.Contains(bucket)) return;
+            if (FavoriteCategories_Color.Contains(bucket)) return;
             m_favoriteBucketList_color.Add(bucket);
             if (IsTheMasterPalette)
-                Preferences.Instance.BucketLibrary_FavoriteConfig.AddToFavorite_Color(bucket.StudioColor.ColorCode);
+                Preferences.Instance.BucketLibrary_FavoriteConfig.AddToFavorite_Color(bucket.StudioColor.LDrawColorCode);
         }
 
         NotifyCategoryChanged();
@@ -142,7 +142,7 @@ public class BrickPalette
 
             m_favoriteBucketList_color.RemoveAll(item => item.BucketName.Equals(bucket.BucketName));
             if (IsTheMasterPalette)
-                Preferences.Instance.BucketLibrary_FavoriteConfig.RemoveToFavorite_Color(bucket.StudioColor.ColorCode);
+                Preferences.Instance.BucketLibrary_FavoriteConfig.RemoveToFavorite_Color(bucket.StudioColor.LDrawColorCode);
         }
 
         NotifyCategoryChanged();
