@@ -52,8 +52,8 @@ public class BrickTexture : MonoBehaviour, IBrickTexture
         get { return this.bucketItem; }
         set
         {
-            // This runs before the new item is stored, so the collapse sprite and background
-            // colours here follow the item that was shown until now.
+            // This runs before the new item is stored; it refreshes the collapse sprite and
+            // background colours when the same item is assigned again.
             UpdateCollapsingSprite();
             if (this.bucketItem == value)
             {
@@ -62,6 +62,7 @@ public class BrickTexture : MonoBehaviour, IBrickTexture
             }
 
             this.bucketItem = value;
+            UpdateCollapsingSprite();
 
             // An inactive tile can't redraw now, so the raised IsNeedReDraw flag makes Start do it
             // once the tile becomes active.
