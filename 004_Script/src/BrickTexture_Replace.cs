@@ -58,6 +58,7 @@ public class BrickTexture_Replace : MonoBehaviour, IBrickTexture
             }
 
             bucketItem = value;
+            UpdateCollapsingSprite();
             if (bucketItem == null)
             {
                 // An empty slot clears the text and the flexible marker, but it leaves the label
