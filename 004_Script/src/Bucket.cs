@@ -461,9 +461,9 @@ public class Bucket : IDisposable
 					}
 					else
 					{
-						// This reads the backing field directly, which is null if the default list
-						// was never built or was reset.
-						if (m_defaultItemList.Count > 0)
+						// This reads the backing field directly; a default list that was never
+						// built or was reset has nothing to clear.
+						if (m_defaultItemList != null && m_defaultItemList.Count > 0)
 						{
 							DefaultBucketItemList.Clear();
 							cachedBucketItemList = DefaultBucketItemList;
