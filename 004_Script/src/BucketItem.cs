@@ -262,7 +262,7 @@ public class BucketItem
 
     /// <summary>
     /// Hash uses the same three fields as Equals. IsGroupRepresentative has no setter hook, so
-    /// changing it after ModelFileName or ColorCode leaves the stored hash out of step with Equals.
+    /// the stored hash is refreshed each time GetHashCode is called.
     /// </summary>
     private void updateHashCode()
     {
@@ -281,6 +281,7 @@ public class BucketItem
 
     public override int GetHashCode()
     {
+        updateHashCode();
         return hashCode;
     }
 
