@@ -78,8 +78,10 @@ public class BuildingInstructionThumbnailItem : MonoBehaviour
 
     try
     {
-      // DownloadData blocks the calling thread until the whole image has arrived.
-      byte[] data = client.DownloadData(scheme);
+      // The image is downloaded without blocking the calling thread.
+      byte[] data = await client.DownloadDataTaskAsync(scheme);
+      if (IsDestroyed)
+        return;
       // The previous texture is released only once new data has arrived, so a failed download
       // keeps the old image.
       DestroyCachedTexture2D();
