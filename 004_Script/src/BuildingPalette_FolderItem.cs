@@ -107,8 +107,9 @@ public class BuildingPalette_FolderItem : MonoBehaviour
 	{
 		uiInput_Text.value = _brickPalette.Name;
 		uiInput_Text.isSelected = true;
-		// Takes over keyboard shortcuts while renaming; the handler removes itself on Escape, and
-		// OnDestroy removes it too.
+		// Takes over keyboard shortcuts while renaming; the handler is removed on Escape, when the
+		// input is deselected, and in OnDestroy.
+		KeyboardShortCutManager.onKey -= OnKey;
 		KeyboardShortCutManager.onKey += OnKey;
 	}
 
@@ -173,6 +174,7 @@ public class BuildingPalette_FolderItem : MonoBehaviour
 
 	void OnOnDeselectRename()
 	{
+		KeyboardShortCutManager.onKey -= OnKey;
 		// A name that is unchanged is always accepted; a name already used by another palette
 		// reopens rename after the warning.
 		if (!uiInput_Text.value.Equals(_brickPalette.Name) && !PaletteDataBase.Instance.IsNewPaletteName(uiInput_Text.value))
