@@ -16,21 +16,20 @@ public class CP_CurrentColor : MonoBehaviour {
 
     public void OnClickCurrentColor() {
         InstantiateColorFinder();
-        ToggleShowHide();
+        if (colorFinder != null) {
+            ToggleShowHide();
+        }
     }
 
     private void InstantiateColorFinder() {
-        // The first click only creates the finder; it is hooked up on a later call once
-        // ColorFinder.current exists.
+        // The finder is created if needed and hooked up as soon as ColorFinder.current exists.
         if (ColorFinder.current == null) {
             ColorFinder.Instantiate();
         }
-        else {
-            if (colorFinder == null) {
-                colorFinder = ColorFinder.current;
-                colorFinder.onColorSelected += OnColorSelected;
-                colorFinder.onCheapestColorSelected += ToggleShowHide;
-            }
+        if (colorFinder == null && ColorFinder.current != null) {
+            colorFinder = ColorFinder.current;
+            colorFinder.onColorSelected += OnColorSelected;
+            colorFinder.onCheapestColorSelected += ToggleShowHide;
         }
     }
 
