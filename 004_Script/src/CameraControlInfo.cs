@@ -164,9 +164,10 @@ public class CameraControlInfo
         else
             isReversed = false;
 
-        theta += 0.017453292f * f0Dir.x;
         if (isReversed)
             f0Dir.x *= -1;
+        theta += 0.017453292f * f0Dir.x;
+        f0Dir = Vector3.zero;
 
         isChanged = true;
     }
