@@ -45,6 +45,8 @@ public class CollaborationClientHandler
 
     public CollaborationClientHandler(string uri)
     {
+        Uri address = new Uri(uri);
+        _socket = new TcpClient(address.Host, address.Port);
         _socket.SendBufferSize = 8192;
         _socket.ReceiveBufferSize = 8192;
         _stream = _socket.GetStream();
