@@ -850,7 +850,7 @@ public class CollaborationManager : MonoBehaviour
 
             foreach (var curLine in collFileLines)
             {
-                var trimmedCurLine = curLine;
+                var trimmedCurLine = curLine.Trim();
                 if (trimmedCurLine.StartsWith("0 BUILD_TOGETHER_CUSTOM_MODEL "))
                 {
                     if (linesListForAModel.Count != 0) ParseColliderFile(linesListForAModel);
@@ -1573,6 +1573,14 @@ public class CollaborationManager : MonoBehaviour
             }
             else
             {
+                while (!ModelLibrary.Instance.IsModelOptimized(part.PartName))
+                {
+                    if (!isConnected) break;
+                    yield return null;
+                }
+
+                part.Model = ModelLibrary.Instance.getModelForFileName(part.PartName, false);
+
                 while (!ModelLibrary.Instance.IsModelOptimized(part.PartName) ||
                        !part.Model.IsFullyLoadedWithPhysicalInfo ||
                        (part.Model.IsModifiedFlexibleOrAssemblyBrick && !ModelLibrary.Instance.IsModelOptimized(part.Model.OriginalFilename)))
@@ -1816,7 +1824,8 @@ public class CollaborationManager : MonoBehaviour
         if (mIsServer)
         {
             _idToLastPingTime.Remove(msgA.initiatorId);
-            _builderNameToIdDic.Remove(idToBuilderNameDic[msgA.initiatorId]);
+            if (idToBuilderNameDic.ContainsKey(msgA.initiatorId))
+                _builderNameToIdDic.Remove(idToBuilderNameDic[msgA.initiatorId]);
             idToBuilderNameDic.Remove(msgA.initiatorId);
             selectingBricksByBuilders.Remove(msgA.initiatorId);
         }
