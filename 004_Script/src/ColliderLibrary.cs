@@ -181,11 +181,14 @@ public class ColliderLibrary : IInitializable, IDisposable
         var mappingInfo = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw(modelFileName);
         if (mappingInfo != null)
         {
-            // Only one base mapping step is taken here, while getColliderForModel walks the whole
-            // chain.
-            var temp = PartIdInfoManager.Instance.GetMappingInfoFromStudioItemNo(mappingInfo.baseStudioItemNo);
-            if (temp != null)
-                modelName = temp.ldrawItemNo;
+            // Walks the whole base mapping chain, as getColliderForModel does.
+            var temp = mappingInfo;
+            while (temp != null && !temp.studioItemNo.Equals(temp.baseStudioItemNo))
+            {
+                temp = PartIdInfoManager.Instance.GetMappingInfoFromStudioItemNo(temp.baseStudioItemNo);
+                if (temp != null)
+                    modelName = temp.ldrawItemNo;
+            }
         }
 
         if (modelName.EndsWith(".dat")) modelName = modelName.Replace(".dat", ".col");
