@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -103,15 +104,15 @@ public abstract class ColliderShape : ICollider, IPhysics
 
         // LDraw rows are transposed into the matrix, and terms linking Z with X or Y are negated
         // to switch handedness.
-        transformMatrix.m00 = float.Parse(tokens[2]);
-        transformMatrix.m01 = float.Parse(tokens[5]);
-        transformMatrix.m02 = -float.Parse(tokens[8]);
-        transformMatrix.m10 = float.Parse(tokens[3]);
-        transformMatrix.m11 = float.Parse(tokens[6]);
-        transformMatrix.m12 = -float.Parse(tokens[9]);
-        transformMatrix.m20 = -float.Parse(tokens[4]);
-        transformMatrix.m21 = -float.Parse(tokens[7]);
-        transformMatrix.m22 = float.Parse(tokens[10]);
+        transformMatrix.m00 = float.Parse(tokens[2], CultureInfo.InvariantCulture);
+        transformMatrix.m01 = float.Parse(tokens[5], CultureInfo.InvariantCulture);
+        transformMatrix.m02 = -float.Parse(tokens[8], CultureInfo.InvariantCulture);
+        transformMatrix.m10 = float.Parse(tokens[3], CultureInfo.InvariantCulture);
+        transformMatrix.m11 = float.Parse(tokens[6], CultureInfo.InvariantCulture);
+        transformMatrix.m12 = -float.Parse(tokens[9], CultureInfo.InvariantCulture);
+        transformMatrix.m20 = -float.Parse(tokens[4], CultureInfo.InvariantCulture);
+        transformMatrix.m21 = -float.Parse(tokens[7], CultureInfo.InvariantCulture);
+        transformMatrix.m22 = float.Parse(tokens[10], CultureInfo.InvariantCulture);
         return 13;
     }
 
@@ -123,7 +124,7 @@ public abstract class ColliderShape : ICollider, IPhysics
 
         //LDraw'sXZY to UTXYZ
         //  L an R conversion
-        returnString = string.Format("{0} {1} {2} {3} {4} {5} {6} {7} {8} {9} {10} {11} {12} {13}",
+        returnString = string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3} {4} {5} {6} {7} {8} {9} {10} {11} {12} {13}",
             (int) ColliderType, //Type
             0, //Color always black
             transformMatrix.m00, //Matrix
@@ -149,12 +150,12 @@ public abstract class ColliderShape : ICollider, IPhysics
         {
             // Rounds to two decimals, e.g. 12.3456 becomes 12.35. The fallback parses as double
             // for strings float.Parse rejects.
-            var ret = Mathf.Round(float.Parse(str) * 100f) / 100f;
+            var ret = Mathf.Round(float.Parse(str, CultureInfo.InvariantCulture) * 100f) / 100f;
             return ret;
         }
         catch
         {
-            var ret = Mathf.Round((float) double.Parse(str) * 100f) / 100f;
+            var ret = Mathf.Round((float) double.Parse(str, CultureInfo.InvariantCulture) * 100f) / 100f;
             return ret;
         }
     }
