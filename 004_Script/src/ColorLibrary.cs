@@ -574,7 +574,11 @@ public class ColorLibrary : IColorLibrary, IInitializable, IDisposable
                     // Add throws on a duplicate id. The catch then drops the rest of that row,
                     // including its color table entries.
                     m_colorMappingMapFromLDraw.Add(ldrawColorId, info);
-                    m_colorMappingMapFromBL.Add(blColorId, info);
+                    if (blColorId != 0)
+                    {
+                        m_colorMappingMapFromBL.Add(blColorId, info);
+                    }
+
                     if (lddColorCode != 0)
                     {
                         m_colorMappingMapFromLDD.Add(lddColorCode, info);
