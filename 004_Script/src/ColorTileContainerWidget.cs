@@ -62,6 +62,10 @@ public class ColorTileContainerWidget : MonoBehaviour {
     public void UpdateFlowLayout() {
         // Height is the laid-out content plus 30 pixels for the title bar; listeners are told so
         // stacked panels can move.
+        if (flowLayout == null) {
+            getComponents();
+        }
+
         flowLayout.Reposition();
         collapsableWidget.ChangeOriginalHeight(flowLayout.height + 30);
         if (onResizeWidget != null) {
