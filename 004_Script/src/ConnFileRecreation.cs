@@ -54,9 +54,12 @@ public class ConnFileRecreation : MonoBehaviour
                 if (!convertedTypicalName.Equals("NULL") && listDuplicateAfterModificatedFileName.Contains(convertedTypicalName) == false)
                 {
                     var fullOriginalFileName = "C:/connectivity/" + fileNameOriginal + ".conn";
-                    // Only logs a missing file; the read below still throws if it does not exist.
+                    // A missing file is logged and skipped.
                     if (!File.Exists(fullOriginalFileName))
+                    {
                         UnityEngine.Debug.LogError("File is not existed!!");
+                        continue;
+                    }
 
                     var strings = File.ReadAllLines(fullOriginalFileName);
                     string contentsStr = "";
@@ -84,11 +87,14 @@ public class ConnFileRecreation : MonoBehaviour
                 {
                     // The existing base-name file is rewritten from this variant only when that
                     // file has no lines.
-                    if (new List<string>(File.ReadAllLines("C:/connectivity/" + convertedTypicalName + ".conn")).Count == 0)
+                    if (!File.Exists("C:/connectivity/" + convertedTypicalName + ".conn") || new List<string>(File.ReadAllLines("C:/connectivity/" + convertedTypicalName + ".conn")).Count == 0)
                     {
                         var contentFileFirstSource = "C:/connectivity/" + fileNameOriginal + ".conn";
                         if (!File.Exists(contentFileFirstSource))
+                        {
                             UnityEngine.Debug.LogError("File is not existed!!");
+                            continue;
+                        }
                         UnityEngine.Debug.Log(contentFileFirstSource + " ~~~~ " + convertedTypicalName);
                         var strings = File.ReadAllLines(contentFileFirstSource);
                         string contentsStr = "";
