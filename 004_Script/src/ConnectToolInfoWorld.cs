@@ -427,7 +427,7 @@ public class ConnectToolInfoWorld : MonoBehaviour
 
                                 // The smaller piece length of target and source is used, so a pin
                                 // source on a plain target is still split into single units.
-                                int cylinderLength = Mathf.Min(GetConnectionCylinderLength(conn), GetConnectionCylinderLength(ToolBar_SnapTool.Current.FromConnectivity));
+                                int cylinderLength = Mathf.Min(GetConnectionCylinderLength(conn), GetConnectionCylinderLength(fromCandConn));
 
                                 for (int i = 0; i < conn.Length; i += cylinderLength)
                                 {
