@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System;
+using System.Globalization;
 using UnityEngine;
 using Studio.Common;
 using Studio.Connectivity;
@@ -78,9 +79,9 @@ public abstract class Connectivity : IConnectivity, IPhysics
             cachedLocalPosition = Vector3.zero;
             cachedLocalFrontDirectionVector = Vector3.zero;
             cachedLocalDirectionVector = Vector3.zero;
-            // This calls ParentPart.TransformMatrix, so it needs a parent part to be set. If there
-            // is none, the property read throws before the null check in the overload can run.
-            updateConnectivityOrientationInfo();
+            // This calls ParentPart.TransformMatrix, so it runs only when a parent part is set.
+            if (ParentPart != null)
+                updateConnectivityOrientationInfo();
         }
     }
 
@@ -492,15 +493,15 @@ public abstract class Connectivity : IConnectivity, IPhysics
         transformMatrix.m13 = parseFloat(items[12]);
         transformMatrix.m23 = -parseFloat(items[13]);
 
-        transformMatrix.m00 = float.Parse(items[2]);
-        transformMatrix.m01 = float.Parse(items[5]);
-        transformMatrix.m02 =-float.Parse(items[8]);
-        transformMatrix.m10 = float.Parse(items[3]);
-        transformMatrix.m11 = float.Parse(items[6]);
-        transformMatrix.m12 =-float.Parse(items[9]);
-        transformMatrix.m20 =-float.Parse(items[4]);
-        transformMatrix.m21 =-float.Parse(items[7]);
-        transformMatrix.m22 = float.Parse(items[10]);
+        transformMatrix.m00 = float.Parse(items[2], CultureInfo.InvariantCulture);
+        transformMatrix.m01 = float.Parse(items[5], CultureInfo.InvariantCulture);
+        transformMatrix.m02 =-float.Parse(items[8], CultureInfo.InvariantCulture);
+        transformMatrix.m10 = float.Parse(items[3], CultureInfo.InvariantCulture);
+        transformMatrix.m11 = float.Parse(items[6], CultureInfo.InvariantCulture);
+        transformMatrix.m12 =-float.Parse(items[9], CultureInfo.InvariantCulture);
+        transformMatrix.m20 =-float.Parse(items[4], CultureInfo.InvariantCulture);
+        transformMatrix.m21 =-float.Parse(items[7], CultureInfo.InvariantCulture);
+        transformMatrix.m22 = float.Parse(items[10], CultureInfo.InvariantCulture);
 
         fileName = items[items.Length-1];
 		// The returned count is fixed and does not depend on how many fields the line held.
@@ -750,7 +751,7 @@ public abstract class Connectivity : IConnectivity, IPhysics
         // Values are written in the same column order and with the same sign flips that
         // parseString and parseBytes undo. With six decimals, a write-then-read cycle keeps
         // positions exact to two decimals.
-        string transformString = string.Format("{0:f6} {1:f6} {2:f6} {3:f6} {4:f6} {5:f6} {6:f6} {7:f6} {8:f6} {9:f6} {10:f6} {11:f6}",
+        string transformString = string.Format(CultureInfo.InvariantCulture, "{0:f6} {1:f6} {2:f6} {3:f6} {4:f6} {5:f6} {6:f6} {7:f6} {8:f6} {9:f6} {10:f6} {11:f6}",
                          transformMatrix.m00, transformMatrix.m10, -transformMatrix.m20,
                          transformMatrix.m01, transformMatrix.m11, -transformMatrix.m21,
                          -transformMatrix.m02, -transformMatrix.m12, transformMatrix.m22,
@@ -800,11 +801,11 @@ public abstract class Connectivity : IConnectivity, IPhysics
         {
             // Rounds to two decimals; 1.234 becomes 1.23. The double fallback retries values that
             // float.Parse rejects.
-            return Mathf.Round(float.Parse(str)*100f) / 100f;
+            return Mathf.Round(float.Parse(str, CultureInfo.InvariantCulture)*100f) / 100f;
         }
         catch
         {
-            return Mathf.Round ((float)double.Parse(str) * 100f) / 100f;
+            return Mathf.Round ((float)double.Parse(str, CultureInfo.InvariantCulture) * 100f) / 100f;
         }
     }
 }
