@@ -11,8 +11,8 @@ public class ConnectivityInfo
     public float depth;
 
     /// <summary>
-    /// Throws if obj is not a ConnectivityInfo, since the cast yields null and is then
-    /// dereferenced. Equality also needs equal depth, while the hash uses only the connectivity, so
+    /// Returns false if obj is not a ConnectivityInfo.
+    /// Equality also needs equal depth, while the hash uses only the connectivity, so
     /// equal objects still hash alike.
     /// </summary>
     public override bool Equals(object obj)
@@ -22,7 +22,7 @@ public class ConnectivityInfo
             return false;
         }
 
-        if ((obj as ConnectivityInfo).connectivity == null)
+        if (!(obj is ConnectivityInfo) || (obj as ConnectivityInfo).connectivity == null)
         {
             return false;
         }
