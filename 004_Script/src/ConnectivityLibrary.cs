@@ -192,12 +192,16 @@ public class ConnectivityLibrary
         PartInfo partInfo = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw(modelFileName);
         if (partInfo != null)
         {
-            // Unlike getConnectivityForName, this follows the base item only one level. Both
+            // Like getConnectivityForName, this follows the whole base-item chain. Both
             // methods must reach the same key for the loaded entry to be found.
-            PartInfo info = PartIdInfoManager.Instance.GetMappingInfoFromStudioItemNo(partInfo.baseStudioItemNo);
-            if (info != null)
+            PartInfo info = partInfo;
+            while (info != null && !info.studioItemNo.Equals(info.baseStudioItemNo))
             {
-				lowerModelFileName = info.ldrawItemNo;
+                info = PartIdInfoManager.Instance.GetMappingInfoFromStudioItemNo(info.baseStudioItemNo);
+                if (info != null)
+                {
+				    lowerModelFileName = info.ldrawItemNo;
+                }
             }
         }
 
@@ -206,10 +210,13 @@ public class ConnectivityLibrary
 			lowerModelFileName = lowerModelFileName.Replace(".dat", ".conn");
         }
 
-		if (loadedConnectivityMap.ContainsKey(lowerModelFileName))
-        {
-            return true;
-        }
+		lock (syncRoot)
+		{
+			if (loadedConnectivityMap.ContainsKey(lowerModelFileName))
+			{
+				return true;
+			}
+		}
 
         if (nameToPathMap == null)
         {
@@ -228,9 +235,12 @@ public class ConnectivityLibrary
                 connectivityList.Add(physical as IConnectivity);
             }
 		
-			// Add throws if another caller inserted the same key after the ContainsKey check,
-			// because this path does not take the lock.
-			loadedConnectivityMap.Add(lowerModelFileName, connectivityList);
+			lock (syncRoot)
+			{
+				// Another caller may have stored the same key after the ContainsKey check; the
+				// indexer replaces that entry.
+				loadedConnectivityMap[lowerModelFileName] = connectivityList;
+			}
             return true;
         }
         else
