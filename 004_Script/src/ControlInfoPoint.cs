@@ -185,6 +185,11 @@ public class ControlInfoPoint : MonoBehaviour
 
     public void ClearHighlight()
     {
+        if (prevHighlightedPoint == this)
+        {
+            prevHighlightedPoint = null;
+        }
+
         GetComponent<MeshRenderer>().material = defaultMaterial;
         IsHighlight = false;
     }
