@@ -160,6 +160,7 @@ public class CopyNPasteManager
         if (GameWorld.Current == null)
         {
             // The flag is taken before Copy so it reflects the selection type being cut.
+            if (Ins_PageDesign_PageView.Current != null)
             changed = Ins_PageDesign_PageView.Current.SelectingComponentType ==
                       Ins_PageDesign_PageView.SelectingComponentT.Text ||
                       Ins_PageDesign_PageView.Current.SelectingComponentType ==
@@ -445,8 +446,9 @@ public class CopyNPasteManager
         SelectionManager.Instance.addToSelection(newBrickList, false);
         MenuHandler.HandleAddSelectedBricksToRecent();
 
-        // Assumes a current viewport exists here, unlike the null check in Paste().
-        if (!ViewportsManager.Instance.CurrentViewport.ViewportBrickControl.IsHover)
+        // Without a current viewport the cursor is treated as not hovering, as in Paste().
+        if (ViewportsManager.Instance.CurrentViewport == null ||
+            !ViewportsManager.Instance.CurrentViewport.ViewportBrickControl.IsHover)
             SelectionManager.Instance.PointingPosInWorld = SelectionManager.Instance.CenterOfSelectingList;
 
         onPasted?.Invoke();
