@@ -50,10 +50,11 @@ public class FailedToInitializeTroubleShootWindow : MonoBehaviour {
         dragObj.contentRect = obj.GetComponent<UIWidget>();
         dragObj.panelRegion = UIRoot.list[0].GetComponent<UIPanel>();
 
-        // Assumes PanelForOverlay exists; if it is missing, this line throws even though the
-        // parenting above was skipped. Two levels above it so the shadow drawn there sits
-        // underneath.
-        obj.transform.Find("Panel").GetComponent<UIPanel>().depth = PanelObj.GetComponent<UIPanel>().depth + 2;
+        // Only set when PanelForOverlay exists, as with the parenting above. Two levels above it
+        // so the shadow drawn there sits underneath.
+        if(PanelObj != null) {
+            obj.transform.Find("Panel").GetComponent<UIPanel>().depth = PanelObj.GetComponent<UIPanel>().depth + 2;
+        }
 
         return item;
     }
