@@ -163,7 +163,7 @@ public class FlexibleBrickManager : IInitializable
                 ActivateChain(k_LinkLength_Chain);
                 break;
             case FlexiblePartType.Chain_Short:
-                ActivateChain(k_LinkLength_Chain);
+                ActivateChain(k_LinkLength_Chain_Short);
                 break;
             case FlexiblePartType.Hose:
                 ActivateHose();
