@@ -83,7 +83,10 @@ public class GalleryItemManager : System.IDisposable, IInitializable, IValidatab
 
             if (!File.Exists(pathToCachedIOFile))
             {
-                await _galleryAPI.DownloadIOFileAsync(modelId, pathToCachedIOFile, null);
+                if (!await _galleryAPI.DownloadIOFileAsync(modelId, pathToCachedIOFile, null))
+                {
+                    return false;
+                }
 
                 modelDetail.DownloadCount += 1;
             }
@@ -138,6 +141,10 @@ public class GalleryItemManager : System.IDisposable, IInitializable, IValidatab
         if (imgInBytes == null)
         {
             imgInBytes = DownloadData(url);
+            if (imgInBytes == null)
+            {
+                return new Texture2D(1, 1);
+            }
             WriteImageToLocal(url, imgInBytes);
         }
 
@@ -465,7 +472,7 @@ public class GalleryItemManager : System.IDisposable, IInitializable, IValidatab
             catch (Exception e)
             {
                 Debug.LogException(e);
-                break;
+                await UniTask.Delay(1000);
             }
 
             try
@@ -577,8 +584,12 @@ public class GalleryItemManager : System.IDisposable, IInitializable, IValidatab
                     url = _requestWaitingImageURLQueue.Dequeue();
                 }
 
-                _urlToImageDic[url] = DownloadData(url);
-                WriteImageToLocal(url, _urlToImageDic[url]);
+                var data = DownloadData(url);
+                if (data != null)
+                {
+                    _urlToImageDic[url] = data;
+                    WriteImageToLocal(url, data);
+                }
             }
             catch (Exception e)
             {
