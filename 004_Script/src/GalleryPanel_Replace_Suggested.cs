@@ -272,9 +272,9 @@ public class GalleryPanel_Replace_Suggested : MonoBehaviour
 		// The bar size is clamped to at least 0.05 so very long lists still have a grabbable
 		// thumb.
 		verticalScrollBar.barSize = Mathf.Max(scrollViewWidget.height / mTotalHeight, 0.05f);
-		// Divides by zero when mTotalHeight equals the view height; the scroll bar then receives a
-		// non-finite value.
-		verticalScrollBar.value = -uiPanel.clipOffset.y / (mTotalHeight - scrollViewWidget.height); // clipOffset.y is negative value, so put '-'
+		// When the content is no taller than the view there is nothing to scroll, so the value is 0.
+		float scrollableHeight = mTotalHeight - scrollViewWidget.height;
+		verticalScrollBar.value = scrollableHeight > 0f ? -uiPanel.clipOffset.y / scrollableHeight : 0f; // clipOffset.y is negative value, so put '-'
 		if (verticalScrollBar.barSize > 0.9999999f)
 		{
 			verticalScrollBar.gameObject.SetActive(false);
