@@ -161,8 +161,8 @@ public class GameWorld : MonoBehaviour
 		// assembly brick with an unoptimised original goes back on the queue. It is retried in a
 		// later frame.
 		if (!ModelLibrary.Instance.IsModelOptimized(part.PartName)
-		   ||!part.Model.IsFullyLoadedWithPhysicalInfo
-		   ||(part.Model.IsModifiedFlexibleOrAssemblyBrick && !ModelLibrary.Instance.IsModelOptimized(part.Model.OriginalFilename)))
+		   ||part.Model?.IsFullyLoadedWithPhysicalInfo == false
+		   ||(part.Model?.IsModifiedFlexibleOrAssemblyBrick == true && !ModelLibrary.Instance.IsModelOptimized(part.Model.OriginalFilename)))
 		{
 			waitingPartToAddList.Add(part);
 			return null;
@@ -976,9 +976,9 @@ public class GameWorld : MonoBehaviour
 						{
 							tempList[packedPartIndex].Model.GetLoadProgress(out int completeCount, out int totalCount);
 
-							partialTotalModelCount += completeCount;
-							partialCompletedModelCount += totalCount;
-							partialTotalRenderingCount += completeCount;
+							partialTotalModelCount += totalCount;
+							partialCompletedModelCount += completeCount;
+							partialTotalRenderingCount += totalCount;
 						}
 						else
 						{
