@@ -6,6 +6,7 @@ using Ionic.Zip;
 using UnityEngine.Events;
 using HtmlAgilityPack;
 using Cysharp.Threading.Tasks;
+using System.Globalization;
 using Script.Services;
 using Script.PriviNex.Analytics;
 using Script.Supports;
@@ -280,10 +281,10 @@ public class HomeScreen_ModelDetail : MonoBehaviour
             // Both server time and publish date are in milliseconds, so the difference times 10000
             // gives TimeSpan ticks.
             TimeSpan diffTimeSpan = TimeSpan.FromTicks((PriviNexManager.Instance.CurrentServerTick - uploadDate) * 10000);
-            // Days above 1 are shown in weeks or as a date. For example, 20 days gives weekNumber
+            // A day or more is shown in days, weeks or as a date. For example, 20 days gives weekNumber
             // 2, shown as "2 weeks ago". 40 days gives 5, which is over 4, so the full date is
             // shown.
-            if (diffTimeSpan.Days > 1) //하루가 넘은 경우 날짜 표시
+            if (diffTimeSpan.Days >= 1) //하루가 넘은 경우 날짜 표시
             {
                 int weekNumber = diffTimeSpan.Days / 7;
 
@@ -564,20 +565,20 @@ public class HomeScreen_ModelDetail : MonoBehaviour
                         string fontSize_param;
                         if (styleParamDic.TryGetValue("font-size", out fontSize_param))
                         {
-                            // Only whole numbers are read in these units. For example, "2em" gives
+                            // Numbers are read in these units. For example, "2em" gives
                             // 24, "150%" gives 18, and "14px" gives 14. Other units keep the size
                             // from the tags.
                             if (fontSize_param.EndsWith("em"))
                             {
-                                fontSize_tag = 12 * (int.Parse(fontSize_param.Substring(0, fontSize_param.IndexOf("em"))));
+                                fontSize_tag = (int)(12 * float.Parse(fontSize_param.Substring(0, fontSize_param.IndexOf("em")), CultureInfo.InvariantCulture));
                             }
                             else if (fontSize_param.EndsWith("%"))
                             {
-                                fontSize_tag = (int)(12 * (int.Parse(fontSize_param.Substring(0, fontSize_param.IndexOf("%"))) / 100.0f));
+                                fontSize_tag = (int)(12 * (float.Parse(fontSize_param.Substring(0, fontSize_param.IndexOf("%")), CultureInfo.InvariantCulture) / 100.0f));
                             }
                             else if (fontSize_param.EndsWith("px"))
                             {
-                                fontSize_tag = int.Parse(fontSize_param.Substring(0, fontSize_param.IndexOf("px")));
+                                fontSize_tag = (int)float.Parse(fontSize_param.Substring(0, fontSize_param.IndexOf("px")), CultureInfo.InvariantCulture);
                             }
                         }
 
@@ -688,7 +689,7 @@ public class HomeScreen_ModelDetail : MonoBehaviour
                                 SetLabel(label, newLineText, isALink, linkUrl, styleParamDic);
                                 monitorSize = NGUIText.CalculatePrintedSize(newLineText, true);
                                 label.width = m_Widget_ModelDescriptionArea.width - xOffset;
-                                label.height = fontSize_tag;
+                                label.height = Mathf.CeilToInt(monitorSize.y);
                                 label.ProcessText();
                                 if (newLineText != null)
                                 {
@@ -863,8 +864,8 @@ public class HomeScreen_ModelDetail : MonoBehaviour
     /// Groups description labels into lines by equal y, in child order. Each label is moved down so
     /// it shares a baseline with the tallest on its line, and every later line is also moved down
     /// by how much earlier lines exceeded NewLineHeight. For example, a 16-high label on a 12-unit
-    /// line moves later lines down by a further 4. Returns the total extra shift, which is zero or
-    /// negative.
+    /// line moves later lines down by a further 4. Returns the total extra shift, which is positive
+    /// when lines are taller than NewLineHeight.
     /// </summary>
     int AlineContents()
     {
@@ -952,7 +953,7 @@ public class HomeScreen_ModelDetail : MonoBehaviour
         GenerateContents(doc.DocumentNode, 0, 0, out x, out y, new List<HtmlNode>());
         int alinedYOffset = AlineContents();
 
-        y += alinedYOffset;
+        y -= alinedYOffset;
         // Y runs downward as negative values, so the area height is the negated final pen
         // position, including the alignment shift.
         m_Widget_ModelDescriptionArea.height = -y;
