@@ -302,9 +302,9 @@ public class HomeScreen_ScrollView : MonoBehaviour
             numOfColumn = 1;
         }
 
-        // Total content height uses a fractional row count. Example: 10 items in 4 columns gives
-        // 2.5 rows times 136, which is 340.
-        mTotalHeight = numOfItem * 1f / numOfColumn * 136f;
+        // Total content height rounds the row count up. Example: 10 items in 4 columns gives
+        // 3 rows times 136, which is 408.
+        mTotalHeight = Mathf.CeilToInt(numOfItem * 1f / numOfColumn) * 136f;
         verticalScrollBar.barSize = Mathf.Max(m_Widget_scrollViewWidget.height / mTotalHeight, 0.05f);
         verticalScrollBar.value = -uiPanel.clipOffset.y / (mTotalHeight - m_Widget_scrollViewWidget.height);
 
@@ -437,7 +437,7 @@ public class HomeScreen_ScrollView : MonoBehaviour
             {
                 // Maps the item index to a page that starts at 1, and to a position inside that
                 // page of _modelPageSize items.
-                int pageIndex = brickTexture.Index / (_modelPageSize - 1) + 1;
+                int pageIndex = brickTexture.Index / _modelPageSize + 1;
                 int indexOffset = brickTexture.Index % _modelPageSize;
                 if (brickTexture.ModelInfo == null)
                 {
