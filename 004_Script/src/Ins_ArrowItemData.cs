@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class Ins_ArrowItemData : Ins_IContentItemData
@@ -195,13 +196,13 @@ public class Ins_ArrowItemData : Ins_IContentItemData
 			// loaded, so it only survives when the list stays empty.
 			comps = xmlElement.GetAttribute("Rect").Split(new char[] {' '});
 			if (comps.Length == 4) {
-				m_ContentRect = new Rect(float.Parse(comps[0]), float.Parse(comps[1]), float.Parse(comps[2]), float.Parse(comps[3]));
+				m_ContentRect = new Rect(ParseFloat(comps[0]), ParseFloat(comps[1]), ParseFloat(comps[2]), ParseFloat(comps[3]));
 			}
 
 			float alpha;
 			// Rotation and the other fields are set directly so loading raises no change events;
 			// Depth is the exception and may fire the depth event.
-			if (float.TryParse(xmlElement.GetAttribute("Rotation"), out alpha)) {
+			if (float.TryParse(xmlElement.GetAttribute("Rotation").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out alpha)) {
 				m_rotation = alpha;
 			}
 
@@ -224,7 +225,7 @@ public class Ins_ArrowItemData : Ins_IContentItemData
 
 			comps = xmlElement.GetAttribute("Color").Split(new char[] {' '});
 			if (comps.Length == 3) {
-				m_color = new Color(float.Parse(comps[0]), float.Parse(comps[1]), float.Parse(comps[2]));
+				m_color = new Color(ParseFloat(comps[0]), ParseFloat(comps[1]), ParseFloat(comps[2]));
 			}
 
 			// Points are stored as x y pairs; at least two points are needed, and a trailing odd
@@ -232,7 +233,7 @@ public class Ins_ArrowItemData : Ins_IContentItemData
 			comps = xmlElement.GetAttribute("PointList").Split(new char[] {' '});
 			if (comps.Length >= 4) {
 				for (int n = 0; n < (comps.Length / 2); n++) {
-					Vector2 point = new Vector2(float.Parse(comps[n * 2 + 0]), float.Parse(comps[n * 2 + 1]));
+					Vector2 point = new Vector2(ParseFloat(comps[n * 2 + 0]), ParseFloat(comps[n * 2 + 1]));
 					// Points are appended, so this assumes the list starts empty, as it does from
 					// the XML constructor.
 					m_pointList.Add(point);
@@ -243,6 +244,12 @@ public class Ins_ArrowItemData : Ins_IContentItemData
 		}
 		RecalcuteContentRect();
 	}
+
+	// Files written on a system with a comma decimal separator hold commas; they are read alike.
+	private static float ParseFloat(string s)
+	{
+		return float.Parse(s.Replace(',', '.'), CultureInfo.InvariantCulture);
+	}
     
 	public void WriteToXML(System.Xml.XmlDocument xmlDoc, System.Xml.XmlNode parentNode)
 	{
@@ -251,21 +258,20 @@ public class Ins_ArrowItemData : Ins_IContentItemData
 		parentNode.AppendChild(xmlEle);
 
 		xmlEle.SetAttribute("Depth", this.Depth.ToString());
-		// Numbers use the current culture's ToString, matched by the culture-dependent float.Parse
-		// on load.
-		xmlEle.SetAttribute("Rect", string.Format("{0} {1} {2} {3}", this.ContentRect.x, this.ContentRect.y, this.ContentRect.width, this.ContentRect.height));
-		xmlEle.SetAttribute("Rotation", this.Rotation.ToString());
+		// Numbers are written with a dot, whatever the system's culture.
+		xmlEle.SetAttribute("Rect", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}", this.ContentRect.x, this.ContentRect.y, this.ContentRect.width, this.ContentRect.height));
+		xmlEle.SetAttribute("Rotation", this.Rotation.ToString(CultureInfo.InvariantCulture));
 		xmlEle.SetAttribute("StartStyle", this.StartStyle.ToString());
 		xmlEle.SetAttribute("EndStyle", this.EndStyle.ToString());
 		xmlEle.SetAttribute("Thickness", this.Thickness.ToString());
 		// Alpha is not saved; loading always rebuilds the color with alpha 1.
-		xmlEle.SetAttribute("Color", string.Format("{0} {1} {2}", this.Color.r, this.Color.g, this.Color.b));
+		xmlEle.SetAttribute("Color", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", this.Color.r, this.Color.g, this.Color.b));
 
 		{
 			string pointListString = "";
 			foreach (Vector2 point in this.m_pointList) {
 				if (pointListString.Length > 0) { pointListString += " "; }
-				pointListString += point.x.ToString() + " " + point.y.ToString();
+				pointListString += point.x.ToString(CultureInfo.InvariantCulture) + " " + point.y.ToString(CultureInfo.InvariantCulture);
 			}
 			xmlEle.SetAttribute("PointList", pointListString);
 		}
