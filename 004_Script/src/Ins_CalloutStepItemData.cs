@@ -94,7 +94,7 @@ public class Ins_CalloutStepItemData : Ins_IContentItemData
 
 				// Files older than this version stored the scale on another basis, so it is
 				// divided down to match what newer files hold.
-				if (insData.IsOlderThan("2.0.1_75"))
+				if (insData != null && insData.IsOlderThan("2.0.1_75"))
 				{
 					cameraScale /= 1.7647059f;
 				}
@@ -294,6 +294,6 @@ public class Ins_CalloutStepItemData : Ins_IContentItemData
 		WriteToXML(doc, root);
 
 		// Passing null insData assumes the loading code never dereferences it on this path.
-		return new Ins_CalloutStepItemData(null, root);
+		return new Ins_CalloutStepItemData(null, root["CallOutStepItemData"]);
 	}
 }
