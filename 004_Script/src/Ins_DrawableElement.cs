@@ -941,7 +941,7 @@ public class Ins_DrawableElement : MonoBehaviour
     /// <summary>
     /// Resyncs child elements with the sub-model after it is edited. It adds drawings for new
     /// sub-parts and destroys those for parts that have been removed. Colour 16 is resolved to the
-    /// parent colour in place, which overwrites the part's stored code.
+    /// parent colour for drawing only, so the part's stored code is kept.
     /// </summary>
     public void OnModelModified(LDrawPart part)
     {
@@ -956,16 +956,17 @@ public class Ins_DrawableElement : MonoBehaviour
                     LDrawPart lPart = p as LDrawPart;
 
                     //在準備直接呈現色彩(而不是systemcode-16)時, 如果發現系統色彩是16, 意味著該零件的顏色應與父集的顏色相同
-                    if (lPart.ColorCode == 16)
+                    int subPartColor = lPart.ColorCode;
+                    if (subPartColor == 16)
                     {
-                        lPart.ColorCode = part.ColorCode;
+                        subPartColor = part.ColorCode;
                     }
 
                     lDParts.Add(lPart);
 
                     if (!subPartToDEMap.ContainsKey(lPart))
                     {
-                        drawSubPart(lPart, !part.Model.IsRenderedAsSubModel, lPart.ColorCode, true, Preferences.Instance.Appearance.OutlineEdge.Value);
+                        drawSubPart(lPart, !part.Model.IsRenderedAsSubModel, subPartColor, true, Preferences.Instance.Appearance.OutlineEdge.Value);
                     }
                 }
             }
