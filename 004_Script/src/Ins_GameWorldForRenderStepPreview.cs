@@ -469,6 +469,11 @@ public class Ins_GameWorldForRenderStepPreview : MonoBehaviour
         ModelLibrary.Instance.clearModelLibrary();
         this.m_isNeedReLoad = true;
         
+        if (this._loadedFileService.LoadedFile == null)
+        {
+            return;
+        }
+        
         foreach (var subModel in this._loadedFileService.LoadedFile.SubModels)
         {
             subModel.InvalidateSubPartsModel();
