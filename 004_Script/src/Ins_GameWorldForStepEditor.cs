@@ -87,8 +87,8 @@ public class Ins_GameWorldForStepEditor : MonoBehaviour
 		// A part whose model or source file is not yet optimized, or lacks physical info, goes
 		// back on the waiting list and is retried on the next Update pass.
 		if (!ModelLibrary.Instance.IsModelOptimized(part.PartName) ||
-		    part.Model.IsFullyLoadedWithPhysicalInfo == false ||
-		    (!string.IsNullOrEmpty(part.Model.OriginalFilename) && !ModelLibrary.Instance.IsModelOptimized(part.Model.OriginalFilename)))
+		    part.Model?.IsFullyLoadedWithPhysicalInfo == false ||
+		    (!string.IsNullOrEmpty(part.Model?.OriginalFilename) && !ModelLibrary.Instance.IsModelOptimized(part.Model.OriginalFilename)))
 		{
 			this.waitingPartToAddList.Add(part);
 			return null;
