@@ -248,7 +248,7 @@ public class Ins_InsData
                         }
                     }
 
-                    XmlNodeList customLayoutDataNodeList = instruction.SelectNodes("CustomLayout");
+                    XmlNodeList customLayoutDataNodeList = instruction.SelectNodes("CustomLayouts/CustomLayout");
                     for (int i = 0; i < customLayoutDataNodeList.Count; i++)
                     {
                         XmlElement customLayoutXML = customLayoutDataNodeList.Item(i) as XmlElement;
