@@ -346,8 +346,8 @@ public class Ins_MenuHandler : UnityEngine.MonoBehaviour
             allPartList = Ins_StepEditor.Current.CurrentStep.SubParts;
         }
         // The parts still selected are dropped from the full list, leaving exactly the unselected
-        // ones. In the step editor this list is the step's own SubParts, so the removal edits that
-        // list in place. The other two branches copy into a new list first.
+        // ones. Every branch works on a new list (SubParts builds one on each read), so the removal
+        // never edits the model.
         allPartList.RemoveAll((part) =>
         {
             if (selectionPartList.Contains(part)) return true;
