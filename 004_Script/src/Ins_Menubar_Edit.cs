@@ -149,17 +149,17 @@ public class Ins_Menubar_Edit : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs after OnUpdateSelectionOrCopyPaste in each Update and disables undo and redo whatever
-    /// the stack state, so they stay disabled.
+    /// Runs after OnUpdateSelectionOrCopyPaste in each Update and disables undo and redo when
+    /// their stacks are empty.
     /// </summary>
     void OnUpdateUndoRedo()
     {
-        if (undoMenu.IsDisable == false)
+        if (UndoRedoManager.Instance.IsEmpty_Undo && undoMenu.IsDisable == false)
         {
             undoMenu.disable();
         }
 
-        if (redoMenu.IsDisable == false)
+        if (UndoRedoManager.Instance.IsEmpty_Redo && redoMenu.IsDisable == false)
         {
             redoMenu.disable();
         }
