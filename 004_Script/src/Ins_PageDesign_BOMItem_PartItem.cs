@@ -207,7 +207,7 @@ public class Ins_PageDesign_BOMItem_PartItem : MonoBehaviour
             return;
         }
 
-        if (m_isNeedUpdateCount == true)
+        if (m_isNeedUpdateCount == true && m_part != null)
         {
             this.m_count.text = this.m_countValue.ToString() + "x" + "\r\n" + GetLabel(IdStyle, m_part);
             m_isNeedUpdateCount = false;
