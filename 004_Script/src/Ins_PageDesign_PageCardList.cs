@@ -227,9 +227,10 @@ public class Ins_PageDesign_PageCardList : MonoBehaviour
 				PostCurrentPageItemData = null;
 			}
 
-			// This assumes a current card exists, which the rebuild's focus step provides when
+			// This needs a current card, which the rebuild's focus step provides when
 			// there are pages.
-			AdjustScrollBarPositionForItemMeta(m_CurrentPageCardMeta.PageItemMeta);
+			if (m_CurrentPageCardMeta != null)
+				AdjustScrollBarPositionForItemMeta(m_CurrentPageCardMeta.PageItemMeta);
 		}
 	}
 
@@ -508,6 +509,9 @@ public class Ins_PageDesign_PageCardList : MonoBehaviour
 			toDelete.Add(pageCardMeta.PageItemMeta);
 			allEmpty &= pageCardMeta.PageItemMeta.IsEmptyPage();
 		}
+
+		if (toDelete.Count == 0)
+			return;
 
 		if (allEmpty)
 		{
