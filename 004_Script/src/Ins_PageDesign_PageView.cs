@@ -481,7 +481,11 @@ public class Ins_PageDesign_PageView : MonoBehaviour
         if (m_SelectingComponentType != SelectingComponentT.CallOut &&
             m_SelectingComponentType != SelectingComponentT.CallOutArrow &&
             m_SelectingComponentType != SelectingComponentT.CallOutStep)
+        {
             SelectingCallOutItemMeta = null;
+            SelectingCalloutArrowItemMeta = null;
+            SelectingCalloutStepItemMeta = null;
+        }
         if (m_SelectingComponentType != SelectingComponentT.Image)
             SelectingImageItemMeta = null;
         if (m_SelectingComponentType != SelectingComponentT.Text)
