@@ -140,7 +140,8 @@ public class Ins_PageDesign_SizeGuideItemMeta : Ins_IPageDesign_ContentItemMeta
     
     public void Destroy()
     {
-        RemoveEventHandler();
+        if (m_ItemData != null)
+            RemoveEventHandler();
     }
     
     #endregion
