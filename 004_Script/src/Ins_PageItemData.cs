@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Xml;
 using System.IO;
+using System.Globalization;
 using System;
 
 public class Ins_PageItemData
@@ -892,7 +893,7 @@ public class Ins_PageItemData
             {
                 break;
             }
-            ResizebarList.Add(new Ins_PageItemData_ResizeBar(bool.Parse(sptStr[i + 0]), int.Parse(sptStr[i + 1]), int.Parse(sptStr[i + 2]), float.Parse(sptStr[i + 3])));
+            ResizebarList.Add(new Ins_PageItemData_ResizeBar(bool.Parse(sptStr[i + 0]), int.Parse(sptStr[i + 1]), int.Parse(sptStr[i + 2]), ParseResizebarOffset(sptStr[i + 3])));
         }
 
         tempStr = xmlElement.GetAttribute("IsLocked");
@@ -1028,6 +1029,15 @@ public class Ins_PageItemData
             AddSlotData(tempSlotData);
         }
     }
+    private static float ParseResizebarOffset(string s)
+    {
+        float value;
+        if (float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+        {
+            return value;
+        }
+        return float.Parse(s);
+    }
     public void WriteToXML(XmlDocument xmlDoc, XmlNode parentNode)
     {
         var instructionElement = xmlDoc.CreateElement("Page");
@@ -1041,7 +1051,7 @@ public class Ins_PageItemData
         var resizebarStr = "";
         for (int i = 0; i < ResizebarList.Count; i++)
         {
-            resizebarStr += string.Format("{0} {1} {2} {3:0.##}",
+            resizebarStr += string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3:0.##}",
                 ResizebarList[i].isVertical, ResizebarList[i].refIndex1, ResizebarList[i].refIndex2, ResizebarList[i].offset);
             if (ResizebarList.Count - 1 != i)
             {
