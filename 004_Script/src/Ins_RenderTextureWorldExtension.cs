@@ -133,9 +133,12 @@ public class Ins_RenderTextureWorldExtension : MonoBehaviour
             }
         }
 
-        // Stores the result as the step's default, so later calls return early through the cached
-        // path.
-        stepItemData.DefaultCameraControlInfo = cameraInfo;
+        // Stores the result as the step's default when the step has data, so later calls return
+        // early through the cached path.
+        if (stepItemData != null)
+        {
+            stepItemData.DefaultCameraControlInfo = cameraInfo;
+        }
 
         return cameraInfo;
     }
@@ -531,12 +534,15 @@ public class Ins_RenderTextureWorldExtension : MonoBehaviour
             if (insData != null)
             {
                 isActivatedCurrentStep = insData.StyleData.IsHighlightNewPart;
-                OutlineEffect.Instance.lineColor0 = insData.StyleData.HighlightNewPartColor;
-                // Outline thickness scales with componentScale. Corner outlines are turned on only
-                // when the line is at least 3 thick.
-                OutlineEffect.Instance.lineThickness = insData.StyleData.HighlightNewPartThickness * componentScale;
-                OutlineEffect.Instance.cornerOutlines =
-                    OutlineEffect.Instance.lineThickness >= 3;
+                if (OutlineEffect.Instance != null)
+                {
+                    OutlineEffect.Instance.lineColor0 = insData.StyleData.HighlightNewPartColor;
+                    // Outline thickness scales with componentScale. Corner outlines are turned on only
+                    // when the line is at least 3 thick.
+                    OutlineEffect.Instance.lineThickness = insData.StyleData.HighlightNewPartThickness * componentScale;
+                    OutlineEffect.Instance.cornerOutlines =
+                        OutlineEffect.Instance.lineThickness >= 3;
+                }
             }
         }
 
