@@ -299,9 +299,10 @@ public class Ins_SlotItemData
 
     public void RemoveContentData(Ins_IContentItemData contentData)
     {
-        // Removing the step item from the list does not clear m_stepItemData, so IsForStep stays
-        // true.
+        // Removing the step item from the list also clears m_stepItemData, so IsForStep becomes
+        // false.
         m_contentDataList.Remove(contentData);
+        if (contentData == m_stepItemData) { m_stepItemData = null; }
     }
     public void AddContentData(Ins_IContentItemData contentData)
     {
