@@ -156,7 +156,7 @@ public class Ins_StepEditor_Viewport : MonoBehaviour {
         if (isOrthogonalViewMode) {
             // The setter can run before Start, so the components are fetched on demand. Only the
             // orthographic branch does this.
-            if (this.ViewportCameraRig == null) {
+            if (this.orbitControl == null) {
                 this.getChildComponents();
             }
             IList<Camera> cameras = this.ViewportCameraRig.Cameras;
