@@ -2180,7 +2180,6 @@ public class KeyboardShortCutManager : MonoBehaviour
 
             if (transformBricksAction == null && !_selectionManager.IsOnDraggingBrick)
             {
-                selectedParts.Add(_selectionManager.SelectingSubBrick);
                 transformBricksAction = new TransformBricksAction(selectedParts);
                 UndoRedoManager.Instance.addAction(transformBricksAction);
             }
@@ -2269,6 +2268,7 @@ public class KeyboardShortCutManager : MonoBehaviour
     private void HandleSelectionStateChanged()
     {
         transformBricksAction = null;
+        _transformSelectablesAction = null;
     }
 
     /// <summary>
