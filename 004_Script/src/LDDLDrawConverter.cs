@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Xml;
 using System.IO;
+using System.Globalization;
 using System;
 using UnityEngine;
 using Ionic.Zip;
@@ -257,13 +258,13 @@ public class LDDLDrawConverter
                 Vector4 position = new Vector4(((lddPoint0.x - movedLegoPoint0.x) * 25), (-(lddPoint0.y - movedLegoPoint0.y) * 25), -(lddPoint0.z - movedLegoPoint0.z) * 25, 1);
 
                 // The LDraw type-1 line order is colour, x, y, z, then the 3x3 rotation row by
-                // row, then the file name. "F6" uses the current culture, so a comma-decimal
-                // locale changes the separators.
+                // row, then the file name. "F6" uses the invariant culture, so the decimal
+                // separator is always a dot.
                 string line =
-                    "1 " + materialCode + " " + position.x.ToString("F6") + " " + position.y.ToString("F6") + " " + position.z.ToString("F6") + " " +
-                    rotationTransform.m00.ToString("F6") + " " + rotationTransform.m01.ToString("F6") + " " + rotationTransform.m02.ToString("F6")
-                    + " " + rotationTransform.m10.ToString("F6") + " " + rotationTransform.m11.ToString("F6") + " " + rotationTransform.m12.ToString("F6") + " "
-                    + rotationTransform.m20.ToString("F6") + " " + rotationTransform.m21.ToString("F6") + " " + rotationTransform.m22.ToString("F6") + " " +
+                    "1 " + materialCode + " " + position.x.ToString("F6", CultureInfo.InvariantCulture) + " " + position.y.ToString("F6", CultureInfo.InvariantCulture) + " " + position.z.ToString("F6", CultureInfo.InvariantCulture) + " " +
+                    rotationTransform.m00.ToString("F6", CultureInfo.InvariantCulture) + " " + rotationTransform.m01.ToString("F6", CultureInfo.InvariantCulture) + " " + rotationTransform.m02.ToString("F6", CultureInfo.InvariantCulture)
+                    + " " + rotationTransform.m10.ToString("F6", CultureInfo.InvariantCulture) + " " + rotationTransform.m11.ToString("F6", CultureInfo.InvariantCulture) + " " + rotationTransform.m12.ToString("F6", CultureInfo.InvariantCulture) + " "
+                    + rotationTransform.m20.ToString("F6", CultureInfo.InvariantCulture) + " " + rotationTransform.m21.ToString("F6", CultureInfo.InvariantCulture) + " " + rotationTransform.m22.ToString("F6", CultureInfo.InvariantCulture) + " " +
                     legoBrickName;
 
                 content += line + "\r\n";
@@ -471,10 +472,10 @@ public class LDDLDrawConverter
                     string az = n.Attributes.GetNamedItem("az").InnerText;
                     string angle = n.Attributes.GetNamedItem("angle").InnerText;
 
-                    // float.Parse uses the current culture, so values written with "." can fail or
-                    // misparse under a comma-decimal locale.
-                    Vector3 position = new Vector3(float.Parse(tx), float.Parse(ty), float.Parse(tz));
-                    Quaternion rotation = Quaternion.AngleAxis(float.Parse(angle) * Mathf.Rad2Deg, new Vector3(float.Parse(ax), float.Parse(ay), float.Parse(az)));
+                    // float.Parse uses the invariant culture, so values written with "." are read
+                    // the same under any locale.
+                    Vector3 position = new Vector3(float.Parse(tx, CultureInfo.InvariantCulture), float.Parse(ty, CultureInfo.InvariantCulture), float.Parse(tz, CultureInfo.InvariantCulture));
+                    Quaternion rotation = Quaternion.AngleAxis(float.Parse(angle, CultureInfo.InvariantCulture) * Mathf.Rad2Deg, new Vector3(float.Parse(ax, CultureInfo.InvariantCulture), float.Parse(ay, CultureInfo.InvariantCulture), float.Parse(az, CultureInfo.InvariantCulture)));
 
                     Matrix4x4 stdMatrix = Matrix4x4.TRS(position, rotation, Vector3.one);
 
@@ -540,8 +541,8 @@ public class LDDLDrawConverter
                     string az = n.Attributes.GetNamedItem("az").InnerText;
                     string angle = n.Attributes.GetNamedItem("angle").InnerText;
 
-                    Vector3 position = new Vector3(float.Parse(tx), float.Parse(ty), float.Parse(tz));
-                    Quaternion rotation = Quaternion.AngleAxis(float.Parse(angle) * Mathf.Rad2Deg, new Vector3(float.Parse(ax), float.Parse(ay), float.Parse(az)));
+                    Vector3 position = new Vector3(float.Parse(tx, CultureInfo.InvariantCulture), float.Parse(ty, CultureInfo.InvariantCulture), float.Parse(tz, CultureInfo.InvariantCulture));
+                    Quaternion rotation = Quaternion.AngleAxis(float.Parse(angle, CultureInfo.InvariantCulture) * Mathf.Rad2Deg, new Vector3(float.Parse(ax, CultureInfo.InvariantCulture), float.Parse(ay, CultureInfo.InvariantCulture), float.Parse(az, CultureInfo.InvariantCulture)));
 
                     Matrix4x4 stdMatrix = Matrix4x4.TRS(position, rotation, Vector3.one);
                     // Here "to_lego" also writes the offsets, unlike the rule for Transformation
