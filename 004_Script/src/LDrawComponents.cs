@@ -278,7 +278,7 @@ public class LDrawConditionalLine : LDrawPrimitive
 {
     public LDrawConditionalLine()
     {
-        vertices = new Vector3[2];
+        vertices = new Vector3[4];
     }
 
     public LDrawConditionalLine(LDrawLine original):base(original)
@@ -301,10 +301,14 @@ public class LDrawConditionalLine : LDrawPrimitive
         colorCode = StudioColor.parseColorCodeFromString(colorOfLine.ToString());
         LDrawLineParsingTool.ParseVector3(line, offset, out offset, out var v0);
         LDrawLineParsingTool.ParseVector3(line, offset, out offset, out var v1);
+        LDrawLineParsingTool.ParseVector3(line, offset, out offset, out var v2);
+        LDrawLineParsingTool.ParseVector3(line, offset, out offset, out var v3);
         // Z is negated on read and negated again in writeToBuilder, so the file's coordinates
         // round-trip unchanged.
         vertices[0] = new Vector3(v0.x, v0.y, -v0.z);
         vertices[1] = new Vector3(v1.x, v1.y, -v1.z);
+        vertices[2] = new Vector3(v2.x, v2.y, -v2.z);
+        vertices[3] = new Vector3(v3.x, v3.y, -v3.z);
 
         return true;
     }
@@ -316,8 +320,8 @@ public class LDrawConditionalLine : LDrawPrimitive
         {
             blColorid = ColorLibrary.Instance.GetBLColorIdFromLDrawId(colorCode);
         }
-        // The conditional line is written with line type 5 but only the two stored vertices.
-        stringBuilder.AppendFormat("5 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3}", blColorid, vertices[0].x, vertices[0].y, -vertices[0].z, vertices[1].x, vertices[1].y, -vertices[1].z);
+        // The conditional line is written with line type 5 and its four stored vertices.
+        stringBuilder.AppendFormat("5 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3} {11:f3} {12:f3}", blColorid, vertices[0].x, vertices[0].y, -vertices[0].z, vertices[1].x, vertices[1].y, -vertices[1].z, vertices[2].x, vertices[2].y, -vertices[2].z, vertices[3].x, vertices[3].y, -vertices[3].z);
     }
 }
 
