@@ -456,7 +456,9 @@ public class LDrawFile
                                 {
                                     partSet.Add(name);
 
-                                    queue.Add(getModelForPart(part));
+                                    var partModel = getModelForPart(part);
+                                    if (partModel != null)
+                                        queue.Add(partModel);
                                 }
                             }
                         }
