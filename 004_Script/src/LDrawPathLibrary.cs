@@ -136,11 +136,11 @@ public class LDrawPathLibrary { // render file path
             if(lines.Length == 0) continue;
             lines[0].Trim(); // file type, HighModel or LowModel
             try {
-                for(int indexLine = 1; indexLine < lines.Length; indexLine++) {
+                for(int indexLine = 0; indexLine < lines.Length; indexLine++) {
                     var splitResults = lines[indexLine].Split('\t');
                     if(splitResults.Length >= 2) {
                         var name = splitResults[0];
-                        var path = splitResults[1];
+                        var path = Path.Combine(Path.GetDirectoryName(cachedLibraryPath), splitResults[1]);
                         this.nameToPathMap_Render[name] = path;
                     }
                 }
@@ -165,7 +165,7 @@ public class LDrawPathLibrary { // render file path
                 if(!string.IsNullOrEmpty(l.Trim())) {
                     var results = l.Split('\t');
                     this.nameToPathMap_LOD1[results[0]] =
-                        Path.Combine(this._lDrawHomeDirectory, results[1].Trim());
+                        Path.Combine(rootPath, results[1].Trim());
                 }
             }
         } catch {
@@ -323,7 +323,7 @@ public class LDrawPathLibrary { // render file path
 
             filename = splitResults[0];
             path = Path.Combine(rootFolderPath, splitResults[1]);
-            var ptStr = splitResults[2];
+            var ptStr = splitResults.Length > 2 ? splitResults[2] : "";
             this.nameToPathMap[filename] = path;
             PathType pathType = PathType.None;
             if (ptStr.Equals("Parts_S")) {
