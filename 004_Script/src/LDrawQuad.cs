@@ -112,6 +112,12 @@ public class LDrawQuad : LDrawPrimitive
         temp = vertices[2];
         vertices[2] = vertices[1];
         vertices[1] = temp;
+
+        if (m_uvs != null)
+        {
+            (m_uvs[0], m_uvs[3]) = (m_uvs[3], m_uvs[0]);
+            (m_uvs[1], m_uvs[2]) = (m_uvs[2], m_uvs[1]);
+        }
     }
 
     public override void writeToBuilder(bool withBLId, StringBuilder stringBuilder, bool oldVersion = true, Dictionary<string, string> nameConversionDic = null)
