@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 
@@ -134,6 +135,7 @@ public class LDrawTextureAtlas
         int num3 = 0;
         int num4 = 0;
         int num5 = 0;
+        int num8 = 0;
         // First pass of shelf packing. The first value moves across the row, and the row wraps
         // once adding an item would pass MaxTextureSize. num2 collects the heights of the finished
         // rows.
@@ -146,6 +148,7 @@ public class LDrawTextureAtlas
                 num2 += num5;
             }
             num1 += num3;
+            num8 = Mathf.Max(num8, num1);
             num5 = num4;
         }
         // The total height is the finished rows plus the open last row. With rows 1024 and 2048
@@ -161,6 +164,7 @@ public class LDrawTextureAtlas
             num6 = num7;
             num1 = num7;
             num5 = num7;
+            num8 = num7;
             foreach (LDrawTextureInfo ldrawTextureInfo in ldrawTextureInfoList)
             {
                 ldrawTextureInfo.Resize(Mathf.RoundToInt((float)ldrawTextureInfo.Tex.width * ratio), Mathf.RoundToInt((float)ldrawTextureInfo.Tex.height * ratio));
@@ -171,14 +175,15 @@ public class LDrawTextureAtlas
                     num6 += num5;
                 }
                 num1 += num3;
+                num8 = Mathf.Max(num8, num1);
                 num5 = num4;
             }
             num6 += num5;
         }
-        this.m_atlasTexture = new Texture2D(num1, num6);
-        Color[] colors1 = new Color[num1 * num6];
+        this.m_atlasTexture = new Texture2D(num8, num6);
+        Color[] colors1 = new Color[num8 * num6];
         int num9 = 0;
-        for (int index1 = 0; index1 < num1; ++index1)
+        for (int index1 = 0; index1 < num8; ++index1)
         {
             for (int index2 = 0; index2 < num6; ++index2)
                 colors1[num9++] = Color.clear;
@@ -196,7 +201,7 @@ public class LDrawTextureAtlas
                 num10 = 0;
                 y += num5;
             }
-            ldrawTextureInfo.ApplyToAtlas(colors1, num10, y, num1, num6);
+            ldrawTextureInfo.ApplyToAtlas(colors1, num10, y, num8, num6);
             num10 += num3;
             num5 = num4;
         }
@@ -567,14 +572,14 @@ public class LDrawTextureAtlas
                     // Corners are written in reverse order (3, 2, 1) and z is negated. Flipping
                     // the axis changes handedness, and reversing the order keeps the same face
                     // front-facing.
-                    string str = string.Format("3 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3}\r\n", (object)-1, (object)vector3_3.x, (object)vector3_3.y, (object)-vector3_3.z, (object)vector3_2.x, (object)vector3_2.y, (object)-vector3_2.z, (object)vector3_1.x, (object)vector3_1.y, (object)-vector3_1.z);
+                    string str = string.Format(CultureInfo.InvariantCulture, "3 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3}\r\n", (object)-1, (object)vector3_3.x, (object)vector3_3.y, (object)-vector3_3.z, (object)vector3_2.x, (object)vector3_2.y, (object)-vector3_2.z, (object)vector3_1.x, (object)vector3_1.y, (object)-vector3_1.z);
                     stringBuilder.Append(str);
                 }
                 else
                 {
                     // The UVs follow the same reversed corner order as the positions, so each UV
                     // stays paired with its own vertex.
-                    string str = string.Format("3 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3} {11:f3} {12:f3} {13:f3} {14:f3} {15:f3}\r\n", (object)-1, (object)vector3_3.x, (object)vector3_3.y, (object)-vector3_3.z, (object)vector3_2.x, (object)vector3_2.y, (object)-vector3_2.z, (object)vector3_1.x, (object)vector3_1.y, (object)-vector3_1.z, (object)vector3_6.x, (object)vector3_6.y, (object)vector3_5.x, (object)vector3_5.y, (object)vector3_4.x, (object)vector3_4.y);
+                    string str = string.Format(CultureInfo.InvariantCulture, "3 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3} {11:f3} {12:f3} {13:f3} {14:f3} {15:f3}\r\n", (object)-1, (object)vector3_3.x, (object)vector3_3.y, (object)-vector3_3.z, (object)vector3_2.x, (object)vector3_2.y, (object)-vector3_2.z, (object)vector3_1.x, (object)vector3_1.y, (object)-vector3_1.z, (object)vector3_6.x, (object)vector3_6.y, (object)vector3_5.x, (object)vector3_5.y, (object)vector3_4.x, (object)vector3_4.y);
                     stringBuilder.Append(str);
                 }
             }
@@ -593,7 +598,7 @@ public class LDrawTextureAtlas
             int index2 = indices[index + 1];
             Vector3 vector3_1 = vertices1[index1];
             Vector3 vector3_2 = vertices1[index2];
-            string str = string.Format("2 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3}\r\n", (object)-1, (object)vector3_1.x, (object)vector3_1.y, (object)-vector3_1.z, (object)vector3_2.x, (object)vector3_2.y, (object)-vector3_2.z);
+            string str = string.Format(CultureInfo.InvariantCulture, "2 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3}\r\n", (object)-1, (object)vector3_1.x, (object)vector3_1.y, (object)-vector3_1.z, (object)vector3_2.x, (object)vector3_2.y, (object)-vector3_2.z);
             stringBuilder.Append(str);
         }
     }
