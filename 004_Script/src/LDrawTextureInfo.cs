@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Studio.Common;
 
@@ -113,17 +114,17 @@ public class LDrawTextureInfo
             // The signs on the rotation terms and on the z translation flip the z axis between the
             // model file's coordinate frame and Unity's; row and column 2 are negated together so
             // the result stays a proper rotation.
-            matrix.m00 = float.Parse(values[3]);
-            matrix.m01 = float.Parse(values[4]);
-            matrix.m02 = -float.Parse(values[5]);
+            matrix.m00 = float.Parse(values[3], CultureInfo.InvariantCulture);
+            matrix.m01 = float.Parse(values[4], CultureInfo.InvariantCulture);
+            matrix.m02 = -float.Parse(values[5], CultureInfo.InvariantCulture);
 
-            matrix.m10 = float.Parse(values[6]);
-            matrix.m11 = float.Parse(values[7]);
-            matrix.m12 = -float.Parse(values[8]);
+            matrix.m10 = float.Parse(values[6], CultureInfo.InvariantCulture);
+            matrix.m11 = float.Parse(values[7], CultureInfo.InvariantCulture);
+            matrix.m12 = -float.Parse(values[8], CultureInfo.InvariantCulture);
 
-            matrix.m20 = -float.Parse(values[9]);
-            matrix.m21 = -float.Parse(values[10]);
-            matrix.m22 = float.Parse(values[11]);
+            matrix.m20 = -float.Parse(values[9], CultureInfo.InvariantCulture);
+            matrix.m21 = -float.Parse(values[10], CultureInfo.InvariantCulture);
+            matrix.m22 = float.Parse(values[11], CultureInfo.InvariantCulture);
 
             matrix.m30 = 0;
             matrix.m31 = 0;
