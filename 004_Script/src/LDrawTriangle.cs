@@ -88,13 +88,18 @@ public class LDrawTriangle : LDrawPrimitive
     }
 
     /// <summary>
-    /// Swapping the first and last corners reverses the winding. The UVs are not swapped, so on a
-    /// textured triangle they no longer line up with their corners after this call.
+    /// Swapping the first and last corners reverses the winding. On a textured triangle the UVs
+    /// are swapped the same way, so they stay paired with their corners.
     /// </summary>
     public override void invert() {
         Vector3 temp = vertices[2];
         vertices[2] = vertices[0];
         vertices[0] = temp;
+        if (m_hasUV) {
+            Vector2 tempUV = m_uvs[2];
+            m_uvs[2] = m_uvs[0];
+            m_uvs[0] = tempUV;
+        }
     }
 
     public override void writeToBuilder(bool withBLId, StringBuilder stringBuilder, bool oldVersion = true, Dictionary<string, string> nameConversionDic = null)
