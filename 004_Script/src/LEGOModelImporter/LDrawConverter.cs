@@ -581,7 +581,7 @@ namespace LEGOModelImporter
  
 				camera.SetAttribute("orthographic", info.isOrthographicMode.ToString()); 
 				if (info.isOrthographicMode) 
-					camera.SetAttribute("orthographicSize", (info.orthographicScale * 0.04f * 1.6f).ToString()); 
+					camera.SetAttribute("orthographicSize", (info.orthographicScale * 0.04f * 1.6f).ToString(System.Globalization.CultureInfo.InvariantCulture)); 
 				camera.SetAttribute("fieldOfView", "15"); 
 				 
 				Quaternion rotation = info.GetRotation(0, 0, 0); 
@@ -595,16 +595,17 @@ namespace LEGOModelImporter
 
 				var distance = (newTarget - originalPos).magnitude;
 
-				camera.SetAttribute("distance", string.Format("{0}", distance)); 
+				camera.SetAttribute("distance", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", distance)); 
  
 				var transformation = Matrix4x4.TRS(originalPos, rotation, Vector3.one); 
 				// 12 values in column order: the 3x3 rotation followed by the translation. Numbers
-				// use the current culture, unlike the Bone output.
+				// use the invariant culture, like the Bone output.
+				var inv = System.Globalization.CultureInfo.InvariantCulture;
 				camera.SetAttribute("transformation", string.Join(",", 
-																	transformation.m00.ToString(), transformation.m10.ToString(), transformation.m20.ToString(), 
-																	transformation.m01.ToString(), transformation.m11.ToString(), transformation.m21.ToString(), 
-																	transformation.m02.ToString(), transformation.m12.ToString(), transformation.m22.ToString(), 
-																	transformation.m03.ToString(), transformation.m13.ToString(), transformation.m23.ToString())); 
+																	transformation.m00.ToString(inv), transformation.m10.ToString(inv), transformation.m20.ToString(inv), 
+																	transformation.m01.ToString(inv), transformation.m11.ToString(inv), transformation.m21.ToString(inv), 
+																	transformation.m02.ToString(inv), transformation.m12.ToString(inv), transformation.m22.ToString(inv), 
+																	transformation.m03.ToString(inv), transformation.m13.ToString(inv), transformation.m23.ToString(inv))); 
 			} 
 		} 
 		 
@@ -705,7 +706,9 @@ namespace LEGOModelImporter
 						rotation, Vector3.one); 
 					 
 					var materialID = arguments[1]; 
-					materialID = ColorLibrary.Instance.GetStudioColorForLDrawCode(int.Parse(arguments[1])).LDDColorCode.ToString(); 
+					var studioColor = ColorLibrary.Instance.GetStudioColorForLDrawCode(int.Parse(arguments[1]));
+					if (studioColor != null)
+						materialID = studioColor.LDDColorCode.ToString();
 					// A 15-token line ending in ".dat" is a part. Anything else, including names
 					// with spaces, is treated as a submodel reference, and its name is tokens 14
 					// onward.
@@ -866,7 +869,9 @@ namespace LEGOModelImporter
 						rotation, Vector3.one); 
 					 
 					var materialID = arguments[1]; 
-					materialID = ColorLibrary.Instance.GetStudioColorForLDrawCode(int.Parse(arguments[1])).LDDColorCode.ToString(); 
+					var studioColor = ColorLibrary.Instance.GetStudioColorForLDrawCode(int.Parse(arguments[1]));
+					if (studioColor != null)
+						materialID = studioColor.LDDColorCode.ToString();
 					// Parts become bricks. Submodels are either flattened into one brick, when
 					// they are a modified assembly, or recursed into.
 					if (!part.Model.isSubModel) 
