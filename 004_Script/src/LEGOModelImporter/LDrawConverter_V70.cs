@@ -265,14 +265,14 @@ if (_newPartsUpdatePathList.HasUpdatesDirectory)
                         
                         lenFormulasOfBones = new Vector3[numOfBone];
                         lenFormulasOfBones[0] = Vector3.zero;
-                        lenFormulasOfBones[0][axis] = float.Parse(bonesLenStr[0]);
+                        lenFormulasOfBones[0][axis] = float.Parse(bonesLenStr[0], System.Globalization.CultureInfo.InvariantCulture);
                         for (int i = 1; i < numOfBone - 1; i++)
                         {
                             lenFormulasOfBones[i] = Vector3.zero;
-                            lenFormulasOfBones[i][axis] = float.Parse(bonesLenStr[1]);
+                            lenFormulasOfBones[i][axis] = float.Parse(bonesLenStr[1], System.Globalization.CultureInfo.InvariantCulture);
                         }
                         lenFormulasOfBones[numOfBone - 1] = Vector3.zero;
-                        lenFormulasOfBones[numOfBone - 1][axis] = float.Parse(bonesLenStr[2]);
+                        lenFormulasOfBones[numOfBone - 1][axis] = float.Parse(bonesLenStr[2], System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -283,7 +283,7 @@ if (_newPartsUpdatePathList.HasUpdatesDirectory)
                         for (int i = 0; i < bonesLenStr.Length; i++)
                         {
                             lenFormulasOfBones[i] = Vector3.zero;
-                            lenFormulasOfBones[i][axis] = float.Parse(bonesLenStr[i]);
+                            lenFormulasOfBones[i][axis] = float.Parse(bonesLenStr[i], System.Globalization.CultureInfo.InvariantCulture);
                         }
                     }
 
@@ -1370,24 +1370,24 @@ if (_newPartsUpdatePathList.HasUpdatesDirectory)
 
             int numOfBone = 1;
             // The transformation is a comma separated 3x4 matrix in column order: three values per
-            // rotation column, then the translation. It is parsed with the current culture, unlike
-            // the invariant culture parsing used for mapping transforms.
+            // rotation column, then the translation. It is parsed with the invariant culture, like
+            // the mapping transforms.
             string transformationStr = childNode.FirstChild.Attributes["transformation"].Value;
             Debug.Log(transformationStr??"");
             var transform = transformationStr.Split(',');
             Matrix4x4 transformation = Matrix4x4.identity;
-            transformation.m00 = float.Parse(transform[0]);
-            transformation.m10 = float.Parse(transform[1]);
-            transformation.m20 = float.Parse(transform[2]);
-            transformation.m01 = float.Parse(transform[3]);
-            transformation.m11 = float.Parse(transform[4]);
-            transformation.m21 = float.Parse(transform[5]);
-            transformation.m02 = float.Parse(transform[6]);
-            transformation.m12 = float.Parse(transform[7]);
-            transformation.m22 = float.Parse(transform[8]);
-            transformation.m03 = float.Parse(transform[9]);
-            transformation.m13 = float.Parse(transform[10]);
-            transformation.m23 = float.Parse(transform[11]);
+            transformation.m00 = float.Parse(transform[0], System.Globalization.CultureInfo.InvariantCulture);
+            transformation.m10 = float.Parse(transform[1], System.Globalization.CultureInfo.InvariantCulture);
+            transformation.m20 = float.Parse(transform[2], System.Globalization.CultureInfo.InvariantCulture);
+            transformation.m01 = float.Parse(transform[3], System.Globalization.CultureInfo.InvariantCulture);
+            transformation.m11 = float.Parse(transform[4], System.Globalization.CultureInfo.InvariantCulture);
+            transformation.m21 = float.Parse(transform[5], System.Globalization.CultureInfo.InvariantCulture);
+            transformation.m02 = float.Parse(transform[6], System.Globalization.CultureInfo.InvariantCulture);
+            transformation.m12 = float.Parse(transform[7], System.Globalization.CultureInfo.InvariantCulture);
+            transformation.m22 = float.Parse(transform[8], System.Globalization.CultureInfo.InvariantCulture);
+            transformation.m03 = float.Parse(transform[9], System.Globalization.CultureInfo.InvariantCulture);
+            transformation.m13 = float.Parse(transform[10], System.Globalization.CultureInfo.InvariantCulture);
+            transformation.m23 = float.Parse(transform[11], System.Globalization.CultureInfo.InvariantCulture);
 
             Part part = new Part()
             {
