@@ -391,11 +391,10 @@ public class MatrixItem : IConnectivity {
         ConnectivityTestResult result = new ConnectivityTestResult {ConnFrom = this, ConnTo = toConn, IsSuccess = true};
         var toConnMatrixItem = toConn as MatrixItem;
         var quaternionOfPart = parentPartInitialTransform.GetQuaternionFromTransformMatrix();
-        // A non-MatrixItem target keeps the rotation, but Position is still read from the null
-        // cast next, which throws.
+        // A non-MatrixItem target keeps the rotation; its position is read through the interface.
         var newPartQuaternion = (toConnMatrixItem == null) ? quaternionOfPart
             : this.getRotationForConnection(quaternionOfPart, toConnMatrixItem);
-        var newPartTransform = Matrix4x4.TRS(toConnMatrixItem.Position 
+        var newPartTransform = Matrix4x4.TRS(toConn.Position 
             - newPartQuaternion * this.ParentConn.TransformMatrix.MultiplyPoint3x4(LocalPosition), newPartQuaternion, Vector3.one);
 
         // Makes the result a delta relative to the initial transform, unlike the single-argument
@@ -408,10 +407,9 @@ public class MatrixItem : IConnectivity {
 
     public ConnectivityTestResult getTransformMatrixForConnection(IConnectivity toConn) {
         ConnectivityTestResult result = new ConnectivityTestResult {ConnFrom = this, ConnTo = toConn, IsSuccess = true};
-        var toConnMatrixItem = toConn as MatrixItem;
         var quaternionOfPart = this.ParentPart.TransformMatrix.GetQuaternionFromTransformMatrix();
         var newPartQuaternion = this.getRotationForConnection(quaternionOfPart, toConn);
-        var newPartTransform = Matrix4x4.TRS(toConnMatrixItem.Position
+        var newPartTransform = Matrix4x4.TRS(toConn.Position
             - newPartQuaternion * this.ParentConn.TransformMatrix.MultiplyPoint3x4(LocalPosition), newPartQuaternion, Vector3.one);
 
         result.NewTransform = newPartTransform;
