@@ -104,7 +104,7 @@ public class MegaRopeHoseNarrowMesher : MegaRopeMesher
 				}
 				currPos = linkobjs[i].localPosition;
 				// The tail serves as the last link's next neighbour.
-				if (i != 0 && i == linkcount - 1)
+				if (i == linkcount - 1)
 				{
 					nextPos = rope.tail.localPosition;
 				}
