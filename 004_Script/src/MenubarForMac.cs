@@ -499,15 +499,15 @@ public class MenubarForMac : MonoBehaviour
 				}
 			}
 
-			// The item is renamed in both directions, so its native key must be whichever title it
-			// currently shows.
+			// The item is renamed in both directions, but its native key stays the original title
+			// "Hide".
 			if (isShow == true)
 			{
 				setName("Hide", "Show");
 			}
 			else
 			{
-				setName("Show", "Hide");
+				setName("Hide", "Hide");
 			}
 
 			enable("Show Only Selected Bricks");
