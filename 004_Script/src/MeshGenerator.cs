@@ -27,12 +27,18 @@ public class MeshGenerator : MonoBehaviour
     void Update()
     {
         var count = 0;
-        while (waitingQueue.Count != 0)
+        while (true)
         {
             if (count >= 100)
                 break;
             count++;
-            var model = waitingQueue.Dequeue();
+            LDrawModel model;
+            lock (_lockRoot)
+            {
+                if (waitingQueue.Count == 0)
+                    break;
+                model = waitingQueue.Dequeue();
+            }
             var mesh3 = model.MeshForFace;
             var mesh = model.MeshForEdge;
             var mesh2 = model.MeshForColoredFace;
