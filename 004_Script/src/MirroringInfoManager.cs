@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Script.Services;
 using Script.Supports;
@@ -138,8 +139,8 @@ public class MirroringInfoManager
 
                 mirroringInfo.fromPartName = s[0].Trim().ToLower();
                 mirroringInfo.toPartName = s[1].Trim().ToLower();
-                mirroringInfo.posDelta =  new Vector3(float.Parse(s[2]), float.Parse(s[3]), float.Parse(s[4]));
-                mirroringInfo.quaternion = Quaternion.Euler(float.Parse(s[5]), float.Parse(s[6]), float.Parse(s[7]));
+                mirroringInfo.posDelta =  new Vector3(float.Parse(s[2], CultureInfo.InvariantCulture), float.Parse(s[3], CultureInfo.InvariantCulture), float.Parse(s[4], CultureInfo.InvariantCulture));
+                mirroringInfo.quaternion = Quaternion.Euler(float.Parse(s[5], CultureInfo.InvariantCulture), float.Parse(s[6], CultureInfo.InvariantCulture), float.Parse(s[7], CultureInfo.InvariantCulture));
                 // Only the exact text "None Symetric" in the ninth field marks a part as
                 // non-symmetric.
                 mirroringInfo.isNonSymetric = s.Length > 8 && s[8].Equals("None Symetric");
@@ -300,6 +301,23 @@ public class MirroringInfoManager
                                 newMeshVertices[t] = new Vector3(newMeshVertices[t].x+(mFModelCenter.x- newMeshVertices[t].x)*2, newMeshVertices[t].y, newMeshVertices[t].z);
                             }
                             newMesh.vertices = newMeshVertices;
+                            var newMeshNormals = newMesh.normals;
+                            for (int t = 0; t < newMeshNormals.Length; t++)
+                            {
+                                newMeshNormals[t].x = -newMeshNormals[t].x;
+                            }
+                            newMesh.normals = newMeshNormals;
+                            for (int sub = 0; sub < newMesh.subMeshCount; sub++)
+                            {
+                                var tris = newMesh.GetTriangles(sub);
+                                for (int t = 0; t + 2 < tris.Length; t += 3)
+                                {
+                                    var swap = tris[t + 1];
+                                    tris[t + 1] = tris[t + 2];
+                                    tris[t + 2] = swap;
+                                }
+                                newMesh.SetTriangles(tris, sub);
+                            }
                             eachSubPart.Model.meshForFace = newMesh;
                             continue;
                         }

@@ -55,7 +55,10 @@ namespace UnityEngine
         // One submesh is kept: lines and points keep their indices as they are given.
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) => triangles = indices;
         public int[] GetIndices(int submesh) => triangles;
+        public int subMeshCount => 1;
         public void GetTriangles(List<int> triangles, int submesh) { triangles.Clear(); triangles.AddRange(m_Triangles); }
+        public int[] GetTriangles(int submesh) => triangles;
+        public void SetTriangles(int[] triangles, int submesh) => this.triangles = triangles;
         public void GetVertices(List<Vector3> vertices) { vertices.Clear(); vertices.AddRange(m_Vertices); }
         public void GetNormals(List<Vector3> normals) { normals.Clear(); normals.AddRange(m_Normals); }
         public void GetColors(List<Color> colors) { colors.Clear(); colors.AddRange(m_Colors); }
