@@ -148,6 +148,7 @@ public class ModelLibrary : IModelLibrary, IDisposable
             
             LDrawModel model;
             using (s_GetModelForFileNameDictLookupMarker.Auto())
+            lock (syncRoot)
             {
                 // Submodels are checked first and so shadow library parts and custom models that
                 // have the same name.
@@ -207,6 +208,7 @@ public class ModelLibrary : IModelLibrary, IDisposable
         subModel.IsSubModel = true;
         // Without replace, an existing submodel with the same name is kept and the new one is
         // ignored.
+        lock (syncRoot)
         if (!replace && !loadedSubModelsDic.ContainsKey(subModel.FileName.ToLower()))
             loadedSubModelsDic.Add(subModel.FileName.ToLower(), subModel);
         else if (replace)
@@ -326,6 +328,7 @@ public class ModelLibrary : IModelLibrary, IDisposable
             
             var flag = false;
             using (s_IsModelLoadedDictLookupMarker.Auto())
+            lock (syncRoot)
             {
                 if (loadedSubModelsDic.ContainsKey(key))
                     flag = true;
@@ -338,8 +341,8 @@ public class ModelLibrary : IModelLibrary, IDisposable
             {
                 using (s_DeterminePathMarker.Auto())
                 {
-                    // Only the pending set is locked; the model dictionaries are read without it,
-                    // while the loader thread writes them.
+                    // The pending set and the model dictionaries share one lock with the loader
+                    // thread.
                     lock (syncRoot)
                     {
                         using (s_IsModelLoadedDictLookupMarker.Auto())
@@ -452,6 +455,7 @@ public class ModelLibrary : IModelLibrary, IDisposable
                     ldrawModel.isOptimized = true;
                     ldrawModel.addStep(new LDrawStep());
                     using (s_IsModelLoadedDictLookupMarker.Auto())
+                    lock (syncRoot)
                     {
                         if (!loadedLDrawModelsDic.ContainsKey(key))
                             loadedLDrawModelsDic.Add(key, ldrawModel);
@@ -508,6 +512,7 @@ public class ModelLibrary : IModelLibrary, IDisposable
             ldrawModel.ModelNameWOExt = ExcludeExtension(modelName);
             ldrawModel.addStep(new LDrawStep());
             using (s_LoadModelCallbackDictLookupMarker.Auto())
+            lock (syncRoot)
             {
                 loadedLDrawModelsDic.TryAdd(modelName, ldrawModel);
                 loadedLDrawModelsDic_LOD1.TryAdd(modelName, ldrawModel);
@@ -569,6 +574,7 @@ public class ModelLibrary : IModelLibrary, IDisposable
 
                 // With no separate LOD1 file, one parse serves both detail levels, so it is stored
                 // in both dictionaries; both branches do the same thing.
+                lock (syncRoot)
                 if (partPath2 == null)
                 {
                     if (!isModelInCurrentFolderPath)
@@ -608,10 +614,13 @@ public class ModelLibrary : IModelLibrary, IDisposable
                 ldrawModel.ldrawModelName = fileName;
                 ldrawModel.ModelNameWOExt = ExcludeExtension(modelName);
                 ldrawModel.addStep(new LDrawStep());
-                if (!loadedLDrawModelsDic.ContainsKey(modelName))
-                    loadedLDrawModelsDic.Add(modelName, ldrawModel);
-                if (!loadedLDrawModelsDic_LOD1.ContainsKey(modelName))
-                    loadedLDrawModelsDic_LOD1.Add(modelName, ldrawModel);
+                lock (syncRoot)
+                {
+                    if (!loadedLDrawModelsDic.ContainsKey(modelName))
+                        loadedLDrawModelsDic.Add(modelName, ldrawModel);
+                    if (!loadedLDrawModelsDic_LOD1.ContainsKey(modelName))
+                        loadedLDrawModelsDic_LOD1.Add(modelName, ldrawModel);
+                }
                 lock (syncRoot)
                     waitToLoadedLDrawModelsDic.Remove(modelName);
             }
