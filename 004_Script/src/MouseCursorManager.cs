@@ -7,7 +7,7 @@ using StudioMode = Script.StudioZenject.StudioMode;
 
 /// <summary>
 /// Picks the pointer for the active tool, selection mode and drag state. The texture is only
-/// applied in Update when the state changes, so changes made during a frame cost one SetCursor
+/// applied in Update when the state or the hovered object changes, so changes made during a frame cost one SetCursor
 /// call.
 /// </summary>
 public class MouseCursorManager : MonoBehaviour, ICursorHandler<MouseCursorManager.MouseState>
@@ -433,6 +433,7 @@ public class MouseCursorManager : MonoBehaviour, ICursorHandler<MouseCursorManag
     
     private void HandleOnOver(GameObject obj, bool isOver)
     {
+        _isNeedUpdateCursor = true;
         
         UpdateState(MouseState.Normal);
     }
