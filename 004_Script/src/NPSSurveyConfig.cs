@@ -118,8 +118,9 @@ public class NPSSurveyConfig
 			var each_line = contents.Split('\n');
 			foreach (var line in each_line)
 			{
-				// The line is lowercased before matching, so the URLs are stored in lowercase.
-				var l = line.Trim().ToLower();
+				// The line is lowercased only for matching; the URLs keep their original case.
+				var t = line.Trim();
+				var l = t.ToLower();
 
 				if (l.StartsWith("HoldingBackTime(days):".ToLower()))
 					HoldingBackTimeIndays = int.Parse(l.Substring("HoldingBackTime(days):".Length));
@@ -130,9 +131,9 @@ public class NPSSurveyConfig
 				else if (l.StartsWith("UsageTime_OnExit(min.):".ToLower()))
 					UsageTime_Dialog = int.Parse(l.Substring("UsageTime_OnExit(min.):".Length));
 				else if (l.StartsWith("url_loggedin:".ToLower()))
-					URL_LogIn = l.Substring("url_loggedin:".Length).Trim();
+					URL_LogIn = t.Substring("url_loggedin:".Length).Trim();
 				else if (l.StartsWith("url_loggedoff:".ToLower()))
-					URL_LogOut = l.Substring("url_loggedoff:".Length).Trim();
+					URL_LogOut = t.Substring("url_loggedoff:".Length).Trim();
 			}
 		}
 		catch
