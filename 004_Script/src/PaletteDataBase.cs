@@ -391,9 +391,14 @@ public class PaletteDataBase : IDisposable
 
     private void CreateMyCollectionPalette()
     {
-        // No-op if a palette with that name already exists, leaving MyCollection null; the loop in
-        // CreateOrUpdateMyCollectionPalette would then throw.
-        if (GetPalette(k_MyCollectionPaletteName, false) != null) return;
+        // A user palette already holding that name is dropped from memory (its file is kept), as on
+        // startup where My Collection is loaded first and wins the name.
+        var existing = GetPalette(k_MyCollectionPaletteName, false);
+        if (existing != null)
+        {
+            m_loadedPalettes.Remove(existing);
+            loadedPaletteMap.Remove(k_MyCollectionPaletteName.ToLower());
+        }
         var bucket = _bucketFactory.Create();
         MyCollection = _brickPaletteFactory.Create(bucket,
             new BrickPaletteInitializationData
