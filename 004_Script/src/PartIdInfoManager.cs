@@ -64,7 +64,7 @@ public class PartIdInfoManager : IPartInfoMapper, IDisposable
                 // Load updated part rotations.
                 var renderRotationInfoPath = System.IO.Path.Combine(updatesDirectory, "renderRotationInfo.txt");
                 if (_fileSystemService.FileExists(renderRotationInfoPath))
-                    loadRenderRotationInfo(renderRotationInfoPath);
+                    loadRenderRotationInfo(renderRotationInfoPath, false);
 
                 // Load updated element information.
                 var elementInfoPath = System.IO.Path.Combine(updatesDirectory, "elementInfoList.json");
@@ -449,13 +449,13 @@ public class PartIdInfoManager : IPartInfoMapper, IDisposable
                             mappingsMapFromBLItemKey[partInfo.blItemKey] = list;
                         }
 
-                        // An update file replaces the current head of the list instead of
+                        // An update file inserts at the head of the list instead of
                         // appending, so the updated entry becomes index 0, the one returned by the
                         // "first mapping" lookups. A full load (reset) appends in file order and
                         // leaves ordering to the sort at the end of the method.
                         if (!reset)
                         {
-                            if (list.Count > 0) list.RemoveAt(0);
+                            if (list.Count > 0 && list[0] == oldPartInfo) list.RemoveAt(0);
                             list.Insert(0, partInfo);
                         }
                         else
@@ -473,7 +473,7 @@ public class PartIdInfoManager : IPartInfoMapper, IDisposable
                         }
                         if (!reset)
                         {
-                            if (list.Count > 0) list.RemoveAt(0);
+                            if (list.Count > 0 && list[0] == oldPartInfo) list.RemoveAt(0);
                             list.Insert(0, partInfo);
                         }
                         else
@@ -500,7 +500,7 @@ public class PartIdInfoManager : IPartInfoMapper, IDisposable
 
                         if (!reset)
                         {
-                            if (list.Count > 0) list.RemoveAt(0);
+                            if (list.Count > 0 && list[0] == oldPartInfo) list.RemoveAt(0);
                             list.Insert(0, partInfo);
                         }
                         else
@@ -519,7 +519,7 @@ public class PartIdInfoManager : IPartInfoMapper, IDisposable
 
                         if (!reset)
                         {
-                            if (list.Count > 0) list.RemoveAt(0);
+                            if (list.Count > 0 && list[0] == oldPartInfo) list.RemoveAt(0);
                             list.Insert(0, partInfo);
                         }
                         else
@@ -554,6 +554,8 @@ public class PartIdInfoManager : IPartInfoMapper, IDisposable
         // highest studio number comes first and is what the "first mapping" lookups return. The
         // subtraction comparer assumes the values are small enough that their difference cannot
         // overflow an int.
+        if (!reset)
+            return;
         foreach (var list in mappingsMapFromBLItemKey.Values)
             list.Sort((x, y) => y.studioItemNo_Int - x.studioItemNo_Int);
 
