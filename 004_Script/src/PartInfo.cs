@@ -188,6 +188,8 @@ public class PartInfo
                     isFlexible = false;
                     flexiblePartType = FlexiblePartType.None;
                 }
+
+                flexibleType = isFlexible ? flexibleTypeStr : "";
             }
 
             // StartsWith rather than Equals, so any text that begins with "true" counts as
