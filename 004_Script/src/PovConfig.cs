@@ -478,7 +478,7 @@ public class PovConfig
     public float getHFov(float verticalFov)
     {
         // The width and height are truncated to whole pixels before the horizontal field of view
-        // is derived. This uses the raw m_imageHeight, not the derived ImageHeight.
-        return RenderManager.GetHFov(verticalFov, (int)m_imageWidth, (int)m_imageHeight);
+        // is derived. This uses the derived ImageHeight, not the raw m_imageHeight.
+        return RenderManager.GetHFov(verticalFov, (int)m_imageWidth, (int)ImageHeight);
     }
 }
