@@ -268,8 +268,8 @@ public class PovrayPref : KeyValuePreferences
 	}
 
 	/// <summary>
-	/// This writes the live detail values, including values derived from a preset, under the same
-	/// keys that the custom slots are loaded from.
+	/// This writes the remembered custom detail values under the same keys that the custom slots
+	/// are loaded from.
 	/// </summary>
 	public void flush()
 	{
@@ -277,9 +277,9 @@ public class PovrayPref : KeyValuePreferences
 		SetPlayerPrefInt(PovrayPrefType.LightPositionType.ToString(), (int)m_lightPositionType);
 
 		SetPlayerPrefInt(PovrayPrefType.RenderQuality.ToString(), (int)renderQuality);
-		SetPlayerPrefBool(PovrayPrefType.IsUseLgeo.ToString(), m_isUseLgeo);
-		SetPlayerPrefBool(PovrayPrefType.IsStudLogo.ToString(), m_isStudLogo);
-		SetPlayerPrefInt(PovrayPrefType.ShadowSoftness.ToString(), m_shadowSoftness);
-		SetPlayerPrefInt(PovrayPrefType.MaxTraceLevel.ToString(), m_maxTraceLevel);
+		SetPlayerPrefBool(PovrayPrefType.IsUseLgeo.ToString(), m_isUseLgeoCustom);
+		SetPlayerPrefBool(PovrayPrefType.IsStudLogo.ToString(), m_isStudLogoCustom);
+		SetPlayerPrefInt(PovrayPrefType.ShadowSoftness.ToString(), m_shadowSoftnessCustom);
+		SetPlayerPrefInt(PovrayPrefType.MaxTraceLevel.ToString(), m_maxTraceLevelCustom);
 	}
 }
