@@ -16,29 +16,50 @@ public class PreferencesWindow : MonoBehaviour
 
 	public bool IsChanged { get; set; }
 
+	private bool isDialogOpen;
+	private bool isClosed;
+
 	public void OnHandleOkay()
 	{
+		if ( isClosed )
+		{
+			return;
+		}
+		isClosed = true;
 		OnOkay?.Invoke();
 		Destroy(gameObject);
 	}
 
 	/// <summary>
-	/// While the dialog is open the window stays alive, so pressing close again opens another
+	/// While the dialog is open the window stays alive, but pressing close again opens no other
 	/// dialog.
 	/// </summary>
 	public void OnHandleClose()
 	{
+		if ( isClosed || isDialogOpen )
+		{
+			return;
+		}
+
 		if ( !IsChanged )
 		{
+			isClosed = true;
 			Destroy( gameObject );
 			return;
 		}
 		
+		isDialogOpen = true;
 		SaveNoCancelMessageDialog dlg = SaveNoCancelMessageDialog.Instantiate();
 		
 		dlg.Text = "Do you want to save any changes?";
 		dlg.onSubmit += ( bool isSave ) =>
 		{
+			if ( isClosed )
+			{
+				return;
+			}
+			isClosed = true;
+
 			if ( isSave )
 			{
 				OnOkay?.Invoke();
@@ -50,6 +71,7 @@ public class PreferencesWindow : MonoBehaviour
 			
 			Destroy( gameObject );
 		};
+		dlg.onCancel += ( bool _ ) => isDialogOpen = false;
 	}
 	
 	#region PRIVATE METHODS
