@@ -383,6 +383,24 @@ namespace PriviNex.PartUtils {
                     }
                 }
                 else {
+                    LDrawModel oldSubmodel;
+                    ICollection<LDrawPart> oldSubParts;
+
+                    if (_partToSubmodelDic.TryGetValue(part, out oldSubmodel)) {
+                        _partToSubmodelDic.Remove(part);
+
+                        if (_modelToSubPartSetDic.TryGetValue(oldSubmodel, out oldSubParts)) {
+                            foreach (var subPart in oldSubParts) {
+                                _RemovePart(subPart);
+                            }
+
+                            _modelToSubPartSetDic.Remove(oldSubmodel);
+                            foreach (var subPart in oldSubmodel.SubscribedPartsSetForSubModel) {
+                                _dirtyPartsSet.Add(subPart);
+                            }
+                        }
+                    }
+
                     _RemovePart(part);
                 }
             }
@@ -513,6 +531,7 @@ namespace PriviNex.PartUtils {
 
         public void Clear() {
             IsNeedRebuildAll = true;
+            _cachedIssueList = null;
             _dirtyPartsSet.Clear();
             _partToIssueDic.Clear();
             _issuedPartsGroupDic.Clear();
@@ -523,12 +542,12 @@ namespace PriviNex.PartUtils {
         }
 
         public void ApplySuggested(PartManipulator partManipulator) {
-            BelleMexWrapper.Instance.changeBrickColor(partManipulator.FirstPart, partManipulator.SuggestedColor);
+            BelleMexWrapper.Instance.changeBricksColor(new List<LDrawPart>(partManipulator._partSet), partManipulator.SuggestedColor);
         }
 
         public void ApplySuggested(List<PartManipulator> partManipulators) {
             foreach (var partManipulator in partManipulators) {
-                BelleMexWrapper.Instance.changeBrickColor(partManipulator.FirstPart, partManipulator.SuggestedColor);
+                ApplySuggested(partManipulator);
             }
         }
 
