@@ -39,7 +39,7 @@ public class DrawableElementManipulator {
         _childRendMatList.Clear();
 
         foreach (var renderer in _drawableElement.ChildRenderers) {
-            _childRendMatList.Add(renderer.material);
+            _childRendMatList.Add(renderer != null ? renderer.material : null);
         }
     }
 
@@ -89,9 +89,9 @@ public class DrawableElementManipulator {
     }
 
     public void Start() {
-        // Saves the collider state only when FaceMeshRenderer exists, and End restores that value.
-        if (_drawableElement.FaceMeshRenderer != null) _colliderEnabled = _drawableElement.meshCollider.enabled;
-        if (_drawableElement.FaceMeshRenderer != null) _drawableElement.meshCollider.enabled = true;
+        // Saves the collider state only when FaceMeshRenderer and meshCollider exist, and End restores that value.
+        if (_drawableElement.FaceMeshRenderer != null && _drawableElement.meshCollider != null) _colliderEnabled = _drawableElement.meshCollider.enabled;
+        if (_drawableElement.FaceMeshRenderer != null && _drawableElement.meshCollider != null) _drawableElement.meshCollider.enabled = true;
 
 
         if (_drawableElement.FaceMeshRenderer != null) {
