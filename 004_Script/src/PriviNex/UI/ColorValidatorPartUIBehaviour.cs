@@ -316,7 +316,7 @@ namespace PriviNex.UI
 
                 partNameLabel.color = openedColor;
 
-                var label = ungroupButton.GetComponentInChildren<UILabel>();
+                var label = ungroupButton.GetComponentInChildren<UILabel>(true);
 
                 if (label)
                 {
@@ -343,6 +343,7 @@ namespace PriviNex.UI
                     else
                     {
                         label.text = "Group issue";
+                        ungroupButton.SetActive(true);
                     }
                 }
 
