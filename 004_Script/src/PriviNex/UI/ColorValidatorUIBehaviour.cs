@@ -51,14 +51,15 @@ namespace PriviNex.UI
         private              string              _searchText = string.Empty;
 
         /// <summary>
-        /// Full setup runs only once. Later enables only re-attach the deselect-click handler,
+        /// Full setup runs only once. Every enable attaches the deselect-click handler,
         /// because OnDisable's ClearEvents detaches it.
         /// </summary>
         private void OnEnable()
         {
+            Viewport_BrickControl.OnDeselectClick += BrickControlOnOnDeselectClick;
+
             if (_initialized)
             {
-                Viewport_BrickControl.OnDeselectClick += BrickControlOnOnDeselectClick;
                 return;
             }
 
@@ -98,8 +99,7 @@ namespace PriviNex.UI
         }
 
         /// <summary>
-        /// Also clears _eventsInitialized, but OnEnable never calls InitEvents again after the
-        /// first time, so the group-apply handler is not re-attached.
+        /// Also clears _eventsInitialized; the group-apply handler itself stays attached.
         /// </summary>
         public void ClearEvents()
         {
@@ -351,7 +351,7 @@ namespace PriviNex.UI
             }
             else
             {
-                foreach (var partIssueUI in _selectedCvPartUIs)
+                foreach (var partIssueUI in _selectedCvPartUIs.ToList())
                     partIssueUI.Fold();
 
                 _selectedCvPartUIs.Clear();
