@@ -68,7 +68,7 @@ public class ProgressCircular : MonoBehaviour
         if (GameObject.Find("UI Root").transform.Find("Viewports") != null)
         {
             UIWidget sb1 = GameObject.Find("UI Root").transform.Find("Viewports").GetComponent<UIWidget>();
-            transform.localPosition = transform.InverseTransformPoint(sb1.transform.TransformPoint(sb1.localCenter));
+            transform.localPosition = transform.parent.InverseTransformPoint(sb1.transform.TransformPoint(sb1.localCenter));
         }
     }
 
