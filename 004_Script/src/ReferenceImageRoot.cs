@@ -71,7 +71,14 @@ public class ReferenceImageRoot : MonoBehaviour
 
     public void ClearAllReferenceImages()
     {
-        // Drops the map only and destroys no views.
+        // Destroys every tracked view, then drops the map.
+        foreach (ReferenceImageView element in _referenceImageToElementDic.Values)
+        {
+            if (element)
+            {
+                Destroy(element.gameObject);
+            }
+        }
         _referenceImageToElementDic.Clear();
     }
 
