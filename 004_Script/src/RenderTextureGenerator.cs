@@ -176,11 +176,9 @@ public class RenderTextureGenerator {
 
     public static Vector2 GetNonEmptyRightTopPosition(LDrawPart part, int width = 96, int height = 96, bool useCache = false, bool useSameScale = false, float partScale = 1.5f, CameraControlInfo cameraControlInfo = null, bool crop = false)
     {
-        // The texture is taken from makeTexture before width and height are rounded here, because
-        // makeTexture rounds them itself; the point cache must use the same rounded resolution
-        // key.
-        var img = makeTexture(part, width, height, useCache, useSameScale, partScale, cameraControlInfo, crop) as Texture2D;
-
+        // Width and height are rounded here the same way makeTexture rounds them, so the point
+        // cache uses the same rounded resolution key. The texture is made only when the point is
+        // not cached yet.
         width += width % 2;
         height += height % 2;
 
@@ -199,9 +197,14 @@ public class RenderTextureGenerator {
         {
             // The scan uses the real image size, which differs from the requested size when crop
             // trims the texture.
+            var img = makeTexture(part, width, height, useCache, useSameScale, partScale, cameraControlInfo, crop) as Texture2D;
             width = img.width;
             height = img.height;
             var pixels = img.GetPixels();
+            if (!useCache)
+            {
+                GameObject.DestroyImmediate(img, true);
+            }
             var b = false;
             for (var k = 0; k < Mathf.Max(width, height); ++k)
             {
