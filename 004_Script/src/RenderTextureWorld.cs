@@ -76,7 +76,7 @@ public class RenderTextureWorld : MonoBehaviour
                 if (drawEdge)
                     Graphics.DrawMesh(vertexPart.Model.meshForEdge, combinedMatrix * vertexPart.TransformMatrix,
                     DrawableElement.getMaterialForEdge(part.ColorCode), 0, Camera);
-                if (part.Model.MeshForColoredFace != null)
+                if (vertexPart.Model.MeshForColoredFace != null)
                     Graphics.DrawMesh(vertexPart.Model.MeshForColoredFace, combinedMatrix * vertexPart.TransformMatrix,
                         DrawableElement.MaterialForColoredFace, 0, Camera);
             }
@@ -94,13 +94,15 @@ public class RenderTextureWorld : MonoBehaviour
                     {
                         var subPart = subPrimitive as LDrawPart;
                         // 16 is the LDraw code for inheriting the parent's colour. The resolved
-                        // colour is written back into the sub-part, so the change outlasts this
-                        // draw.
+                        // colour is set on the sub-part only for this draw and restored
+                        // afterwards.
+                        var originalColorCode = subPart.ColorCode;
                         if (subPart.ColorCode == 16)
                             subPart.ColorCode = part.ColorCode;
                         // Recurses with the matrices multiplied, so nested sub-models keep their
                         // placement relative to each parent.
                         DrawMesh(subPart, combinedMatrix * subPart.TransformMatrix, drawEdge);
+                        subPart.ColorCode = originalColorCode;
                     }
                 }
             }
@@ -241,7 +243,9 @@ public class RenderTextureWorld : MonoBehaviour
         texture.Apply();
         RenderTexture.active = prev;
         Camera.enabled = false;
-        return texture.EncodeToPNG();
+        var bytes = texture.EncodeToPNG();
+        Destroy(texture);
+        return bytes;
     }
 
     /// <summary>
