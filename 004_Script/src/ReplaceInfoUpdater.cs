@@ -178,6 +178,8 @@ public class ReplaceInfoUpdater
             catch (System.Exception e)
             {
                 Debug.LogException(e);
+                _zipFile.Dispose();
+                return false;
             }
         }
 
