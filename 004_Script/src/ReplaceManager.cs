@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 using UnityEngine;
 using Studio.Connectivity;
 using Script.Bucket;
@@ -58,11 +59,12 @@ public class ReplaceManager : ILateDisposable {
 			var lines = File.ReadAllLines (fileName);
 			for (var i = 1; i < lines.Length; i ++) {
 				var cols = lines [i].Split ('\t');
+				if (cols.Length < 7) continue;
 				var partName2 = cols [0].Trim ().ToLower ();
 				// Columns 1-3 are Euler angles and 4-6 the translation; row 0 is skipped as a
-				// header. A short row throws IndexOutOfRange, and float.Parse uses the current
+				// header. Short rows are skipped, and numbers are parsed with the invariant
 				// culture.
-				var m = Matrix4x4.TRS (new Vector3 (float.Parse(cols [4]), float.Parse(cols [5]), float.Parse(cols [6])), Quaternion.Euler (float.Parse(cols [1]), float.Parse(cols [2]), float.Parse(cols [3])), Vector3.one);
+				var m = Matrix4x4.TRS (new Vector3 (float.Parse(cols [4], CultureInfo.InvariantCulture), float.Parse(cols [5], CultureInfo.InvariantCulture), float.Parse(cols [6], CultureInfo.InvariantCulture)), Quaternion.Euler (float.Parse(cols [1], CultureInfo.InvariantCulture), float.Parse(cols [2], CultureInfo.InvariantCulture), float.Parse(cols [3], CultureInfo.InvariantCulture)), Vector3.one);
 				callerTable[partName2] = m;
 				
 				Dictionary<string, Matrix4x4> calleeTable;
@@ -120,10 +122,9 @@ public class ReplaceManager : ILateDisposable {
 			if(part.Model.PartInfo == null) {
 				return true;
 			}
-			// Every part is compared with the first one; the loop stops at the first mismatch.
+			// Every part is compared with the first one.
 			if(partLists.First().PartName != part.PartName) {
 				allTheSamePart = false;
-				break;
 			}
 		}
 
@@ -176,8 +177,7 @@ public class ReplaceManager : ILateDisposable {
 		if(PartIdInfoManager.Instance.baseIdToPartInfoList.TryGetValue(partInfo.baseStudioItemNo, out possibleParts)) {
 			foreach(var partInfo2 in possibleParts) {
 				mappingToAvoid = PartIdInfoManager.Instance.GetFirstMappingInfoFromBLItemNo(partInfo2.blItemNo);
-				// Here and in the search fallback the lookup result is dereferenced without a null
-				// check.
+				// Here the lookup result is dereferenced without a null check.
 				if (mappingToAvoid.ldrawItemNo == partInfo.ldrawItemNo)
 					continue;
 				resultList.Add(mappingToAvoid);
@@ -192,7 +192,7 @@ public class ReplaceManager : ILateDisposable {
 			foreach (var category in PaletteDataBase.Instance.MasterPalette.CategoriesForXPMode)
 				foreach (var bucketItem in category.CachedBucketItemList) {
 					mappingToAvoid = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw(bucketItem.ModelFileName);
-					if (mappingToAvoid.ldrawItemNo == partInfo.ldrawItemNo)
+					if (mappingToAvoid == null || mappingToAvoid.ldrawItemNo == partInfo.ldrawItemNo)
 						continue;
 					resultList.Add(mappingToAvoid);
 				}
