@@ -89,6 +89,8 @@ public class Resizebar : MonoBehaviour
 		m_GameObject_VerticalSprite.GetComponent < UISprite > ().color = Color.clear;
 		
 		gameObject.GetComponent < SBButtonColor > ().defaultColor = Color.clear;
+		
+		m_color = Color.clear;
 	}
 
 	/// <summary>
