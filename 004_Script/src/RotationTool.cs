@@ -485,7 +485,7 @@ public class RotationTool : MonoBehaviour
                 break;
             case RotationToolStateT.StandByRotation:
                 centerCube_Tr.gameObject.SetActive(true);
-                confirm_Tr.gameObject.SetActive(false);
+                confirm_Tr.gameObject.SetActive(true);
                 confirm_Tr.GetComponent<UISprite>().spriteName = "confirm-hover 24";
                 degreeInputField_Tr.gameObject.SetActive(false);
                 circle_Tr.gameObject.SetActive(false);
@@ -500,7 +500,7 @@ public class RotationTool : MonoBehaviour
                 break;
             case RotationToolStateT.OnRotation:
                 centerCube_Tr.gameObject.SetActive(true);
-                confirm_Tr.gameObject.SetActive(false);
+                confirm_Tr.gameObject.SetActive(true);
                 degreeInputField_Tr.gameObject.SetActive(true);
                 circle_Tr.gameObject.SetActive(true);
                 currentDegreeBar_Tr.gameObject.SetActive(true);
@@ -1369,7 +1369,10 @@ public class RotationTool : MonoBehaviour
 
     private void OnDestroy()
     {
-        MouseCursorManager.Current.UpdateDesiredCursor(MouseCursorManager.MouseState.Normal);
+        if (MouseCursorManager.Current != null)
+        {
+            MouseCursorManager.Current.UpdateDesiredCursor(MouseCursorManager.MouseState.Normal);
+        }
 
         BelleMex.Instance.onTransformPrimitive -= OnUpdateLDrawPrimitiveTransform;
         instanceList.Remove(this);
