@@ -241,14 +241,14 @@ namespace Script.FlexiblePartManipulator
                     axle.OriginalParentTransformable = meshPart;
 
                     // The last point has no successor, so it takes the direction from the previous
-                    // point. With a single control point, i - 1 is -1 and the list index fails.
+                    // point. A single control point keeps the axle on its local down axis.
                     if (i == model.ControlPointPositionForFlexiblePart.Count - 1)
                     {
                         axle.TransformMatrix = Matrix4x4.TRS(
                             model.ControlPointPositionForFlexiblePart[i],
                             Quaternion.FromToRotation(
                                 Vector3.down,
-                                model.ControlPointPositionForFlexiblePart[i] - model.ControlPointPositionForFlexiblePart[i - 1]), Vector3.one);
+                                i > 0 ? model.ControlPointPositionForFlexiblePart[i] - model.ControlPointPositionForFlexiblePart[i - 1] : Vector3.down), Vector3.one);
                     }
                     else
                     {
