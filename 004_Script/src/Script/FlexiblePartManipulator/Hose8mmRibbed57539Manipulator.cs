@@ -151,7 +151,7 @@ namespace Script.FlexiblePartManipulator
 
             // Pins mass 1, the first link, at the sub offset from the head fitting, so it stays in
             // its socket.
-            pointConstraint = new PointConstraint(tailMass, _masses[1], _headPartTransform,
+            pointConstraint = new PointConstraint(headMass, _masses[1], _headPartTransform,
                 k_HeadAndTailSubPositionOffset);
             Constraints.Add(pointConstraint);
 
