@@ -77,9 +77,9 @@ namespace Script.FlexiblePartManipulator
                 }
             }
 
-            // Every spring, the end ones included, uses LinkLength, so the length is links times
-            // LinkLength.
-            TotalLength = LinkTransformList.Count * LinkLength;
+            // Every spring, the end ones included, uses LinkLength, so the length is links plus one
+            // times LinkLength.
+            TotalLength = (LinkTransformList.Count + 1) * LinkLength;
             
             Mass headMass = new Mass(_mass, headPos);
             Mass tailMass = new Mass(_mass, tailPos);
