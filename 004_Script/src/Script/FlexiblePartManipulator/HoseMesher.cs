@@ -69,12 +69,14 @@ namespace Script.FlexiblePartManipulator
                     Vector3 nextPosition;
 
                     // With a single link, both i == 0 and i == linkCount - 1 hold; this branch
-                    // wins and list[i + 1] is read past the end.
+                    // wins and takes the tail transform as the next neighbour.
                     if (i == 0)
                     {
                         prevPosition = _hoseManipulator.HeadTransform.localPosition;
                         myPosition = list[i].localPosition;
-                        nextPosition = list[i + 1].localPosition;
+                        nextPosition = linkCount == 1
+                            ? _hoseManipulator.TailTransform.localPosition
+                            : list[i + 1].localPosition;
                     }
                     else if (i == linkCount - 1)
                     {
