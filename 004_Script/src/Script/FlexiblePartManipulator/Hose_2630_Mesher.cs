@@ -142,6 +142,13 @@ namespace Script.FlexiblePartManipulator
                 }
             }
 
+            // Rings not written this pass repeat the last written ring, so their triangles collapse.
+            for (var k = vertexCounter; k < _verts.Length; ++k)
+            {
+                _verts[k] = _verts[k - (k_Sides + 1)];
+                _uvs[k] = _uvs[k - (k_Sides + 1)];
+            }
+
             //generate topology. (index of triangles)
             if (regenerateTriangles)
             {
