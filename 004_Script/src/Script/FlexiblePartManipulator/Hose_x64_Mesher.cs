@@ -40,9 +40,19 @@ namespace Script.FlexiblePartManipulator
 
             BuildUnitMeshVertices();
 
-            // Each switch between small and large shape adds one ring, so two extra rings are
-            // reserved for every full five links. For example, 12 links reserve 4 extra rings.
-            int extraSegments = Mathf.FloorToInt(_manipulator.LinkCount / 5f) * 2;
+            // Each switch between small and large shape adds one ring, so one extra ring is
+            // reserved for every switch found along the samples below.
+            int extraSegments = 0;
+            bool largeShape = false;
+            for (int i = 0; i <= segments; i++)
+            {
+                bool isLarge = _manipulator.GetCurrentPoint(i / (float) segments) % 5 == 4;
+                if (isLarge != largeShape)
+                {
+                    extraSegments++;
+                    largeShape = isLarge;
+                }
+            }
 
             // Each ring has k_Sides + 1 vertices because the last one repeats vertex 0 so uv.x can
             // reach 1 at the seam. For example, 50 + 4 + 1 rings × 17 = 935.
@@ -87,7 +97,7 @@ namespace Script.FlexiblePartManipulator
                 if (i == 0)
                 {
                     _wtm = _manipulator.GetDeformMat(t);
-                    velocity = _wtm.MultiplyPoint3x4(_manipulator.Velocity(0).normalized);
+                    velocity = _wtm.MultiplyVector(_manipulator.Velocity(0).normalized);
                     tm0Mn = (_wtm.MultiplyPoint3x4(_tm.MultiplyPoint3x4(nextUnitShapeVertices[0])) -
                              _wtm.MultiplyPoint3x4(_manipulator.Interp(0))).normalized;
                     normal = Vector3.Cross(velocity, tm0Mn);
