@@ -35,6 +35,11 @@ namespace Script.InstructionMaker.StepEditor
             UpdateDropDownListLabel();
         }
 
+        void OnDestroy()
+        {
+            Preferences.Instance.InstructionMakerPref.onStepEditorPartListSortBy -= UpdateDropDownListLabel;
+        }
+
         private void UpdateDropDownListLabel()
         {
             // Throws for a stored value outside the five supported sort orders.
