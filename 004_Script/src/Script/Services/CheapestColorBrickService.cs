@@ -181,9 +181,9 @@ namespace Script.Services
                 }
             }
 
-            // Dictionary.Add throws if the same part instance reaches here twice in one call, for
-            // example when it appears twice in the input list.
-            resultDic.Add(part, _colorLibrary.GetLDrawColorCodeFromBLId(minColorId));
+            // If the same part instance reaches here twice in one call, for example when it
+            // appears twice in the input list, it keeps a single entry.
+            resultDic[part] = _colorLibrary.GetLDrawColorCodeFromBLId(minColorId);
         }
         
         private void SaveToPlayerPrefs()
