@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -27,7 +28,7 @@ namespace Script.Services.ColladaExport
             }
 
             string result =
-                string.Format(
+                string.Format(CultureInfo.InvariantCulture,
                     "{0:G29} {1:G29} {2:G29} {3:G29} {4:G29} {5:G29} {6:G29} {7:G29} {8:G29} {9:G29} {10:G29} {11:G29} {12:G29} {13:G29} {14:G29} {15:G29}",
                     matrix.m00, matrix.m01, matrix.m02, matrix.m03,
                     matrix.m10, matrix.m11, matrix.m12, matrix.m13,
