@@ -49,13 +49,17 @@ namespace Script.Services.ColladaExport
             var exportJob = _colladaExportJobFactory.Create(ColladaMeshDirectory, cameraInformation, exportConfiguration,
                 progress);
 
-            // Shown after the job is created and before it runs; if the export throws,
-            // HideProgressBox is skipped and the box stays open.
+            // Shown after the job is created and before it runs; hidden even if the export throws.
             ShowProgressBox();
 
-            await DoExportAsync(exportJob);
-
-            HideProgressBox();
+            try
+            {
+                await DoExportAsync(exportJob);
+            }
+            finally
+            {
+                HideProgressBox();
+            }
         }
 
         public async UniTask ExportColladaForRenderAsync(string outputFilePath, LDrawFile lDrawFile,
