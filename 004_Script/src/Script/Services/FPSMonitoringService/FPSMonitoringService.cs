@@ -47,8 +47,11 @@ namespace Script.Services.FPSMonitoringService
         [Inject]
         public void Initialize()
         {
-            // Starts paused, so Tick does nothing until the monitor is resumed.
+            // Starts paused, then follows the application's focus state.
             _isPaused = true;
+            _fpsStopwatch = _fpsStopwatchFactory.Create();
+            Application.focusChanged += OnApplicationFocusChanged;
+            OnApplicationFocusChanged(Application.isFocused);
         }
 
         private void OnApplicationFocusChanged(bool inFocus)
