@@ -128,8 +128,9 @@ namespace Script.Services.FPSReportingService
                 if (currentTemporaryContextExpired)
                 {
                     _temporaryContextSetTime = default;
-                    // Expiry clears only the set time; the stale context object stays in place but
-                    // is not read again until a new one is set.
+                    // Expiry clears both the set time and the context object, so it is not read
+                    // again until a new one is set.
+                    _temporaryContext = null;
                     context = null;
                 }
                 else
