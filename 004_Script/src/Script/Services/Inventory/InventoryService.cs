@@ -200,7 +200,7 @@ namespace Script.Services.Inventory
                     }
                 }
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
             {
                 // Killing an existing fetch intentionally causes an exception. We don't want to propagate 
                 // the exception out nor apply any fixups because we expect the code that made a new fetch 
