@@ -94,12 +94,13 @@ namespace Script.Services.LEGOSetImport
         {
             // Filtering and sorting run on the thread pool; the method switches back to the main
             // thread before returning.
+            var items = AllItems.ToArray();
             await UniTask.SwitchToThreadPool();
 
             var results = new List<LEGOSetQueryResultItem>();
             var textTokens = param.TextFilter?.Split(s_SplitTokens, StringSplitOptions.RemoveEmptyEntries);
             
-            foreach (var item in AllItems)
+            foreach (var item in items)
             {
                 // Every whitespace-separated token must match the name, category or set number,
                 // ignoring case. A null filter passes every item.
