@@ -114,10 +114,15 @@ namespace Script.Services.LEGOSetImport
                     return new List<LEGOSetPartInfo>();
                 }
 
-                // Each part waits, one frame at a time, until its model is optimized and fully
-                // loaded, since the bounds used below rely on it.
-                while (!ModelLibrary.Instance.IsModelOptimized(part.LDrawItemNumber) || !ModelLibrary.Instance.getModelForFileName(part.LDrawItemNumber, false).IsFullyLoadedWithMetaInfo)
+                // Each part waits, one frame at a time, until its model is loaded with its meta info,
+                // since the bounds used below rely on it.
+                while (!ModelLibrary.Instance.isModelLoaded(part.LDrawItemNumber) || !ModelLibrary.Instance.getModelForFileName(part.LDrawItemNumber, false).IsFullyLoadedWithMetaInfo)
                 {
+                    if (cancellationToken.IsCancellationRequested)
+                    {
+                        _belleMexWrapper.removeBricks(addedBricks, false, true, true);
+                        return new List<LEGOSetPartInfo>();
+                    }
                     await UniTask.Yield();
                 }
 
