@@ -437,8 +437,14 @@ namespace Script.Services.LEGOSetImport
                 await WaitUntilInitializedAsync();
 
             _isInitialized = false;
-            await LoadMyCollectionAndWantedSetsAsync();
-            _isInitialized = true;
+            try
+            {
+                await LoadMyCollectionAndWantedSetsAsync();
+            }
+            finally
+            {
+                _isInitialized = true;
+            }
         }
     }
 }
