@@ -165,8 +165,9 @@ namespace Script.Services.LEGOSetImport
                 // An item set to PartOut that has no subparts falls through and is
                 // emitted as a single whole entry.
                 if (subparts is { Length: > 0 }) {
+                    bool subpartsOfMinifigure = isPartOfMinifigure || item.Item.Type.Equals(BLItemType.MINIFIG.ToString(), StringComparison.OrdinalIgnoreCase);
                     return item.SubParts.SelectMany(
-                        e => EnumerateSubsetItem(e, options, mapper, isPartOfMinifigure || e.Item.Type.Equals(BLItemType.MINIFIG.ToString(), StringComparison.OrdinalIgnoreCase), false));
+                        e => EnumerateSubsetItem(e, options, mapper, subpartsOfMinifigure, false));
                 }
             }
 
