@@ -87,7 +87,7 @@ namespace Script.Services
                 return false;
             
             var myPartsInfo = await _myCollectionAPI.GetMyPartsAsync();
-            if (myPartsInfo == null)
+            if (myPartsInfo == null || !_priviNexLoginService.IsLoggedIn)
             {
                 return false;
             }
