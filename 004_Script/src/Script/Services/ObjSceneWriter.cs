@@ -297,7 +297,7 @@ namespace Script.Services
                         Color linearColor = color.linear;
 
                         mtlWriter.WriteLine("newmtl " + subMesh.MaterialName);
-                        mtlWriter.WriteLine($"Kd {linearColor.r} {linearColor.g} {linearColor.b}");
+                        mtlWriter.WriteLine(FormattableString.Invariant($"Kd {linearColor.r} {linearColor.g} {linearColor.b}"));
                     }
                 }
 
@@ -309,7 +309,7 @@ namespace Script.Services
                 int linesWritten = 0;
                 foreach (var v in objData.Vertices)
                 {
-                    objWriter.WriteLine($"v {v.x} {v.y} {v.z}");
+                    objWriter.WriteLine(FormattableString.Invariant($"v {v.x} {v.y} {v.z}"));
                     currentVertexCount++;
                     linesWritten++;
                     if (linesWritten >= k_MaxLinesWrittenPerFrame)
@@ -323,7 +323,7 @@ namespace Script.Services
                 // Write normals
                 foreach (var n in objData.Normals)
                 {
-                    objWriter.WriteLine($"vn {n.x} {n.y} {n.z}");
+                    objWriter.WriteLine(FormattableString.Invariant($"vn {n.x} {n.y} {n.z}"));
                     currentVertexCount++;
                     linesWritten++;
                     if (linesWritten >= k_MaxLinesWrittenPerFrame)
@@ -337,7 +337,7 @@ namespace Script.Services
                 // Write UVs
                 foreach (var uv in objData.UVs)
                 {
-                    objWriter.WriteLine($"vt {uv.x} {uv.y}");
+                    objWriter.WriteLine(FormattableString.Invariant($"vt {uv.x} {uv.y}"));
                     currentVertexCount++;
                     linesWritten++;
                     if (linesWritten >= k_MaxLinesWrittenPerFrame)
