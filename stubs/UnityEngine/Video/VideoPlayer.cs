@@ -31,6 +31,9 @@ namespace UnityEngine.Video
         // With nothing to decode, a player is prepared as soon as it has a source.
         public bool isPrepared => clip != null || !string.IsNullOrEmpty(url);
 
+        // A player without a source has nothing to prepare, so prepareCompleted stays unraised.
+        public void Prepare() { }
+
         public void Play() { }
 
         public void Stop() { }

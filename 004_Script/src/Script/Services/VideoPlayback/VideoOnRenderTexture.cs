@@ -32,6 +32,7 @@ namespace Script.Services.VideoPlayback
 
             var tcs = new UniTaskCompletionSource();
             _videoPlayer.prepareCompleted += _ => tcs.TrySetResult();
+            _videoPlayer.Prepare();
             return tcs.Task;
         }
 
