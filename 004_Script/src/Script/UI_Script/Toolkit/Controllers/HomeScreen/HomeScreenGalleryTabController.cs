@@ -172,6 +172,9 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
         private void HandleSelectedSearchTextChanged(string oldValue, string newValue)
         {
             // Search text lives in the view, not preferences, so it refreshes directly.
+            if (!_hasLoaded)
+                return;
+
             Refresh(false);
         }
 
@@ -214,6 +217,7 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
             _signalBus.Unsubscribe<LoginStateChangedSignal>(OnLoginStateChanged);
             _galleryPreferences.FiltersChanged -= HandleGalleryPreferencesFiltersChanged;
             _modelHandler.Deactivate();
+            _hasLoaded = false;
         }
 
         private void Refresh(bool loadSavedPosition)
