@@ -350,7 +350,7 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
         /// </summary>
         public void UpdateViewFromModelLikeStatus()
         {
-            _overrideDisplayAsLiked = false;
+            _overrideDisplayAsLiked = null;
             var viewData = _viewComponent.Data;
             viewData.LikeCount = ModelInfo.LikesCount;
             viewData.IsLikedByMe = ModelInfo.IsModelLiked;
