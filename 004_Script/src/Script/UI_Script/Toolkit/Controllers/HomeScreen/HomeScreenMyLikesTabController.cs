@@ -192,6 +192,10 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
             // Restoring the defaults updates the preferences, which triggers the reload the same
             // way as the individual selectors.
             _galleryPreferences.Data = _galleryPreferences.DefaultData;
+            _parentViewComponent.SelectedSortType.Value = _galleryPreferences.SortType.Value;
+            _parentViewComponent.SelectedSortOrder.Value = _galleryPreferences.SortOrder.Value;
+            _parentViewComponent.SelectedVisibilityFilter.Value = _galleryPreferences.VisibilityFilter.Value;
+            _parentViewComponent.SelectedPublishedFilter.Value = _galleryPreferences.PublishDateFilter.Value;
         }
 
         private void HandleParentViewComponentNoResultsActionButtonPressed()
