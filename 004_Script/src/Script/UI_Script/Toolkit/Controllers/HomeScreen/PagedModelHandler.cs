@@ -251,8 +251,6 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
 					throw new System.Threading.Tasks.TaskCanceledException();
 				}
 
-				_pagesLoading.Remove(page);
-
 				if (modelPage.ModelPages == null || !modelPage.ModelPages.TryGetValue(page, out var models))
 				{
 					return;
@@ -288,6 +286,12 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
 			}
 			finally
 			{
+				// A cancelled request's set was already cleared and may now hold a newer refresh's page.
+				if (!cancellationToken.IsCancellationRequested)
+				{
+					_pagesLoading.Remove(page);
+				}
+
 				// Loading stays shown while any other page is still pending.
 				ChangeLoadingStateAction?.Invoke(_pagesLoading.Count > 0);
 			}
