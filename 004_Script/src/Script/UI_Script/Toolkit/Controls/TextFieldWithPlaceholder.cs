@@ -96,6 +96,18 @@ namespace Script.UI_Script.Toolkit.Controls
             _placeholderLabel.style.display = string.IsNullOrEmpty(text) ? DisplayStyle.Flex : DisplayStyle.None;
         }
 
+        public override void SetValueWithoutNotify(string newValue)
+        {
+            base.SetValueWithoutNotify(newValue);
+
+            // Silent updates raise no change event, so the placeholder is refreshed here as well.
+            if (_focused || _placeholderLabel == null)
+                return;
+
+            _placeholderLabel.style.display =
+                string.IsNullOrEmpty(text) ? DisplayStyle.Flex : DisplayStyle.None;
+        }
+
         void OnValueChanged(ChangeEvent<string> evt)
         {
             // While focused the placeholder stays hidden even when the text is cleared, so typing
