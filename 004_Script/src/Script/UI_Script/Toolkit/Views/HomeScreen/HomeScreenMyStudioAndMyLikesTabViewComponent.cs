@@ -187,9 +187,9 @@ namespace Script.UI_Script.Toolkit.Views.HomeScreen
             TabView.AddTab(HomeScreenMyStudioAndMyLikesTab.MyLikes,
                 MyLikedModelsTabButton,
                 MyLikedModelsTabRoot);
-            // Switching tabs swaps the dropdowns and texts for the new tab. Counts and overlays
-            // are refreshed only when loading, sign-in or counts change.
-            TabView.CurrentTabChanged += _ => { UpdateTabDependentElements(); };
+            // Switching tabs swaps the dropdowns and texts for the new tab, and refreshes counts
+            // and overlays from the new tab's count source.
+            TabView.CurrentTabChanged += _ => { UpdateTabDependentElements(); UpdateResultDisplay(); };
 
             // The dropdowns show the default enum values at first, because the observables start
             // unset. Later changes reach the text through the ValueChanged handlers below.
