@@ -84,10 +84,18 @@ namespace Script.UI_Script.Toolkit.Views.LEGOSetImporter
 			}
 
 			_thumbnailIsGenerating = true;
-			var thumbnail = await _thumbnailGenerator.GetOrGenerateThumbnail(_data.LDrawFileName,
-			                                                                 _data.LDrawColorCodeForPreview,
-			                                                                 cancellationToken, _thumbnailSize.x,
-			                                                                 _thumbnailSize.y);
+			Texture2D thumbnail;
+			try
+			{
+				thumbnail = await _thumbnailGenerator.GetOrGenerateThumbnail(_data.LDrawFileName,
+				                                                             _data.LDrawColorCodeForPreview,
+				                                                             cancellationToken, _thumbnailSize.x,
+				                                                             _thumbnailSize.y);
+			}
+			finally
+			{
+				_thumbnailIsGenerating = false;
+			}
 			// After a cancel the thumbnail is never applied. The cancellation surfaces as
 			// TaskCanceledException instead of a silent return, and the spinner stays visible.
 			if (cancellationToken.IsCancellationRequested)
