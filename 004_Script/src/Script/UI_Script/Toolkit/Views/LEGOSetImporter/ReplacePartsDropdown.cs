@@ -21,6 +21,7 @@ namespace Script.UI_Script.Toolkit.Views.LEGOSetImporter
         private readonly PartItemData[] _customParts;
         private CancellationTokenSource _cancellationTokenSource;
         private IReplacePartsDropdown.InitializationData _initializationData;
+        private bool _isOptionsMenuBuilt;
 
         #region VisualElements
 
@@ -243,8 +244,12 @@ namespace Script.UI_Script.Toolkit.Views.LEGOSetImporter
 
         public override void DropDown(UnityEngine.Rect position)
         {
-            // The option lists are built before the dropdown is positioned and shown.
-            InitializeReplacementOptionsMenu();
+            // The option lists are built once, before the dropdown is first positioned and shown.
+            if (!_isOptionsMenuBuilt)
+            {
+                InitializeReplacementOptionsMenu();
+                _isOptionsMenuBuilt = true;
+            }
 
             // The previous token is cancelled and disposed before a new one is made. Image loads
             // started by an earlier showing then stop, and this showing gets its own token.
