@@ -42,9 +42,11 @@ namespace Script.UI_Script.Toolkit.Views
                 
                 CreateSlideButtons();
                 
-                // Re-applies the current index to the new slides; throws if the index is past the
-                // new length, since CreateSlideButtons only resets it to -1 for null or empty
+                // Re-applies the current index to the new slides; an index past the new length is
+                // reset to 0 first, since CreateSlideButtons only resets it to -1 for null or empty
                 // arrays.
+                if (_slides != null && CurrentSlide.Value >= _slides.Length)
+                    CurrentSlide.Value = 0;
                 HandleCurrentSlideValueChanged(CurrentSlide.Value, CurrentSlide.Value);
 
                 UpdateCanScroll();
@@ -119,6 +121,8 @@ namespace Script.UI_Script.Toolkit.Views
 
         private void HandleCurrentSlideValueChanged(int oldValue, int newValue)
         {
+            if (oldValue >= 0 && oldValue < SlideList.Count)
+                SlideList[oldValue].IsCurrent = false;
             if (newValue == -1)
             {
                 CurrentSlideDisplay.Data = default;
@@ -127,8 +131,7 @@ namespace Script.UI_Script.Toolkit.Views
             if (_slides == null || newValue >= _slides.Length)
                 throw new ArgumentOutOfRangeException($"Current slide value {newValue} is out of range of slide count.");
 
-            // Only the new slide is marked current here; the previous one is not cleared in this
-            // method.
+            // The previous slide was cleared above; now the new slide is marked current.
             SlideList[newValue].IsCurrent = true;
             CurrentSlideDisplay.Data = _slides[newValue];
         }
