@@ -35,6 +35,7 @@ public class Slider : Connectivity
                 IsStartCapped = original.IsStartCapped;
                 IsEndCapped = original.IsEndCapped;
                 length = original.length;
+                IsCylindrical = original.IsCylindrical;
             }
             public Slider(BinaryReader br) : base()
             {
