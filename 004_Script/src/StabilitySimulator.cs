@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Threading;
 using Cysharp.Threading.Tasks;
 using Script;
@@ -140,10 +141,6 @@ public class StabilitySimulator
     {
         // Force make this method function as an async method. It is necessary for using UniTask magic to execute this async in background.
         await UniTask.NextFrame();
-        // A new token source is made on every call, before the early return, so a later
-        // TerminateSimulation cancels only the pass started most recently.
-        _cancellationTokenSource = new CancellationTokenSource();
-
         // Calling again with the index that is already shown keeps the current result instead of
         // recomputing it.
         if (IsSimulationOn && LastTestIndex == index)
@@ -153,6 +150,9 @@ public class StabilitySimulator
 
         // Clears the previous result before a different test starts.
         TerminateSimulation();
+        // A new token source is made after the previous pass is terminated, so a later
+        // TerminateSimulation cancels only the pass started most recently.
+        _cancellationTokenSource = new CancellationTokenSource();
 
         LastTestIndex = index;
         IsSimulationOn = true;
@@ -819,7 +819,7 @@ public class StabilitySimulator
 
         if (part.Model.IsBLItem && metaInfo != null && metaInfo.Weight != null)
         {
-            return float.Parse(BLBrickMetaInfoManager.Instance.GetMetaInfo(part.Model.ModelName).Weight);
+            return float.Parse(BLBrickMetaInfoManager.Instance.GetMetaInfo(part.Model.ModelName).Weight, CultureInfo.InvariantCulture);
         }
 
         return part.Model.Bounds.size.sqrMagnitude * 0.01186f;
