@@ -61,8 +61,14 @@ public class StepListFilterConfigDialog : MonoBehaviour
     }
 
     private void InitEventHandler() {
-        EventDelegate.Add(this.buttonOn.onClick, this.OnClickOnOrOff);
-        EventDelegate.Add(this.buttonOff.onClick, this.OnClickOnOrOff);
+        EventDelegate.Add(this.buttonOn.onClick, () => {
+            this._config.IsOn = true;
+            this.UpdateComponents();
+        });
+        EventDelegate.Add(this.buttonOff.onClick, () => {
+            this._config.IsOn = false;
+            this.UpdateComponents();
+        });
 
         // The two filter modes exclude each other: choosing one clears the other.
         EventDelegate.Add(this.buttonValidPartsInBL.onClick, () => {
