@@ -98,11 +98,13 @@ public class Stud : Connectivity
                 string[] holeMatrixStringSplit = holeMatrixString.Split(',');
                 int readIndex = 0;
                 // The long cast keeps the product from overflowing for large sizes. Too few
-                // entries leave an empty 0 by 0 matrix, and write and writeBytes still loop over
-                // height + 1 by width + 1 items.
+                // entries leave an empty 0 by 0 matrix, with height and width set to -1 so that
+                // write and writeBytes loop over no items.
                 if (holeMatrixStringSplit.Length < (long)(width + 1) * (height + 1))
                 {
                     matrixItem = new MatrixItem[0, 0];
+                    this.height = -1;
+                    this.width = -1;
                     return;
                 }
                 matrixItem = new MatrixItem[height + 1, width + 1];
