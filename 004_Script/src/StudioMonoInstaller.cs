@@ -159,7 +159,7 @@ public class StudioMonoInstaller : MonoInstaller
     /// </summary>
     private bool IsMissingReference(object fieldReference, Type type, StringBuilder sb)
     {
-        if (fieldReference != null)
+        if (fieldReference != null && !(fieldReference is UnityEngine.Object unityObject && unityObject == null))
         {
             return false;
         }
