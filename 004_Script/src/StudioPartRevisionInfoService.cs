@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Script.Services;
 using Script.Supports;
@@ -73,10 +74,10 @@ public class StudioPartRevisionInfoService : IStudioPartRevisionInfoService
     private RevisionInfo ParseRevisionInfo(string line)
     {
         // Needs at least eight tab-separated tokens; fewer throws, which Initialize catches.
-        // float.Parse uses the current culture.
+        // float.Parse uses the invariant culture.
         string[] tokens = line.Split('\t');
-        var matrix =  Matrix4x4.TRS(new Vector3(float.Parse(tokens[1]), float.Parse(tokens[2]), float.Parse(tokens[3])), 
-                                    Quaternion.Euler(float.Parse(tokens[4]), float.Parse(tokens[5]), float.Parse(tokens[6])), 
+        var matrix =  Matrix4x4.TRS(new Vector3(float.Parse(tokens[1], CultureInfo.InvariantCulture), float.Parse(tokens[2], CultureInfo.InvariantCulture), float.Parse(tokens[3], CultureInfo.InvariantCulture)), 
+                                    Quaternion.Euler(float.Parse(tokens[4], CultureInfo.InvariantCulture), float.Parse(tokens[5], CultureInfo.InvariantCulture), float.Parse(tokens[6], CultureInfo.InvariantCulture)), 
                                     Vector3.one);
 
         return new RevisionInfo
