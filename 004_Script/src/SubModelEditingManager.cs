@@ -213,11 +213,9 @@ public class SubModelEditingManager
     /// </summary>
     public void updateParentCombinedTransfom()
     {
-        // Rebuilds from scratch as the assembly matrix (or identity) times each chain part in
-        // order. For example, chain [P1, P2] with no assembly gives P1 * P2. Requires LoadedFile.
-        var newMatrix = _assemblyManager.EditingPart == null
-            ? Matrix4x4.identity
-            : _assemblyManager.EditingPart.TransformMatrix;
+        // Rebuilds from scratch as identity times each chain part in order; the getter applies
+        // the assembly matrix. For example, chain [P1, P2] with no assembly gives P1 * P2. Requires LoadedFile.
+        var newMatrix = Matrix4x4.identity;
 
         if (EditingPartHList != null)
             foreach (var part in EditingPartHList)
