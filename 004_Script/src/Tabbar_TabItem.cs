@@ -101,6 +101,7 @@ public class Tabbar_TabItem : MonoBehaviour
                 label.GetComponent<UIWidget>().leftAnchor.absolute = 22;
                 // The subscription is never removed when the flag goes back to false, only in
                 // OnDestroy, so the icon keeps following the connection state.
+                CollaborationManager.current.onConnectionStateChanged -= OnConnectionStateChanged;
                 CollaborationManager.current.onConnectionStateChanged += OnConnectionStateChanged;
             }
             else
