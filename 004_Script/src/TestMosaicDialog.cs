@@ -148,7 +148,7 @@ public partial class TestMosaicDialog : MonoBehaviour
 		EventDelegate.Add(m_Input_S.onChange, delegate
 		{
 			// Divides by 100, so "150" becomes 1.5; clamped at zero.
-			m_HSV_SValue = Mathf.Max(float.Parse(m_Input_S.value) / 100f, 0f);
+			m_HSV_SValue = Mathf.Max(float.Parse(m_Input_S.value.Replace("%", "")) / 100f, 0f);
 		});
 
 		EventDelegate.Add(m_Input_S.onDeselected, delegate
@@ -170,7 +170,7 @@ public partial class TestMosaicDialog : MonoBehaviour
 
 		EventDelegate.Add(m_Input_V.onChange, delegate
 		{
-			m_HSV_VValue = Mathf.Max(float.Parse(m_Input_V.value) / 100f, 0f);
+			m_HSV_VValue = Mathf.Max(float.Parse(m_Input_V.value.Replace("%", "")) / 100f, 0f);
 		});
 
 		EventDelegate.Add(m_Input_V.onDeselected, delegate
@@ -189,7 +189,7 @@ public partial class TestMosaicDialog : MonoBehaviour
 		m_TabControl_BrickType.SetActiveTab(m_brickType == MosaicConfig.BrickTypeT.Plate ? 0 : m_brickType == MosaicConfig.BrickTypeT.Tile ? 1 : 2, false);
 
 		// These texts and the slider positions below match the 1.0 defaults of the HSV fields.
-		m_Input_H.Set("100%", false);
+		m_Input_H.Set("0", false);
 		m_Input_S.Set("100%", false);
 		m_Input_V.Set("100%", false);
 
@@ -210,6 +210,7 @@ public partial class TestMosaicDialog : MonoBehaviour
 
 			if (++cnt > 10)
 			{
+				ProgressCircular.Hide();
 				OkayWindow win = OkayWindow.Instantiate("Failed to initialize parts for mosaics. Try it later.", "", false);
 				win.OnSubmit += delegate(bool isCancel)
 				{
