@@ -84,6 +84,8 @@ public class ToolBar_Clone : MonoBehaviour
 		}
 		else
 		{
+			SetState(m_isCloneOn ? SBButtonColor.State.Pressed : SBButtonColor.State.Normal, false);
+
 			// The click fires only when the release happens on this button; with a mouse the
 			// pointer must also still be over it.
 			if (UICamera.currentTouch.current == gameObject)
