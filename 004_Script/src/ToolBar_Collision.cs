@@ -39,7 +39,7 @@ public class ToolBar_Collision : MonoBehaviour
 		}
 		else
 		{
-			// If the release is not a click on this button, the button goes back to Normal. The
+			// If the release is not a click on this button, the button shows the preference again. The
 			// press handler's own argument is used here, not the field, and it is always false in
 			// this branch.
 			if (UICamera.currentTouch.current == gameObject)
@@ -54,12 +54,12 @@ public class ToolBar_Collision : MonoBehaviour
 				}
 				else if (isPressed == false)
 				{
-					SetState(SBButtonColor.State.Normal, false);
+					HandleChangeCollisionCheck();
 				}
 			}
 			else if (isPressed == false)
 			{
-				SetState(SBButtonColor.State.Normal, false);
+				HandleChangeCollisionCheck();
 			}
 		}
 	}
