@@ -39,6 +39,7 @@ public class TutorialManager : ILateDisposable, ITutorialManager
 
     private bool isNeedToShowRecentAtEnd = false;
     private List<BoxCollider> m_initialBoxColliders;
+    private List<MeshCollider> m_initialMeshColliders;
     private LDrawFile m_ldrawfileForTutorial;
     private int m_stage;
     private bool originalBuildingPaletteLayout;
@@ -86,8 +87,8 @@ public class TutorialManager : ILateDisposable, ITutorialManager
 
         if (panelForOverlay != null)
         {
-            // DestroyImmediate runs while the loop is still indexing the children.
-            for (int index = 0; index < panelForOverlay.transform.childCount; index++)
+            // Walks backwards, since DestroyImmediate removes each child while the loop is indexing them.
+            for (int index = panelForOverlay.transform.childCount - 1; index >= 0; index--)
             {
                 if (!panelForOverlay.transform.GetChild(index).gameObject.name.Equals("Shadow"))
                 {
@@ -152,6 +153,17 @@ public class TutorialManager : ILateDisposable, ITutorialManager
         }
 
         restoreColliders(m_initialBoxColliders);
+
+        if (m_initialMeshColliders != null)
+        {
+            foreach (MeshCollider meshCollider in m_initialMeshColliders)
+            {
+                if (meshCollider != null)
+                {
+                    meshCollider.enabled = true;
+                }
+            }
+        }
 
         // Shows the home screen unless it is already on the view stack or the application is
         // exiting.
@@ -578,8 +590,9 @@ public class TutorialManager : ILateDisposable, ITutorialManager
             }
         }
 
-        // Mesh colliders are switched off but not recorded, so restoreColliders never turns them
-        // back on.
+        // Mesh colliders are switched off and recorded separately, so Finish can turn them back
+        // on.
+        m_initialMeshColliders = new List<MeshCollider>();
         MeshCollider[] meshColliders = UnityEngine.Object.FindObjectsOfType<MeshCollider>();
 
         foreach (MeshCollider meshCollider in meshColliders)
@@ -587,6 +600,7 @@ public class TutorialManager : ILateDisposable, ITutorialManager
             if (meshCollider.enabled)
             {
                 //!!!!! mesh colliders can not be concluded in backup since not all instances inherit from box collider
+                m_initialMeshColliders.Add(meshCollider);
                 meshCollider.enabled = false;
             }
         }
