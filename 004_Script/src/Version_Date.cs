@@ -147,6 +147,10 @@ public class Version_Date
             }
             return 1;
         }
+        if (other.m_versionValue.Count > m_versionValue.Count)
+        {
+            return -1;
+        }
         return m_patchValue.CompareTo(other.m_patchValue);
     }
 
