@@ -48,7 +48,7 @@ public class ViewportCameraRig : MonoBehaviour
             _uiViewport = GetComponentInChildren<UIViewport>();
         }
 
-        if (_camerasOrderedList == null)
+        if (_camerasOrderedList == null || _camerasOrderedList.Length == 0)
         {
             // GetComponentsInChildren returns cameras in hierarchy order, so the depth ordering
             // relied on below holds only if the children are arranged that way.
