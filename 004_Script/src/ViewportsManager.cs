@@ -318,10 +318,11 @@ public class ViewportsManager
                 break;
         }
 
-        // Only Positions is compacted; CameraOrientations keeps its old length and order.
+        // Positions and CameraOrientations are compacted in place; both keep their old length.
         for (int i = selectingViewportIndex; i < info.NumOfViewport - 1; i++)
         {
             info.Positions[i] = info.Positions[i + 1];
+            info.CameraOrientations[i] = info.CameraOrientations[i + 1];
         }
 
         // NumOfViewport, not the array length, bounds the valid slots after removal.
