@@ -163,7 +163,7 @@ public class WorldInfo
   }
 
   /// <summary>
-  /// The cached direction and the combine count are not copied; the clone recomputes its direction
+  /// The cached direction is not copied; the clone recomputes its direction
   /// from the normal. Depth must not be null, or the copy throws.
   /// </summary>
   public WorldInfo Clone()
@@ -171,6 +171,7 @@ public class WorldInfo
     WorldInfo newClone = new WorldInfo(this.state);
     newClone.normalVector = this.normalVector;
     newClone.color = this.color;
+    newClone.colorCombiningCount = this.colorCombiningCount;
     newClone.Depth = new bool[3, 3];
     for (int i = 0; i < 3; i++)
     {
