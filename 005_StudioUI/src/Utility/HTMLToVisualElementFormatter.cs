@@ -170,9 +170,8 @@ namespace Studio.UI.Utility
 
             if (textNode.Name == HTMLStrings.NameA)
             {
-                // An anchor without an href attribute makes this indexer return null, and reading
-                // Value then throws.
-                string link = textNode.Attributes[HTMLStrings.NameHref].Value;
+                // An anchor without an href attribute gets an empty link.
+                string link = textNode.GetAttributeValue(HTMLStrings.NameHref, string.Empty);
                 // The URL goes inside the quotes of the link tag as it is, so a quote character
                 // inside it would end the attribute early.
                 stringBuilder.Append(VisualElementUtility.FormatLabelLinkOpeningTag(link));
