@@ -6,11 +6,10 @@ using UnityEngine;
 public class BLWeightInfoManager
 {
     static BLWeightInfoManager _instance;
-    Dictionary<string, float> weightInfoDic;
+    Dictionary<string, float> weightInfoDic = new Dictionary<string, float>();
 
     /// <summary>
-    /// Returns 0 for an unknown item number. If the file was missing the dictionary is null and
-    /// this throws.
+    /// Returns 0 for an unknown item number, also when the file was missing.
     /// </summary>
     public float getWeightInfo(string blItemNo)
     {
