@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using Script.Supports;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -257,13 +258,13 @@ public class BLBrickMetaInfoManager : IBrickMetaInfoManager, IInitializable, IDi
 
     /// <summary>
     /// Returns 0 when there is no meta info or Weight does not parse. Weight is parsed with the
-    /// current culture.
+    /// invariant culture.
     /// </summary>
     public double GetWeightInfo(string blItemNo)
     {
         blItemNo = blItemNo.ToLower();
         BLBrickMetaInfo info = GetMetaInfo(blItemNo);
-        if (info != null && double.TryParse(info.Weight, out double weight))
+        if (info != null && double.TryParse(info.Weight, NumberStyles.Float, CultureInfo.InvariantCulture, out double weight))
         {
             return weight;
         }
@@ -735,7 +736,7 @@ public class BLBrickMetaInfoManager : IBrickMetaInfoManager, IInitializable, IDi
             // Throws if the server returns an item number that was not requested.
             var metaInfo = itemNoToMetaInfo[resDt.ItemNumber.ToLower()];
 
-            metaInfo.Weight = resDt.Weight.ToString();
+            metaInfo.Weight = resDt.Weight.ToString(CultureInfo.InvariantCulture);
             metaInfo.DimX = resDt.DimensionX.ToString();
             metaInfo.DimY = resDt.DimensionY.ToString();
             metaInfo.DimZ = resDt.DimensionZ.ToString();
