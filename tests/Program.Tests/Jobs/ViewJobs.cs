@@ -230,7 +230,7 @@ namespace Program.Tests.Jobs
             string metaInfo = $"{{\"AvailableColors\": {colours}, \"Weight\": \"2.5\", \"LastUpdatedTime\": \"{now}\"}}";
             using Job job = Job.Run(typeof(ViewJobs), nameof(ModelInfo), new[] { "model.ldr" }, prepare: ExportJobs.Mapping, files: new[] { ("model.ldr", TwoSteps),
                 ("persistent/BLBrickMetaInfo/BLBrickMetaInfo.dat", $"{{\"3001\": {metaInfo}}}"), ("persistent/BLBrickMetaInfo/3001", metaInfo),
-                ("Data/data/currencyInfo.js", "var currencyInfo = {\n\"1\":{code:\"USD\",name:\"US Dollar\",exRate:\"1\"}\n};") });
+                ("Data/data/currencyInfo.js", "var currencyInfo = {\n\"1\":{code:\"USD\",name:\"US Dollar\",exRate:\"1.0\"}\n};") });
             Assert.Contains("job: done", job.Log);
         }
 
@@ -248,6 +248,16 @@ namespace Program.Tests.Jobs
             Select(Job.Loaded.ActiveModel.Steps[0].SubParts[0]);
             string brick = Object.FindObjectOfType<BrickInfo_SingleBrickSelectionView>().labelBrickName.text;
             Job.Check(brick.Contains("Price: 0.2 USD"), brick);
+            // Under a culture that writes decimals with a comma, the data's decimal points still read as points.
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            BLCurrencyInfoManager.Instacne.loadData();
+            Preferences.Instance.BelleMexConfig.DefaultCurrency = BLCurrencyInfoManager.Instacne.getCurrencyInfoById(1);
+            Job.Menu("Model Info");
+            yield return Job.Until(() => ModelInfoWindow.current != null && ModelInfoWindow.current.GetComponentInChildren<UILabel>().text != "");
+            text = ModelInfoWindow.current.GetComponentInChildren<UILabel>().text;
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+            Job.Check(text.Contains("Weight: 5 g") && text.Contains("Price: 0,5 USD"), text);
         }
 
         // One submodel placed twice.
