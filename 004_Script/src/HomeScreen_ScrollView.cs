@@ -306,7 +306,8 @@ public class HomeScreen_ScrollView : MonoBehaviour
         // 3 rows times 136, which is 408.
         mTotalHeight = Mathf.CeilToInt(numOfItem * 1f / numOfColumn) * 136f;
         verticalScrollBar.barSize = Mathf.Max(m_Widget_scrollViewWidget.height / mTotalHeight, 0.05f);
-        verticalScrollBar.value = -uiPanel.clipOffset.y / (mTotalHeight - m_Widget_scrollViewWidget.height);
+        float scrollableHeight = mTotalHeight - m_Widget_scrollViewWidget.height;
+        verticalScrollBar.value = scrollableHeight > 0f ? -uiPanel.clipOffset.y / scrollableHeight : 0f;
 
         // A bar covering almost the whole track means everything fits, so the bar is hidden.
         if (verticalScrollBar.barSize > 0.9999999f)
