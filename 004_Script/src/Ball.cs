@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Studio.Common;
@@ -50,7 +51,7 @@ public class Ball : Connectivity
             flexAttributes = new float[flexString.Length];
             for (int i = 0; i < flexString.Length; i++)
             {
-                flexAttributes[i] = float.Parse(flexString[i]);
+                flexAttributes[i] = float.Parse(flexString[i], CultureInfo.InvariantCulture);
             }
         }
         return 0;
