@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using PriviNex;
 using Studio.Common;
@@ -68,10 +69,10 @@ public class Hinge : Connectivity {
     private int parseString(string line) {
         var ret = base.parseString(line);
         var splits = line.Split(' ');
-        this.flipLimMax = float.Parse(splits[ret + 1]);
-        this.flipLimMin = float.Parse(splits[ret + 2]);
-        this.limMax = float.Parse(splits[ret + 3]);
-        this.limMin = float.Parse(splits[ret + 4]);
+        this.flipLimMax = float.Parse(splits[ret + 1], CultureInfo.InvariantCulture);
+        this.flipLimMin = float.Parse(splits[ret + 2], CultureInfo.InvariantCulture);
+        this.limMax = float.Parse(splits[ret + 3], CultureInfo.InvariantCulture);
+        this.limMin = float.Parse(splits[ret + 4], CultureInfo.InvariantCulture);
         this.isOriented = int.Parse(splits[ret + 5]) == 1;
         this.tag =  splits[ret + 6];
         return 0;
@@ -178,7 +179,7 @@ public class Hinge : Connectivity {
     public override string write() {
         // Limits are written with three decimals, so finer values are rounded on a text round
         // trip.
-        string line = string.Format("{0:f3} {1:f3} {2:f3} {3:f3} {4} {5}", this.flipLimMax, this.flipLimMin, this.limMax, this.limMin, this.isOriented ? 1 : 0, this.tag);
+        string line = string.Format(CultureInfo.InvariantCulture, "{0:f3} {1:f3} {2:f3} {3:f3} {4} {5}", this.flipLimMax, this.flipLimMin, this.limMax, this.limMin, this.isOriented ? 1 : 0, this.tag);
         return base.write(line);
     }
 
