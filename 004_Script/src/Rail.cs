@@ -1,4 +1,5 @@
 using System.IO;
+using System.Globalization;
 using Studio.Common;
 using UnityEngine;
 
@@ -46,7 +47,7 @@ public class Rail : Connectivity
             string[] lineSplit = line.Split(' ');
             // The length is the field right after those read by the base parser; text and binary
             // forms both carry it as the only extra value.
-            length = float.Parse(lineSplit[readLineIndex + 1]);
+            length = float.Parse(lineSplit[readLineIndex + 1], CultureInfo.InvariantCulture);
             return 0;
         }
 
@@ -169,7 +170,7 @@ public class Rail : Connectivity
 
         public override string write()
         {
-            string additionalString = string.Format("{0}", length);
+            string additionalString = string.Format(CultureInfo.InvariantCulture, "{0}", length);
 
             return write(additionalString);
         }
