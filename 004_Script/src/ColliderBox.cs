@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 using Studio.Common;
 
 public class ColliderBox : ColliderShape
@@ -36,7 +37,7 @@ public class ColliderBox : ColliderShape
 
     public override string writeString()
     {
-        var w = string.Format("{0} {1} {2} {3}", base.writeString(), mSize.x, mSize.y, mSize.z);
+        var w = string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}", base.writeString(), mSize.x, mSize.y, mSize.z);
         return w;
     }
 }
