@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 
@@ -98,13 +99,13 @@ public abstract class LDrawPrimitive
     {
         try
         {
-            return Mathf.Round(float.Parse(str) / precision) * precision;
+            return Mathf.Round(float.Parse(str, CultureInfo.InvariantCulture) / precision) * precision;
         }
         catch
         {
             try
             {
-                return Mathf.Round((float)double.Parse(str) / precision) * precision;
+                return Mathf.Round((float)double.Parse(str, CultureInfo.InvariantCulture) / precision) * precision;
             }
             catch
             {
