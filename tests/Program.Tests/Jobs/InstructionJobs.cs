@@ -210,6 +210,35 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
+        public void AnArrowSavedWhereTheDecimalSeparatorIsACommaKeepsItsPointsInTheFile()
+        {
+            using Job job = Job.Run(typeof(InstructionJobs), nameof(ArrowOnACommaSystem), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks));
+            Assert.Equal(new[] { "1", "saved" }, job.Said);
+            using var zip = Ionic.Zip.ZipFile.Read(job.PathOf("saved.io"));
+            var arrow = XDocument.Load(zip["model.ins"].OpenReader()).Descendants("Arrow").Single();
+            Assert.Equal("-100.5 50.25 100.75 -50.5", arrow.Attribute("PointList").Value);
+        }
+
+        // On a system that writes decimals with a comma, an arrow whose points were dragged off whole units; then Save As.
+        static IEnumerator ArrowOnACommaSystem()
+        {
+            var comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            System.Globalization.CultureInfo.CurrentCulture = comma;
+            for (IEnumerator enter = PageDesign(); enter.MoveNext();) yield return enter.Current;
+            yield return Job.Until(() => Ins_PageDesign_PageView.Current?.CurrentPageMeta != null);
+            Job.Click(Object.FindObjectOfType<Ins_MainMenu_Toolbar>().m_Arrow.gameObject);
+            yield return null;
+            var arrow = Job.Loaded.InsData.PageDataList[0].SlotDataList[0].ContentDataList.OfType<Ins_ArrowItemData>().Single();
+            BelleMexWrapper.Instance.Ins_PageDesign_ChangeArrowItem(arrow, new() { new Vector2(-100.5f, 50.25f), new Vector2(100.75f, -50.5f) });
+            Job.Dialog(Path.GetFullPath("saved.io"));
+            Ins_MenuHandler.Current.handleMenuSelection("Save As");
+            yield return Job.Until(() => File.Exists("saved.io"));
+            Job.Say("saved");
+        }
+
+        [Fact]
         public void ExportWritesAPngPerPageAtTheSizeAsked()
         {
             using Job job = Job.Run(typeof(InstructionJobs), nameof(ExportPng), new[] { "model.ldr" }, quits: true, files: ("model.ldr", Job.TwoBricks));
