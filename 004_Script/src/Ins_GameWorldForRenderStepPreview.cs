@@ -198,9 +198,9 @@ public class Ins_GameWorldForRenderStepPreview : MonoBehaviour
             return null;
         }
 
-        // The mesh is not ready yet, so the part is queued and tried again by Update. The order of
-        // checks matters: part.Model is read here before the null check further down.
-        if (!ModelLibrary.Instance.IsModelOptimized(part.PartName) || !part.Model.IsFullyLoadedWithPhysicalInfo)
+        // The mesh is not ready yet, so the part is queued and tried again by Update. A part with
+        // no model yet passes on to the null check further down.
+        if (!ModelLibrary.Instance.IsModelOptimized(part.PartName) || part.Model?.IsFullyLoadedWithPhysicalInfo == false)
         {
             waitingPartToAddList.Add(part);
             return null;
@@ -208,7 +208,7 @@ public class Ins_GameWorldForRenderStepPreview : MonoBehaviour
         
         // A part that refers to another file also needs that file's model optimized before it can
         // be drawn.
-        if(!String.IsNullOrEmpty(part.Model.OriginalFilename) &&
+        if(!String.IsNullOrEmpty(part.Model?.OriginalFilename) &&
             !ModelLibrary.Instance.IsModelOptimized(part.Model.OriginalFilename))
         {
             waitingPartToAddList.Add(part);
