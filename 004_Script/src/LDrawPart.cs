@@ -739,7 +739,7 @@ public class LDrawPart : LDrawPrimitive, ICollapsable, ITransformable
 
         if (oldVersion)
         {
-            stringBuilder.AppendFormat("1 {0} {1:f6} {2:f6} {3:f6} {4:f6} {5:f6} {6:f6} {7:f6} {8:f6} {9:f6} {10:f6} {11:f6} {12:f6} {13}",
+            stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "1 {0} {1:f6} {2:f6} {3:f6} {4:f6} {5:f6} {6:f6} {7:f6} {8:f6} {9:f6} {10:f6} {11:f6} {12:f6} {13}",
                                        colorString,
                                        roundFloat(mat.m03), roundFloat(mat.m13), roundFloat(-mat.m23),
                                        mat.m00, mat.m01, -mat.m02,
@@ -749,7 +749,7 @@ public class LDrawPart : LDrawPrimitive, ICollapsable, ITransformable
         }
         else
         {
-            stringBuilder.AppendFormat("11 {0} " + $"{UID} " + "{1} {2} {3:f6} {4:f6} {5:f6} {6:f6} {7:f6} {8:f6} {9:f6} {10:f6} {11:f6} {12:f6} {13:f6} {14:f6} {15}",
+            stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "11 {0} " + $"{UID} " + "{1} {2} {3:f6} {4:f6} {5:f6} {6:f6} {7:f6} {8:f6} {9:f6} {10:f6} {11:f6} {12:f6} {13:f6} {14:f6} {15}",
                                        colorString, IsHided, 0,
                                        roundFloat(mat.m03), roundFloat(mat.m13), roundFloat(-mat.m23),
                                        mat.m00, mat.m01, -mat.m02,
