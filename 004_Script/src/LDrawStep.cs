@@ -505,13 +505,13 @@ public partial class LDrawStep : ICollapsable
                     stringBuilder.AppendFormat("0 " + "STEP\r\n");
                     break;
                 case StepRotationType.LDrawStepRotationRelative:
-                    stringBuilder.AppendFormat("0 {0} {1:f3} {2:f3} {3:f3} {4}\r\n", "ROTSTEP", rotAngle.x, rotAngle.y, rotAngle.z, "REL");
+                    stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "0 {0} {1:f3} {2:f3} {3:f3} {4}\r\n", "ROTSTEP", rotAngle.x, rotAngle.y, rotAngle.z, "REL");
                     break;
                 case StepRotationType.LDrawStepRotationAbsolute:
-                    stringBuilder.AppendFormat("0 {0} {1:f3} {2:f3} {3:f3} {4}\r\n", "ROTSTEP", rotAngle.x, rotAngle.y, rotAngle.z, "ABS");
+                    stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "0 {0} {1:f3} {2:f3} {3:f3} {4}\r\n", "ROTSTEP", rotAngle.x, rotAngle.y, rotAngle.z, "ABS");
                     break;
                 case StepRotationType.LDrawStepRotationAdditive:
-                    stringBuilder.AppendFormat("0 {0} {1:f3} {2:f3} {3:f3} {4}\r\n", "ROTSTEP", rotAngle.x, rotAngle.y, rotAngle.z, "ADD");
+                    stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "0 {0} {1:f3} {2:f3} {3:f3} {4}\r\n", "ROTSTEP", rotAngle.x, rotAngle.y, rotAngle.z, "ADD");
                     break;
                 case StepRotationType.LDrawStepRotationEnd:
                     stringBuilder.AppendFormat("0 {0} {1}\r\n", "ROTSTEP", "END");
