@@ -321,7 +321,7 @@ public class LDrawConditionalLine : LDrawPrimitive
             blColorid = ColorLibrary.Instance.GetBLColorIdFromLDrawId(colorCode);
         }
         // The conditional line is written with line type 5 and its four stored vertices.
-        stringBuilder.AppendFormat("5 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3} {11:f3} {12:f3}", blColorid, vertices[0].x, vertices[0].y, -vertices[0].z, vertices[1].x, vertices[1].y, -vertices[1].z, vertices[2].x, vertices[2].y, -vertices[2].z, vertices[3].x, vertices[3].y, -vertices[3].z);
+        stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "5 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3} {11:f3} {12:f3}", blColorid, vertices[0].x, vertices[0].y, -vertices[0].z, vertices[1].x, vertices[1].y, -vertices[1].z, vertices[2].x, vertices[2].y, -vertices[2].z, vertices[3].x, vertices[3].y, -vertices[3].z);
     }
 }
 
@@ -376,6 +376,6 @@ public class LDrawLine : LDrawPrimitive
             blColorid = "0x2" + ColorLibrary.Instance.GetStudioColorForLDrawCode(colorCode).toRGBHexString(false, false);
         }
 
-        stringBuilder.AppendFormat("2 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3}", blColorid, vertices[0].x, vertices[0].y, -vertices[0].z, vertices[1].x, vertices[1].y, -vertices[1].z);
+        stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "2 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3}", blColorid, vertices[0].x, vertices[0].y, -vertices[0].z, vertices[1].x, vertices[1].y, -vertices[1].z);
     }
 }
