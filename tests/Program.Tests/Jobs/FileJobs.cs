@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -61,6 +62,27 @@ namespace Program.Tests.Jobs
                     "<Bone refID=\"0\" transformation=\"1,0,0,0,1,0,0,0,1,0.8,0,0\"/></Part></Brick></Bricks></LXFML>");
             });
             Assert.Equal(new[] { "3001.dat 4 20" }, job.Said);
+        }
+
+        // On a system whose locale writes a decimal comma, the mapping's offset (0.4 LDD units along x) is read and the
+        // converted line written with decimal points.
+        [Fact]
+        public void OpenConvertsADesignFileThroughTheMappingUnderACommaLocale()
+        {
+            using Job job = Job.Run(typeof(FileJobs), nameof(OpenDesignUnderACommaLocale), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks), prepare: dir => {
+                File.WriteAllText(Path.Combine(dir, "Data/data/ldraw.xml"), "<LDrawMapping><Transformation ldraw=\"3001.dat\" lego=\"3001\" type=\"\" " +
+                    "tx=\"0.4\" ty=\"0\" tz=\"0\" ax=\"0\" ay=\"1\" az=\"0\" angle=\"0\"/></LDrawMapping>");
+                File.WriteAllText(Path.Combine(dir, "Data/data/ExceptionalLDD.txt"), "LDD\tcolour\tLDraw\n");
+                File.WriteAllText(Path.Combine(dir, "brick.lxfml"), "<LXFML><Bricks><Brick refID=\"0\" designID=\"3001\"><Part refID=\"0\" designID=\"3001\" materials=\"21\">" +
+                    "<Bone refID=\"0\" transformation=\"1,0,0,0,1,0,0,0,1,0.8,0,0\"/></Part></Brick></Bricks></LXFML>");
+            });
+            Assert.Equal(new[] { "3001.dat 4 10" }, job.Said);
+        }
+
+        static IEnumerator OpenDesignUnderACommaLocale()
+        {
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            for (IEnumerator open = OpenDesign(); open.MoveNext();) yield return open.Current;
         }
 
         static IEnumerator OpenDesign()
