@@ -635,25 +635,25 @@ if (_newPartsUpdatePathList.HasUpdatesDirectory)
                 var targetPos = new Vector3(cameraInfo.targetPos.x, -cameraInfo.targetPos.y, cameraInfo.targetPos.z) * 0.04f;
                 rotation = Quaternion.LookRotation((position - targetPos).normalized, Vector3.up);
                 var distance = (targetPos - position).magnitude;
-                cameraElement.SetAttribute("distance",string.Format("{0}", distance));
+                cameraElement.SetAttribute("distance",string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", distance));
 
                 var trs = Matrix4x4.TRS(position, rotation, Vector3.one);
                 // Transformation is written as a 3x4 matrix in column order: the rotation columns,
                 // then the translation. Rotation terms are rounded to 1e-5 and translation terms
                 // to 1e-8 before six decimal formatting.
                 var transformationData = new[] {
-                    LDrawPrimitive.roundFloat(trs.m00, 0.00001f). ToString ("F6"),
-                    LDrawPrimitive.roundFloat(trs.m10, 0.00001f). ToString ("F6"),
-                    LDrawPrimitive.roundFloat(trs.m20, 0.00001f). ToString ("F6"),
-                    LDrawPrimitive.roundFloat(trs.m01, 0.00001f). ToString ("F6"),
-                    LDrawPrimitive.roundFloat(trs.m11, 0.00001f). ToString ("F6"),
-                    LDrawPrimitive.roundFloat(trs.m21, 0.00001f). ToString ("F6"),
-                    LDrawPrimitive.roundFloat(trs.m02, 0.00001f). ToString ("F6"),
-                    LDrawPrimitive.roundFloat(trs.m12, 0.00001f). ToString ("F6"),
-                    LDrawPrimitive.roundFloat(trs.m22, 0.00001f). ToString ("F6"),
-                    LDrawPrimitive.roundFloat(trs.m03, 0.00000001f). ToString ("F6"),
-                    LDrawPrimitive.roundFloat(trs.m13, 0.00000001f). ToString ("F6"),
-                    LDrawPrimitive.roundFloat(trs.m23, 0.00000001f). ToString ("F6"),
+                    LDrawPrimitive.roundFloat(trs.m00, 0.00001f). ToString ("F6", System.Globalization.CultureInfo.InvariantCulture),
+                    LDrawPrimitive.roundFloat(trs.m10, 0.00001f). ToString ("F6", System.Globalization.CultureInfo.InvariantCulture),
+                    LDrawPrimitive.roundFloat(trs.m20, 0.00001f). ToString ("F6", System.Globalization.CultureInfo.InvariantCulture),
+                    LDrawPrimitive.roundFloat(trs.m01, 0.00001f). ToString ("F6", System.Globalization.CultureInfo.InvariantCulture),
+                    LDrawPrimitive.roundFloat(trs.m11, 0.00001f). ToString ("F6", System.Globalization.CultureInfo.InvariantCulture),
+                    LDrawPrimitive.roundFloat(trs.m21, 0.00001f). ToString ("F6", System.Globalization.CultureInfo.InvariantCulture),
+                    LDrawPrimitive.roundFloat(trs.m02, 0.00001f). ToString ("F6", System.Globalization.CultureInfo.InvariantCulture),
+                    LDrawPrimitive.roundFloat(trs.m12, 0.00001f). ToString ("F6", System.Globalization.CultureInfo.InvariantCulture),
+                    LDrawPrimitive.roundFloat(trs.m22, 0.00001f). ToString ("F6", System.Globalization.CultureInfo.InvariantCulture),
+                    LDrawPrimitive.roundFloat(trs.m03, 0.00000001f). ToString ("F6", System.Globalization.CultureInfo.InvariantCulture),
+                    LDrawPrimitive.roundFloat(trs.m13, 0.00000001f). ToString ("F6", System.Globalization.CultureInfo.InvariantCulture),
+                    LDrawPrimitive.roundFloat(trs.m23, 0.00000001f). ToString ("F6", System.Globalization.CultureInfo.InvariantCulture),
                 };
                 cameraElement.SetAttribute("transformation", string.Join(",", transformationData));
             }    
