@@ -118,13 +118,13 @@ public class LDrawTriangle : LDrawPrimitive
         }
         // Output is rounded to three decimals, coarser than the parse precision, so a read and
         // write round trip can shift coordinates slightly.
-        stringBuilder.AppendFormat("3 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3}",
+        stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "3 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3}",
             code,
             vertices[2].x, vertices[2].y, -vertices[2].z,
             vertices[1].x, vertices[1].y, -vertices[1].z,
             vertices[0].x, vertices[0].y, -vertices[0].z);
         if (m_hasUV) {
-            stringBuilder.AppendFormat(" {0:f3} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3}",
+            stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, " {0:f3} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3}",
                 m_uvs[2].x, m_uvs[2].y,
                 m_uvs[1].x, m_uvs[1].y,
                 m_uvs[0].x, m_uvs[0].y);
