@@ -134,7 +134,7 @@ public class LDrawQuad : LDrawPrimitive
             colorS =  "0x2" + ColorLibrary.Instance.GetStudioColorForLDrawCode(colorCode).toRGBHexString(false, false);
         }
 
-        stringBuilder.AppendFormat("4 {0} " +      "{1:f3} {2:f3} {3:f3} " +
+        stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "4 {0} " +      "{1:f3} {2:f3} {3:f3} " +
                                                    "{4:f3} {5:f3} {6:f3} " +
                                                    "{7:f3} {8:f3} {9:f3} " +
                                                    "{10:f3} {11:f3} {12:f3}",
