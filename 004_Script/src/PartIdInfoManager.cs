@@ -599,7 +599,7 @@ public class PartIdInfoManager : IPartInfoMapper, IDisposable
             if (mappingMap.TryGetValue(split[0], out partInfo))
                 try
                 {
-                    partInfo.RenderAngleOffset = new Vector3(float.Parse(split[2]), float.Parse(split[3]), float.Parse(split[4]));
+                    partInfo.RenderAngleOffset = new Vector3(float.Parse(split[2], System.Globalization.CultureInfo.InvariantCulture), float.Parse(split[3], System.Globalization.CultureInfo.InvariantCulture), float.Parse(split[4], System.Globalization.CultureInfo.InvariantCulture));
                 }
                 catch (Exception ex)
                 {
@@ -682,7 +682,7 @@ public class PartIdInfoManager : IPartInfoMapper, IDisposable
                 var splits = lines[i].Split(' ');
 
                 if (mappingMap.TryGetValue(splits[0], out partInfo))
-                    partInfo.logoRotation = float.Parse(splits[2]);
+                    partInfo.logoRotation = float.Parse(splits[2], System.Globalization.CultureInfo.InvariantCulture);
             }
 
         // Unlike render angles, every variant's logo rotation is unconditionally overwritten with
