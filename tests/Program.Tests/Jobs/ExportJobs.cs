@@ -120,6 +120,30 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
+        public void ExportAsLxf50KeepsTheCodeOfAColourTheLibraryDoesNotKnow()
+        {
+            // Colour 2 is not in the colour table the job writes.
+            using Job job = Job.Run(typeof(ExportJobs), nameof(ExportLxf50), new[] { "model.mpd" }, prepare: dir =>
+            {
+                Mapping(dir);
+                File.WriteAllText(Path.Combine(dir, "Data", "data", "ldraw.xml"), "<LDrawMapping/>");
+                File.WriteAllText(Path.Combine(dir, "Data", "data", "ldrawassembly.xml"), "<LDrawMapping/>");
+            }, files: ("model.mpd", Model.Replace("1 4 40 0 0", "1 2 40 0 0")));
+            Assert.Contains("materials=\"2,0\"", File.ReadAllText(job.PathOf("out.lxfml")));
+        }
+
+        static IEnumerator ExportLxf50()
+        {
+            yield return PartsLoaded();
+            Job.Dialog(Here("out.lxfml"));
+            Job.Menu("Export As LXF");
+            yield return null;
+            Object.FindObjectsOfType<UIDocument>().Select(d => d.rootVisualElement?.Q<RadioButtonGroup>()).First(b => b != null).value = 0;
+            Press("ExportButton");
+            yield return Job.Until(() => File.Exists("out.lxfml"));
+        }
+
+        [Fact]
         public void ExportAsColladaPlacesThePartsMeshes()
         {
             using Job job = Export(nameof(ExportCollada));
