@@ -1456,7 +1456,10 @@ namespace Script.UI_Script.RotationTool
         private void OnDestroy()
         {
             _tooltipService.HideTooltip();
-            MouseCursorManager.Current.UpdateState(MouseCursorManager.MouseState.Normal);
+            if (MouseCursorManager.Current != null)
+            {
+                MouseCursorManager.Current.UpdateState(MouseCursorManager.MouseState.Normal);
+            }
 
             if (_parentViewport != null)
             {
