@@ -89,7 +89,7 @@ namespace Script.FlexiblePartManipulator
                 {
                     //calculate transform matrix for start point with initial velocity..
                     _wtm = _manipulator.GetDeformMat(t);
-                    velocity = _wtm.MultiplyPoint3x4(_manipulator.Velocity(0).normalized);
+                    velocity = _wtm.MultiplyVector(_manipulator.Velocity(0).normalized);
                     normal = (_wtm.MultiplyPoint3x4(_tm.MultiplyPoint3x4(tubeVerticesToUse[0])) - _wtm.MultiplyPoint3x4(_manipulator.Interp(0))).normalized;
                     binormal = Vector3.Cross(velocity, normal);
                 }
