@@ -70,7 +70,7 @@ namespace Script.FlexiblePartManipulator
                 if (i == 0)
                 {
                     _wtm = _manipulator.GetDeformMat(t);
-                    velocity = _wtm.MultiplyPoint3x4(_manipulator.Velocity(0).normalized);
+                    velocity = _wtm.MultiplyVector(_manipulator.Velocity(0).normalized);
                     tm0Mn = (_wtm.MultiplyPoint3x4(_tm.MultiplyPoint3x4(Vector3.zero)) -
                              _wtm.MultiplyPoint3x4(_manipulator.Interp(0))).normalized;
                     normal = Vector3.Cross(velocity, tm0Mn);
