@@ -100,7 +100,7 @@ namespace Script.FlexiblePartManipulator
                 {
                     _wtm = _manipulator.GetDeformMat(t);
 
-                    zaxis = _wtm.MultiplyPoint3x4(_manipulator.Velocity(0).normalized);
+                    zaxis = _wtm.MultiplyVector(_manipulator.Velocity(0).normalized);
                     yaxis = (_wtm.MultiplyPoint3x4(_tm.MultiplyPoint3x4(_unitShapeVertices[0]))- _wtm.MultiplyPoint3x4(_manipulator.Interp(0f))).normalized;
 
                     xaxis = Vector3.Cross(zaxis, yaxis);
@@ -178,7 +178,7 @@ namespace Script.FlexiblePartManipulator
                 {
                     _wtm = _manipulator.GetDeformMat(t);
 
-                    zaxis = _wtm.MultiplyPoint3x4(_manipulator.Velocity(0).normalized);
+                    zaxis = _wtm.MultiplyVector(_manipulator.Velocity(0).normalized);
 
                     yaxis = (_wtm.MultiplyPoint3x4(_tm.MultiplyPoint3x4(_unitShapeVertices[0])) - _wtm.MultiplyPoint3x4(_manipulator.Interp(0f))).normalized;
 
