@@ -98,7 +98,7 @@ namespace Script.FlexiblePartManipulator
                 if (s == 0)
                 {
                     _wtm = _manipulator.GetDeformMat(t);
-                    lastBinormal = _wtm.MultiplyPoint3x4(_manipulator.Velocity(0.0f).normalized);
+                    lastBinormal = _wtm.MultiplyVector(_manipulator.Velocity(0.0f).normalized);
                     lastNormal = _wtm.MultiplyPoint3x4(_tm.MultiplyPoint3x4(_unitShapeVertices[0])) -
                                  _wtm.MultiplyPoint3x4(_manipulator.Interp(0.0f));
                     lastNormal = lastNormal.normalized;
@@ -172,7 +172,7 @@ namespace Script.FlexiblePartManipulator
                 if (s == 0)
                 {
                     _wtm = _manipulator.GetDeformMat(t);
-                    lastBinormal = _wtm.MultiplyPoint3x4(_manipulator.Velocity(0.0f).normalized);
+                    lastBinormal = _wtm.MultiplyVector(_manipulator.Velocity(0.0f).normalized);
                     lastNormal = _wtm.MultiplyPoint3x4(_tm.MultiplyPoint3x4(_unitShapeVertices[0])) -
                                  _wtm.MultiplyPoint3x4(_manipulator.Interp(0.0f));
                     lastNormal = lastNormal.normalized;
