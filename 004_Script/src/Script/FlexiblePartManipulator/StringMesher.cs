@@ -164,7 +164,7 @@ namespace Script.FlexiblePartManipulator
                 if (i == 0)
                 {
                     _wtm = _manipulator.GetDeformMat(d);
-                    T = _wtm.MultiplyPoint3x4(_manipulator.Velocity(0).normalized);
+                    T = _wtm.MultiplyVector(_manipulator.Velocity(0).normalized);
                     N = (_wtm.MultiplyPoint3x4(_tm.MultiplyPoint3x4(_unitShapeVertices[0])) -
                          _wtm.MultiplyPoint3x4(_manipulator.Interp(0))).normalized;
                     v1 = Vector3.Cross(T, N);
