@@ -90,7 +90,7 @@ public class MegaRopeSoftAxleMesher : MegaRopeMesher
 			{
 				wtm = rope.GetDeformMat(alpha);
 
-				tan = wtm.MultiplyPoint3x4(rope.Velocity(0).normalized);
+				tan = wtm.MultiplyVector(rope.Velocity(0).normalized);
 				norm = (wtm.MultiplyPoint3x4(tm.MultiplyPoint3x4(Vector3.zero)) - wtm.MultiplyPoint3x4(rope.Interp(0.0f))).normalized;
 				binorm = Vector3.Cross(tan, norm);
 			}
