@@ -125,6 +125,9 @@ namespace Script.UI_Script.Toolkit.Controllers.HomeScreen
             // Replacing Data with defaults is expected to raise FiltersChanged, which then
             // refreshes the list.
             _galleryPreferences.Data = _galleryPreferences.DefaultData;
+            _parentViewComponent.SelectedMyModelsSortType.Value = _galleryPreferences.MyModelsSortType.Value;
+            _parentViewComponent.SelectedSortOrder.Value = _galleryPreferences.SortOrder.Value;
+            _parentViewComponent.SelectedPublishStatus.Value = _galleryPreferences.MyModelsPublishStatusFilter.Value;
         }
 
         private void HandleParentViewComponentNoResultsActionRequested()
