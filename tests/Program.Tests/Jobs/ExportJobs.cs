@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -162,6 +163,41 @@ namespace Program.Tests.Jobs
             yield return null;
             Job.Answer<ColladaExportDialog>("Export");
             yield return Job.Until(() => File.Exists("out.dae") && File.ReadAllText("out.dae").Contains("</COLLADA>"));
+        }
+
+        // On a machine whose numbers take a decimal comma the placements still take a point; an export that fails closes its
+        // progress box.
+        [Fact]
+        public void ExportAsColladaInACommaCultureWritesPoints()
+        {
+            using Job job = Export(nameof(ExportColladaInACommaCulture), Model.Replace("1 4 40 0 0", "1 4 40.5 0 0"));
+            Assert.Contains("<matrix>1 0 0 40.5 0 1 0 0 0 0 1 0 0 0 0 1</matrix>", File.ReadAllText(job.PathOf("out.dae")));
+        }
+
+        static IEnumerator ExportColladaInACommaCulture()
+        {
+            yield return MeshesBuilt();
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            for (IEnumerator export = ExportCollada(); export.MoveNext();) yield return export.Current;
+        }
+
+        [Fact]
+        public void ExportAsColladaThatFailsClosesItsProgressBox()
+        {
+            using Job job = Export(nameof(ExportColladaIntoNoFolder));
+            Assert.Equal(new[] { "box open False" }, job.Said);
+        }
+
+        static IEnumerator ExportColladaIntoNoFolder()
+        {
+            yield return MeshesBuilt();
+            Job.Dialog(Here("no/out.dae"));
+            Job.Menu("Export As Collada");
+            yield return null;
+            Job.Answer<ColladaExportDialog>("Export");
+            float end = UnityEngine.Time.realtimeSinceStartup + 3;
+            yield return Job.Until(() => UnityEngine.Time.realtimeSinceStartup > end);
+            Job.Say($"box open {ProgressBox.current != null}");
         }
 
         [Fact]
