@@ -85,6 +85,7 @@ public class ToolBar_Hide : MonoBehaviour
 			SetState(SBButtonColor.State.Pressed, false);
 			return;
 		}
+		SetState(m_isHideOn ? SBButtonColor.State.Pressed : SBButtonColor.State.Normal, false);
 		if (UICamera.currentTouch.current == base.gameObject)
 		{
 			if (UICamera.currentScheme == UICamera.ControlScheme.Controller)
