@@ -162,9 +162,8 @@ namespace Script.UI_Script.Toolkit.Utility
             }
             else if (textNode.Name == k_NameA)
             {
-                // An anchor without an href makes this indexer return null, so the Value access
-                // throws.
-                var link = textNode.Attributes[k_NameHref].Value;
+                // An anchor without an href attribute gets an empty link.
+                var link = textNode.GetAttributeValue(k_NameHref, string.Empty);
                 stringBuilder.Append(VisualElementUtility.FormatLabelLinkOpeningTag(link));
                 FormatChildTextElements(textNode, stringBuilder);
                 stringBuilder.Append(VisualElementUtility.LinkClosingTag);
