@@ -94,9 +94,14 @@ namespace Program.Tests.Jobs
             Job.Menu("Add Viewport");
             yield return Job.Until(() => ViewportsManager.Instance.ViewportList.Count == 2);
             Job.Check(Preferences.Instance.ViewportsLayoutInfo.NumOfViewport == 2, "two in the layout");
+            // The new pane looks from the top; the first pane is chosen and deleted, and the pane left keeps its view.
+            Job.Menu("Top");
+            Job.Click(ViewportsManager.Instance.ViewportList[0].gameObject);
+            yield return Job.Until(() => ViewportsManager.Instance.CurrentViewport == ViewportsManager.Instance.ViewportList[0]);
             Job.Menu("Delete Viewport");
             yield return Job.Until(() => ViewportsManager.Instance.ViewportList.Count == 1);
             Job.Check(Preferences.Instance.ViewportsLayoutInfo.NumOfViewport == 1, "one in the layout");
+            Job.Check(Preferences.Instance.ViewportsLayoutInfo.CameraOrientations[0] == CameraOrientationT.Top, "the pane left keeps its top view");
         }
 
         [Fact]
