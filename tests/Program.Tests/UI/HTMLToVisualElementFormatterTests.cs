@@ -42,6 +42,18 @@ namespace Program.Tests.UI
             Assert.Equal(new[] { "link cursor", "open " + Url, "reset" }, handler.Log);
         }
 
+        [Fact]
+        public void AnAnchorWithoutHrefKeepsItsTextWithAnEmptyLink()
+        {
+            var handler = new Handler();
+            var document = new HtmlDocument();
+            document.LoadHtml("<p>See <a>help</a></p>");
+
+            VisualElement root = new HTMLToVisualElementFormatter<string>(handler, handler, "link cursor").FormatDocument(document.DocumentNode);
+
+            Assert.Equal("See <link=\"\"><color=#42C0FB><u>help</u></color></link>", Assert.IsType<Label>(root[0]).text);
+        }
+
         // The engine finds the link under the pointer and sets its ID; the stand-in lays out no text, so the test sets it.
         static T LinkEvent<T>() where T : PointerLinkTagEvent<T>, new()
         {
