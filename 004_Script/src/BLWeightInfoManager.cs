@@ -1,15 +1,15 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
 public class BLWeightInfoManager
 {
     static BLWeightInfoManager _instance;
-    Dictionary<string, float> weightInfoDic;
+    Dictionary<string, float> weightInfoDic = new Dictionary<string, float>();
 
     /// <summary>
-    /// Returns 0 for an unknown item number. If the file was missing the dictionary is null and
-    /// this throws.
+    /// Returns 0 for an unknown item number, also when the file was missing.
     /// </summary>
     public float getWeightInfo(string blItemNo)
     {
@@ -50,7 +50,7 @@ public class BLWeightInfoManager
             var weight = 0.0f;
             try
             {
-                weight = float.Parse(line.Substring(start, end - start).Replace("\"", ""));
+                weight = float.Parse(line.Substring(start, end - start).Replace("\"", ""), CultureInfo.InvariantCulture);
             }
             catch
             {

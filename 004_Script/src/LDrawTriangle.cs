@@ -88,13 +88,18 @@ public class LDrawTriangle : LDrawPrimitive
     }
 
     /// <summary>
-    /// Swapping the first and last corners reverses the winding. The UVs are not swapped, so on a
-    /// textured triangle they no longer line up with their corners after this call.
+    /// Swapping the first and last corners reverses the winding. On a textured triangle the UVs
+    /// are swapped the same way, so they stay paired with their corners.
     /// </summary>
     public override void invert() {
         Vector3 temp = vertices[2];
         vertices[2] = vertices[0];
         vertices[0] = temp;
+        if (m_hasUV) {
+            Vector2 tempUV = m_uvs[2];
+            m_uvs[2] = m_uvs[0];
+            m_uvs[0] = tempUV;
+        }
     }
 
     public override void writeToBuilder(bool withBLId, StringBuilder stringBuilder, bool oldVersion = true, Dictionary<string, string> nameConversionDic = null)
@@ -113,13 +118,13 @@ public class LDrawTriangle : LDrawPrimitive
         }
         // Output is rounded to three decimals, coarser than the parse precision, so a read and
         // write round trip can shift coordinates slightly.
-        stringBuilder.AppendFormat("3 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3}",
+        stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "3 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3}",
             code,
             vertices[2].x, vertices[2].y, -vertices[2].z,
             vertices[1].x, vertices[1].y, -vertices[1].z,
             vertices[0].x, vertices[0].y, -vertices[0].z);
         if (m_hasUV) {
-            stringBuilder.AppendFormat(" {0:f3} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3}",
+            stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, " {0:f3} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3}",
                 m_uvs[2].x, m_uvs[2].y,
                 m_uvs[1].x, m_uvs[1].y,
                 m_uvs[0].x, m_uvs[0].y);

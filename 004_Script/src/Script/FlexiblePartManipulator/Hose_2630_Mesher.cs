@@ -89,7 +89,7 @@ namespace Script.FlexiblePartManipulator
                 {
                     //calculate transform matrix for start point with initial velocity..
                     _wtm = _manipulator.GetDeformMat(t);
-                    velocity = _wtm.MultiplyPoint3x4(_manipulator.Velocity(0).normalized);
+                    velocity = _wtm.MultiplyVector(_manipulator.Velocity(0).normalized);
                     normal = (_wtm.MultiplyPoint3x4(_tm.MultiplyPoint3x4(tubeVerticesToUse[0])) - _wtm.MultiplyPoint3x4(_manipulator.Interp(0))).normalized;
                     binormal = Vector3.Cross(velocity, normal);
                 }
@@ -140,6 +140,13 @@ namespace Script.FlexiblePartManipulator
                     uv.x = (float)j / (float)tubeVerticesToUse.Length;
                     _uvs[vertexCounter++] = uv;
                 }
+            }
+
+            // Rings not written this pass repeat the last written ring, so their triangles collapse.
+            for (var k = vertexCounter; k < _verts.Length; ++k)
+            {
+                _verts[k] = _verts[k - (k_Sides + 1)];
+                _uvs[k] = _uvs[k - (k_Sides + 1)];
             }
 
             //generate topology. (index of triangles)
