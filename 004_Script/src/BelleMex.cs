@@ -12,15 +12,12 @@ using Cysharp.Threading.Tasks;
 using Infohazard.Core;
 using LEGOModelImporter;
 using Studio.Backend;
-using Is = Ionic.Zlib;
-using Ic = Ionic.Zip;
 using Ionic.Zip;
 using Serilog;
 using Serilog.Events;
 using Unity.Profiling;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using bl = Zenject;
 using Zenject;
 using Script.FlexibleElement;
 using Script.LDrawFiles;
@@ -42,7 +39,7 @@ using Math = System.Math;
 /// and fire the matching signal. Only the constructor sets the static Instance, and LateDispose
 /// clears it, so code that reads Instance outside that window gets null.
 /// </summary>
-public class BelleMex : bl.IInitializable, bl.ILateDisposable, Script.Services.IModelLoaderService
+public class BelleMex : IInitializable, ILateDisposable, Script.Services.IModelLoaderService
 {
     /// <summary>
     /// One profiler marker is shared by every call of the matrix overload of
@@ -767,7 +764,7 @@ public class BelleMex : bl.IInitializable, bl.ILateDisposable, Script.Services.I
 
             try
             {
-                using (Ic.ZipFile zip = new Ic.ZipFile(newFilePath))
+                using (ZipFile zip = new ZipFile(newFilePath))
                 {
                     bool embedCustomLDrawParts = false;
                     zip.AlternateEncoding = Encoding.UTF8;
@@ -911,9 +908,9 @@ public class BelleMex : bl.IInitializable, bl.ILateDisposable, Script.Services.I
     /// embedded parts, instructions, reference images, custom parts and physics, thumbnail, error
     /// list, info.
     /// </summary>
-    public Ic.ZipFile GetZipFileForLDrawFile(LDrawFile targetFile)
+    public ZipFile GetZipFileForLDrawFile(LDrawFile targetFile)
     {
-        var zip = new Ic.ZipFile();
+        var zip = new ZipFile();
         bool embedCustomLDrawParts = false;
 
         zip.AddEntry("model.ldr", targetFile.Write(embedCustomLDrawParts, true), Encoding.UTF8);
