@@ -2,8 +2,8 @@ using System;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
-using CompanyShared = Script.StudioZenject.Signals.Model.PrimitivesColorChangedSignal;
-using CompanySignalBus = Zenject.SignalBus;
+using Script.StudioZenject.Signals.Model;
+using Zenject;
 
 /// <summary>
 /// Shows the current brush color, or the shared color of the selection, with its name and material
@@ -14,7 +14,7 @@ public class CP_ColorIndicator : MonoBehaviour {
 
     public static CP_ColorIndicator Current;
 
-    private CompanySignalBus _signalBus;
+    private SignalBus _signalBus;
     
     private int currentColorCode;
 
@@ -55,9 +55,9 @@ public class CP_ColorIndicator : MonoBehaviour {
         BelleMex.Instance.onChangedCurrentColor += this.OnSelectColor;
         EventDelegate.Add(SelectionManager.Instance.onChanged, OnSelectionChanged);
 
-        this._signalBus = Zenject.ProjectContext.Instance.Container.Resolve<CompanySignalBus>();
+        this._signalBus = ProjectContext.Instance.Container.Resolve<SignalBus>();
         // 쓰면안되는데...
-        this._signalBus.Subscribe<CompanyShared>(HandlePrimitivesColorChanged);
+        this._signalBus.Subscribe<PrimitivesColorChangedSignal>(HandlePrimitivesColorChanged);
         
         Current = this;
     }
@@ -70,7 +70,7 @@ public class CP_ColorIndicator : MonoBehaviour {
         }
                 
         EventDelegate.Remove(SelectionManager.Instance.onChanged, OnSelectionChanged);
-        this._signalBus?.TryUnsubscribe<CompanyShared>(this.HandlePrimitivesColorChanged);
+        this._signalBus?.TryUnsubscribe<PrimitivesColorChangedSignal>(this.HandlePrimitivesColorChanged);
     }
 
     private void HandlePrimitivesColorChanged() {
