@@ -695,7 +695,7 @@ public class ColorLibrary : IColorLibrary, IInitializable, IDisposable
             m_insCMYKColorTableByCode.Clear();
             m_insColorTableByCode.Clear();
 
-            // #Step3-3 CustomColorDefinition.txt present in Studio App Data Path need to override previous color definition
+            // CustomColorDefinition.txt present in Studio App Data Path need to override previous color definition
             if (!_fileSystemService.FileExists(CachedCustomColorDefinitionFilePath))
             {
                 return true; //It is OK if custom color definition txt file doesn't exist
