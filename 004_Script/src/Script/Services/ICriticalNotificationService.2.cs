@@ -1,6 +1,0 @@
-namespace Script.Services
-{
-	public partial interface ICriticalNotificationService
-	{
-	}
-}
