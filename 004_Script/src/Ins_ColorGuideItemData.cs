@@ -64,7 +64,7 @@ public class Ins_ColorGuideItemData : Ins_IContentItemData
         PartInfoList.Clear();
         foreach (XmlElement part in e.SelectNodes("Part"))
         {
-            PartInfoList.Add(new ColorGuidePartInfo(part.GetAttribute("name"), part.GetInt("color", 16),
+            PartInfoList.Add(new ColorGuidePartInfo(part.GetAttribute("name"), part.GetInt("color", LDrawTable.MAIN_COLOR),
                 part.GetBool("currentPage", false), Vector2.zero, Vector2.zero, Vector2.zero));
         }
     }

@@ -136,7 +136,7 @@ public class Ins_SizeGuideItemData : Ins_IContentItemData
         m_lengthFontColor = e.GetColor("LengthFontColor", m_lengthFontColor);
         Parts.Clear();
         foreach (XmlElement part in e.SelectNodes("Part"))
-            Parts.Add(new LDrawPart(part.GetAttribute("name")) { ColorCode = part.GetInt("color", 16) });
+            Parts.Add(new LDrawPart(part.GetAttribute("name")) { ColorCode = part.GetInt("color", LDrawTable.MAIN_COLOR) });
     }
 
     public void WriteToXML(XmlDocument xmlDoc, XmlNode parentNode)

@@ -768,7 +768,7 @@ public class MenuHandler : MonoBehaviour
     {
         foreach (var part in SelectionManager.Instance.SelectingList)
         {
-            palette.AddItem(NewBucketItem(part, keepColor && palette.IsHavingColoredBricks ? part.ColorCode : 16), true, true);
+            palette.AddItem(NewBucketItem(part, keepColor && palette.IsHavingColoredBricks ? part.ColorCode : LDrawTable.MAIN_COLOR), true, true);
         }
     }
 
@@ -784,7 +784,7 @@ public class MenuHandler : MonoBehaviour
     {
         foreach (var part in SelectionManager.Instance.SelectingList.Where(part => part.Model.IsUserLevelSubModel))
         {
-            var item = NewBucketItem(part, 16);
+            var item = NewBucketItem(part, LDrawTable.MAIN_COLOR);
             item.IsASubmodelItem = true;
             palette.AddItem(item, true, true);
         }

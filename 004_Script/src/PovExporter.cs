@@ -243,7 +243,7 @@ public class PovExporter
         _hasBounds = false;
         povStat.numParts = 0;
 
-        foreach (var (part, matrix, color) in ldrawFile.ActiveModel.EnumerateRenderedParts(Matrix4x4.identity, 16))
+        foreach (var (part, matrix, color) in ldrawFile.ActiveModel.EnumerateRenderedParts(Matrix4x4.identity, LDrawTable.MAIN_COLOR))
         {
             WritePart(declarations, objects, part.Model, matrix, color);
             if (++povStat.numParts % k_PartsPerFrame == 0)

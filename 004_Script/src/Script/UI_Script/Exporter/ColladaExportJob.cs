@@ -61,7 +61,7 @@ namespace Script.UI_Script.Exporter
             try
             {
                 var placements = new List<(string key, Matrix4x4 matrix, int color)>();
-                foreach (var (part, matrix, color) in Model.EnumerateRenderedParts(Matrix4x4.identity, 16))
+                foreach (var (part, matrix, color) in Model.EnumerateRenderedParts(Matrix4x4.identity, LDrawTable.MAIN_COLOR))
                 {
                     string key = ColladaExportJobUtility.FormatName(ColladaExportJobUtility.PartNameForDictionary(part));
                     if (!_geometries.ContainsKey(key))
