@@ -83,7 +83,7 @@ static class Program
             typeof(StablityTestResultIndicator),
             typeof(ConnectToolInfoWorld),
         }, "UI Root", "Viewports", "Tabbar", "ToolBar", "Ground", "BrickInfo", "StepListButtons", "BuildingPalette", "ColorPalette", "ColorFinder"));
-        SceneManager.Register(2, "InstructionMaker", () => Scene(new Type[] {
+        SceneManager.Register(MenuHandler.InstructionMakerSceneIndex, "InstructionMaker", () => Scene(new Type[] {
             typeof(InstructionMakerMonoInstaller),
         }, new Type[] {
             typeof(OverlayShadowPanelRoot_ScriptableObjectInstaller),

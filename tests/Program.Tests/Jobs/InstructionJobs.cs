@@ -29,7 +29,7 @@ namespace Program.Tests.Jobs
             // The tool bar takes clicks once the loading progress box has gone.
             yield return Job.Until(() => ProgressBox.current == null);
             Job.Click(Object.FindObjectOfType<ToolBar_Instruction>().gameObject);
-            yield return Job.Until(() => SceneManager.GetActiveScene().buildIndex == 2 && Ins_StepEditor.Current?.CurrentStep != null);
+            yield return Job.Until(() => SceneManager.GetActiveScene().buildIndex == MenuHandler.InstructionMakerSceneIndex && Ins_StepEditor.Current?.CurrentStep != null);
             Job.Say("instruction maker on " + Path.GetFileName(Job.Loaded.FilePath) + (Ins_StepEditor.Current.ActiveModel == Job.Loaded.SubModels[0] ? "" : " (other model)"));
             Ins_MenuHandler.Current.handleMenuSelection("Exit Instruction Maker");
             yield return Job.Until(() => SceneManager.GetActiveScene().buildIndex == 1 && MenuHandler.Current != null && !GameWorld.Current.IsOnOpenOrLoadingModel);
