@@ -148,9 +148,9 @@ public class CameraControlInfo
     /// </summary>
     public void updateCameraTransform()
     {
-        // 0.017453292 is one degree in radians, so each pixel of drag turns the view one degree.
+        // Each pixel of drag turns the view one degree.
         // fai is then wrapped into (-PI, PI).
-        fai += (-0.017453292f) * f0Dir.y;
+        fai += -Mathf.Deg2Rad * f0Dir.y;
         if (fai >= Mathf.PI)
             fai -= 2 * Mathf.PI;
         else if (fai <= -Mathf.PI)
@@ -166,7 +166,7 @@ public class CameraControlInfo
 
         if (isReversed)
             f0Dir.x *= -1;
-        theta += 0.017453292f * f0Dir.x;
+        theta += Mathf.Deg2Rad * f0Dir.x;
         f0Dir = Vector3.zero;
 
         isChanged = true;
@@ -189,7 +189,7 @@ public class CameraControlInfo
         else
             isReversed = false;
 
-        theta += 0.017453292f * f0Dir.x;
+        theta += Mathf.Deg2Rad * f0Dir.x;
         if (isReversed)
             f0Dir.x *= -1;
 
@@ -224,13 +224,13 @@ public class CameraControlInfo
     
     public void UpdateFaiAndThetaFromF0Dir()
     {
-        fai += (-0.017453292f) * f0Dir.y;
+        fai += -Mathf.Deg2Rad * f0Dir.y;
         if (fai >= Mathf.PI)
             fai -= 2 * Mathf.PI;
         else if (fai <= -Mathf.PI)
             fai += 2 * Mathf.PI;
 
-        theta += 0.017453292f * f0Dir.x;
+        theta += Mathf.Deg2Rad * f0Dir.x;
     }
 
     public Vector3 GetCameraPosition(Quaternion rotation)
