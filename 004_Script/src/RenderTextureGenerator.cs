@@ -330,7 +330,7 @@ public class RenderTextureGenerator {
         // maxLeft가 가장 왼쪽에 있는 좌표이므로 width - maxLeft - x - 1 ( x = maxRight )만큼 갭이 있다.
         // 그리고 이거의 반이 centeroffset인데, 생각해보니 반만 구하면 space를 공유하고 있으니까 한쪽으로 이동시켜 버린다고 봐도 될 거 같다.
 
-        centerOffset = new Vector2((int)Mathf.CeilToInt(width - maxRight - 1 - maxLeft) / 2, (int)Mathf.CeilToInt(height - maxDown - 1 - maxUp) / 2); // brickpreview에 사용
+        centerOffset = new Vector2(Mathf.CeilToInt(width - maxRight - 1 - maxLeft) / 2, Mathf.CeilToInt(height - maxDown - 1 - maxUp) / 2); // brickpreview에 사용
 
         return newTex;
     }
