@@ -242,8 +242,8 @@ public class Ground : MonoBehaviour
 
             minGroundBound.y = maxGroundBound.y = 0.0f;
 
-            plateGridMin = (minGroundBound * 1.0f);
-            plateGridMax = (maxGroundBound * 1.0f);
+            plateGridMin = minGroundBound;
+            plateGridMax = maxGroundBound;
             plateGridMin.x /= Extenstions.UnitValueXZ(GridType.CoarseX2);
             plateGridMin.z /= Extenstions.UnitValueXZ(GridType.CoarseX2);
             plateGridMax.x /= Extenstions.UnitValueXZ(GridType.CoarseX2);
@@ -256,8 +256,8 @@ public class Ground : MonoBehaviour
             minGroundBound = new Vector3(-_basePlatePreferences.ManualStudSizeX.Value / 2 * Extenstions.UnitValueXZ(GridType.Coarse), 0,
                                  -_basePlatePreferences.ManualStudSizeZ.Value / 2 * Extenstions.UnitValueXZ(GridType.Coarse));
             maxGroundBound = minGroundBound * -1.0f;
-            plateGridMin = (minGroundBound * 1.0f);
-            plateGridMax = (maxGroundBound * 1.0f);
+            plateGridMin = minGroundBound;
+            plateGridMax = maxGroundBound;
             plateGridMin.x /= Extenstions.UnitValueXZ(GridType.CoarseX2);
             plateGridMin.z /= Extenstions.UnitValueXZ(GridType.CoarseX2);
             plateGridMax.x /= Extenstions.UnitValueXZ(GridType.CoarseX2);
