@@ -69,7 +69,7 @@ public class Preferences : IDisposable
   {
       if (_preferenceReader.Read(_selectAndRotateAsDefault_2_24_7_1) == null)
       {
-          if ((int)mBelleMexConfig.SelectionMode == (int)SelectionModeType.Default)
+          if (mBelleMexConfig.SelectionMode == SelectionModeType.Default)
           {
               mBelleMexConfig.SelectionMode = SelectionModeType.Rotate;
               _preferenceWriter.Write(_selectAndRotateAsDefault_2_24_7_1, true.ToString());
