@@ -353,12 +353,12 @@ public class BOMManager : IInitializable, IDisposable
         var paddingInPixel =
             Ins_StyleHelper.LengthUnit.ConvertUnits(bomData.PaddingInMili, Ins_StyleHelper.LengthUnitT.Millimeters,
                 Ins_StyleHelper.LengthUnitT.Pixels, 3);
-        var paddingBottom = paddingInPixel.x;
+        var paddingLeft = paddingInPixel.x;
         var paddingRight = paddingInPixel.y;
-        var paddingTop = paddingInPixel.z;
-        var paddingLeft = paddingInPixel.w;
-        var partOutWidth = (bomData.ContentRect.width - (paddingBottom + paddingRight));
-        var partOutHeight = (bomData.ContentRect.height - (paddingTop + paddingLeft));
+        var paddingBottom = paddingInPixel.z;
+        var paddingTop = paddingInPixel.w;
+        var partOutWidth = (bomData.ContentRect.width - (paddingLeft + paddingRight));
+        var partOutHeight = (bomData.ContentRect.height - (paddingBottom + paddingTop));
 
         var primaryLength = bomData.IsShownAsRow ? partOutHeight : partOutWidth;
         var secondaryLength = bomData.IsShownAsRow ? partOutWidth : partOutHeight;
