@@ -103,7 +103,6 @@ namespace Script.UI_Script.Toolkit.Views.LEGOSetImporter
 				throw new TaskCanceledException();
 			}
 
-			_thumbnailIsGenerating = false;
 			SetImage(thumbnail);
 		}
 
