@@ -116,96 +116,95 @@ public class LDrawTextureAtlas
     {
         List<LDrawTextureInfo> ldrawTextureInfoList = new List<LDrawTextureInfo>();
         foreach (List<LDrawTextureInfo> collection in this.m_pathToInfoDic.Values)
-            ldrawTextureInfoList.AddRange((IEnumerable<LDrawTextureInfo>)collection);
+            ldrawTextureInfoList.AddRange(collection);
         // Infos are sorted ascending by the second value that CalculateTotalTextureSize returns.
         // Each row then takes its height from the second value of its last item, and the sort
         // makes that the largest in the row.
-        ldrawTextureInfoList.Sort((Comparison<LDrawTextureInfo>)((infoA, infoB) =>
+        ldrawTextureInfoList.Sort((infoA, infoB) =>
         {
-            int totalHeight1;
             int totalWidth1;
-            infoA.CalculateTotalTextureSize(out totalHeight1, out totalWidth1);
-            int totalHeight2;
+            int totalHeight1;
+            infoA.CalculateTotalTextureSize(out totalWidth1, out totalHeight1);
             int totalWidth2;
-            infoB.CalculateTotalTextureSize(out totalHeight2, out totalWidth2);
-            return totalWidth1.CompareTo(totalWidth2);
-        }));
-        int num1 = 0;
-        int num2 = 0;
-        int num3 = 0;
-        int num4 = 0;
-        int num5 = 0;
-        int num8 = 0;
+            int totalHeight2;
+            infoB.CalculateTotalTextureSize(out totalWidth2, out totalHeight2);
+            return totalHeight1.CompareTo(totalHeight2);
+        });
+        int rowX = 0;
+        int finishedRowsHeight = 0;
+        int width = 0;
+        int height = 0;
+        int rowHeight = 0;
+        int atlasWidth = 0;
         // First pass of shelf packing. The first value moves across the row, and the row wraps
-        // once adding an item would pass MaxTextureSize. num2 collects the heights of the finished
-        // rows.
+        // once adding an item would pass MaxTextureSize. finishedRowsHeight collects the heights of
+        // the finished rows.
         foreach (LDrawTextureInfo ldrawTextureInfo in ldrawTextureInfoList)
         {
-            ldrawTextureInfo.CalculateTotalTextureSize(out num3, out num4);
-            if (num1 + num3 > this.MaxTextureSize)
+            ldrawTextureInfo.CalculateTotalTextureSize(out width, out height);
+            if (rowX + width > this.MaxTextureSize)
             {
-                num1 = 0;
-                num2 += num5;
+                rowX = 0;
+                finishedRowsHeight += rowHeight;
             }
-            num1 += num3;
-            num8 = Mathf.Max(num8, num1);
-            num5 = num4;
+            rowX += width;
+            atlasWidth = Mathf.Max(atlasWidth, rowX);
+            rowHeight = height;
         }
         // The total height is the finished rows plus the open last row. With rows 1024 and 2048
         // tall and a last row 512 tall, this gives 3584.
-        int num6 = num2 + num5;
+        int totalHeight = finishedRowsHeight + rowHeight;
         // If the stack is too tall, every texture is scaled by the same ratio and packed again.
         // For example, a 16384 limit and a 20000 total give 0.8192, so a 1000x500 texture becomes
         // 819x410.
-        if (num6 > this.MaxTextureSize)
+        if (totalHeight > this.MaxTextureSize)
         {
-            float ratio = (float)this.MaxTextureSize * 1.0f / (float)num6;
-            int num7 = 0;
-            num6 = num7;
-            num1 = num7;
-            num5 = num7;
-            num8 = num7;
+            float ratio = (float)this.MaxTextureSize / totalHeight;
+            totalHeight = 0;
+            rowX = 0;
+            rowHeight = 0;
+            atlasWidth = 0;
             foreach (LDrawTextureInfo ldrawTextureInfo in ldrawTextureInfoList)
             {
                 ldrawTextureInfo.Resize(Mathf.RoundToInt((float)ldrawTextureInfo.Tex.width * ratio), Mathf.RoundToInt((float)ldrawTextureInfo.Tex.height * ratio));
-                ldrawTextureInfo.CalculateTotalTextureSize(out num3, out num4);
-                if (num1 + num3 > this.MaxTextureSize)
+                ldrawTextureInfo.CalculateTotalTextureSize(out width, out height);
+                if (rowX + width > this.MaxTextureSize)
                 {
-                    num1 = 0;
-                    num6 += num5;
+                    rowX = 0;
+                    totalHeight += rowHeight;
                 }
-                num1 += num3;
-                num8 = Mathf.Max(num8, num1);
-                num5 = num4;
+                rowX += width;
+                atlasWidth = Mathf.Max(atlasWidth, rowX);
+                rowHeight = height;
             }
-            num6 += num5;
+            totalHeight += rowHeight;
         }
-        this.m_atlasTexture = new Texture2D(num8, num6);
-        Color[] colors1 = new Color[num8 * num6];
-        int num9 = 0;
-        for (int index1 = 0; index1 < num8; ++index1)
+        this.m_atlasTexture = new Texture2D(atlasWidth, totalHeight);
+        Color[] colors = new Color[atlasWidth * totalHeight];
+        int pixelIndex = 0;
+        for (int pixelX = 0; pixelX < atlasWidth; ++pixelX)
         {
-            for (int index2 = 0; index2 < num6; ++index2)
-                colors1[num9++] = Color.clear;
+            for (int pixelY = 0; pixelY < totalHeight; ++pixelY)
+                colors[pixelIndex++] = Color.clear;
         }
-        int num10 = 0;
+        int x = 0;
         int y = 0;
-        num5 = 0;
+        rowHeight = 0;
         // This third pass must wrap exactly as the packing pass above did. Otherwise each item's x
         // and y would not match the size the atlas was created with.
         foreach (LDrawTextureInfo ldrawTextureInfo in ldrawTextureInfoList)
         {
-            ldrawTextureInfo.CalculateTotalTextureSize(out num3, out num4);
-            if (num10 + num3 > this.MaxTextureSize)
+            ldrawTextureInfo.CalculateTotalTextureSize(out width, out height);
+            if (x + width > this.MaxTextureSize)
             {
-                num10 = 0;
-                y += num5;
+                x = 0;
+                y += rowHeight;
             }
-            ldrawTextureInfo.ApplyToAtlas(colors1, num10, y, num8, num6);
-            num10 += num3;
-            num5 = num4;
+            ldrawTextureInfo.ApplyToAtlas(colors, x, y, atlasWidth, totalHeight);
+            x += width;
+            rowHeight = height;
         }
-        this.m_atlasTexture.SetPixels(colors1);
+        this.m_atlasTexture.SetPixels(colors);
         // Clamp keeps sampling near the atlas border from wrapping in pixels from the opposite
         // side.
         this.m_atlasTexture.wrapMode = TextureWrapMode.Clamp;
@@ -547,7 +546,7 @@ public class LDrawTextureAtlas
             return;
         string base64String = Convert.ToBase64String(this.m_atlasTexture.EncodeToPNG());
         // The whole atlas goes as PNG bytes in Base64, on one meta line put before the geometry.
-        stringBuilder.AppendFormat("{0} {1}\r\n", (object)"0 PE_TEX_INFO", (object)base64String);
+        stringBuilder.AppendFormat("{0} {1}\r\n", "0 PE_TEX_INFO", base64String);
 
         if ((UnityEngine.Object)model.meshForFace != (UnityEngine.Object)null)
         {
@@ -559,27 +558,27 @@ public class LDrawTextureAtlas
                 int index1 = triangles[index];
                 int index2 = triangles[index + 1];
                 int index3 = triangles[index + 2];
-                Vector3 vector3_1 = vertices[index1];
-                Vector3 vector3_2 = vertices[index2];
-                Vector3 vector3_3 = vertices[index3];
-                Vector3 vector3_4 = (Vector3)uv2[index1];
-                Vector3 vector3_5 = (Vector3)uv2[index2];
-                Vector3 vector3_6 = (Vector3)uv2[index3];
+                Vector3 vertex1 = vertices[index1];
+                Vector3 vertex2 = vertices[index2];
+                Vector3 vertex3 = vertices[index3];
+                Vector3 texCoord1 = (Vector3)uv2[index1];
+                Vector3 texCoord2 = (Vector3)uv2[index2];
+                Vector3 texCoord3 = (Vector3)uv2[index3];
                 // If any corner has a negative UV, the triangle is written without UVs, so it
                 // carries no print.
-                if ((double)vector3_4.x < 0.0 || (double)vector3_4.y < 0.0 || ((double)vector3_5.x < 0.0 || (double)vector3_5.y < 0.0) || ((double)vector3_6.x < 0.0 || (double)vector3_6.y < 0.0))
+                if ((double)texCoord1.x < 0.0 || (double)texCoord1.y < 0.0 || ((double)texCoord2.x < 0.0 || (double)texCoord2.y < 0.0) || ((double)texCoord3.x < 0.0 || (double)texCoord3.y < 0.0))
                 {
                     // Corners are written in reverse order (3, 2, 1) and z is negated. Flipping
                     // the axis changes handedness, and reversing the order keeps the same face
                     // front-facing.
-                    string str = string.Format(CultureInfo.InvariantCulture, "3 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3}\r\n", (object)-1, (object)vector3_3.x, (object)vector3_3.y, (object)-vector3_3.z, (object)vector3_2.x, (object)vector3_2.y, (object)-vector3_2.z, (object)vector3_1.x, (object)vector3_1.y, (object)-vector3_1.z);
+                    string str = string.Format(CultureInfo.InvariantCulture, "3 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3}\r\n", -1, vertex3.x, vertex3.y, -vertex3.z, vertex2.x, vertex2.y, -vertex2.z, vertex1.x, vertex1.y, -vertex1.z);
                     stringBuilder.Append(str);
                 }
                 else
                 {
                     // The UVs follow the same reversed corner order as the positions, so each UV
                     // stays paired with its own vertex.
-                    string str = string.Format(CultureInfo.InvariantCulture, "3 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3} {11:f3} {12:f3} {13:f3} {14:f3} {15:f3}\r\n", (object)-1, (object)vector3_3.x, (object)vector3_3.y, (object)-vector3_3.z, (object)vector3_2.x, (object)vector3_2.y, (object)-vector3_2.z, (object)vector3_1.x, (object)vector3_1.y, (object)-vector3_1.z, (object)vector3_6.x, (object)vector3_6.y, (object)vector3_5.x, (object)vector3_5.y, (object)vector3_4.x, (object)vector3_4.y);
+                    string str = string.Format(CultureInfo.InvariantCulture, "3 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3} {11:f3} {12:f3} {13:f3} {14:f3} {15:f3}\r\n", -1, vertex3.x, vertex3.y, -vertex3.z, vertex2.x, vertex2.y, -vertex2.z, vertex1.x, vertex1.y, -vertex1.z, texCoord3.x, texCoord3.y, texCoord2.x, texCoord2.y, texCoord1.x, texCoord1.y);
                     stringBuilder.Append(str);
                 }
             }
@@ -596,9 +595,9 @@ public class LDrawTextureAtlas
         {
             int index1 = indices[index];
             int index2 = indices[index + 1];
-            Vector3 vector3_1 = vertices1[index1];
-            Vector3 vector3_2 = vertices1[index2];
-            string str = string.Format(CultureInfo.InvariantCulture, "2 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3}\r\n", (object)-1, (object)vector3_1.x, (object)vector3_1.y, (object)-vector3_1.z, (object)vector3_2.x, (object)vector3_2.y, (object)-vector3_2.z);
+            Vector3 vertex1 = vertices1[index1];
+            Vector3 vertex2 = vertices1[index2];
+            string str = string.Format(CultureInfo.InvariantCulture, "2 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3}\r\n", -1, vertex1.x, vertex1.y, -vertex1.z, vertex2.x, vertex2.y, -vertex2.z);
             stringBuilder.Append(str);
         }
     }
