@@ -20,38 +20,37 @@ public struct PovLineKey
 			this.direction = point1 - point2;
 		}
 		this.direction = Vector3.Normalize(this.direction);
-		float num = 0f;
-		float num2 = 0f;
-		float num3 = 0f;
+		float x = 0f;
+		float y = 0f;
+		float z = 0f;
 		// The intercept is taken on the z = 0 plane when the line is not parallel to it, otherwise
 		// on y = 0, otherwise on x = 0; the coordinate solved for stays 0. For example, points
 		// (1,2,-1) and (1,2,1) give t = 0.5 and intercept (1,2,0).
 		if (Mathf.Abs(this.direction[2]) > epsilon)
 		{
-			float num4 = -point1[2] / (point2[2] - point1[2]);
-			num = point1[0] + (point2[0] - point1[0]) * num4;
-			num2 = point1[1] + (point2[1] - point1[1]) * num4;
+			float t = -point1[2] / (point2[2] - point1[2]);
+			x = point1[0] + (point2[0] - point1[0]) * t;
+			y = point1[1] + (point2[1] - point1[1]) * t;
 		}
 		else if (Mathf.Abs(this.direction[1]) > epsilon)
 		{
-			float num5 = -point1[1] / (point2[1] - point1[1]);
-			num = point1[0] + (point2[0] - point1[0]) * num5;
-			num3 = point1[2] + (point2[2] - point1[2]) * num5;
+			float t = -point1[1] / (point2[1] - point1[1]);
+			x = point1[0] + (point2[0] - point1[0]) * t;
+			z = point1[2] + (point2[2] - point1[2]) * t;
 		}
 		else if (Mathf.Abs(this.direction[0]) > epsilon)
 		{
-			float num6 = -point1[0] / (point2[0] - point1[0]);
-			num2 = point1[1] + (point2[1] - point1[1]) * num6;
-			num3 = point1[2] + (point2[2] - point1[2]) * num6;
+			float t = -point1[0] / (point2[0] - point1[0]);
+			y = point1[1] + (point2[1] - point1[1]) * t;
+			z = point1[2] + (point2[2] - point1[2]) * t;
 		}
 		else
 		{
 			// Every direction component is within epsilon of zero, so the two points coincide and
 			// no line is defined.
-			Exception ex = new Exception("Line points cannot be equal.");
-			throw ex;
+			throw new Exception("Line points cannot be equal.");
 		}
-		this.intercept = new Vector3(num, num2, num3);
+		this.intercept = new Vector3(x, y, z);
 		// Equality, ordering and hashing use only the rounded copies, so points that differ by
 		// less than the rounding step compare equal.
 		this.directionRounded = PovHelper.epRound(this.direction, epsilon, invEpsilon);
