@@ -30,8 +30,7 @@ public class PovShape
 			{
 				if (Vector3.Distance(this.points[i], this.points[j]) < PovShape.SMOOTH_EPSILON)
 				{
-					Exception ex = new Exception("Shape points too close together.");
-					throw ex;
+					throw new Exception("Shape points too close together.");
 				}
 			}
 		}
