@@ -33,11 +33,11 @@ public class StudioLauncherLib
 
             string[] fileList = Directory.GetFiles(path);
 
-            foreach (string str1 in fileList)
+            foreach (string filePath in fileList)
             {
-                if (str1.ToLower().EndsWith(".tmp"))
+                if (filePath.ToLower().EndsWith(".tmp"))
                 {
-                    File.Delete(str1);
+                    File.Delete(filePath);
                 }
             }
         }
