@@ -397,13 +397,13 @@ public class StudioPathInfoManager : IValidatable, IDisposable
   {
     string directoryName = Path.GetDirectoryName(imagePath);
     string nameWithoutExtension = Path.GetFileNameWithoutExtension(imagePath);
-    string str1 = Path.GetExtension(imagePath);
+    string extension = Path.GetExtension(imagePath);
     string path = imagePath;
     int num = 2;
     // func returns true when the path is usable. If it never does, the loop does not end.
     while (!func(path) /* かぶいたら */)
     {
-      path = Path.Combine(directoryName, nameWithoutExtension + "_" + num + str1);
+      path = Path.Combine(directoryName, nameWithoutExtension + "_" + num + extension);
       ++num;
     }
     return path;
