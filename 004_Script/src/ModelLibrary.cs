@@ -266,7 +266,7 @@ public class ModelLibrary : IModelLibrary, IDisposable
     public LDrawModel getModelForFileNameReload(string modelFileName, bool useLOD1 = false)
     {
         var partPath = LDrawPathLibrary.Instance.getPartPath(modelFileName);
-        var str1 = LDrawPathLibrary.Instance.getPartPath(modelFileName, true);
+        var lodPartPath = LDrawPathLibrary.Instance.getPartPath(modelFileName, true);
         var flag = false;
         if (string.IsNullOrEmpty(partPath))
             partPath = LDrawPathLibrary.Instance.getPartPathInCurrentDirectory(modelFileName);
@@ -277,8 +277,8 @@ public class ModelLibrary : IModelLibrary, IDisposable
         }
         // The LOD1 path wins only after the submodel-palette fallback has set the flag, so a
         // palette file can still be replaced by its LOD1 variant.
-        if (useLOD1 && str1 != null)
-            partPath = str1;
+        if (useLOD1 && lodPartPath != null)
+            partPath = lodPartPath;
 
         var ldrawModel = new LDrawModel();
         ldrawModel.useLOD1 = useLOD1;
