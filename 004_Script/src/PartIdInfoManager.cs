@@ -480,14 +480,14 @@ public class PartIdInfoManager : IPartInfoMapper, IDisposable
                         {
                             list.Add(partInfo);
                         }
-                        List<PartInfo> list2;
-                        if (!baseIdToPartInfoList.TryGetValue(partInfo.baseStudioItemNo, out list2))
+                        List<PartInfo> baseIdPartInfoList;
+                        if (!baseIdToPartInfoList.TryGetValue(partInfo.baseStudioItemNo, out baseIdPartInfoList))
                         {
-                            list2 = new List<PartInfo>();
-                            baseIdToPartInfoList.Add(partInfo.baseStudioItemNo, list2);
+                            baseIdPartInfoList = new List<PartInfo>();
+                            baseIdToPartInfoList.Add(partInfo.baseStudioItemNo, baseIdPartInfoList);
                         }
 
-                        list2.Add(partInfo);
+                        baseIdPartInfoList.Add(partInfo);
                     }
 
                     if (!String.IsNullOrEmpty(partInfo.ldrawItemNo))
