@@ -113,8 +113,8 @@ public class Version_Date
             {
             }
         }
-        string[] array2 = array[0].Split('.');
-        foreach (string s in array2)
+        string[] versionParts = array[0].Split('.');
+        foreach (string s in versionParts)
         {
             int num = 0;
             try
