@@ -18,6 +18,7 @@ public class BucketItem
     private StudioColor m_StudoiColor;
 
     private string modelFileName = "";
+    private bool isGroupRepresentative;
     private string modelName = "";
 
     private Dictionary<string, int> numberCountMap;
@@ -27,6 +28,7 @@ public class BucketItem
 
     public BucketItem()
     {
+        updateHashCode();
     }
 
     /// <summary>
@@ -144,7 +146,15 @@ public class BucketItem
         }
     }
 
-    public bool IsGroupRepresentative { get; set; }
+    public bool IsGroupRepresentative
+    {
+        get => isGroupRepresentative;
+        set
+        {
+            isGroupRepresentative = value;
+            updateHashCode();
+        }
+    }
 
     public bool IsASubmodelItem { get; set; }
 
@@ -261,12 +271,11 @@ public class BucketItem
     }
 
     /// <summary>
-    /// Hash uses the same three fields as Equals. IsGroupRepresentative has no setter hook, so
-    /// the stored hash is refreshed each time GetHashCode is called.
+    /// Hash uses the same three fields as Equals; each of their setters refreshes it.
     /// </summary>
     private void updateHashCode()
     {
-        hashCode = (modelFileName + "_" + colorCode + "_" + IsGroupRepresentative).GetHashCode();
+        hashCode = (modelFileName + "_" + colorCode + "_" + isGroupRepresentative).GetHashCode();
     }
 
     public override bool Equals(object obj)
@@ -281,7 +290,6 @@ public class BucketItem
 
     public override int GetHashCode()
     {
-        updateHashCode();
         return hashCode;
     }
 
