@@ -109,10 +109,10 @@ public class ColorPaletteScrollViewPanel : MonoBehaviour {
             }
 
             if (!colorTile.ColorName.ToLower().Contains(keyWord.ToLower())) {
-              // When a nickname exists, a word fails if either the nickname or the category name
-              // lacks it. With no nickname, only the category name is tested.
-              if ((!string.IsNullOrEmpty(colorTile.CategoryNickName) && !colorTile.CategoryNickName.ToLower().Contains(keyWord.ToLower()))
-                || !colorTile.CategoryName.ToLower().Contains(keyWord.ToLower())) {
+              // A word fails only if both the nickname (when one exists) and the category name lack
+              // it.
+              if ((string.IsNullOrEmpty(colorTile.CategoryNickName) || !colorTile.CategoryNickName.ToLower().Contains(keyWord.ToLower()))
+                && !colorTile.CategoryName.ToLower().Contains(keyWord.ToLower())) {
                 isColorNameMatch = false;
               }
             }

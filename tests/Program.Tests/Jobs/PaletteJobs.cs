@@ -250,12 +250,12 @@ namespace Program.Tests.Jobs
         {
             using Job job = Job.Run(typeof(PaletteJobs), nameof(CustomColour), new[] { "model.ldr" }, prepare: dir => {
                 Catalogue(dir);
-                // A colour of the user's custom-colour folder (its codes count from 500000).
+                // A colour of the user's custom-colour folder (its codes count from 500000), with a category nickname.
                 Directory.CreateDirectory(Path.Combine(dir, "persistent", "CustomColors"));
                 File.WriteAllLines(Path.Combine(dir, "persistent", "CustomColors", "CustomColorDefinition.txt"), new[] { "header",
-                    "1\t\t1\t\tMy Teal\tMy Teal\tMy Teal\tMy Teal\t008080\t1\tSolid Colors\t5\to" });
+                    "1\t\t1\t\tMy Teal\tMy Teal\tMy Teal\tMy Teal\t008080\t1\tSolid Colors\t5\to\t\t\tSea Tones" });
             }, files: ("model.ldr", Job.TwoBricks));
-            Assert.Equal(new[] { "My Teal", "500001,500001" }, job.Said);
+            Assert.Equal(new[] { "My Teal", "My Teal", "500001,500001" }, job.Said);
         }
 
         static IEnumerator CustomColour()
@@ -265,6 +265,10 @@ namespace Program.Tests.Jobs
             yield return Job.Until(() => SelectionManager.Instance.SelectingCount == 2);
             Job.Click(CP_ColorIndicator.Current.gameObject);
             yield return Job.Until(() => !ColorFinder.current.IsHide && Found().Length > 0);
+            // A word of the nickname alone finds the colour, as one of its colour name does.
+            Find("sea");
+            yield return Job.Until(() => Found().Length == 1);
+            Job.Say(string.Join(",", Found()));
             Find("teal");
             yield return Job.Until(() => Found().Length == 1);
             Job.Say(string.Join(",", Found()));
