@@ -388,6 +388,27 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
+        public void CancelledCachedThumbnailIsRenderedOnTheNextRequest()
+        {
+            // Brick 3002 is in the library but not in the model, so its first thumbnail waits for the part to load.
+            using Job job = Job.Run(typeof(ExportJobs), nameof(CachedThumbnail), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks),
+                prepare: dir => Job.Parts(dir, "3001.dat", "3002.dat"));
+            Assert.Equal(new[] { "Canceled", "Succeeded" }, job.Said);
+        }
+
+        static IEnumerator CachedThumbnail()
+        {
+            yield return MeshesBuilt();
+            var generator = Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<Script.Supports.IThumbnailGenerator>();
+            var thumbnail = generator.GetOrGenerateThumbnail("3002.dat", 4, new System.Threading.CancellationToken(true), useCache: true);
+            yield return Job.Until(() => thumbnail.Status != Cysharp.Threading.Tasks.UniTaskStatus.Pending);
+            Job.Say(thumbnail.Status);
+            thumbnail = generator.GetOrGenerateThumbnail("3002.dat", 4, System.Threading.CancellationToken.None, useCache: true);
+            yield return Job.Until(() => thumbnail.Status != Cysharp.Threading.Tasks.UniTaskStatus.Pending);
+            Job.Say(thumbnail.Status);
+        }
+
+        [Fact]
         public void AddToWantedListWithTheServiceUnreachableOffersARetry()
         {
             using Job job = Export(nameof(AddToWantedList));

@@ -73,8 +73,8 @@ namespace Script.Supports
                     if (_thumbnailCache.TryGetValue(key, out var cachedTexture))
                         return UniTask.FromResult(cachedTexture);
                     // A render already under way for this key is returned instead of starting a
-                    // second one.
-                    if (_thumbnailsOnRendering.TryGetValue(key, out var textureRendering))
+                    // second one; a finished one left here was cancelled or failed, so it is replaced.
+                    if (_thumbnailsOnRendering.TryGetValue(key, out var textureRendering) && !textureRendering.IsCompleted)
                         return textureRendering.AsUniTask();
                 }
 
@@ -85,7 +85,7 @@ namespace Script.Supports
                 // renders again.
                 if (useCache)
                 {
-                    _thumbnailsOnRendering.Add(key, task);
+                    _thumbnailsOnRendering[key] = task;
                 }
 
                 return task.AsUniTask();
