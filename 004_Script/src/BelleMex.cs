@@ -572,7 +572,8 @@ public class BelleMex : IInitializable, ILateDisposable, Script.Services.IModelL
     /// <summary>
     /// Saves as a zip archive with an .io extension. A null path picks the first free name of the
     /// form Untitled.io, Untitled_1.io, Untitled_2.io and so on in the user home directory. The old
-    /// file is kept as a .backup copy until the new archive has been written.
+    /// file is kept as a .backup copy until the new archive has been written, and is moved back to
+    /// its own name when the write fails.
     /// </summary>
     public void saveModelToLocalFileSystem(string newFilePath, LDrawFile targetFile = null)
     {
@@ -667,8 +668,7 @@ public class BelleMex : IInitializable, ILateDisposable, Script.Services.IModelL
             try
             {
                 // If zip.Save throws anything other than UnauthorizedAccessException, the
-                // exception propagates. The .backup file is then left on disk, and the zip is not
-                // disposed.
+                // exception propagates, and the zip is not disposed.
                 var zip = GetZipFileForLDrawFile(targetFile);
                 zip.Save(newFilePath);
                 zip.Dispose();
@@ -688,6 +688,15 @@ public class BelleMex : IInitializable, ILateDisposable, Script.Services.IModelL
             catch (UnauthorizedAccessException ex)
             {
                 HandleUnauthorizedException(ex);
+            }
+            finally
+            {
+                // The backup is left only when the new archive was not saved; the old file goes
+                // back to its own name.
+                if (File.Exists(newFilePath + ".backup"))
+                {
+                    File.Move(newFilePath + ".backup", newFilePath, true);
+                }
             }
         }
     }
