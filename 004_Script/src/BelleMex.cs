@@ -461,15 +461,15 @@ public class BelleMex : IInitializable, ILateDisposable, Script.Services.IModelL
     }
 
     /// <summary>
-    /// Opens and immediately closes the file to test access. Only FileNotFoundException is turned
-    /// into a dialog and a false result. A missing directory, a permission error or a lock
-    /// propagates as an exception.
+    /// Opens for reading, shared with other programs, and immediately closes the file to test
+    /// access. Only FileNotFoundException is turned into a dialog and a false result. A missing
+    /// directory or a file that cannot be read propagates as an exception.
     /// </summary>
     public static bool FileAccessCheck(string path)
     {
         try
         {
-            using (var stream = System.IO.File.Open(path, System.IO.FileMode.Open)) { }
+            using (var stream = System.IO.File.Open(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite)) { }
             return true;
         }
         catch (FileNotFoundException)

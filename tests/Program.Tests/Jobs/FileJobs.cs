@@ -111,6 +111,23 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
+        public void OpensAFileThatAnotherProgramHoldsOpen()
+        {
+            using Job job = Run(nameof(OpenHeld), ("one.ldr", Blue3001));
+            Assert.Equal(new[] { "one.ldr 1" }, job.Said);
+        }
+
+        static IEnumerator OpenHeld()
+        {
+            using (new FileStream(Here("one.ldr"), FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                BelleMexWrapper.Instance.openModelByPath(Here("one.ldr"));
+                yield return Job.Until(() => Job.Loaded.FilePath == Here("one.ldr") && !GameWorld.Current.IsOnOpenOrLoadingModel);
+            }
+            Job.Say($"{Path.GetFileName(Job.Loaded.FilePath)} {Parts}");
+        }
+
+        [Fact]
         public void SaveAsWritesTheModelThatOpensAgain()
         {
             using Job job = Run(nameof(SaveAsAndOpen));
