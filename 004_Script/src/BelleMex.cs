@@ -1762,13 +1762,14 @@ public class BelleMex : IInitializable, ILateDisposable, Script.Services.IModelL
                            return x.PartName.CompareTo(y.PartName);
                        });
 
-                        for (int i = 0; i < virtualPartList.Count; ++i)
+                        for (int i = 0; i < virtualPartList.Count && i < sortedMainModelPartList.Count; ++i)
                         {
                             string vKey = virtualPartList[i].generateKey();
                             string mKey = sortedMainModelPartList[i].generateKey();
 
-                            // Only positions are compared here, not keys or models, so submodels
-                            // with different contents can still match.
+                            // Only positions are compared here, not keys or models, and only as
+                            // many parts as both models have, so submodels with different
+                            // contents can still match.
                             if ((virtualPartList[i].Position - sortedMainModelPartList[i].Position).magnitude > 1.0f)
                             {
                                 Debug.Log("Position is different: " + virtualPartList[i].Position + ", " + sortedMainModelPartList[i].Position);

@@ -290,6 +290,24 @@ namespace Program.Tests.Jobs
             yield return Saved();
         }
 
+        // Force-linking a submodel of three red bricks in a row to one of the first two of them.
+        [Fact]
+        public void ALargerSubmodelIsForceLinkedToASmallerOne() => Go(nameof(ForceLink), "0 FILE model.ldr\n0 Name: model.ldr\n"
+            + "1 16 0 0 0 1 0 0 0 1 0 0 0 1 sub.ldr\n1 16 0 -24 0 1 0 0 0 1 0 0 0 1 row.ldr\n0 NOFILE\n0 FILE sub.ldr\n0 Name: sub.ldr\n"
+            + "1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 4 40 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n0 FILE row.ldr\n0 Name: row.ldr\n"
+            + "1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 4 40 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n1 4 80 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n");
+
+        static IEnumerator ForceLink()
+        {
+            yield return Idle();
+            LDrawModel main = Job.Loaded.ActiveModel;
+            LDrawPart sub = main.SubLDrawPartsList[0], row = main.SubLDrawPartsList[1];
+            yield return Job.Until(() => row.Model.SubLDrawPartsList.All(p => p.Model != null));
+            BelleMex.Instance.forceLinkSubModels(Job.Loaded, sub.Model, new List<LDrawPart> { row });
+            Job.Check(row.Model == sub.Model, "linked");
+            yield return Saved();
+        }
+
         // Two submodels, each placed once.
         const string TwoSubmodels = "0 FILE model.ldr\n0 Name: model.ldr\n1 16 0 0 0 1 0 0 0 1 0 0 0 1 sub.ldr\n1 16 100 0 0 1 0 0 0 1 0 0 0 1 wall.ldr\n0 NOFILE\n"
             + "0 FILE sub.ldr\n0 Name: sub.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n"
