@@ -1359,7 +1359,7 @@ public class BelleMex : IInitializable, ILateDisposable, Script.Services.IModelL
                 {
                     // Non-BL rows leave the item number, element id, BL colour and weight columns
                     // empty. They mark the total weight as incomplete.
-                    sbuilder.Append($"{ seperator}{part.Model.OriginalFilenameIfExist}{seperator}" +
+                    sbuilder.Append($"{ seperator}{seperator}{part.Model.OriginalFilenameIfExist}{seperator}" +
                         $"{part.Model.Description}{seperator}{seperator}" +
                         $"{part.ColorCode}{seperator}" +
                         $"{part.LDrawColor.ColorName}{seperator}" +

@@ -438,6 +438,14 @@ namespace Program.Tests.Jobs
             Assert.Equal("3,7.5,,,,,,,,", lines.Last());
         }
 
+        // Without the part mapping no brick is a BrickLink item: its row leaves the item number and the element id empty.
+        [Fact]
+        public void ExportPartsListAsCSVKeepsTheColumnsOfAPartThatIsNoItem()
+        {
+            using Job job = Job.Run(typeof(ExportJobs), nameof(ExportCSV), new[] { "model.mpd" }, files: ("model.mpd", Model));
+            Assert.Contains(",,3001.dat,Box 3001.dat,,4,Red,Solid Colors,2,", File.ReadAllLines(job.PathOf("out.csv")));
+        }
+
         static IEnumerator ExportCSV()
         {
             yield return PartsLoaded();
