@@ -1879,15 +1879,15 @@ public partial class DrawableElement : MonoBehaviour
         // Unsubscribes from the part's events and releases the box colliders through
         // ColliderCountManager before the object is destroyed.
         s_DrawableElementList.Remove( this );
+        // Destroying any element turns preview mode off, repainting the parts with their collision
+        // states; done while this element still has its part, as the world's map may still hold it.
+        IsPreviewMode = false;
         SetLDrawPart( null , false );
 
         if (colliderGO != null) {
             ColliderCountManager.Instance.DestroyCollidersInGameObject(colliderGO);
             Destroy(colliderGO);
         }
-
-        // Destroying any element turns preview mode off without repainting.
-        s_isPreviewMode = false;
 
         ClearCollision();
     }

@@ -99,6 +99,30 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
+        public void DeleteInPreviewShowsCollisionsAgain() => Job.Run(typeof(EditingJobs), nameof(DeleteInPreview), new[] { "model.ldr" }, files: ("model.ldr", ThreeBricks)).Dispose();
+
+        // Job 11: the red brick collides with the blue one (the engine's trigger message; the stand-in hits nothing), so it is drawn
+        // in the collision colour; preview mode draws it in its own colour. Deleting the other red brick ends preview mode, and the
+        // red brick is drawn colliding again.
+        static IEnumerator DeleteInPreview()
+        {
+            DrawableElement red = GameWorld.Current.LDrawPartToDrawableElementDic[Parts[0]];
+            red.SendMessage("OnTriggerEnter", GameWorld.Current.LDrawPartToDrawableElementDic[Parts[1]].meshCollider);
+            yield return null;
+            Material collision = red.FaceMeshRenderer.sharedMaterial;
+            Job.Check(red.State == DrawableElement.DrawableElementStateT.Collision, "the red brick collides: " + red.State);
+            DrawableElement.IsPreviewMode = true;
+            yield return null;
+            Job.Check(red.FaceMeshRenderer.sharedMaterial != collision, "preview draws it in its own colour");
+            yield return PointAt(2);
+            ClickViewport();
+            yield return Key(KeyCode.Delete);
+            Job.Check(Parts.Count == 2 && !DrawableElement.IsPreviewMode, "Delete removed the brick and ended preview: " + Parts.Count);
+            Job.Check(red.FaceMeshRenderer.sharedMaterial == collision, "the red brick is drawn colliding again");
+            Discard();
+        }
+
+        [Fact]
         public void EditWithNothingSelectedChangesNothing() => Run(nameof(EditWithNothingSelected));
 
         // The harmless mistake: Delete, Copy then Paste and Hide with nothing selected leave the model and the undo history as they were;
