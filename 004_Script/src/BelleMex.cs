@@ -198,9 +198,8 @@ public class BelleMex : IInitializable, ILateDisposable, Script.Services.IModelL
     }
 
     /// <summary>
-    /// Lazily defaults to colour code 15. setCurrentColor applies the code to the selection instead
-    /// of changing the current colour when anything is selected. In that case currentColor can
-    /// still be null when this returns.
+    /// Lazily defaults to colour code 15, set directly so that reading it leaves the selection's
+    /// colours alone.
     /// </summary>
     public StudioColor CurrentLDrawColor
     {
@@ -208,7 +207,7 @@ public class BelleMex : IInitializable, ILateDisposable, Script.Services.IModelL
         {
             if (currentColor == null)
             {
-                setCurrentColor(15); 
+                currentColor = _colorLibrary.GetStudioColorForLDrawCode(15); 
             }
             return currentColor; 
         }
