@@ -3539,7 +3539,7 @@ public class BelleMex : IInitializable, ILateDisposable, Script.Services.IModelL
                 ProcessStartInfo startInfo = new ProcessStartInfo()
                 {
                     FileName = "/bin/bash",
-                    Arguments = povrayShellFile
+                    ArgumentList = { povrayShellFile }
                 };
 
                 Process shellProcess = new Process()

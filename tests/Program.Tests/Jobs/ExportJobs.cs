@@ -268,6 +268,31 @@ namespace Program.Tests.Jobs
             yield return Job.Until(() => File.Exists("render.png") && BelleMex.Instance.povExportProcess.Count == 0);
         }
 
+        // On a mac POV-Ray runs as a bash script beside its scene, found by a script the program writes into the render
+        // cache; that cache is in a folder whose name has a space, as application-support folders are.
+        [Fact]
+        public void RenderOnAMacIsFoundWhereTheCacheFolderHasASpace()
+        {
+            using Job job = Export(nameof(PovOnMac));
+            Assert.Equal(new[] { "found" }, job.Said);
+        }
+
+        static IEnumerator PovOnMac()
+        {
+            yield return PartsLoaded();
+            var init = typeof(BelleMex).GetMethod(nameof(BelleMex.Init));
+            init.Invoke(BelleMex.Instance, init.GetParameters().Select(p => p.ParameterType == typeof(RenderManager)
+                ? new RenderManager(Here("presets"), Here("render cache")) : Zenject.ProjectContext.Instance.Container.Resolve(p.ParameterType)).ToArray());
+            BelleMex.IsMac = true;
+            File.WriteAllText("scene.sh", "sleep 30 & echo $! > sleep.pid\nwait\n");
+            var exporter = new PovExporter(new PovConfig { povPath = Here("scene.pov") }, null);
+            var bash = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("/bin/bash") { ArgumentList = { Here("scene.sh") } });
+            BelleMex.Instance.povExportProcess[exporter] = bash;
+            yield return Job.Until(() => File.Exists("sleep.pid") && File.ReadAllText("sleep.pid").EndsWith("\n"));
+            Job.Say(BelleMex.Instance.GetPovrayProcess(exporter)?.Id == bash.Id ? "found" : "not found");
+            bash.Kill(true);
+        }
+
         [Fact]
         public void PhotorealisticRenderHandsTheSceneToTheRendererAndTheQueueShowsItsImage()
         {
