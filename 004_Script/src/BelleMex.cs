@@ -3596,7 +3596,7 @@ public class BelleMex : IInitializable, ILateDisposable, Script.Services.IModelL
                     ProcessStartInfo startInfo = new ProcessStartInfo()
                     {
                         FileName = "/bin/bash",
-                        Arguments = shellFile
+                        ArgumentList = { shellFile }
                     };
                     Process shellProcess = new Process()
                     {

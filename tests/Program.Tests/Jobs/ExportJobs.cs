@@ -268,14 +268,18 @@ namespace Program.Tests.Jobs
             yield return Job.Until(() => File.Exists("render.png") && BelleMex.Instance.povExportProcess.Count == 0);
         }
 
-        // On a mac POV-Ray runs as a bash script beside its scene, found by a script the program writes into the render
-        // cache; that cache is in a folder whose name has a space, as application-support folders are.
+        // On a mac POV-Ray runs as a bash script beside its scene, found and, on cancel, stopped with its renderer by scripts
+        // the program writes into the render cache; that cache is in a folder whose name has a space, as application-support
+        // folders are.
         [Fact]
-        public void RenderOnAMacIsFoundWhereTheCacheFolderHasASpace()
+        public void RenderOnAMacIsFoundAndStoppedWhereTheCacheFolderHasASpace()
         {
             using Job job = Export(nameof(PovOnMac));
-            Assert.Equal(new[] { "found" }, job.Said);
+            Assert.Equal(new[] { "found", "renderer stopped" }, job.Said);
         }
+
+        // Whether the process runs (is not gone nor a zombie).
+        static bool Running(int pid) => File.Exists($"/proc/{pid}/stat") && !File.ReadAllText($"/proc/{pid}/stat").Split(") ")[1].StartsWith("Z");
 
         static IEnumerator PovOnMac()
         {
@@ -290,7 +294,12 @@ namespace Program.Tests.Jobs
             BelleMex.Instance.povExportProcess[exporter] = bash;
             yield return Job.Until(() => File.Exists("sleep.pid") && File.ReadAllText("sleep.pid").EndsWith("\n"));
             Job.Say(BelleMex.Instance.GetPovrayProcess(exporter)?.Id == bash.Id ? "found" : "not found");
-            bash.Kill(true);
+            int sleep = int.Parse(File.ReadAllText("sleep.pid"));
+            BelleMex.Instance.KillPovExportProcess(exporter);
+            var until = System.DateTime.Now.AddSeconds(5);
+            yield return Job.Until(() => !Running(sleep) || System.DateTime.Now > until);
+            Job.Say(Running(sleep) ? "renderer running" : "renderer stopped");
+            if (Running(sleep)) System.Diagnostics.Process.GetProcessById(sleep).Kill();
         }
 
         [Fact]
