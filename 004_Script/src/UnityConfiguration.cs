@@ -255,6 +255,9 @@ public class UnityConfiguration : MonoBehaviour
                 Thread.Sleep(100);
                 continue;
             }
+            catch (Exception e){
+                Debug.LogException(e);
+            }
             break;
         }
         GameWorld.SwitchToThisWindow();
