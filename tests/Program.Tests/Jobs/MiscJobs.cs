@@ -121,9 +121,15 @@ namespace Program.Tests.Jobs
             using Job job = Job.Run(typeof(MiscJobs), nameof(Updates), new[] { "new.ldr" }, atStart: true, prepare: dir => {
                 File.WriteAllText(Path.Combine(dir, "Data", "TestServer2.txt"), online.Url + "Studio/versionInfo.txt");
                 File.WriteAllText(Path.Combine(dir, "Data", "version.txt"), "Version\n2.25.3\n");
+                // A patch the updater left for this start, unpacked into the install folder.
+                using var patch = new Ionic.Zip.ZipFile();
+                patch.AddEntry("patched.txt", "2.26.0");
+                Directory.CreateDirectory(Path.Combine(dir, "persistent"));
+                patch.Save(Path.Combine(dir, "persistent", "PatcherUpdate.zip"));
             },
                 files: ("new.ldr", "0 New\n0 Name: new.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3003.dat\n"));
             Assert.True(File.Exists(job.PathOf("persistent/NewPartsUpdates/5/parts/3003.dat")), job.Log);
+            Assert.True(File.Exists(job.PathOf("Data/patched.txt")), job.Log);
             Assert.Equal(new[] { "Studio 2.26.0 has been released.", "3003.dat found" }, job.Said);
         }
 
