@@ -213,7 +213,7 @@ public class CoupledBrickManager
             }
 
             //register
-            this.mappingMap.Add(key, valueList);
+            this.mappingMap[key] = valueList;
         }
 
         if (_newPartsUpdatePathList.HasUpdatesDirectory)

@@ -77,6 +77,44 @@ namespace Program.Tests.Jobs
             Job.Say(string.Join(",", Listed()));
         }
 
+        // Searching "=compatible(3001)" lists the catalogue's parts that pair with 3001.dat: by its stud (the connectivity file's one
+        // stud, subtype 0) through the mapping file, whose lines name the partner of their connector, or by the lists of the additional
+        // file (file, lines) in the data folder or an update folder.
+        [Theory]
+        [InlineData("Data/data/CoupledItems.txt", "stud_1\t3002.dat\nstud_1\t3002.dat\n")]
+        public void CompatibleSearchListsThePairingParts(string file, string text)
+        {
+            using Job job = Job.Run(typeof(PaletteJobs), nameof(Compatible), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks), prepare: dir => {
+                Catalogue(dir);
+                Directory.CreateDirectory(Path.Combine(dir, "Data", "ldraw", "connectivity"));
+                using (var conn = new BinaryWriter(File.Create(Path.Combine(dir, "Data", "ldraw", "connectivity", "3001.conn")))) {
+                    conn.Write((short)PhysicalT.Stud);
+                    conn.Write((short)0);
+                    foreach (float value in new float[] { 1, 0, 0, 0, 1, 0, 0, 0, 1, -10, 0, 10 }) conn.Write(value);
+                    conn.Write((short)2);
+                    conn.Write((short)2);
+                    for (int i = 0; i < 9; i++) {
+                        conn.Write((short)(i == 4 ? 10 : 0));
+                        conn.Write((short)(i == 4 ? 4 : 0));
+                    }
+                }
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dir, file)));
+                File.WriteAllText(Path.Combine(dir, file), text);
+            });
+            Assert.Equal(new[] { "3002.dat" }, job.Said);
+        }
+
+        static IEnumerator Compatible()
+        {
+            yield return Job.Until(() => Categories().Length > 0 && Script.Physics.ConnectivityDatabaseService.Instance.IsPhysicsForModelLoaded("3001.dat"));
+            yield return Job.Until(() => UICamera.filterEventNotifyByTag.Count == 0);
+            UnityEngine.Input.PressKey(UnityEngine.KeyCode.F, UnityEngine.EventModifiers.Control);
+            yield return Job.Until(() => UICamera.selectedObject?.GetComponent<UIInput>() != null);
+            UICamera.selectedObject.GetComponent<UIInput>().value = "=compatible(3001)";
+            yield return Job.Until(() => Categories().All(c => c.Contains("results")));
+            Job.Say(string.Join(",", Listed()));
+        }
+
         [Fact]
         public void RecentlyUsedPartsListsThePastedPartFirst()
         {
