@@ -366,10 +366,12 @@ public class CoupledBrickManager
                                 additionalMappingMap.Add(val, list);
                             }
                         }
-                        // Throws if the key already exists, for example when an earlier line
-                        // listed it as a value; the catch below then logs and drops the line, but
-                        // the reverse links already added remain.
-                        additionalMappingMap.Add(key, valueList);
+                        // A key that an earlier line already listed as a value keeps its list,
+                        // and this line's parts are added to it.
+                        if (!additionalMappingMap.TryAdd(key, valueList))
+                        {
+                            additionalMappingMap[key].AddRange(valueList.FindAll(item => !additionalMappingMap[key].Contains(item)));
+                        }
                     }
                     else if (mode.Equals("exclude"))
                     {
@@ -395,7 +397,10 @@ public class CoupledBrickManager
                                 excludingMappingMap.Add(val, list);
                             }
                         }
-                        excludingMappingMap.Add(key, valueList);
+                        if (!excludingMappingMap.TryAdd(key, valueList))
+                        {
+                            excludingMappingMap[key].AddRange(valueList.FindAll(item => !excludingMappingMap[key].Contains(item)));
+                        }
                     }
 
                 }

@@ -78,11 +78,13 @@ namespace Program.Tests.Jobs
         }
 
         // Searching "=compatible(3001)" lists the catalogue's parts that pair with 3001.dat: by its stud (the connectivity file's one
-        // stud, subtype 0) through the mapping file, whose lines name the partner of their connector, or by the lists of the additional
-        // file (file, lines) in the data folder or an update folder.
+        // stud, subtype 0) through the mapping file, whose lines name the partner of their connector, or by the include and exclude lists of
+        // the additional file (file, text) in the data folder or an update folder.
         [Theory]
-        [InlineData("Data/data/CoupledItems.txt", "stud_1\t3002.dat\nstud_1\t3002.dat\n")]
-        public void CompatibleSearchListsThePairingParts(string file, string text)
+        [InlineData("Data/data/CoupledItems.txt", "stud_1\t3002.dat\nstud_1\t3002.dat\n", "3002.dat")]
+        [InlineData("Data/data/CoupledItemsAdditional.txt", "3003.dat\t3001.dat\n3001.dat\t3002.dat\n", "3002.dat")]
+        [InlineData("Data/data/CoupledItemsAdditional.txt", "3001.dat\t3002.dat\nexclude\t3003.dat\t3001.dat\nexclude\t3001.dat\t3002.dat\n", "")]
+        public void CompatibleSearchListsThePairingParts(string file, string text, string listed)
         {
             using Job job = Job.Run(typeof(PaletteJobs), nameof(Compatible), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks), prepare: dir => {
                 Catalogue(dir);
@@ -101,7 +103,7 @@ namespace Program.Tests.Jobs
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dir, file)));
                 File.WriteAllText(Path.Combine(dir, file), text);
             });
-            Assert.Equal(new[] { "3002.dat" }, job.Said);
+            Assert.Equal(new[] { listed }, job.Said);
         }
 
         static IEnumerator Compatible()
