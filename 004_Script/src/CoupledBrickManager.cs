@@ -488,7 +488,10 @@ public class CoupledBrickManager
                                     additionalMappingMap.Add(val, list);
                                 }
                             }
-                            additionalMappingMap.Add(key, valueList);
+                            if (!additionalMappingMap.TryAdd(key, valueList))
+                            {
+                                additionalMappingMap[key].AddRange(valueList.FindAll(item => !additionalMappingMap[key].Contains(item)));
+                            }
                         }
                         else if (mode.Equals("exclude"))
                         {
@@ -514,7 +517,10 @@ public class CoupledBrickManager
                                     excludingMappingMap.Add(val, list);
                                 }
                             }
-                            excludingMappingMap.Add(key, valueList);
+                            if (!excludingMappingMap.TryAdd(key, valueList))
+                            {
+                                excludingMappingMap[key].AddRange(valueList.FindAll(item => !excludingMappingMap[key].Contains(item)));
+                            }
                         }
                     }
                     catch

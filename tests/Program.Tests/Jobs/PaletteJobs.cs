@@ -84,6 +84,8 @@ namespace Program.Tests.Jobs
         [InlineData("Data/data/CoupledItems.txt", "stud_1\t3002.dat\nstud_1\t3002.dat\n", "3002.dat")]
         [InlineData("Data/data/CoupledItemsAdditional.txt", "3003.dat\t3001.dat\n3001.dat\t3002.dat\n", "3002.dat")]
         [InlineData("Data/data/CoupledItemsAdditional.txt", "3001.dat\t3002.dat\nexclude\t3003.dat\t3001.dat\nexclude\t3001.dat\t3002.dat\n", "")]
+        [InlineData("persistent/NewPartsUpdates/1/CoupledItemsAdditional.txt", "3003.dat\t3001.dat\n3001.dat\t3002.dat\n", "3002.dat")]
+        [InlineData("persistent/NewPartsUpdates/1/CoupledItemsAdditional.txt", "3001.dat\t3002.dat\nexclude\t3003.dat\t3001.dat\nexclude\t3001.dat\t3002.dat\n", "")]
         public void CompatibleSearchListsThePairingParts(string file, string text, string listed)
         {
             using Job job = Job.Run(typeof(PaletteJobs), nameof(Compatible), new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks), prepare: dir => {
@@ -102,6 +104,8 @@ namespace Program.Tests.Jobs
                 }
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dir, file)));
                 File.WriteAllText(Path.Combine(dir, file), text);
+                // An update folder's file is read where the data folder has one.
+                File.AppendAllText(Path.Combine(dir, "Data", "data", "CoupledItemsAdditional.txt"), "");
             });
             Assert.Equal(new[] { listed }, job.Said);
         }
