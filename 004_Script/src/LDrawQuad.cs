@@ -145,6 +145,14 @@ public class LDrawQuad : LDrawPrimitive
                                                     vertices[1].x, vertices[1].y, -vertices[1].z,
                                                     vertices[0].x, vertices[0].y, -vertices[0].z
                                                     );
+        if (m_hasUV)
+        {
+            stringBuilder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, " {0:f3} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3}",
+                                                    m_uvs[3].x, m_uvs[3].y,
+                                                    m_uvs[2].x, m_uvs[2].y,
+                                                    m_uvs[1].x, m_uvs[1].y,
+                                                    m_uvs[0].x, m_uvs[0].y);
+        }
     }
 
     private static readonly ProfilerMarker s_InitWithLineMarker = new ProfilerMarker($"LDrawQuad.InitWithLine");

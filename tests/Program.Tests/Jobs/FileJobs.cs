@@ -134,14 +134,16 @@ namespace Program.Tests.Jobs
             Assert.Equal(new[] { "False 4 0,0,0 1 0,-24,0" }, job.Said);
         }
 
-        // A model line's numbers are written with decimal points on a system whose locale writes a decimal comma, and a
-        // conditional line keeps its two control points.
+        // A model line's numbers are written with decimal points on a system whose locale writes a decimal comma, a
+        // conditional line keeps its two control points and a textured quad its texture coordinates.
         [Theory]
         [InlineData(nameof(SaveAsAndOpen), "5 24 0.000 0.000 0.000 0.000 -24.000 0.000 10.000 0.000 0.000 -10.000 0.000 0.000")]
         [InlineData(nameof(SaveAsAndOpenUnderACommaLocale), "1 4 0.000000 0.000000 0.000000")]
+        [InlineData(nameof(SaveAsAndOpen), "4 16 0.000 0.000 0.000 10.000 0.000 0.000 10.000 0.000 10.000 0.000 0.000 10.000 0.000 0.000 1.000 0.000 1.000 1.000 0.000 1.000")]
         public void SaveAsWritesTheModelsLinesAsRead(string step, string line)
         {
-            using Job job = Job.Run(typeof(FileJobs), step, new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks + "5 24 0 0 0 0 -24 0 10 0 0 -10 0 0\n"));
+            using Job job = Job.Run(typeof(FileJobs), step, new[] { "model.ldr" }, files: ("model.ldr", Job.TwoBricks + "5 24 0 0 0 0 -24 0 10 0 0 -10 0 0\n" +
+                "4 16 0 0 0 10 0 0 10 0 10 0 0 10 0 0 1 0 1 1 0 1\n"));
             Assert.Equal(new[] { "False 4 0,0,0 1 0,-24,0" }, job.Said);
             using var zip = Ionic.Zip.ZipFile.Read(job.PathOf("saved.io"));
             Assert.Contains(line, new StreamReader(zip["model.ldr"].OpenReader()).ReadToEnd());
