@@ -12,8 +12,8 @@ public class Slider : Connectivity
             public bool IsEndCapped { get; private set; }
             public override float Length => length;
             public bool IsCylindrical { get; private set; }
-            public float[] Spring { get; }
-            public string Tag { get; }
+            public float[] Spring { get; private set; }
+            public string Tag { get; private set; }
 
             private float length;
 
@@ -36,6 +36,8 @@ public class Slider : Connectivity
                 IsEndCapped = original.IsEndCapped;
                 length = original.length;
                 IsCylindrical = original.IsCylindrical;
+                Spring = original.Spring;
+                Tag = original.Tag;
             }
             public Slider(BinaryReader br) : base()
             {
@@ -66,6 +68,15 @@ public class Slider : Connectivity
                 IsCylindrical = int.Parse(lineSplit[readLineIndex + 4]) == 1 ? true : false;
                 if (IsCylindrical)
                     Debug.Log(line);
+                // Spring values (one field of comma separated numbers) and then a tag may follow,
+                // before the file name that ends the line.
+                for (int i = readLineIndex + 5; i < lineSplit.Length - 1; i++)
+                {
+                    if (Spring == null && Tag == null && float.TryParse(lineSplit[i].Split(',')[0], out _))
+                        Spring = System.Array.ConvertAll(lineSplit[i].Split(','), float.Parse);
+                    else
+                        Tag = lineSplit[i];
+                }
                 return 0;
             }
             #region Slider Connect Check
@@ -421,8 +432,7 @@ public class Slider : Connectivity
                 //Only position quick connectors write spring values.
                 if (Spring != null)
                 {
-                    // Spring values are comma separated as one field; parseString does not read
-                    // this field or the tag.
+                    // Spring values are comma separated as one field.
                     additionalString += " " + Spring[0].ToString();
                     for (int i = 1; i < Spring.Length; i++)
                     {
