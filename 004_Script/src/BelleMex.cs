@@ -1357,9 +1357,10 @@ public class BelleMex : IInitializable, ILateDisposable, Script.Services.IModelL
                 else
                 {
                     // Non-BL rows leave the item number, element id, BL colour and weight columns
-                    // empty. They mark the total weight as incomplete.
+                    // empty, and quote a description as BL rows do. They mark the total weight as
+                    // incomplete.
                     sbuilder.Append($"{ seperator}{seperator}{part.Model.OriginalFilenameIfExist}{seperator}" +
-                        $"{part.Model.Description}{seperator}{seperator}" +
+                        $"{(seperator == "," && part.Model.Description.Contains(",") ? "\"" + part.Model.Description + "\"" : part.Model.Description)}{seperator}{seperator}" +
                         $"{part.ColorCode}{seperator}" +
                         $"{part.LDrawColor.ColorName}{seperator}" +
                         $"{part.LDrawColor.CategoryName}{ seperator}" +

@@ -476,8 +476,10 @@ namespace Program.Tests.Jobs
         [Fact]
         public void ExportPartsListAsCSVKeepsTheColumnsOfAPartThatIsNoItem()
         {
-            using Job job = Job.Run(typeof(ExportJobs), nameof(ExportCSV), new[] { "model.mpd" }, files: ("model.mpd", Model));
-            Assert.Contains(",,3001.dat,Box 3001.dat,,4,Red,Solid Colors,2,", File.ReadAllLines(job.PathOf("out.csv")));
+            // Its description holds a comma, so it is quoted.
+            using Job job = Job.Run(typeof(ExportJobs), nameof(ExportCSV), new[] { "model.mpd" }, files: ("model.mpd", Model), prepare: dir =>
+                File.WriteAllText(Path.Combine(dir, "Data", "ldraw", "parts", "3001.dat"), "0 Brick, Box\n0 Name: 3001.dat\n4 16 -10 0 -10 10 0 -10 10 0 10 -10 0 10\n"));
+            Assert.Contains(",,3001.dat,\"Brick, Box\",,4,Red,Solid Colors,2,", File.ReadAllLines(job.PathOf("out.csv")));
         }
 
         static IEnumerator ExportCSV()
